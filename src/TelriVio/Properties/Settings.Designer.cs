@@ -1,0 +1,21 @@
+namespace TelriVio.Properties
+{
+    [System.CodeDom.Compiler.GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "12.0.0.0")]
+    internal sealed class Settings : System.Configuration.ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = (Settings)System.Configuration.SettingsBase.Synchronized(new Settings());
+
+        public static Settings Default
+        {
+            get { return defaultInstance; }
+        }
+
+        [System.Configuration.ApplicationScopedSetting]
+        [System.Diagnostics.DebuggerNonUserCode]
+        [System.Configuration.DefaultSettingValue("False")]
+        public bool UseEmulatedModalDialog
+        {
+            get { return (bool)this["UseEmulatedModalDialog"]; }
+        }
+    }
+}
