@@ -64,9 +64,9 @@ namespace TelriVio
             var hostDesc = checkBox.Tag as HostDescription;
             if (hostDesc == null) return;
 
-            // Only runs when the box ends up unchecked or indeterminate: every host except this
-            // one loses IsDefault, so a checked box never clears the others.
-            if (checkBox.IsChecked == null || !checkBox.IsChecked.Value)
+            // Only one host logs in automatically: checking this box clears IsDefault on every
+            // other host; unchecking it leaves the others alone.
+            if (checkBox.IsChecked == true)
             {
                 foreach (var host in Hosts)
                 {

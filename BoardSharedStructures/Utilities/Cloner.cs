@@ -1,0 +1,32 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Windows.Markup;
+
+namespace BoardUtilities
+{
+    /// <summary>Deep copies of the client's data objects.</summary>
+    public static class Cloner
+    {
+        /// <summary>Copies a [Serializable] object graph; null gives null.</summary>
+        public static T Clone<T>(T source)
+        {
+            if (source == null)
+                return default(T);
+            var formatter = new BinaryFormatter();
+            using (var stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, source);
+                stream.Position = 0;
+                return (T)formatter.Deserialize(stream);
+            }
+        }
+
+        /// <summary>Copies an object through its XAML form, so only its public properties are kept.</summary>
+        public static T XamlClone<T>(T source)
+        {
+            if (source == null)
+                return default(T);
+            return (T)XamlReader.Parse(XamlWriter.Save(source));
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace BoardUtilities.Globalization
+{
+    /// <summary>
+    /// Gives the client's texts in the user's language. The client ships its texts in English only,
+    /// so a text is shown as written.
+    /// </summary>
+    public static class Localize
+    {
+        public static string Me(string text)
+        {
+            return text;
+        }
+    }
+}

@@ -1,0 +1,144 @@
+// Stand-in for the analytics server and the client's interface to it. The server, a multidimensional
+// database engine, is not rebuilt: this keeps the server's state in memory, loaded at start from
+// ServerData.xml, and answers each call the client makes from that state and the call's arguments.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Web;
+using System.Xml;
+using BoardSAMLUtils;
+using BoardSharedStructures;
+using BoardSharedStructures.Security;
+using BoardUtilities;
+
+namespace BoardServerInterface
+{
+    public static class BoardServerInterface
+    {
+        private static ServerData _data;
+        private static ServerUser _user;
+
+        /// <summary>The server's state; read from ServerData.xml beside this assembly the first time it is needed.</summary>
+        public static ServerData Data
+        {
+            get { return _data ?? (_data = ServerData.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServerData.xml"))); }
+            set { _data = value; }
+        }
+
+        /// <summary>The host of the last connection attempt.</summary>
+        public static HostDescription SelectedHost { get; private set; }
+
+        public static bool IsConnected { get { return _user != null; } }
+
+        /// <summary>The server's answer to the open connection.</summary>
+        public static ConnectResponse Connection { get; private set; }
+
+        /// <summary>The SAML sign-in that the next connection to a SAML host presents.</summary>
+        public static SAMLEncryptedUserNameClaim Claim { get; set; }
+
+        public static ConnectResponse Connect(bool isOfficeAddIn, HostDescription host)
+        {
+            SelectedHost = host;
+            ServerUser user;
+            if (host.UseSAML)
+            {
+                if (Claim == null)
+                    throw new BoardClientException("No SAML sign-in was presented.");
+                user = FindUser(Claim.GetUserName());
+            }
+            else if (!host.ProvidesPassword)
+            {
+                var account = Utils.RemoveDomain(Environment.UserName);
+                user = Data.Users.FirstOrDefault(u => u.WindowsAccount && string.Equals(u.Name, account, StringComparison.OrdinalIgnoreCase));
+            }
+            else
+            {
+                user = FindUser(host.Username);
+                if (user != null && user.PasswordHash != BoardAuthenticationObject.ComputePasswordHash(host.GetPassword()))
+                    user = null;
+            }
+            if (user == null)
+                throw new BoardClientException("Invalid user name or password.");
+
+            _user = user;
+            Connection = new ConnectResponse
+            {
+                UserName = user.Name,
+                IsAdministrator = user.IsAdministrator,
+                AvailableDatabases = Data.Databases.Select(d => d.Name).ToArray(),
+                OperationTimeout = Data.OperationTimeout,
+                LastPasswords = user.LastPasswords.ToList()
+            };
+            return Connection;
+        }
+
+        public static void Disconnect()
+        {
+            _user = null;
+            Connection = null;
+            if (SelectedHost != null)
+                SelectedHost.IsConnected = false;
+        }
+
+        private static ServerUser FindUser(string name)
+        {
+            return Data.Users.FirstOrDefault(u => string.Equals(u.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        private static ServerUser CurrentUser
+        {
+            get
+            {
+                if (_user == null)
+                    throw new BoardClientException("Not connected.");
+                return _user;
+            }
+        }
+
+        /// <summary>Changes the current user's password; both arguments are password hashes.</summary>
+        public static void ChangePassword(string oldPasswordHash, string newPasswordHash)
+        {
+            var user = CurrentUser;
+            if (user.PasswordHash != oldPasswordHash)
+                throw new BoardClientException("The old password is not correct.");
+            user.PasswordHash = newPasswordHash;
+            user.LastPasswords.Add(newPasswordHash);
+            Connection.LastPasswords = user.LastPasswords.ToList();
+        }
+
+        /// <summary>The SAML AuthnRequest that the client posts to the identity provider.</summary>
+        public static SAMLAuthenticationRequest GetSAMLAuthRequest(HostDescription host)
+        {
+            var request = string.Format(
+                "<samlp:AuthnRequest xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" ID=\"_{0:N}\" Version=\"2.0\" IssueInstant=\"{1:yyyy-MM-ddTHH:mm:ssZ}\" Destination=\"{2}\"><saml:Issuer xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\">{3}</saml:Issuer></samlp:AuthnRequest>",
+                Guid.NewGuid(), DateTime.UtcNow, Data.IdentityProviderUrl, host.Host);
+            return new SAMLAuthenticationRequest
+            {
+                IDP_URL = Data.IdentityProviderUrl,
+                SAMLRequest = "SAMLRequest=" + HttpUtility.UrlEncode(Convert.ToBase64String(Encoding.UTF8.GetBytes(request)))
+            };
+        }
+
+        /// <summary>Reads the user of a base64 SAML response and gives the token for that user.</summary>
+        public static string ValidateSAMLResponse(string samlResponse)
+        {
+            var document = new XmlDocument();
+            document.LoadXml(Encoding.UTF8.GetString(Convert.FromBase64String(samlResponse)));
+            var nameId = document.GetElementsByTagName("NameID", "urn:oasis:names:tc:SAML:2.0:assertion");
+            var user = nameId.Count == 0 ? null : FindUser(nameId[0].InnerText.Trim());
+            if (user == null)
+                throw new BoardClientException("The SAML response names no user of this server.");
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(user.Name));
+        }
+    
+        /// <summary>The messages the server keeps for the current user.</summary>
+        public static MailboxMessage[] GetMailboxMessages()
+        {
+            var user = CurrentUser;
+            return Data.Messages.Where(m => string.Equals(m.To, user.Name, StringComparison.OrdinalIgnoreCase))
+                .Select(m => new MailboxMessage { Guid = m.Guid, Source = m.Source, Message = m.Text })
+                .ToArray();
+        }
+    }
+}

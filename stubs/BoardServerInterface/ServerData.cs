@@ -1,0 +1,50 @@
+// Stand-in for the analytics server (see BoardServerInterface.cs): the state it starts from,
+// read from ServerData.xml beside the assembly.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace BoardServerInterface
+{
+    [XmlRoot("Server")]
+    public class ServerData
+    {
+        [XmlAttribute] public string IdentityProviderUrl { get; set; }
+        [XmlAttribute] public double OperationTimeout { get; set; }
+        [XmlElement("User")] public List<ServerUser> Users { get; set; } = new List<ServerUser>();
+        [XmlElement("Database")] public List<ServerDatabase> Databases { get; set; } = new List<ServerDatabase>();
+        [XmlElement("Message")] public List<ServerMessage> Messages { get; set; } = new List<ServerMessage>();
+
+        public static ServerData Load(string path)
+        {
+            using (var stream = File.OpenRead(path))
+                return (ServerData)new XmlSerializer(typeof(ServerData)).Deserialize(stream);
+        }
+    }
+
+    public class ServerUser
+    {
+        [XmlAttribute] public string Name { get; set; }
+        /// <summary>BoardAuthenticationObject.ComputePasswordHash of the password.</summary>
+        [XmlAttribute] public string PasswordHash { get; set; }
+        [XmlAttribute] public bool IsAdministrator { get; set; }
+        /// <summary>Whether the user may sign in as the Windows account of the same name.</summary>
+        [XmlAttribute] public bool WindowsAccount { get; set; }
+        [XmlElement("LastPassword")] public List<string> LastPasswords { get; set; } = new List<string>();
+    }
+
+    public class ServerDatabase
+    {
+        [XmlAttribute] public string Name { get; set; }
+    }
+
+    public class ServerMessage
+    {
+        [XmlAttribute] public Guid Guid { get; set; }
+        /// <summary>The user the message is for.</summary>
+        [XmlAttribute] public string To { get; set; }
+        [XmlAttribute] public string Source { get; set; }
+        [XmlText] public string Text { get; set; }
+    }
+}
