@@ -127,9 +127,9 @@ namespace Telerik.Windows.Controls.DragDrop
         /// <summary>
         /// An empty cue as wide as the dragged element.
         /// </summary>
-        public static DragVisualCue GenerateVisualCue(FrameworkElement source)
+        public static DragVisualCue GenerateVisualCue(FrameworkElement element)
         {
-            return new DragVisualCue { Width = source.ActualWidth };
+            return new DragVisualCue { Width = element.ActualWidth };
         }
 
         private static RoutedEvent Register<T>(string name)

@@ -191,15 +191,16 @@ namespace Telerik.Windows.Controls.Navigation
 namespace Telerik.Windows.Data
 {
     /// <summary>
-    /// Moves an item from one items control's list (its ItemsSource, or else its Items) to another's.
-    /// Lists that cannot change are left as they are.
+    /// Moves an item from one items control's list to another's: between their ItemsSource lists when the
+    /// first is data bound, else between their Items. Lists that are missing or cannot change are left as they are.
     /// </summary>
     internal static class ItemsSourceMover
     {
         internal static void Move(object item, ItemsControl from, ItemsControl to)
         {
-            var source = ListOf(from);
-            var target = ListOf(to);
+            bool bound = from.ItemsSource != null;
+            var source = ListOf(from, bound);
+            var target = ListOf(to, bound);
             if (source == null || target == null || source.IsReadOnly || target.IsReadOnly || source.IsFixedSize || target.IsFixedSize)
             {
                 return;
@@ -209,9 +210,9 @@ namespace Telerik.Windows.Data
             target.Add(item);
         }
 
-        private static IList ListOf(ItemsControl control)
+        private static IList ListOf(ItemsControl control, bool bound)
         {
-            return control.ItemsSource != null ? control.ItemsSource as IList : control.Items;
+            return bound ? control.ItemsSource as IList : control.Items;
         }
     }
 }
