@@ -1,4 +1,10 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
 using System.Windows;
+using ActiproSoftware.Windows.Themes;
+using BoardUtilities.Globalization;
 using System.Windows.Threading;
 using BoardBaseClasses;
 using BoardClientLibrary;
@@ -16,6 +22,10 @@ namespace TelriVio
         {
             base.OnStartup(e);
             BoardContext.Current.StartupParameters = StartupParameters.Parse(e.Args);
+            LocalizationManager.CurrentCulture = CultureInfo.GetCultureInfo(ClientSettings.Default.Language);
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = LocalizationManager.CurrentCulture;
+            if (!string.IsNullOrEmpty(ClientSettings.Default.Skin))
+                ThemeManager.CurrentTheme = ClientSettings.Default.Skin;
             ServiceLocator.MessageBoxService = new MessageBoxService();
             ServiceLocator.SecurityService = new SecurityService();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
@@ -31,6 +41,14 @@ namespace TelriVio
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             e.Handled = true;
+            try
+            {
+                Directory.CreateDirectory(BoardSettings.BasePath);
+                File.AppendAllText(Path.Combine(BoardSettings.BasePath, "ErrorLog.txt"), DateTime.Now + " " + e.Exception + Environment.NewLine);
+            }
+            catch (IOException)
+            {
+            }
             var report = new CrashReportDialog(e.Exception);
             new BoardModalWindow(report, report.ClosingButtons) { Title = "Error" }.ShowDialog(500, 400, true);
         }

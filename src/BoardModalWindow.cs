@@ -19,8 +19,6 @@ namespace TelriVio
         {
             Content = content;
             ShowInTaskbar = false;
-            if ((closingButtons == null || closingButtons.Length == 0) && content is IBoardBaseWindow)
-                closingButtons = ((IBoardBaseWindow)content).GetClosingButtons();
             foreach (var button in closingButtons ?? new Button[0])
                 button.Click += ClosingButton_Click;
         }
@@ -58,11 +56,28 @@ namespace TelriVio
             WindowClosed?.Invoke(this, new DialogCloseEventArgs(_clickedClosingButton, content));
         }
 
-        /// <summary>Shows the window modally, centred on the main window, and returns when it closes.</summary>
+        /// <summary>Shows the window modally at the given size, centred on the main window, and returns when it closes.</summary>
         public bool? ShowDialog(double width, double height, bool resizable = false)
         {
             Width = width;
             Height = height;
+            return Show(resizable);
+        }
+
+        /// <summary>Shows the window modally, sized to its content.</summary>
+        public bool? ShowDialog(bool resizable)
+        {
+            SizeToContent = SizeToContent.WidthAndHeight;
+            return Show(resizable);
+        }
+
+        public new bool? ShowDialog()
+        {
+            return ShowDialog(false);
+        }
+
+        private bool? Show(bool resizable)
+        {
             ResizeMode = resizable ? ResizeMode.CanResize : ResizeMode.NoResize;
             var owner = BoardContext.Current.MainWindow;
             if (owner != null && owner != this && owner.IsVisible)
@@ -72,7 +87,7 @@ namespace TelriVio
             }
             else
                 WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            return ShowDialog();
+            return base.ShowDialog();
         }
     }
 

@@ -15,7 +15,7 @@ namespace TelriVio
     /// The main window: the ribbon, the workspace where the opened documents and tools show as tabs,
     /// and the notification panel. It handles the workspace commands, from whichever window they come.
     /// </summary>
-    public partial class MainWindow : RibbonWindow
+    public partial class MainWindow : RibbonWindow, IConfigurableWorkspace
     {
         static MainWindow()
         {
@@ -41,7 +41,34 @@ namespace TelriVio
         public MainWindow()
         {
             InitializeComponent();
+            foreach (var button in Ribbon.Children.OfType<ActiproSoftware.Windows.Controls.Ribbon.Controls.Button>())
+                AddQuickAccessMenu(button);
             UpdateConnectionState();
+        }
+
+        /// <summary>A ribbon button's context menu puts a copy of the button on the quick access toolbar.</summary>
+        private void AddQuickAccessMenu(ActiproSoftware.Windows.Controls.Ribbon.Controls.Button button)
+        {
+            var add = new MenuItem { Header = "Add to Quick Access Toolbar" };
+            add.Click += (s, e) =>
+            {
+                var copy = new ActiproSoftware.Windows.Controls.Ribbon.Controls.Button { Label = button.Label };
+                copy.Click += (s2, e2) => button.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                copy.SetBinding(IsEnabledProperty, new System.Windows.Data.Binding("IsEnabled") { Source = button });
+                QuickAccessToolBar.Items.Add(copy);
+            };
+            button.ContextMenu = new System.Windows.Controls.ContextMenu { Items = { add } };
+        }
+
+        public void ResetQAT()
+        {
+            QuickAccessToolBar.Items.Clear();
+        }
+
+        public void ClearRecentDocuments()
+        {
+            ClientSettings.Default.RecentDocuments.Clear();
+            ClientSettings.Default.Save(true);
         }
 
         /// <summary>Asks for a server to log in to; once connected the workspace opens.</summary>
@@ -53,7 +80,7 @@ namespace TelriVio
                 if (login.ConnectionSucceeded)
                     OpenWorkspace();
             };
-            new BoardModalWindow(login) { Title = "Connect" }.ShowDialog(420, 380, false);
+            new BoardModalWindow(login, login.GetClosingButtons()) { Title = "Connect" }.ShowDialog(420, 380, false);
             login.Dispose();
         }
 
@@ -81,8 +108,8 @@ namespace TelriVio
             Title = connected
                 ? string.Format("TelriVio - {0} ({1})", BoardContext.Current.SelectedHost.Title, BoardServerInterface.BoardServerInterface.Connection.UserName)
                 : "TelriVio";
-            DisconnectButton.IsEnabled = connected;
-            ChangePasswordButton.IsEnabled = connected;
+            foreach (var button in new[] { DisconnectButton, ChangePasswordButton, TaskManagerButton, UserStatsButton, SendMessageButton, ServerLoggingButton })
+                button.IsEnabled = connected;
         }
 
         private void Connect_Click(object sender, ExecuteRoutedEventArgs e)
@@ -99,6 +126,67 @@ namespace TelriVio
         {
             var dialog = new ChangePasswordDialog();
             new BoardModalWindow(dialog, dialog.OkButton, dialog.CancelButton) { Title = "Change Password" }.ShowDialog(360, 220, false);
+        }
+
+        private void Options_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var options = new BoardOptions(this);
+            var window = new BoardModalWindow(options, options.OkButton, options.CancelButton) { Title = "Options" };
+            window.ShowDialog(800, 560, true);
+            if (options.DialogResult)
+                options.SaveChanges();
+            else
+                options.DiscardChanges();
+            options.Dispose();
+        }
+
+        private void AddInSettings_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var settings = new ExcelKeyFileLicense();
+            new BoardModalWindow(settings, settings.OkButton, settings.CancelButton) { Title = "Add-in Settings" }.ShowDialog(560, 280, true);
+            settings.Dispose();
+        }
+
+        private void TaskManager_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var taskManager = new TaskManager();
+            new BoardModalWindow(taskManager, taskManager.ButtonClose) { Title = "Task Manager" }.ShowDialog(600, 400, true);
+        }
+
+        private void UserStats_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var stats = new ServerStatsDialog();
+            new BoardModalWindow(stats, stats.OkButton) { Title = "User Statistics" }.ShowDialog(800, 400, true);
+        }
+
+        private void LicenseDetails_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var details = new ServerLicenseDetails();
+            new BoardModalWindow(details, details.OkButton) { Title = "License Details" }.ShowDialog(500, 300, true);
+        }
+
+        private void SendMessage_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var message = new SendMessageWindow();
+            var window = new BoardModalWindow(message, message.OkButton, message.CancelButton) { Title = "Send Message" };
+            window.WindowClosed += (s, args) =>
+            {
+                if (args.ClickedClosingButton == message.OkButton)
+                    BoardServerInterface.BoardServerInterface.SendMessage(message.Text, message.DisconnectUsers);
+            };
+            window.ShowDialog(400, 250, true);
+        }
+
+        private void ServerLogging_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var logging = new SetupServerLogging(BoardServerInterface.BoardServerInterface.GetLogCategories());
+            var window = new BoardModalWindow(logging, logging.OkButton, logging.CancelButton) { Title = "Server Logging" };
+            window.WindowClosed += (s, args) =>
+            {
+                if (args.ClickedClosingButton == logging.OkButton)
+                    BoardServerInterface.BoardServerInterface.SetLogCategories(logging.Logs);
+            };
+            window.ShowDialog(false);
         }
 
         protected override void OnClosing(CancelEventArgs e)

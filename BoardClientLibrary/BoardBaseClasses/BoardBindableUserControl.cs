@@ -14,9 +14,9 @@ namespace BoardBaseClasses
         }
     }
 
-    /// <summary>Content of a dialog window: the buttons that close the window.</summary>
+    /// <summary>Content of a dialog window, which may be shown in the client or in the Office add-in.</summary>
     public interface IBoardBaseWindow
     {
-        Button[] GetClosingButtons();
+        bool IsOfficeAddIn { get; set; }
     }
 }

@@ -5,6 +5,7 @@ using System.Windows;
 using BoardClientLibrary;
 using BoardSAMLUtils;
 using BoardSharedStructures;
+using BoardSharedStructures.Licensing;
 using BoardUtilities;
 
 namespace BoardBaseClasses
@@ -48,6 +49,32 @@ namespace BoardBaseClasses
             get { return BoardServerInterface.BoardServerInterface.Claim; }
             set { BoardServerInterface.BoardServerInterface.Claim = value; }
         }
+
+        /// <summary>Whether the connected user administers the server.</summary>
+        public bool IsAdministrator
+        {
+            get { return BoardServerInterface.BoardServerInterface.Connection != null && BoardServerInterface.BoardServerInterface.Connection.IsAdministrator; }
+        }
+
+        /// <summary>
+        /// The client's licence. A key file is signed by the maker and this client cannot verify that
+        /// signature, so no key file is accepted: the client runs without a licence. Setting it to null
+        /// makes the client read the key file again.
+        /// </summary>
+        public ClientLicense ClientLicense { get; set; }
+
+        /// <summary>Server data the client keeps once read (data dictionaries, security settings).</summary>
+        protected readonly System.Collections.Generic.Dictionary<string, object> Cache = new System.Collections.Generic.Dictionary<string, object>();
+
+        /// <summary>Forgets the server data read so far; it is read again when next needed.</summary>
+        public void ClearCache()
+        {
+            lock (Cache)
+                Cache.Clear();
+        }
+
+        /// <summary>Set when the user cleared the sliding panel's settings: they are not saved again before the restart.</summary>
+        public bool MustClearSLPSettings { get; set; }
 
         public string CurrentWindowsUser
         {

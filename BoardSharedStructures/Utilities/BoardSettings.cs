@@ -1,20 +1,32 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Xml.Serialization;
 
 namespace BoardSharedStructures
 {
-    /// <summary>
-    /// Settings kept as an XML file in the user's application data folder.
-    /// </summary>
-    public abstract class BoardSettings<T> where T : BoardSettings<T>, new()
+    /// <summary>Where the client keeps its settings and logs.</summary>
+    public abstract class BoardSettings
     {
-        /// <summary>The folder that holds the settings files.</summary>
-        public static string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TelriVio");
+        /// <summary>The folder in the user's application data that holds the settings files and the error log.</summary>
+        public static string BasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TelriVio");
+    }
+
+    /// <summary>
+    /// Settings kept as an XML file (named after the class) in BasePath.
+    /// </summary>
+    public abstract class BoardSettings<T> : BoardSettings, INotifyPropertyChanged where T : BoardSettings<T>, new()
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected void NotifyPropertyChanged(string name)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+        }
 
         private static string PathOf()
         {
-            return Path.Combine(Folder, typeof(T).Name + ".xml");
+            return Path.Combine(BasePath, typeof(T).Name + ".xml");
         }
 
         /// <summary>Reads the settings file; a missing or unreadable file gives the defaults.</summary>
@@ -37,7 +49,7 @@ namespace BoardSharedStructures
         {
             try
             {
-                Directory.CreateDirectory(Folder);
+                Directory.CreateDirectory(BasePath);
                 using (var stream = File.Create(PathOf()))
                     new XmlSerializer(typeof(T)).Serialize(stream, this);
             }
@@ -46,6 +58,18 @@ namespace BoardSharedStructures
                 if (!ignoreErrors)
                     throw new BoardClientException("Cannot save the settings: " + ex.Message, ex);
             }
+        }
+
+        /// <summary>Puts back the values last saved, dropping the changes made since.</summary>
+        public void ResetPendingChanges()
+        {
+            var saved = Load();
+            foreach (var property in typeof(T).GetProperties())
+                if (property.CanWrite && property.CanRead && property.GetIndexParameters().Length == 0 && !Attribute.IsDefined(property, typeof(XmlIgnoreAttribute)))
+                {
+                    property.SetValue(this, property.GetValue(saved));
+                    NotifyPropertyChanged(property.Name);
+                }
         }
     }
 }

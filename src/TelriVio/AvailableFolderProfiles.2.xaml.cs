@@ -195,8 +195,8 @@ namespace TelriVio
 
         private void DeleteFolderProfile(FolderProfile folderProfile)
         {
-            if (BoardMessageBox.Show(Globalization.Localize.Me("Do you really want to delete the selected profile?"),
-                    Globalization.Localize.Me("Warning"), System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
+            if (BoardMessageBox.Show(BoardUtilities.Globalization.Localize.Me("Do you really want to delete the selected profile?"),
+                    BoardUtilities.Globalization.Localize.Me("Warning"), System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
             {
                 // The loop breaks right after Remove, which avoids modifying the collection while
                 // enumerating it. Profiles are matched by name.

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Resources;
-using TelriVio.BoardBaseClasses;
+using BoardBaseClasses;
 using System.Resources;
 
 namespace TelriVio

@@ -10,14 +10,14 @@ using BoardUtilities;
 
 namespace TelriVio
 {
-    public partial class BoardOptions : TelriVio.BoardBaseClasses.BoardBindableUserControl, IDisposable
+    public partial class BoardOptions : BoardBaseClasses.BoardBindableUserControl, IDisposable
     {
 
         /// <summary>
         /// Pages in the order they are added here; the list exposes this same instance, so callers
         /// see additions and removals.
         /// </summary>
-        List<TelriVio.BoardBaseClasses.BoardBindableUserControl> m_OptionList = new List<TelriVio.BoardBaseClasses.BoardBindableUserControl>();
+        List<BoardBaseClasses.BoardBindableUserControl> m_OptionList = new List<BoardBaseClasses.BoardBindableUserControl>();
         BoardOptionsDefault m_boardOptionsDefault = new BoardOptionsDefault();
         BoardOptionsLicenses m_boardOptionsLicenses = new BoardOptionsLicenses();
         BoardOptionsHost m_boardOptionsHost = new BoardOptionsHost();
@@ -56,7 +56,7 @@ namespace TelriVio
             get { return ButtonCancel; }
         }
 
-        public List<TelriVio.BoardBaseClasses.BoardBindableUserControl> OptionList
+        public List<BoardBaseClasses.BoardBindableUserControl> OptionList
         {
             get { return m_OptionList; }
         }

@@ -28,6 +28,7 @@ using BoardSharedStructures;
 using BoardBaseClasses;
 
 using BoardApiContract;
+using ComboBox = System.Windows.Controls.ComboBox;
 using BoardClientLibrary;
 using BoardClientLibrary.Controls;
 using BoardUICommon.Controls;

@@ -52,7 +52,7 @@ namespace TelriVio
                     /* Display the password modal window to the user, waiting for OK or Cancel */
                     AskCapsulePasswordDialog dialog = new AskCapsulePasswordDialog(title);
                     BoardModalWindow modalWindow = new BoardModalWindow(dialog, dialog.ButtonOk, dialog.ButtonCancel);
-                    modalWindow.Title = Globalization.Localize.Me("Capsule Protection");
+                    modalWindow.Title = BoardUtilities.Globalization.Localize.Me("Capsule Protection");
                     modalWindow.ShowDialog();
 
                     if (!dialog.Result)
@@ -62,14 +62,14 @@ namespace TelriVio
 
                     if (ServerSettings.Default.ForceSHA1 == false)
                     {
-                        Security.CheckPasswordResult result = Utils.isPwdOk(dialog.Password, securityToken);
-                        if (result != Security.CheckPasswordResult.PwdKO)
+                        BoardSharedStructures.Security.CheckPasswordResult result = Utils.isPwdOk(dialog.Password, securityToken);
+                        if (result != BoardSharedStructures.Security.CheckPasswordResult.PwdKO)
                         {
                             pwdOk = true;
                             savePwd = dialog.SavePassword;
                             savedPwd = dialog.Password;
                             /* Update password hash to the current protocol for subsequent clients */
-                            if (result == Security.CheckPasswordResult.SameCapsuleHashOldProtocol)
+                            if (result == BoardSharedStructures.Security.CheckPasswordResult.SameCapsuleHashOldProtocol)
                             {
                                 switch (action)
                                 {
@@ -133,7 +133,7 @@ namespace TelriVio
         {
             NewPasswordDialog dialog = new NewPasswordDialog(passwordIsCurrentlySet);
             BoardModalWindow modalWindow = new BoardModalWindow(dialog, dialog.ButtonOk, dialog.ButtonCancel, dialog.ButtonClearPassword);
-            modalWindow.Title = Globalization.Localize.Me("Please enter a new password");
+            modalWindow.Title = BoardUtilities.Globalization.Localize.Me("Please enter a new password");
             modalWindow.ShowDialog();
 
             if (!dialog.Result)

@@ -145,8 +145,8 @@ namespace TelriVio
         /// </summary>
         private void DeleteRule(FolderProfileRule rule)
         {
-            if (BoardMessageBox.Show(Globalization.Localize.Me("Do you really want to delete the selected rule?"),
-                    Globalization.Localize.Me("Warning"), System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
+            if (BoardMessageBox.Show(BoardUtilities.Globalization.Localize.Me("Do you really want to delete the selected rule?"),
+                    BoardUtilities.Globalization.Localize.Me("Warning"), System.Windows.MessageBoxButton.YesNo) == System.Windows.MessageBoxResult.Yes)
             {
                 foreach (FolderProfileRule r in Rules)
                 {

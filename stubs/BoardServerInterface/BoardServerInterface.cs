@@ -2,6 +2,7 @@
 // database engine, is not rebuilt: this keeps the server's state in memory, loaded at start from
 // ServerData.xml, and answers each call the client makes from that state and the call's arguments.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -62,6 +63,7 @@ namespace BoardServerInterface
                 throw new BoardClientException("Invalid user name or password.");
 
             _user = user;
+            user.Stat = new UserStat { Username = user.Name, IsLoggedIn = true, LastLoginTime = DateTime.Now, LastOperationTime = DateTime.Now, SessionId = Guid.NewGuid().ToString(), LastLogoutTime = user.Stat?.LastLogoutTime };
             Connection = new ConnectResponse
             {
                 UserName = user.Name,
@@ -75,6 +77,8 @@ namespace BoardServerInterface
 
         public static void Disconnect()
         {
+            if (_user != null)
+                LogOut(_user);
             _user = null;
             Connection = null;
             if (SelectedHost != null)
@@ -92,6 +96,7 @@ namespace BoardServerInterface
             {
                 if (_user == null)
                     throw new BoardClientException("Not connected.");
+                _user.Stat.LastOperationTime = DateTime.Now;
                 return _user;
             }
         }
@@ -139,6 +144,77 @@ namespace BoardServerInterface
             return Data.Messages.Where(m => string.Equals(m.To, user.Name, StringComparison.OrdinalIgnoreCase))
                 .Select(m => new MailboxMessage { Guid = m.Guid, Source = m.Source, Message = m.Text })
                 .ToArray();
+        }
+    
+        private static void LogOut(ServerUser user)
+        {
+            user.Stat.IsLoggedIn = false;
+            user.Stat.LastLogoutTime = DateTime.Now;
+        }
+
+        /// <summary>The SQL statements the server sent to relational sources.</summary>
+        public static List<string> GetROLAPMessages()
+        {
+            var user = CurrentUser;
+            return Data.RolapMessages.ToList();
+        }
+
+        public static List<BoardTaskInfo> GetAllTasks()
+        {
+            var user = CurrentUser;
+            lock (Data.Tasks)
+                return Data.Tasks.ToList();
+        }
+
+        /// <summary>Stops a running task; an unknown task is ignored, as one that has just ended.</summary>
+        public static void StopTask(Guid taskGuid)
+        {
+            var user = CurrentUser;
+            lock (Data.Tasks)
+                Data.Tasks.RemoveAll(t => t.TaskGuid == taskGuid);
+        }
+
+        /// <summary>The sessions of every user who has logged in since the server started, by user name.</summary>
+        public static GenericSerializableHashtable<string, UserStat> GetUserStats()
+        {
+            var user = CurrentUser;
+            var stats = new GenericSerializableHashtable<string, UserStat>();
+            foreach (var u in Data.Users.Where(u => u.Stat != null))
+                stats[u.Name] = u.Stat;
+            return stats;
+        }
+
+        /// <summary>The server's licence, property by property. The stand-in has no licence.</summary>
+        public static List<TypedPair<string, string>> GetServerLicenseDescription()
+        {
+            var user = CurrentUser;
+            return new List<TypedPair<string, string>> { new TypedPair<string, string>("License", "No license is installed on this server.") };
+        }
+
+        /// <summary>The server's log categories and whether each is written.</summary>
+        public static List<TypedPair<string, bool>> GetLogCategories()
+        {
+            var user = CurrentUser;
+            return Data.LogCategories.Select(c => new TypedPair<string, bool>(c.Name, c.Enabled)).ToList();
+        }
+
+        public static void SetLogCategories(IEnumerable<TypedPair<string, bool>> categories)
+        {
+            var user = CurrentUser;
+            foreach (var category in categories)
+                Data.LogCategories.First(c => c.Name == category.First).Enabled = category.Second;
+        }
+
+        /// <summary>Puts the text in the mailbox of every connected user, and logs the others out when asked.</summary>
+        public static void SendMessage(string text, bool disconnectUsers)
+        {
+            var sender = CurrentUser;
+            foreach (var user in Data.Users.Where(u => u.Stat != null && u.Stat.IsLoggedIn))
+            {
+                Data.Messages.Add(new ServerMessage { Guid = Guid.NewGuid(), To = user.Name, Source = sender.Name, Text = text });
+                if (disconnectUsers && user != sender)
+                    LogOut(user);
+            }
         }
     }
 }

@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
+using BoardSharedStructures;
+using BoardSharedStructures.Security;
 
 namespace BoardServerInterface
 {
@@ -15,6 +17,9 @@ namespace BoardServerInterface
         [XmlElement("User")] public List<ServerUser> Users { get; set; } = new List<ServerUser>();
         [XmlElement("Database")] public List<ServerDatabase> Databases { get; set; } = new List<ServerDatabase>();
         [XmlElement("Message")] public List<ServerMessage> Messages { get; set; } = new List<ServerMessage>();
+        [XmlElement("Task")] public List<BoardTaskInfo> Tasks { get; set; } = new List<BoardTaskInfo>();
+        [XmlElement("RolapMessage")] public List<string> RolapMessages { get; set; } = new List<string>();
+        [XmlElement("LogCategory")] public List<LogCategory> LogCategories { get; set; } = new List<LogCategory>();
 
         public static ServerData Load(string path)
         {
@@ -32,6 +37,8 @@ namespace BoardServerInterface
         /// <summary>Whether the user may sign in as the Windows account of the same name.</summary>
         [XmlAttribute] public bool WindowsAccount { get; set; }
         [XmlElement("LastPassword")] public List<string> LastPasswords { get; set; } = new List<string>();
+        /// <summary>The user's sessions since the server started.</summary>
+        [XmlIgnore] public UserStat Stat { get; set; }
     }
 
     public class ServerDatabase
@@ -46,5 +53,11 @@ namespace BoardServerInterface
         [XmlAttribute] public string To { get; set; }
         [XmlAttribute] public string Source { get; set; }
         [XmlText] public string Text { get; set; }
+    }
+
+    public class LogCategory
+    {
+        [XmlAttribute] public string Name { get; set; }
+        [XmlAttribute] public bool Enabled { get; set; }
     }
 }

@@ -47,8 +47,8 @@ namespace TelriVio.Tests
         [Fact]
         public void HostKeepsItsPasswordThroughCloneAndSettingsFile()
         {
-            var folder = BoardSettings<ClientSettings>.Folder;
-            BoardSettings<ClientSettings>.Folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var folder = BoardSettings.BasePath;
+            BoardSettings.BasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             try
             {
                 var settings = new ClientSettings { Hosts = new[] { Host("Analyst", "analyst123") }, AskExitConfirmation = false };
@@ -61,7 +61,7 @@ namespace TelriVio.Tests
             }
             finally
             {
-                BoardSettings<ClientSettings>.Folder = folder;
+                BoardSettings.BasePath = folder;
             }
         }
 

@@ -282,7 +282,7 @@ namespace EvvaRex.DB_Manager
 
                 // Hidden cubes and cubes the user cannot access are left out.
                 foreach ( var cube in layoutCubes )
-                    if ( !cube.Hidden && cube.CubeAccessMode != Security.CubeAccessMode.None )
+                    if ( !cube.Hidden && cube.CubeAccessMode != BoardSharedStructures.Security.CubeAccessMode.None )
                         _cubes.Add( cube );
 
                 return _cubes;

@@ -116,14 +116,14 @@ namespace EvvaRex.DB_Manager
 
 		protected override void InitializeButtons()
 		{
-			_alignAllButton = new Button() { Content = Globalization.Localize.Me(@"Align All") };
+			_alignAllButton = new Button() { Content = BoardUtilities.Globalization.Localize.Me(@"Align All") };
 			_alignAllButton.Click += new RoutedEventHandler(_alignAllButton_Click);
 
-			_verifyButton = new Button() { Content = Globalization.Localize.Me(@"Verify") };
+			_verifyButton = new Button() { Content = BoardUtilities.Globalization.Localize.Me(@"Verify") };
 			_verifyButton.Click += new RoutedEventHandler(_verifyButton_Click);
 
 			// Close acts both as default and as cancel, so Enter and Escape both close the view.
-			_quitButton = new Button() { Content = Globalization.Localize.Me(@"Close"), IsDefault = true, IsCancel = true, Width = 60 };
+			_quitButton = new Button() { Content = BoardUtilities.Globalization.Localize.Me(@"Close"), IsDefault = true, IsCancel = true, Width = 60 };
 		}
 
 		/// <summary>

@@ -75,8 +75,8 @@ namespace EvvaRex.DB_Manager
 		protected override void InitializeButtons()
 		{
 			// Cancel has no click handler, so ReturnList stays null unless OK was pressed.
-			_cancelButton = new Button() { Content = Globalization.Localize.Me(@"Cancel"), IsCancel = true };
-			_okButton = new Button() { Content = Globalization.Localize.Me(@"OK"), IsDefault = true };
+			_cancelButton = new Button() { Content = BoardUtilities.Globalization.Localize.Me(@"Cancel"), IsCancel = true };
+			_okButton = new Button() { Content = BoardUtilities.Globalization.Localize.Me(@"OK"), IsDefault = true };
 			_okButton.Click += new RoutedEventHandler(_okButton_Click);
 		}
 

@@ -60,7 +60,7 @@ namespace EvvaRex.DB_Manager
 
 		public CubeTreeListViewControl()
 		{
-			MenuItemLabel = Globalization.Localize.Me("New Cube");
+			MenuItemLabel = BoardUtilities.Globalization.Localize.Me("New Cube");
 		}
 
 		protected override void ItemAdded(Cube item)
@@ -78,7 +78,7 @@ namespace EvvaRex.DB_Manager
 			do
 			{
 				found = false;
-				name = string.Format(Globalization.Localize.Me("Untitled Cube {0}"), i.ToString());
+				name = string.Format(BoardUtilities.Globalization.Localize.Me("Untitled Cube {0}"), i.ToString());
 
 				foreach (TreeListViewItemContainer tlvItemContainer in Items)
 				{
@@ -123,7 +123,7 @@ namespace EvvaRex.DB_Manager
 
 					CopyInfocubeStructureQuestionControl copyInfocubeStructureQuestionControl = new CopyInfocubeStructureQuestionControl(cubeTest, groupContainer.ItemList);
 					BoardModalWindow editingDialog = new BoardModalWindow(copyInfocubeStructureQuestionControl, copyInfocubeStructureQuestionControl.GetClosingButtons());
-					editingDialog.Title = Globalization.Localize.Me("Copy InfoCube Structure");
+					editingDialog.Title = BoardUtilities.Globalization.Localize.Me("Copy InfoCube Structure");
 					editingDialog.WindowClosed += delegate(object sender, DialogCloseEventArgs args)
 					{
 						// Only the OK button inserts the copy; any other closing button discards

@@ -1,0 +1,21 @@
+using System;
+
+namespace BoardSharedStructures
+{
+    public enum SECURITYTOKENACTION
+    {
+        OPEN,
+        EDIT
+    }
+
+    /// <summary>A document of screens.</summary>
+    [Serializable]
+    public class Capsule
+    {
+        /// <summary>Hash (Utils.ComputeHash) of the password that opens the capsule; empty when it has none.</summary>
+        public string OpeningSecurityToken { get; set; }
+
+        /// <summary>Hash of the password that lets the capsule be changed; empty when it has none.</summary>
+        public string EditingSecurityToken { get; set; }
+    }
+}

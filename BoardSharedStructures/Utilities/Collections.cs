@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace BoardUtilities
+{
+    /// <summary>Two values kept together; both can be changed.</summary>
+    [Serializable]
+    public class TypedPair<T1, T2>
+    {
+        public TypedPair() { }
+
+        public TypedPair(T1 first, T2 second)
+        {
+            First = first;
+            Second = second;
+        }
+
+        public T1 First { get; set; }
+
+        public T2 Second { get; set; }
+    }
+
+    /// <summary>A dictionary that can be serialized with the client's data objects.</summary>
+    [Serializable]
+    public class GenericSerializableHashtable<TKey, TValue> : Dictionary<TKey, TValue>
+    {
+        public GenericSerializableHashtable() { }
+
+        protected GenericSerializableHashtable(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}
