@@ -16,7 +16,7 @@ namespace TelriVio
     /// The start of the client: registers the services, shows the main window and asks the user to
     /// log in to a server.
     /// </summary>
-    public partial class App : Application
+    public partial class App : BoardBaseApplication
     {
         protected override void OnStartup(StartupEventArgs e)
         {

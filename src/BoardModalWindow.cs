@@ -23,7 +23,7 @@ namespace TelriVio
                 button.Click += ClosingButton_Click;
         }
 
-        public event EventHandler<DialogCloseEventArgs> WindowClosed;
+        public event DialogClosing WindowClosed;
 
         private void ClosingButton_Click(object sender, RoutedEventArgs e)
         {
@@ -61,14 +61,16 @@ namespace TelriVio
         {
             Width = width;
             Height = height;
-            return Show(resizable);
+            Prepare(resizable);
+            return base.ShowDialog();
         }
 
         /// <summary>Shows the window modally, sized to its content.</summary>
         public bool? ShowDialog(bool resizable)
         {
             SizeToContent = SizeToContent.WidthAndHeight;
-            return Show(resizable);
+            Prepare(resizable);
+            return base.ShowDialog();
         }
 
         public new bool? ShowDialog()
@@ -76,9 +78,34 @@ namespace TelriVio
             return ShowDialog(false);
         }
 
-        private bool? Show(bool resizable)
+        /// <summary>
+        /// Shows the window at a place on the screen, at the given size or sized to its content; a modal
+        /// window returns when it closes, another at once (with null).
+        /// </summary>
+        public bool? ShowDialog(double width, double height, double left, double top, bool resizable, bool sizeToContent, bool modal)
+        {
+            Width = width;
+            Height = height;
+            if (sizeToContent)
+                SizeToContent = SizeToContent.WidthAndHeight;
+            Prepare(resizable);
+            WindowStartupLocation = WindowStartupLocation.Manual;
+            Left = left;
+            Top = top;
+            if (modal)
+                return base.ShowDialog();
+            Show();
+            return null;
+        }
+
+        /// <summary>Whether the title is shown without the application's name.</summary>
+        public bool HideApplicationName { get; set; }
+
+        private void Prepare(bool resizable)
         {
             ResizeMode = resizable ? ResizeMode.CanResize : ResizeMode.NoResize;
+            if (!HideApplicationName)
+                Title = string.IsNullOrEmpty(Title) ? "TelriVio" : Title + " - TelriVio";
             var owner = BoardContext.Current.MainWindow;
             if (owner != null && owner != this && owner.IsVisible)
             {
@@ -87,9 +114,10 @@ namespace TelriVio
             }
             else
                 WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            return base.ShowDialog();
         }
     }
+
+    public delegate void DialogClosing(object sender, DialogCloseEventArgs args);
 
     public class DialogCloseEventArgs : EventArgs
     {

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
@@ -88,6 +89,7 @@ namespace TelriVio
         {
             var connection = BoardServerInterface.BoardServerInterface.Connection;
             BoardContext.Current.AvailableDatabases = new System.Collections.ObjectModel.ObservableCollection<string>(connection.AvailableDatabases);
+            DatabaseCombo.SelectedIndex = 0;
             UpdateConnectionState();
         }
 
@@ -99,6 +101,8 @@ namespace TelriVio
             LockManager.Current.ForceStop();
             BoardServerInterface.BoardServerInterface.Disconnect();
             BoardContext.Current.AvailableDatabases.Clear();
+            BoardContext.Current.ClearCache();
+            BoardContext.Current.ClientFilters = new ClientFilters();
             UpdateConnectionState();
         }
 
@@ -108,7 +112,7 @@ namespace TelriVio
             Title = connected
                 ? string.Format("TelriVio - {0} ({1})", BoardContext.Current.SelectedHost.Title, BoardServerInterface.BoardServerInterface.Connection.UserName)
                 : "TelriVio";
-            foreach (var button in new[] { DisconnectButton, ChangePasswordButton, TaskManagerButton, UserStatsButton, SendMessageButton, ServerLoggingButton })
+            foreach (var button in new[] { DisconnectButton, ChangePasswordButton, TaskManagerButton, UserStatsButton, SendMessageButton, ServerLoggingButton, SelectionButton, SelectElementsButton })
                 button.IsEnabled = connected;
         }
 
@@ -187,6 +191,53 @@ namespace TelriVio
                     BoardServerInterface.BoardServerInterface.SetLogCategories(logging.Logs);
             };
             window.ShowDialog(false);
+        }
+
+        private string CurrentDatabase
+        {
+            get { return DatabaseCombo.SelectedItem as string; }
+        }
+
+        private void DatabaseCombo_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            EntityCombo.ItemsSource = CurrentDatabase == null ? null : BoardContext.Current.GetDataDictionary(CurrentDatabase).GetEntityTreeAsList(entity => false).ToList();
+            EntityCombo.SelectedIndex = 0;
+        }
+
+        /// <summary>Builds the selection on the current database; OK makes it the workspace's selection.</summary>
+        private void Selection_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            if (CurrentDatabase == null) return;
+            var selection = new BoardSelectionConfigurator.SelectionConfigurationWindow(false, BoardContext.Current.ClientFilters, CurrentDatabase);
+            var window = new BoardModalWindow(selection, selection.OkButton, selection.CancelButton) { Title = "Selection" };
+            window.WindowClosed += (s, args) =>
+            {
+                if (args.ClickedClosingButton == selection.OkButton)
+                    BoardContext.Current.ClientFilters = selection.ClientFilters;
+            };
+            window.ShowDialog(668, 700, true);
+        }
+
+        /// <summary>Selects or excludes elements of the chosen entity, replacing the workspace's selection on it.</summary>
+        private void SelectElements_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var entity = EntityCombo.SelectedItem as Entity;
+            string database = CurrentDatabase;
+            if (entity == null || database == null) return;
+            var filters = BoardContext.Current.ClientFilters;
+            List<UserSelection> current;
+            filters.Selections.TryGetValue(database, out current);
+            var response = BoardServerInterface.BoardServerInterface.ExecuteSelection(filters, database);
+            var occurrences = new BoardSelectionConfigurator.OccurrencesConfigurationWindow(entity.Idx, current, response.ServerFilters.Selections[database], database);
+            var window = new BoardModalWindow(occurrences, occurrences.ClosingButtons) { Title = "Select " + entity.Description };
+            window.WindowClosed += (s, args) =>
+            {
+                if (args.ClickedClosingButton == occurrences.Button_Cancel || occurrences.NewUserSelection == null) return;
+                var selections = (current ?? new List<UserSelection>()).Where(us => us.EntityIdx != entity.Idx).ToList();
+                selections.Add(occurrences.NewUserSelection);
+                filters.Selections[database] = selections;
+            };
+            window.ShowDialog(700, 500, true);
         }
 
         protected override void OnClosing(CancelEventArgs e)

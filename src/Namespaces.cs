@@ -6,3 +6,7 @@ namespace BoardUICommon.Controls { }
 namespace BoardCommandSystem { }
 namespace BoardSharedStructures.Exceptions { }
 namespace BoardSharedStructures.ProtocolMessages { }
+namespace TelriVio.Common { }
+namespace BoardCommonUtilities { }
+namespace BoardSharedStructures.ExtensionMethods { }
+namespace BoardUtilities.Developer { }

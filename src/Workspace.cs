@@ -18,3 +18,8 @@ namespace TelriVio
         string OptionImagePath { get; }
     }
 }
+
+namespace TelriVio
+{
+    public delegate void ElementSelectedEventHandler(BoardSharedStructures.Element element);
+}

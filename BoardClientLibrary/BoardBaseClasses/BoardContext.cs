@@ -6,6 +6,7 @@ using BoardClientLibrary;
 using BoardSAMLUtils;
 using BoardSharedStructures;
 using BoardSharedStructures.Licensing;
+using BoardSharedStructures.Security;
 using BoardUtilities;
 
 namespace BoardBaseClasses
@@ -71,6 +72,50 @@ namespace BoardBaseClasses
         {
             lock (Cache)
                 Cache.Clear();
+        }
+
+        /// <summary>The structure of a database, read from the server the first time it is needed.</summary>
+        public DataDictionary GetDataDictionary(string databaseName)
+        {
+            return Cached("DD:" + databaseName, () => BoardServerInterface.BoardServerInterface.AskDataDictionary(databaseName));
+        }
+
+        public void SetDataDictionary(string databaseName, DataDictionary dataDictionary)
+        {
+            lock (Cache)
+                Cache["DD:" + databaseName] = dataDictionary;
+        }
+
+        /// <summary>What the connected user may do on a database, read from the server the first time it is needed.</summary>
+        public DbSecuritySettings GetDbSecuritySettings(string databaseName)
+        {
+            return Cached("SEC:" + databaseName, () => BoardServerInterface.BoardServerInterface.GetDbSecuritySettings(databaseName));
+        }
+
+        public void SetDbSecuritySettings(string databaseName, DbSecuritySettings settings)
+        {
+            lock (Cache)
+                Cache["SEC:" + databaseName] = settings;
+        }
+
+        private T Cached<T>(string key, Func<T> read)
+        {
+            lock (Cache)
+            {
+                object value;
+                if (!Cache.TryGetValue(key, out value))
+                    Cache[key] = value = read();
+                return (T)value;
+            }
+        }
+
+        /// <summary>The selections the user made on the screens' databases.</summary>
+        public ClientFilters ClientFilters { get; set; } = new ClientFilters();
+
+        /// <summary>The dispatcher of the client's windows.</summary>
+        public System.Windows.Threading.Dispatcher UIDispatcher
+        {
+            get { return Application.Current != null ? Application.Current.Dispatcher : System.Windows.Threading.Dispatcher.CurrentDispatcher; }
         }
 
         /// <summary>Set when the user cleared the sliding panel's settings: they are not saved again before the restart.</summary>

@@ -1,12 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace BoardSharedStructures.Security
 {
-    /// <summary>The credentials sent to the server, which never receives a password in plain text.</summary>
-    public static class BoardAuthenticationObject
+    /// <summary>A user or a group that the server's security knows, with what it may see.</summary>
+    [Serializable]
+    public class BoardAuthenticationObject
     {
+        public string Name { get; set; }
+
+        /// <summary>The selection the administrator fixed for it, by database.</summary>
+        public BoardUtilities.GenericSerializableHashtable<string, List<UserSelection>> UserSelections { get; set; } = new BoardUtilities.GenericSerializableHashtable<string, List<UserSelection>>();
+
+        /// <summary>The hash the server keeps of a password, which it never receives in plain text.</summary>
         public static string ComputePasswordHash(string password)
         {
             using (var sha = SHA256.Create())

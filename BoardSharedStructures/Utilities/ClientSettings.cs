@@ -66,6 +66,15 @@ namespace BoardSharedStructures
         /// <summary>The capsule passwords the user chose to save, each encrypted with Utils.Encrypt.</summary>
         public List<string> ScreensUserData { get; set; } = new List<string>();
 
+        /// <summary>Whether the member picker shows only the active members.</summary>
+        public bool SelectWindowHideInactiveElements { get; set; }
+
+        /// <summary>Whether the member picker's selection area is open.</summary>
+        public bool SelectSelectionAreaExpanded { get; set; } = true;
+
+        /// <summary>Whether the selection shows the entities as a hierarchy graph.</summary>
+        public bool ShowGraphicalSelect { get; set; }
+
         /// <summary>The capsules opened last, newest first.</summary>
         public List<string> RecentDocuments { get; set; } = new List<string>();
     }

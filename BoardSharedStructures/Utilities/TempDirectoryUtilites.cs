@@ -11,7 +11,7 @@ namespace BoardUtilities
             if (!Directory.Exists(directory))
                 return;
             var limit = DateTime.Now.AddDays(-olderThanDays);
-            foreach (var file in Directory.GetFiles(directory, "*", SearchOption.AllDirectories))
+            foreach (var file in Directory.GetFiles(directory, "*", System.IO.SearchOption.AllDirectories))
                 if (File.GetLastWriteTime(file) <= limit)
                     File.Delete(file);
         }

@@ -16,6 +16,7 @@ using System.ComponentModel;
 using System.Collections;
 using BoardClientLibrary.DataStructures;
 using BoardClientLibrary;
+using TelriVio;
 using BoardBaseClasses;
 using BoardProcedures;
 using BoardUtilities;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using SearchOption = BoardUtilities.SearchOption;
 using System.Linq;
 using System.Text;
 using System.Web;
@@ -11,6 +12,7 @@ using System.Xml;
 using BoardSAMLUtils;
 using BoardSharedStructures;
 using BoardSharedStructures.Security;
+using BoardSharedStructures;
 using BoardUtilities;
 
 namespace BoardServerInterface
@@ -215,6 +217,116 @@ namespace BoardServerInterface
                 if (disconnectUsers && user != sender)
                     LogOut(user);
             }
+        }
+    
+        private static ServerDatabase Database(string name)
+        {
+            var user = CurrentUser;
+            var database = Data.Databases.FirstOrDefault(d => d.Name == name);
+            if (database == null)
+                throw new BoardClientException(string.Format("The database '{0}' does not exist.", name));
+            return database;
+        }
+
+        /// <summary>The structure of a database: its entities, hierarchies and cubes.</summary>
+        public static DataDictionary AskDataDictionary(string databaseName)
+        {
+            return Database(databaseName).BuildDataDictionary();
+        }
+
+        /// <summary>The profiles of a database, by name; only an administrator may read them.</summary>
+        public static GenericSerializableHashtable<string, BoardDbProfile> GetDbProfiles(string databaseName)
+        {
+            Database(databaseName);
+            if (!_user.IsAdministrator)
+                throw new BoardClientException("Your security profile does not allow this operation.");
+            var profiles = new GenericSerializableHashtable<string, BoardDbProfile>();
+            foreach (var p in Data.DbProfiles.Where(p => p.Database == databaseName))
+                profiles[p.Name] = new BoardDbProfile(p.Name) { DbAccessMode = p.AccessMode, IsProfileManager = p.IsProfileManager };
+            return profiles;
+        }
+
+        /// <summary>What the connected user may do on a database.</summary>
+        public static DbSecuritySettings GetDbSecuritySettings(string databaseName)
+        {
+            Database(databaseName);
+            List<UserSelection> fixedSelection;
+            return new DbSecuritySettings
+            {
+                DbAccessMode = _user.IsAdministrator ? DatabaseAccessMode.FullAccess : DatabaseAccessMode.ReadAndWrite,
+                IsProfileManager = _user.IsAdministrator,
+                HasSelectOnProfile = _user.UserSelections.TryGetValue(databaseName, out fixedSelection) && fixedSelection.Count > 0
+            };
+        }
+
+        /// <summary>Runs the user's selections on a database, with the selection fixed for the user: the active elements of every entity.</summary>
+        public static SelectResponse ExecuteSelection(ClientFilters clientFilters, string databaseName, object context = null)
+        {
+            var database = Database(databaseName);
+            List<UserSelection> selections, fixedSelection;
+            clientFilters.Selections.TryGetValue(databaseName, out selections);
+            var all = (selections ?? new List<UserSelection>()).ToList();
+            if (_user.UserSelections.TryGetValue(databaseName, out fixedSelection))
+                all.AddRange(fixedSelection);
+            var active = database.ComputeActive(all);
+
+            var result = Cloner.Clone(clientFilters);
+            result.IsInitialized = true;
+            result.ActiveCountSelection[databaseName] = new GenericSerializableHashtable<int, int>();
+            var filters = new List<FilterParams>();
+            foreach (var entity in active)
+            {
+                result.ActiveCountSelection[databaseName][entity.Key] = entity.Value == null ? database.Elements.Count(e => e.Entity == entity.Key) : entity.Value.Count;
+                filters.Add(entity.Value == null
+                    ? new FilterParams { EntityIdx = entity.Key, FilterMode = FiltersTypeEnum.IsEmpty }
+                    : new FilterParams { EntityIdx = entity.Key, FilterMode = FiltersTypeEnum.FILTER, ElementIdxList = entity.Value.OrderBy(i => i).ToList() });
+            }
+            var serverFilters = new ServerFilters { IsInitialized = true };
+            serverFilters.Selections[databaseName] = filters;
+            return new SelectResponse { ClientFilters = result, ServerFilters = serverFilters };
+        }
+
+        /// <summary>Drops the user's selections on a database, keeping the one fixed for the user.</summary>
+        public static SelectResponse ResetAllSelection(string databaseName)
+        {
+            var filters = new ClientFilters();
+            filters.Selections[databaseName] = new List<UserSelection>();
+            return ExecuteSelection(filters, databaseName);
+        }
+
+        /// <summary>The elements of an entity that are active under the filters and match the search, one page of them.</summary>
+        public static ElementsResponse RetrieveElements(string databaseName, ServerActions.RetrieveElementsParams parameters, object context)
+        {
+            var database = Database(databaseName);
+            IEnumerable<Element> elements = database.ElementsOf(parameters.EntityIdx);
+            if (parameters.ClientFilters != null)
+            {
+                var active = ExecuteSelection(parameters.ClientFilters, databaseName).ServerFilters.Selections[databaseName].First(f => f.EntityIdx == parameters.EntityIdx);
+                elements = elements.Where(e => active.IsActive(e.Idx));
+            }
+            elements = elements.Where(e => Matches(e, parameters.SearchText, parameters.SearchOption)).Skip(parameters.Start);
+            if (parameters.Count > 0)
+                elements = elements.Take(parameters.Count);
+            return new ElementsResponse { Elements = elements.ToList() };
+        }
+
+        /// <summary>Whether an element matches a search text (ignoring case) the way the option asks.</summary>
+        public static bool Matches(Element element, string text, SearchOption option)
+        {
+            if (string.IsNullOrEmpty(text))
+                return true;
+            Func<string, bool> test;
+            switch (option)
+            {
+                case SearchOption.StartsWith: test = v => v.StartsWith(text, StringComparison.OrdinalIgnoreCase); break;
+                case SearchOption.EntireWord: test = v => string.Equals(v, text, StringComparison.OrdinalIgnoreCase); break;
+                default: test = v => v.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0; break;
+            }
+            if (option == SearchOption.Code)
+                return test(element.Code ?? "");
+            if (option == SearchOption.Description)
+                return test(element.Description ?? "");
+            return test(element.Code ?? "") || test(element.Description ?? "");
         }
     }
 }

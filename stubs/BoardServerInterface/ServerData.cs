@@ -17,6 +17,7 @@ namespace BoardServerInterface
         [XmlElement("User")] public List<ServerUser> Users { get; set; } = new List<ServerUser>();
         [XmlElement("Database")] public List<ServerDatabase> Databases { get; set; } = new List<ServerDatabase>();
         [XmlElement("Message")] public List<ServerMessage> Messages { get; set; } = new List<ServerMessage>();
+        [XmlElement("DbProfile")] public List<ServerDbProfile> DbProfiles { get; set; } = new List<ServerDbProfile>();
         [XmlElement("Task")] public List<BoardTaskInfo> Tasks { get; set; } = new List<BoardTaskInfo>();
         [XmlElement("RolapMessage")] public List<string> RolapMessages { get; set; } = new List<string>();
         [XmlElement("LogCategory")] public List<LogCategory> LogCategories { get; set; } = new List<LogCategory>();
@@ -37,14 +38,12 @@ namespace BoardServerInterface
         /// <summary>Whether the user may sign in as the Windows account of the same name.</summary>
         [XmlAttribute] public bool WindowsAccount { get; set; }
         [XmlElement("LastPassword")] public List<string> LastPasswords { get; set; } = new List<string>();
+        /// <summary>The selection the administrator fixed for the user, by database.</summary>
+        [XmlIgnore] public Dictionary<string, List<UserSelection>> UserSelections { get; set; } = new Dictionary<string, List<UserSelection>>();
         /// <summary>The user's sessions since the server started.</summary>
         [XmlIgnore] public UserStat Stat { get; set; }
     }
 
-    public class ServerDatabase
-    {
-        [XmlAttribute] public string Name { get; set; }
-    }
 
     public class ServerMessage
     {
@@ -59,5 +58,13 @@ namespace BoardServerInterface
     {
         [XmlAttribute] public string Name { get; set; }
         [XmlAttribute] public bool Enabled { get; set; }
+    }
+
+    public class ServerDbProfile
+    {
+        [XmlAttribute] public string Database { get; set; }
+        [XmlAttribute] public string Name { get; set; }
+        [XmlAttribute] public DatabaseAccessMode AccessMode { get; set; }
+        [XmlAttribute] public bool IsProfileManager { get; set; }
     }
 }

@@ -18,4 +18,14 @@ namespace BoardSharedStructures
         /// <summary>Hash of the password that lets the capsule be changed; empty when it has none.</summary>
         public string EditingSecurityToken { get; set; }
     }
+
+    /// <summary>A page of a capsule: its layouts share the screen's database and selection.</summary>
+    [Serializable]
+    public class Screen
+    {
+        public string DefaultDatabase { get; set; }
+
+        /// <summary>The selection the screen's layouts run with.</summary>
+        public ClientFilters Filters { get; set; } = new ClientFilters();
+    }
 }
