@@ -26,7 +26,14 @@ namespace BoardBaseClasses
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
         }
 
-        public Window MainWindow { get; set; }
+        // Kept untyped so that the context loads where no window library is (the tests under Mono).
+        private object _mainWindow;
+
+        public Window MainWindow
+        {
+            get { return (Window)_mainWindow; }
+            set { _mainWindow = value; }
+        }
 
         public StartupParameters StartupParameters { get; set; } = new StartupParameters();
 
