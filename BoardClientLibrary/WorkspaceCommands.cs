@@ -3,7 +3,7 @@ using System.Windows.Input;
 namespace BoardClientLibrary
 {
     /// <summary>The commands that the workspace of the main window handles.</summary>
-    public static class WorkspaceCommands
+    public static partial class WorkspaceCommands
     {
         /// <summary>Shows its parameter, a Notification.</summary>
         public static readonly RoutedUICommand ShowNotification = new RoutedUICommand("Show Notification", "ShowNotification", typeof(WorkspaceCommands));

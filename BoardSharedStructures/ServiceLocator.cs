@@ -6,7 +6,7 @@ namespace BoardSharedStructures
     /// <summary>
     /// The services that lower libraries call and the application registers at its start.
     /// </summary>
-    public static class ServiceLocator
+    public static partial class ServiceLocator
     {
         public static IMessageBoxService MessageBoxService { get; set; }
         public static ISecurityService SecurityService { get; set; }

@@ -112,7 +112,8 @@ namespace TelriVio
             Title = connected
                 ? string.Format("TelriVio - {0} ({1})", BoardContext.Current.SelectedHost.Title, BoardServerInterface.BoardServerInterface.Connection.UserName)
                 : "TelriVio";
-            foreach (var button in new[] { DisconnectButton, ChangePasswordButton, TaskManagerButton, UserStatsButton, SendMessageButton, ServerLoggingButton, SelectionButton, SelectElementsButton })
+            // The ribbon's buttons tagged "Connected" need a connection.
+            foreach (var button in Ribbon.Children.OfType<FrameworkElement>().Where(b => "Connected".Equals(b.Tag)))
                 button.IsEnabled = connected;
         }
 

@@ -15,7 +15,7 @@ namespace BoardBaseClasses
     /// The state of the running client that every part of it shares: the main window, the
     /// connection and what the connected user may use.
     /// </summary>
-    public class BoardContext : INotifyPropertyChanged
+    public partial class BoardContext : INotifyPropertyChanged
     {
         public static BoardContext Current { get; } = new BoardContext();
 

@@ -10,7 +10,7 @@ namespace BoardSharedStructures
 
     /// <summary>A document of screens.</summary>
     [Serializable]
-    public class Capsule
+    public partial class Capsule
     {
         /// <summary>Hash (Utils.ComputeHash) of the password that opens the capsule; empty when it has none.</summary>
         public string OpeningSecurityToken { get; set; }
@@ -21,7 +21,7 @@ namespace BoardSharedStructures
 
     /// <summary>A page of a capsule: its layouts share the screen's database and selection.</summary>
     [Serializable]
-    public class Screen
+    public partial class Screen
     {
         public string DefaultDatabase { get; set; }
 

@@ -5,7 +5,7 @@ namespace BoardSharedStructures
 {
     /// <summary>What a layout shows: the entities by row and by column.</summary>
     [Serializable]
-    public class CoreLayout
+    public partial class CoreLayout
     {
         public string DatabaseName { get; set; }
 

@@ -49,7 +49,7 @@ namespace BoardSharedStructures
 {
     /// <summary>The stored part of an entity, as the server keeps it.</summary>
     [Serializable]
-    public class CoreEntity
+    public partial class CoreEntity
     {
         public int Idx { get; set; }
         public string Name { get; set; }
@@ -78,7 +78,7 @@ namespace BoardSharedStructures
 
     /// <summary>A dimension of a database (Day, Month, City, Region, Product...), with its place in the hierarchies.</summary>
     [Serializable]
-    public class Entity : IEntity
+    public partial class Entity : IEntity
     {
         public CoreEntity CoreEntity { get; set; } = new CoreEntity();
 
@@ -150,7 +150,7 @@ namespace BoardSharedStructures
 
     /// <summary>A member of an entity.</summary>
     [Serializable]
-    public class Element
+    public partial class Element
     {
         public Element() { }
 
@@ -173,7 +173,7 @@ namespace BoardSharedStructures
 
     /// <summary>A measure stored by some entities (its structure), e.g. Revenue by Month, City and Product.</summary>
     [Serializable]
-    public class Cube
+    public partial class Cube
     {
         public int Idx { get; set; }
         public string Name { get; set; }
@@ -195,7 +195,7 @@ namespace BoardSharedStructures
 
     /// <summary>The structure of a database: its entities, their hierarchies and its cubes.</summary>
     [Serializable]
-    public class DataDictionary : IDataDictionary
+    public partial class DataDictionary : IDataDictionary
     {
         public DataDictionary() { }
 

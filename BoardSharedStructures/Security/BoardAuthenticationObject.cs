@@ -7,7 +7,7 @@ namespace BoardSharedStructures.Security
 {
     /// <summary>A user or a group that the server's security knows, with what it may see.</summary>
     [Serializable]
-    public class BoardAuthenticationObject
+    public partial class BoardAuthenticationObject
     {
         public string Name { get; set; }
 

@@ -6,7 +6,7 @@ using BoardUtilities;
 namespace BoardSharedStructures
 {
     /// <summary>The client's own settings, kept for the user between runs.</summary>
-    public class ClientSettings : BoardSettings<ClientSettings>
+    public partial class ClientSettings : BoardSettings<ClientSettings>
     {
         private static ClientSettings _default;
 
@@ -80,7 +80,7 @@ namespace BoardSharedStructures
     }
 
     /// <summary>The settings of the engine that runs in the client's own process, and of the Office add-in.</summary>
-    public class ServerSettings : BoardSettings<ServerSettings>
+    public partial class ServerSettings : BoardSettings<ServerSettings>
     {
         private static ServerSettings _default;
 

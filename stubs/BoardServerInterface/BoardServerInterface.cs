@@ -17,7 +17,7 @@ using BoardUtilities;
 
 namespace BoardServerInterface
 {
-    public static class BoardServerInterface
+    public static partial class BoardServerInterface
     {
         private static ServerData _data;
         private static ServerUser _user;

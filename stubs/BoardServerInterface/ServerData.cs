@@ -10,7 +10,7 @@ using BoardSharedStructures.Security;
 namespace BoardServerInterface
 {
     [XmlRoot("Server")]
-    public class ServerData
+    public partial class ServerData
     {
         [XmlAttribute] public string IdentityProviderUrl { get; set; }
         [XmlAttribute] public double OperationTimeout { get; set; }
@@ -29,7 +29,7 @@ namespace BoardServerInterface
         }
     }
 
-    public class ServerUser
+    public partial class ServerUser
     {
         [XmlAttribute] public string Name { get; set; }
         /// <summary>BoardAuthenticationObject.ComputePasswordHash of the password.</summary>

@@ -10,7 +10,7 @@ using BoardUtilities;
 
 namespace BoardServerInterface
 {
-    public class ServerDatabase
+    public partial class ServerDatabase
     {
         [XmlAttribute] public string Name { get; set; }
         [XmlElement("Entity")] public List<ServerEntity> Entities { get; set; } = new List<ServerEntity>();
