@@ -1,7 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Security.Cryptography;
-using System.Text;
 
 namespace BoardUtilities
 {
@@ -39,21 +37,17 @@ namespace BoardUtilities
         public bool UseSAML { get { return _useSAML; } set { _useSAML = value; OnPropertyChanged("UseSAML"); } }
         public bool UseSSL { get { return _useSSL; } set { _useSSL = value; OnPropertyChanged("UseSSL"); } }
 
-        /// <summary>The password, encrypted for the current user; empty when none is set.</summary>
-        public byte[] EncUserData { get; set; }
+        /// <summary>The password, encrypted for the current user (Utils.Encrypt); empty when none is set.</summary>
+        public string EncUserData { get; set; }
 
         public void SetPassword(string password)
         {
-            EncUserData = string.IsNullOrEmpty(password)
-                ? new byte[0]
-                : ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser);
+            EncUserData = string.IsNullOrEmpty(password) ? string.Empty : Utils.Encrypt(password);
         }
 
         public string GetPassword()
         {
-            if (EncUserData == null || EncUserData.Length == 0)
-                return string.Empty;
-            return Encoding.UTF8.GetString(ProtectedData.Unprotect(EncUserData, null, DataProtectionScope.CurrentUser));
+            return string.IsNullOrEmpty(EncUserData) ? string.Empty : Utils.Decrypt(EncUserData);
         }
 
         private void OnPropertyChanged(string name)
