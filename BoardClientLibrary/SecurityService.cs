@@ -7,6 +7,16 @@ namespace BoardClientLibrary
     /// <summary>The password rules the client applies before it sends a new password to the server.</summary>
     public class SecurityService : ISecurityService
     {
+        /// <summary>A host that signs in through SAML leaves the passwords to its identity provider.</summary>
+        public bool ManagePassword
+        {
+            get
+            {
+                var host = BoardServerInterface.BoardServerInterface.SelectedHost;
+                return host == null || !host.UseSAML;
+            }
+        }
+
         public const int MinimumPasswordLength = 8;
 
         public bool CheckPasswordComplexityAndShowErrorMessage(string password)

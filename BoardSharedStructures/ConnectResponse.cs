@@ -12,5 +12,7 @@ namespace BoardSharedStructures
         public bool IsAdministrator { get; set; }
         /// <summary>Hashes of the user's last passwords, which a new password must not repeat.</summary>
         public List<string> LastPasswords { get; set; }
+        /// <summary>Whether the server applies the folder profiles to the capsule folders.</summary>
+        public bool IsSecurityFolderProfileEnabled { get; set; }
     }
 }

@@ -28,5 +28,8 @@ namespace BoardSharedStructures
         bool IsPasswordInsideLastUsedAndShowErrorMessage(string passwordHash);
 
         bool IsPasswordInsideLastUsedAndShowErrorMessage(string passwordHash, List<string> lastUsedPasswords);
+
+        /// <summary>Whether the server keeps the users' passwords (rather than an identity provider).</summary>
+        bool ManagePassword { get; }
     }
 }

@@ -7,7 +7,9 @@ namespace BoardSharedStructures.Security
         ReadOnly,
         ReadAndWrite,
         FullAccess,
-        ProfileBased
+        ProfileBased,
+        Administration,
+        FenvatroBuilder
     }
 
     /// <summary>What the connected user may do on one database.</summary>
@@ -44,5 +46,8 @@ namespace BoardSharedStructures.Security
 
         /// <summary>The selection the profile fixes on the database.</summary>
         public System.Collections.Generic.List<UserSelection> UserSelection { get; set; } = new System.Collections.Generic.List<UserSelection>();
+
+        /// <summary>What the profile may do on each cube, by cube name; a cube not listed is denied.</summary>
+        public BoardUtilities.GenericSerializableHashtable<string, CubeAccessMode> CubesProfiles { get; set; }
     }
 }

@@ -27,6 +27,15 @@ namespace BoardUtilities
     {
         public GenericSerializableHashtable() { }
 
+        /// <summary>With ignoreCase, string keys are compared ignoring case.</summary>
+        public GenericSerializableHashtable(bool ignoreCase) : base(ignoreCase ? StringComparer.OrdinalIgnoreCase as IEqualityComparer<TKey> : null) { }
+
+        /// <summary>Whether the key is in the table, as a Hashtable answers it.</summary>
+        public bool Contains(TKey key)
+        {
+            return ContainsKey(key);
+        }
+
         protected GenericSerializableHashtable(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

@@ -40,8 +40,6 @@ namespace TelriVio
 
             Model = model;
 
-            // These handlers stay registered after Cleanup, because Cleanup only unregisters
-            // UpdateFolderProfile.
             Messenger.Default.Register<AddNewFolderProfileMessage>(this, mess => AddNewFolderProfile(mess.FolderProfileName));
             Messenger.Default.Register<UpdateFolderProfileName>(this, mess => UpdateFolderProfileName(mess.Name, mess.CurrentFolderProfile));
             Messenger.Default.Register<UpdateFolderProfile>(this, mess => UpdateCurrentFolderProfile(mess.Rules));
@@ -230,7 +228,7 @@ namespace TelriVio
             base.Cleanup();
 
             Model = null;
-            Messenger.Default.Unregister<UpdateFolderProfile>(this);
+            Messenger.Default.Unregister(this);
         }
     }
 }

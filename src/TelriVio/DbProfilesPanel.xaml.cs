@@ -310,6 +310,7 @@ namespace TelriVio
 		public DbProfilesPanel()
 		{
 			this.InitializeComponent();
+			this.AvailableDatabases = BoardBaseClasses.BoardContext.Current.AvailableDatabases;
 			this.MessageLabelText = Localize.Me("Please select a database.");
 
 			DbProfilesListView.Items.SortDescriptions.Clear();

@@ -7,6 +7,7 @@ using BoardUtilities;
 using BoardBaseClasses;
 using BoardSharedStructures.Security;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using Button = System.Windows.Controls.Button;
 
 namespace TelriVio
 {

@@ -2,7 +2,6 @@ namespace TelriVio
 {
 	using System.Windows;
 	using System.Windows.Controls;
-	using BoardServerInterface;
 	using BoardUtilities;
 	using BoardClientLibrary;
 	using BoardSharedStructures;

@@ -8,7 +8,6 @@ namespace TelriVio
 	using System.Windows;
 	using System.Windows.Controls;
 	using BoardClientLibrary;
-	using BoardServerInterface;
 	using BoardSharedStructures;
 	using BoardSharedStructures.Security;
 	using BoardUtilities;

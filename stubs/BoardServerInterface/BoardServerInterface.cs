@@ -72,7 +72,8 @@ namespace BoardServerInterface
                 IsAdministrator = user.IsAdministrator,
                 AvailableDatabases = Data.Databases.Select(d => d.Name).ToArray(),
                 OperationTimeout = Data.OperationTimeout,
-                LastPasswords = user.LastPasswords.ToList()
+                LastPasswords = user.LastPasswords.ToList(),
+                IsSecurityFolderProfileEnabled = Data.FolderProfileSecurity
             };
             return Connection;
         }
@@ -242,7 +243,7 @@ namespace BoardServerInterface
                 throw new BoardClientException("Your security profile does not allow this operation.");
             var profiles = new GenericSerializableHashtable<string, BoardDbProfile>();
             foreach (var p in Data.DbProfiles.Where(p => p.Database == databaseName))
-                profiles[p.Name] = new BoardDbProfile(p.Name) { DbAccessMode = p.AccessMode, IsProfileManager = p.IsProfileManager };
+                profiles[p.Name] = new BoardDbProfile(p.Name) { DbAccessMode = p.AccessMode, IsProfileManager = p.IsProfileManager, CubesProfiles = Cloner.Clone(p.CubesProfiles), UserSelection = Cloner.Clone(p.UserSelection) };
             return profiles;
         }
 

@@ -60,7 +60,7 @@ namespace BoardServerInterface
         [XmlAttribute] public bool Enabled { get; set; }
     }
 
-    public class ServerDbProfile
+    public partial class ServerDbProfile
     {
         [XmlAttribute] public string Database { get; set; }
         [XmlAttribute] public string Name { get; set; }
