@@ -9,6 +9,7 @@ using System.Windows.Threading;
 using BoardBaseClasses;
 using BoardClientLibrary;
 using BoardSharedStructures;
+using BoardSharedStructures.Security;
 
 namespace TelriVio
 {
@@ -28,6 +29,11 @@ namespace TelriVio
                 ThemeManager.CurrentTheme = ClientSettings.Default.Skin;
             ServiceLocator.MessageBoxService = new MessageBoxService();
             ServiceLocator.SecurityService = new SecurityService();
+            ServiceLocator.DataDictionaryService = BoardContext.Current;
+            ServiceLocator.BoardServerService = new BoardServerService();
+            ServiceLocator.DialogService = new DialogService();
+            LicenseUtils.CurrentLicense = () => BoardContext.Current.ClientLicense;
+            BoardServerInterface.BoardServerInterface.DataDictionaryChanged += db => BoardContext.Current.SetDataDictionary(db, BoardServerInterface.BoardServerInterface.AskDataDictionary(db));
             DispatcherUnhandledException += App_DispatcherUnhandledException;
 
             var mainWindow = new MainWindow();

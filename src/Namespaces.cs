@@ -10,3 +10,5 @@ namespace TelriVio.Common { }
 namespace BoardCommonUtilities { }
 namespace BoardSharedStructures.ExtensionMethods { }
 namespace BoardUtilities.Developer { }
+namespace BoardApiContract.Wrapper { }
+namespace BoardClientLibrary.Extensions { }

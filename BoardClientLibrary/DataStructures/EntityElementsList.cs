@@ -16,7 +16,7 @@ namespace BoardClientLibrary.DataStructures
         private readonly SearchOption _searchOption;
         private List<Element> _elements;
 
-        public EntityElementsList(IEntity entity, string databaseName, string searchText, SearchOption searchOption)
+        public EntityElementsList(IEntity entity, string databaseName, string searchText, SearchOption searchOption = SearchOption.NoSearch)
         {
             _entity = entity;
             _databaseName = databaseName;

@@ -185,6 +185,7 @@ namespace BoardSharedStructures
         public string Extended
         {
             get { return Description; }
+            set { Description = value; }
         }
 
         public override string ToString()

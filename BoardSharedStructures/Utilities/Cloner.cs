@@ -22,7 +22,7 @@ namespace BoardUtilities
         }
 
         /// <summary>Copies an object through its XAML form, so only its public properties are kept.</summary>
-        public static T XamlClone<T>(T source)
+        public static T XamlClone<T>(this T source)
         {
             if (source == null)
                 return default(T);

@@ -10,6 +10,7 @@ using BoardBaseClasses;
 using TelriVio;
 
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using Button = System.Windows.Controls.Button;
 namespace BoardLayoutConfigurator
 {
     public partial class GraphicalEntitiesWindow : BoardBindableUserControl, IBoardBaseWindow

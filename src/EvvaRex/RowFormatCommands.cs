@@ -26,7 +26,7 @@ namespace EvvaRex
         private static ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand cellFontSize;
 
         /// <summary>
-        /// Every command is registered with RowFormatConfigurator as owner type; the name string is
+        /// Every command is registered with AbstractFormatWindow as owner type; the name string is
         /// its identity, so keep it equal to the property name.
         /// </summary>
         public static ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand ApplyDefaultBorder
@@ -36,7 +36,7 @@ namespace EvvaRex
                 // The null check gives one instance per process; a second instance would not be
                 // matched by bindings set up against the first.
                 if (applyDefaultBorder == null)
-                    applyDefaultBorder = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyDefaultBorder", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    applyDefaultBorder = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyDefaultBorder", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return applyDefaultBorder;
             }
         }
@@ -46,7 +46,7 @@ namespace EvvaRex
             get
             {
                 if (applyBorder == null)
-                    applyBorder = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyBorder", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    applyBorder = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyBorder", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return applyBorder;
             }
         }
@@ -56,7 +56,7 @@ namespace EvvaRex
             get
             {
                 if (applyDefaultBackground == null)
-                    applyDefaultBackground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyDefaultBackground", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    applyDefaultBackground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyDefaultBackground", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return applyDefaultBackground;
             }
         }
@@ -66,7 +66,7 @@ namespace EvvaRex
             get
             {
                 if (applyBackground == null)
-                    applyBackground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyBackground", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    applyBackground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyBackground", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return applyBackground;
             }
         }
@@ -76,7 +76,7 @@ namespace EvvaRex
             get
             {
                 if (applyDefaultForeground == null)
-                    applyDefaultForeground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyDefaultForeground", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    applyDefaultForeground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyDefaultForeground", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return applyDefaultForeground;
             }
         }
@@ -86,7 +86,7 @@ namespace EvvaRex
             get
             {
                 if (applyForeground == null)
-                    applyForeground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyForeground", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    applyForeground = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("ApplyForeground", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return applyForeground;
             }
         }
@@ -100,7 +100,7 @@ namespace EvvaRex
             get
             {
                 if (cellFontFamily == null)
-                    cellFontFamily = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("CellFontFamily", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    cellFontFamily = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("CellFontFamily", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return cellFontFamily;
             }
         }
@@ -110,7 +110,7 @@ namespace EvvaRex
             get
             {
                 if (cellFontSize == null)
-                    cellFontSize = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("CellFontSize", typeof(EvvaRex.DB_Manager.RowFormatConfigurator));
+                    cellFontSize = new ActiproSoftware.Windows.Controls.Ribbon.Input.RibbonCommand("CellFontSize", typeof(EvvaRex.DB_Manager.AbstractFormatWindow));
                 return cellFontSize;
             }
         }

@@ -50,6 +50,7 @@ namespace BoardServerInterface
             }
             foreach (var c in Cubes)
                 dd.Cubes.Add(new Cube { Idx = c.Idx, Name = c.Name, Description = c.Description, Structure = c.StructureList });
+            AddLayoutStructures(dd);
             return dd;
         }
 
@@ -212,7 +213,7 @@ namespace BoardServerInterface
         }
     }
 
-    public class ServerCube
+    public partial class ServerCube
     {
         [XmlAttribute] public int Idx { get; set; }
         [XmlAttribute] public string Name { get; set; }
