@@ -23,8 +23,8 @@ namespace BoardServerInterface
 
         /// <summary>
         /// Saves an algorithm block of the layout as an expression of the database: a cube computed by the
-        /// block's algorithm over the layout's axes (over every entity without axes), named after the block's heading. An expression of the
-        /// same name is replaced.
+        /// block's algorithm over the layout's axes (over every entity without axes), named after the
+        /// block's heading. An expression of the same name is replaced.
         /// </summary>
         public static void SaveExpression(CoreLayout layout, Guid blockId)
         {
@@ -32,22 +32,24 @@ namespace BoardServerInterface
             var block = layout.GetBlockByID(blockId) as AlgorithmBlock;
             if (block == null || string.IsNullOrEmpty(block.Heading))
                 throw new BoardClientException("Only an algorithm block with a heading can be saved as an expression.");
-            var axes = layout.ByRowIdx.Concat(layout.ByColIdx).ToList();
-            var cube = database.Cubes.FirstOrDefault(c => c.Expression != null && c.Description == block.Heading);
-            if (cube == null)
+            var expressions = Data.Expressions.Where(e => e.Database == database.Name).ToList();
+            var expression = expressions.FirstOrDefault(e => e.Name == block.Heading);
+            if (expression == null)
             {
-                cube = new ServerCube { Idx = database.Cubes.Count == 0 ? 1 : database.Cubes.Max(c => c.Idx) + 1, Name = block.Heading, Description = block.Heading };
-                database.Cubes.Add(cube);
+                expression = new ServerExpression { Database = database.Name, Name = block.Heading, Idx = database.Cubes.Select(c => c.Idx).Concat(expressions.Select(e => e.Idx)).DefaultIfEmpty().Max() + 1 };
+                Data.Expressions.Add(expression);
             }
-            cube.Structure = string.Join(" ", axes.Count > 0 ? axes : database.Entities.Select(e => e.Idx));
-            cube.Expression = block.Algorithm ?? string.Empty;
+            var axes = layout.ByRowIdx.Concat(layout.ByColIdx).ToList();
+            expression.Structure = string.Join(" ", axes.Count > 0 ? axes : database.Entities.Select(e => e.Idx));
+            expression.Algorithm = block.Algorithm ?? string.Empty;
             DataDictionaryChanged?.Invoke(layout.DatabaseName);
         }
 
         /// <summary>Keeps only the expressions of the database that are named in the list.</summary>
         public static void SaveExpressions(string databaseName, List<string> expressions)
         {
-            Database(databaseName).Cubes.RemoveAll(c => c.Expression != null && !expressions.Contains(c.Description));
+            Database(databaseName);
+            Data.Expressions.RemoveAll(e => e.Database == databaseName && !expressions.Contains(e.Name));
             DataDictionaryChanged?.Invoke(databaseName);
         }
     }

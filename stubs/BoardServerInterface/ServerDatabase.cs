@@ -213,7 +213,7 @@ namespace BoardServerInterface
         }
     }
 
-    public partial class ServerCube
+    public class ServerCube
     {
         [XmlAttribute] public int Idx { get; set; }
         [XmlAttribute] public string Name { get; set; }

@@ -156,17 +156,16 @@ namespace TelriVio.Tests
             layout.ByRowIdx.Add(City);
             Server.SaveExpression(layout, block.ID);
             Server.SaveExpression(layout, block.ID);
-            var expression = Server.AskDataDictionary("Sales").Cubes.Single(c => c.IsExpression);
-            Assert.Equal("Margin", expression.Extended);
+            var expression = Server.AskDataDictionary("Sales").Cubes.Single(c => c.IsExpression && c.Extended == "Margin");
+            Assert.Equal(11, expression.Idx);
             Assert.Equal(new[] { City }, expression.Structure);
         }
 
         [Fact]
         public void DeletedExpressionsLeaveTheDatabase()
         {
-            var block = new AlgorithmBlock(CubeBlock(Revenue)) { Heading = "Margin" };
-            Server.SaveExpression(Layout(block), block.ID);
-            block.Heading = "Share";
+            Assert.Equal(new[] { "Average price" }, _dd.Expressions);
+            var block = new AlgorithmBlock(CubeBlock(Revenue)) { Heading = "Share" };
             Server.SaveExpression(Layout(block), block.ID);
             Server.SaveExpressions("Sales", new List<string> { "Share" });
             var dd = Server.AskDataDictionary("Sales");
