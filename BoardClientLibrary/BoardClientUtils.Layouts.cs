@@ -7,7 +7,11 @@ namespace BoardClientLibrary
 {
     public static partial class BoardClientUtils
     {
-        /// <summary>The nearest element of the given type above the element, through the visual tree or else the logical one; null when there is none.</summary>
+        /// <summary>
+        /// The nearest element of the given type above the element, through the logical tree or, where an
+        /// element has no logical parent (in a template), the visual one; null when there is none. The
+        /// logical tree leads out of popups.
+        /// </summary>
         public static DependencyObject FindParent(DependencyObject element, Type type)
         {
             for (var parent = Parent(element); parent != null; parent = Parent(parent))
@@ -20,7 +24,7 @@ namespace BoardClientLibrary
         {
             if (element == null)
                 return null;
-            return (element is Visual ? VisualTreeHelper.GetParent(element) : null) ?? LogicalTreeHelper.GetParent(element);
+            return LogicalTreeHelper.GetParent(element) ?? (element is Visual ? VisualTreeHelper.GetParent(element) : null);
         }
 
         public static HorizontalAlign ToHorizontalAlign(TextAlignment alignment)

@@ -120,7 +120,6 @@ namespace BoardLayoutConfigurator
                 TempUserLayout.CoreLayout = new CoreLayout { DatabaseName = value, Title = CoreLayout.Title };
                 Refresh();
                 NotifyPropertyChanged("DatabaseName");
-                NotifyPropertyChanged("DataDictionary");
                 NotifyPropertyChanged("Entities");
             }
         }
@@ -144,6 +143,7 @@ namespace BoardLayoutConfigurator
         /// <summary>Tells the bindings that the layout changed in place: its axes, its blocks, its analysis.</summary>
         private void Refresh()
         {
+            NotifyPropertyChanged("DataDictionary");
             NotifyPropertyChanged("CoreLayout");
             NotifyPropertyChanged("Blocks");
         }
@@ -303,15 +303,16 @@ namespace BoardLayoutConfigurator
         }
     }
 
-    /// <summary>The entities of an axis, as [entity indexes, data dictionary].</summary>
+    /// <summary>The entities of an axis, as [entity indexes, database name].</summary>
     public class AxisEntitiesConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
             var indexes = values[0] as IEnumerable<int>;
-            var dataDictionary = values[1] as DataDictionary;
-            if (indexes == null || dataDictionary == null)
+            var databaseName = values[1] as string;
+            if (indexes == null || databaseName == null)
                 return null;
+            var dataDictionary = BoardContext.Current.GetDataDictionary(databaseName);
             return indexes.Select(dataDictionary.GetEntity).Where(e => e != null).ToList();
         }
 
