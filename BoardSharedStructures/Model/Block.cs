@@ -319,7 +319,6 @@ namespace BoardSharedStructures
     /// <summary>Which settings an analytics function uses.</summary>
     public class BlockStatisticalFunctionsEnablingProperties
     {
-        public string Name { get; set; }
         public bool Covariates { get; set; }
         public bool RelatedBlocks { get; set; }
         public bool Cycle { get; set; }
