@@ -50,6 +50,7 @@ namespace BoardServerInterface
             }
             foreach (var c in Cubes)
                 dd.Cubes.Add(new Cube { Idx = c.Idx, Name = c.Name, Description = c.Description, Structure = c.StructureList });
+            AddLayoutStructures(dd);
             return dd;
         }
 
