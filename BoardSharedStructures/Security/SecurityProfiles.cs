@@ -9,25 +9,11 @@ using BoardUtilities;
 
 namespace BoardSharedStructures.Security
 {
-    public enum LicenseType
-    {
-        Developer,
-        Mobile
-    }
-
     /// <summary>How a profile's licences are given: Static ones are taken by each user of the profile.</summary>
     public enum LicenseMode
     {
         Static,
         Dynamic
-    }
-
-    /// <summary>What a database profile may do on one cube.</summary>
-    public enum CubeAccessMode
-    {
-        None,
-        AccessDenied,
-        Blocked
     }
 
     /// <summary>What a folder profile rule leaves of a capsule folder.</summary>

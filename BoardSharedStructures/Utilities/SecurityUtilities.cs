@@ -51,16 +51,6 @@ namespace BoardUtilities
         }
     }
 
-    public static class EnumUtils
-    {
-        /// <summary>The value's [Description], or its name.</summary>
-        public static string GetDescription(Enum value)
-        {
-            var field = value.GetType().GetField(value.ToString());
-            var attribute = field == null ? null : (DescriptionAttribute)Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute));
-            return attribute == null ? value.ToString() : attribute.Description;
-        }
-    }
 }
 
 namespace BoardSharedStructures

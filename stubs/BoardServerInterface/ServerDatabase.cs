@@ -49,7 +49,7 @@ namespace BoardServerInterface
                     row[i].HPos = row.Count == 1 ? 0.5f : (float)i / (row.Count - 1);
             }
             foreach (var c in Cubes)
-                dd.Cubes.Add(new Cube { Idx = c.Idx, Name = c.Name, Description = c.Description, Structure = c.StructureList });
+                dd.Cubes.Add(new Cube { Idx = c.Idx, AssignedPosition = c.Idx, Name = c.Name, Description = c.Description, Structure = c.StructureList });
             AddLayoutStructures(dd);
             return dd;
         }
