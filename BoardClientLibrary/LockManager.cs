@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace BoardClientLibrary
 {
     /// <summary>The locks this client holds on the server's objects (databases being managed, procedures being edited).</summary>
-    public class LockManager
+    public partial class LockManager
     {
         public static LockManager Current { get; } = new LockManager();
 

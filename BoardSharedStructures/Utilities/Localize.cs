@@ -6,7 +6,7 @@ namespace BoardUtilities.Globalization
     /// </summary>
     public static class Localize
     {
-        public static string Me(string text)
+        public static string Me(this string text)
         {
             return text;
         }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using TelriVio.ModalWindow;
 using System.Windows.Ink;
 
 namespace TelriVio

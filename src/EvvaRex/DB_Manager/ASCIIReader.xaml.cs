@@ -22,6 +22,9 @@ using BoardSilverlightSharedStructures;
 using TelriVio;
 using BoardUtilities;
 using BoardUtilities.Globalization;
+using Button = System.Windows.Controls.Button;
+using ComboBox = System.Windows.Controls.ComboBox;
+using TextBox = System.Windows.Controls.TextBox;
 
 namespace EvvaRex.DB_Manager
 {
@@ -110,7 +113,7 @@ namespace EvvaRex.DB_Manager
                 {
                     // An item already in the mapping is ignored, so adding it twice neither
                     // duplicates it nor reorders it.
-                    if (!m_TmpFields.Contains(item))
+                    if (!m_TmpFields.Contains((IMDBItem)item))
                     {
                         // If a cube is mapped, then map all it's entities as specified
                         if (item.Type == DBManagerDataReaderFieldTypeEnum.CUBE)
@@ -139,14 +142,14 @@ namespace EvvaRex.DB_Manager
                         }
 
                         // The cube itself is inserted after its entities.
-                        ASCIISAPUtils.InsertFieldInTheRightPlace(item, m_TmpFields, ASCIISAPUtils.CanSortFields(m_Protocol));
+                        ASCIISAPUtils.InsertFieldInTheRightPlace((IMDBItem)item, m_TmpFields, ASCIISAPUtils.CanSortFields(m_Protocol));
                         UpdateMainListView();
                     }
                 };
 
             MDBListView.ItemRemoved += item =>
                                        {
-                                           m_TmpFields.Remove(item);
+                                           m_TmpFields.Remove((IMDBItem)item);
                                            item.IsUsed = false;
                                            UpdateMainListView();
                                        };

@@ -13,7 +13,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls.Primitives;
 using BoardSharedStructures.DBManagement;
 using BoardUtilities.Globalization;
-using BoardSharedStructures.Clients;
 
 namespace TelriVio.TreeListView
 {

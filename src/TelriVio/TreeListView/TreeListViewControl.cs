@@ -9,19 +9,15 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using BoardControls.ListView.TreeView;
 using BoardSharedStructures.Grouping;
-using BoardSharedStructures.Users;
 using BoardUtilities;
 using BoardUtilities.Globalization;
-using BoardUtilities.Licensing;
-using BoardUtilities.User;
 
 namespace TelriVio.TreeListView {
     /// <summary>
     /// TreeListViewControl
     /// </summary>
-    public class TreeListViewControl<Item, ItemGroup, ItemPlaceHolder> : global::BoardControls.ListView.TreeView.TreeListView
+    public class TreeListViewControl<Item, ItemGroup, ItemPlaceHolder> : TelriVio.TreeListView.TreeListView
                                                                          where Item : class, BoardSharedStructures.Grouping.IItem
                                                                          where ItemGroup : Group<Item>
                                                                          where ItemPlaceHolder : Item {

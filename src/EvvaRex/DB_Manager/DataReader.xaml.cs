@@ -1,0 +1,217 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using BoardBaseClasses;
+using BoardSharedStructures;
+using BoardSharedStructures.DBManagement;
+using BoardSharedStructures.Grouping;
+using BoardSilverlightSharedStructures;
+using BoardUtilities;
+using BoardUtilities.Globalization;
+using TelriVio;
+using Server = BoardServerInterface.BoardServerInterface;
+
+namespace EvvaRex.DB_Manager
+{
+    /// <summary>
+    /// The Data Reader tab of the DB Manager: the database's data readers by kind, each list grouped. A reader is
+    /// edited in its own dialog, run ("Go") on the server, copied or removed; Save writes the groups.
+    /// </summary>
+    public partial class DataReader : AbstractDBManagerControlWithDBComboBox
+    {
+        private readonly Button _saveButton = new Button();
+        private DataReadProtocols _protocols = new DataReadProtocols();
+        private string _savedGroups = string.Empty;
+
+        public DataReader()
+        {
+            InitializeComponent();
+            AsciiList.DataReader = this;
+        }
+
+        protected override void InitializeButtons()
+        {
+            _saveButton.Content = Localize.Me("Save");
+            _saveButton.Click += (s, e) => Save();
+        }
+
+        public override Button[] GetFooterButtons()
+        {
+            return new[] { _saveButton };
+        }
+
+        public override Button[] GetClosingButtons()
+        {
+            return new Button[0];
+        }
+
+        public override FrameworkElement ZoomableControl
+        {
+            get { return ReadersTabControl; }
+        }
+
+        public override void DatabaseChanged()
+        {
+            base.DatabaseChanged();
+            GetProtocols(CurrentDatabase, false);
+            EnableGUI();
+        }
+
+        /// <summary>Reads the database's protocols and their groups into the lists.</summary>
+        public void GetProtocols(string databaseName, bool withDataMarts)
+        {
+            if (string.IsNullOrEmpty(databaseName))
+                return;
+            _protocols = Server.DataReader_GetProtocols(databaseName, withDataMarts);
+            AsciiList.TempASCIIGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.AsciiGroups, _protocols.SortedAsciiProtocols, true);
+            _savedGroups = GroupsText();
+        }
+
+        /// <summary>The groups of a list with the indexes of their protocols (0 for a new protocol not saved yet).</summary>
+        private static List<DB_Group> ToGroups<T>(GroupContainer<T, Group<T>> container) where T : DataReadProtocol
+        {
+            if (container == null)
+                return new List<DB_Group>();
+            return container.AdvancedObservableDataModel.ObservableDataModel
+                .Select(g => new DB_Group(g.Description) { Items = g.AdvancedObservableDataModel.ObservableDataModel.Select(p => p.Idx).ToList() }).ToList();
+        }
+
+        public List<DB_Group> GetASCIIGroups()
+        {
+            return ToGroups(AsciiList.TempASCIIGroups);
+        }
+
+        private string GroupsText()
+        {
+            return string.Join("|", AllGroups().SelectMany(g => g.Value).Select(g => g.Description + ":" + string.Join(",", g.Items)));
+        }
+
+        private Dictionary<string, List<DB_Group>> AllGroups()
+        {
+            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() } };
+        }
+
+        /// <summary>The titles a protocol may not take: those of the other protocols of its kind.</summary>
+        private static List<string> ForbiddenNames(IEnumerable<DataReadProtocol> protocols, int idx)
+        {
+            return protocols.Where(p => p.Idx != idx).Select(p => p.Title).ToList();
+        }
+
+        /// <summary>Shows a reader in a dialog; closing it other than by Cancel reads the protocols again.</summary>
+        private void ShowReader(AbstractDBManagerControl reader, Button cancelButton, string title)
+        {
+            var window = new BoardModalWindow(reader, reader.GetClosingButtons()) { Title = Localize.Me(title) };
+            window.WindowClosed += (s, e) =>
+            {
+                if (e.ClickedClosingButton != null && e.ClickedClosingButton != cancelButton)
+                    GetProtocols(CurrentDatabase, false);
+            };
+            window.ShowDialog(1024, 720, true);
+        }
+
+        /// <summary>Edits a text protocol; index 0 is a new one.</summary>
+        public void EditAsciiProtocol(int idx)
+        {
+            var protocol = idx == 0 ? new AsciiDataReadProtocol() : Server.DataReader_GetAsciiProtocol(CurrentDatabase, idx);
+            var reader = new ASCIIReader(protocol, CurrentDatabase, GetASCIIGroups(), ForbiddenNames(_protocols.AsciiProtocols, idx));
+            ShowReader(reader, reader._cancelButton, "Text File Data Reader");
+        }
+
+        public void GoAsciiProtocolClick(AsciiDataReadProtocol protocol)
+        {
+            RunProtocol(protocol);
+        }
+
+        /// <summary>Runs a saved protocol on the server; the elements it added show once the database's structure is read again.</summary>
+        private void RunProtocol(DataReadProtocol protocol)
+        {
+            if (protocol.Idx == 0)
+            {
+                BoardMessageBox.Show(Localize.Me("Save the data reader before running it."), Localize.Me("Data Reader"), MessageBoxButton.OK, MessageBoxImage.Information, false);
+                return;
+            }
+            string database = CurrentDatabase;
+            LaunchBackgroundWorker<object, DataReaderRunResponse>(
+                (o, e) => e.Result = Server.DataReader_RunProtocol(database, protocol.Idx),
+                result =>
+                {
+                    BoardContext.Current.SetDataDictionary(database, Server.AskDataDictionary(database));
+                    BoardMessageBox.Show(string.Format(Localize.Me("{0}: {1} rows read, {2} rejected."), protocol.Title, result.RowsRead, result.RowsRejected), Localize.Me("Data Reader"), MessageBoxButton.OK, MessageBoxImage.Information, false);
+                },
+                result =>
+                {
+                    EnableGUI();
+                    BoardMessageBox.Show(string.Format(Localize.Me("The data reader {0} could not run."), protocol.Title), Localize.Me("Data Reader"), MessageBoxButton.OK, MessageBoxImage.Error, false);
+                });
+        }
+
+        /// <summary>Removes a protocol from the server (a new one only from its list).</summary>
+        public void RemoveProtocol(DataReadProtocol protocol, bool askConfirmation)
+        {
+            if (askConfirmation && BoardMessageBox.Show(string.Format(Localize.Me("Are you sure you want to remove the data reader {0}?"), protocol.Title),
+                    Localize.Me("Remove"), MessageBoxButton.YesNo, MessageBoxImage.Question, false) != MessageBoxResult.Yes)
+                return;
+            if (protocol.Idx != 0)
+            {
+                Server.DataReader_RemoveProtocol(CurrentDatabase, protocol);
+                GetProtocols(CurrentDatabase, false);
+                return;
+            }
+            var ascii = protocol as AsciiDataReadProtocol;
+            if (ascii != null && AsciiList.TempASCIIGroups.GetGroup(ascii) != null)
+                AsciiList.TempASCIIGroups.GetGroup(ascii).AdvancedObservableDataModel.ObservableDataModel.Remove(ascii);
+        }
+
+        /// <summary>Saves a copy of a protocol, titled "Copy of ..." and placed in the original's group.</summary>
+        public void GetProtocolForCopy(DataReadProtocol protocol)
+        {
+            if (protocol.Idx == 0)
+                return;
+            var copy = Cloner.Clone(protocol);
+            copy.Idx = 0;
+            var titles = new HashSet<string>(AllProtocols().Select(p => p.Title));
+            copy.Title = Localize.Me("Copy of ") + protocol.Title;
+            for (int i = 2; titles.Contains(copy.Title); i++)
+                copy.Title = string.Format(Localize.Me("Copy ({0}) of {1}"), i, protocol.Title);
+            var groups = AllGroups().Values.FirstOrDefault(list => list.Any(g => g.Items.Contains(protocol.Idx)));
+            copy.Idx = SaveProtocol(copy);
+            if (groups != null)
+            {
+                groups.First(g => g.Items.Contains(protocol.Idx)).Items.Add(copy.Idx);
+                SaveGroups(copy, groups);
+            }
+            GetProtocols(CurrentDatabase, false);
+        }
+
+        private IEnumerable<DataReadProtocol> AllProtocols()
+        {
+            return _protocols.AsciiProtocols.Cast<DataReadProtocol>().Concat(_protocols.SAPProtocols).Concat(_protocols.ConnectorProtocols)
+                .Concat(_protocols.ODBCProtocols).Concat(_protocols.DrillThroughProtocols);
+        }
+
+        private int SaveProtocol(DataReadProtocol protocol)
+        {
+            return Server.DataReader_SetTextProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, null);
+        }
+
+        private void SaveGroups(DataReadProtocol protocol, List<DB_Group> groups)
+        {
+            Server.DataReader_SetASCIIGroups(CurrentDatabase, groups);
+        }
+
+        public override bool SaveIsNeeded()
+        {
+            return GroupsText() != _savedGroups;
+        }
+
+        public override bool Save()
+        {
+            if (!IsCurrentDatabaseSet)
+                return true;
+            Server.DataReader_SetASCIIGroups(CurrentDatabase, GetASCIIGroups());
+            _savedGroups = GroupsText();
+            return true;
+        }
+    }
+}
