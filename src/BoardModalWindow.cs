@@ -17,13 +17,23 @@ namespace TelriVio
 
         public BoardModalWindow(object content, params Button[] closingButtons)
         {
-            Content = content;
+            Content = DialogContent = content;
             ShowInTaskbar = false;
             foreach (var button in closingButtons ?? new Button[0])
                 button.Click += ClosingButton_Click;
         }
 
         public event DialogClosing WindowClosed;
+
+        /// <summary>The content the window was made with; it stays after the window closes.</summary>
+        public object DialogContent { get; private set; }
+
+        /// <summary>Closes the window as that closing button would.</summary>
+        public void Close(Button closingButton)
+        {
+            _clickedClosingButton = closingButton;
+            Close();
+        }
 
         private void ClosingButton_Click(object sender, RoutedEventArgs e)
         {

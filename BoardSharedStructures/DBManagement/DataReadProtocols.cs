@@ -7,19 +7,34 @@ using BoardSharedStructures.Grouping;
 
 namespace BoardSharedStructures
 {
-    /// <summary>What a data reader field loads: an entity's codes (or dates) or descriptions, a cube's values, or a constant.</summary>
+    /// <summary>
+    /// What a data reader field loads: an entity's codes (or a period's dates), an entity's descriptions, a cube's
+    /// values, or a constant. Each reader names them its own way; the other names are the same members.
+    /// </summary>
     public enum DBManagerDataReaderFieldTypeEnum
     {
         None,
         Code,
         ENTITY = Code,
+        Entity = Code,
+        Key = Code,
+        xAttribute = Code,
         Description,
         SUBCUBE_NAME = Description,
+        EntityDescription = Description,
+        DescriptionAlone = Description,
+        Measure = Description,
         Date,
         DYNAMIC_ENTITY = Date,
+        Time = Date,
+        xDBItem = Date,
+        Master = Date,
+        CoefApplier = Date,
         Cube,
         CUBE = Cube,
         HyperCube = Cube,
+        HypercubeDescription = Cube,
+        MDBAscii = Cube,
         ConstantChar,
         Custom,
         MoreOpt
@@ -30,8 +45,13 @@ namespace BoardSharedStructures
     {
         None,
         DEFAULT = None,
+        @default = None,
+        Normal = None,
+        Code = None,
         Append,
-        Replace
+        to = Append,
+        Replace,
+        from = Replace
     }
 
     public enum DataReadProtocolType

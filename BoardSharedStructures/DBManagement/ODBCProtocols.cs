@@ -51,6 +51,13 @@ namespace BoardSharedStructures
         [XmlIgnore] public TableHeader RightTableHeader { get { return new TableHeader(RLib, RTable); } }
     }
 
+    /// <summary>A connection and the tables it reaches.</summary>
+    public class DataReadSqlTablesResponse
+    {
+        public ProtocolConnection Connection { get; set; }
+        public List<string> Tables { get; set; } = new List<string>();
+    }
+
     /// <summary>A table of an SQL reader, by its library (schema) and name.</summary>
     public class TableHeader
     {

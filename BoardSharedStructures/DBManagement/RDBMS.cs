@@ -5,16 +5,18 @@ using System.Linq;
 namespace BoardUtilities
 {
     /// <summary>The kinds of database an SQL reader connects to.</summary>
-    public enum RDBMSType
+    public enum RDBMSType : byte
     {
-        ODBC,
-        MICROSOFT_SQL_SERVER,
-        ORACLE,
-        MYSQL,
-        POSTGRESQL,
-        DB2,
-        MICROSOFT_OLAP,
-        APIConnection_MDX
+        ODBC = 0,
+        MICROSOFT_SQL_SERVER = 1,
+        ACCESS = 2,
+        DB2 = 3,
+        ORACLE = 4,
+        EXCEL = 6,
+        MYSQL = 7,
+        POSTGRESQL = 8,
+        MICROSOFT_OLAP = 9,
+        APIConnection_MDX = 10
     }
 }
 
@@ -25,21 +27,27 @@ namespace BoardDBConnection
     /// <summary>The kinds of database by name, and how each writes a qualified name.</summary>
     public static class RDBMS
     {
-        private static readonly string[] Names = { "ODBC", "Microsoft SQL Server", "Oracle", "MySQL", "PostgreSQL", "IBM DB2", "Microsoft OLAP", "API Connection (MDX)" };
+        private static readonly Dictionary<RDBMSType, string> Names = new Dictionary<RDBMSType, string>
+        {
+            { RDBMSType.ODBC, "ODBC" }, { RDBMSType.MICROSOFT_SQL_SERVER, "Microsoft SQL Server" }, { RDBMSType.ACCESS, "Microsoft Access" },
+            { RDBMSType.DB2, "IBM DB2" }, { RDBMSType.ORACLE, "Oracle" }, { RDBMSType.EXCEL, "Microsoft Excel" }, { RDBMSType.MYSQL, "MySQL" },
+            { RDBMSType.POSTGRESQL, "PostgreSQL" }, { RDBMSType.MICROSOFT_OLAP, "Microsoft OLAP" }, { RDBMSType.APIConnection_MDX, "API Connection (MDX)" }
+        };
 
         public static string GetRDBMSName(byte id)
         {
-            return id < Names.Length ? Names[id] : Names[0];
+            string name;
+            return Names.TryGetValue((RDBMSType)id, out name) ? name : Names[RDBMSType.ODBC];
         }
 
         public static byte GetRDBMSID(string name)
         {
-            return (byte)Math.Max(0, Array.IndexOf(Names, name));
+            return (byte)Names.FirstOrDefault(n => n.Value == name).Key;
         }
 
         public static List<string> GetValues()
         {
-            return Names.ToList();
+            return Names.Values.ToList();
         }
 
         /// <summary>The name quoted the way the database quotes identifiers.</summary>

@@ -67,3 +67,58 @@ namespace BoardSharedStructures
         }
     }
 }
+
+namespace BoardSharedStructures
+{
+    /// <summary>What a cube's values are.</summary>
+    public enum DataTypeEnum
+    {
+        Numeric,
+        Amount,
+        Volume,
+        Time,
+        Seconds,
+        Date
+    }
+
+    public partial class Cube
+    {
+        public DataTypeEnum DataType { get; set; }
+    }
+}
+
+namespace BoardSharedStructures
+{
+    /// <summary>A version of a cube: the entities it is stored by, and the data-mart protocol of a relational one.</summary>
+    [System.Serializable]
+    public partial class CubeVersion
+    {
+        public short Version { get; set; }
+        public List<CubeVersionDimension> Dimensions { get; set; } = new List<CubeVersionDimension>();
+        /// <summary>The ROLAP protocol of a version kept in an SQL table; 0 for none.</summary>
+        public int ProtocolIdx { get; set; }
+    }
+
+    [System.Serializable]
+    public partial class CubeVersionDimension
+    {
+        public int EntityIdx { get; set; }
+    }
+
+    public partial class Cube
+    {
+        public List<CubeVersion> Versions { get; set; } = new List<CubeVersion>();
+
+        /// <summary>A version of the cube; while none is defined, version 1 is the cube's structure.</summary>
+        public CubeVersion ExtractVersion(short version)
+        {
+            return Versions.FirstOrDefault(v => v.Version == version)
+                ?? new CubeVersion { Version = version, Dimensions = Structure.Select(e => new CubeVersionDimension { EntityIdx = e }).ToList() };
+        }
+    }
+
+    /// <summary>What the server gives for a layout it computed.</summary>
+    public partial class LayoutResponse
+    {
+    }
+}

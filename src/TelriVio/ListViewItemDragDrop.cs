@@ -1,7 +1,5 @@
 using System.Windows;
 using BoardClientLibrary;
-using TelriVio.FastTrack.View;
-using TelriVio.FastTrack.ViewModel;
 
 namespace TelriVio
 {

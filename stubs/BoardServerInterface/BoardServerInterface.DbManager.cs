@@ -210,60 +210,69 @@ namespace BoardServerInterface
         }
 
         /// <summary>
-        /// Runs a text protocol: reads its files (every file of the folder matching the pattern unless the protocol
-        /// names some) or its URL, and loads each row into the database.
+        /// Runs a protocol: a text protocol reads its files (every file of the folder matching the pattern unless the
+        /// protocol names some) or its URL, an SQL protocol its query's rows; each row goes through the protocol's ETL
+        /// and is loaded into the database.
         /// </summary>
         public static DataReaderRunResponse DataReader_RunProtocol(string databaseName, int protocolIdx)
         {
             var database = Database(databaseName);
-            var protocol = DataReader_GetAsciiProtocol(databaseName, protocolIdx);
+            var protocol = GetProtocol<DataReadProtocol>(databaseName, protocolIdx);
+            var fields = protocol.ReadFields.ToList();
+            var ascii = protocol as AsciiDataReadProtocol;
+            var across = ascii == null ? new List<int>() : ascii.AcrossElementIdx.Where(i => i > 0).ToList();
+            var response = new DataReaderRunResponse();
+            foreach (var row in ascii != null ? TextRows(databaseName, ascii) : SqlRows(databaseName, (ODBCDataReadProtocol)protocol).Select(values => (Func<DataReadField, int, string>)((f, i) => values[fields.IndexOf(f)])))
+            {
+                var values = protocol.ETLFormulas.Count > 0 ? ApplyETL(protocol.ETLFormulas, fields.Select(f => row(f, 0)).ToList()) : null;
+                Func<DataReadField, int, string> read = values == null ? row : (f, i) => i == 0 ? values[fields.IndexOf(f)] : row(f, i);
+                if ((protocol.ETLFormulas.Count == 0 || values != null) && database.LoadRow(fields, read, ascii == null ? 0 : ascii.AcrossEntityIdx, across))
+                    response.RowsRead++;
+                else
+                    response.RowsRejected++;
+            }
+            return response;
+        }
+
+        /// <summary>The lines of a text protocol, each as a reader of a field's text (the i-th across value for i > 0).</summary>
+        private static IEnumerable<Func<DataReadField, int, string>> TextRows(string databaseName, AsciiDataReadProtocol protocol)
+        {
             IEnumerable<string> files = protocol.Files.Select(f => f.FileName).Where(f => f != AsciiDataReadProtocol.READALLFILES).ToList();
             if (protocol.HTTPMode)
                 files = new[] { protocol.URL };
             else if (!files.Any())
                 files = DataReader_GetFileList(databaseName, protocol.Path, protocol.Pattern).Select(f => f.FileName);
-            var response = new DataReaderRunResponse();
+            char delimiter = string.IsNullOrEmpty(protocol.CSVDelimiter) ? ',' : protocol.CSVDelimiter[0];
             foreach (var file in files)
-            {
-                var lines = ReadLines(protocol.HTTPMode ? null : protocol.Path, file, protocol.Encoding);
-                char delimiter = string.IsNullOrEmpty(protocol.CSVDelimiter) ? ',' : protocol.CSVDelimiter[0];
-                foreach (var line in lines.Skip(protocol.CSVMode && protocol.CSVFirstRowAsHeader ? 1 : 0))
+                foreach (var line in ReadLines(protocol.HTTPMode ? null : protocol.Path, file, protocol.Encoding).Skip(protocol.CSVMode && protocol.CSVFirstRowAsHeader ? 1 : 0))
                 {
                     var cells = protocol.CSVMode ? SplitCSV(line, delimiter) : null;
-                    Func<int, int, string> read = (start, width) => cells != null
-                        ? (start >= 1 && start <= cells.Count ? cells[start - 1].Trim() : string.Empty)
-                        : (start >= 1 && start <= line.Length ? line.Substring(start - 1, Math.Min(width, line.Length - start + 1)).Trim() : string.Empty);
-                    if (protocol.ETLFormulas.Count > 0)
-                        read = ApplyETL(protocol, read);
-                    if (read != null && database.LoadRow(protocol, read))
-                        response.RowsRead++;
-                    else
-                        response.RowsRejected++;
+                    yield return (field, i) =>
+                    {
+                        int start = cells != null ? field.Start + i : field.Start + i * field.Width;
+                        return cells != null
+                            ? (start >= 1 && start <= cells.Count ? cells[start - 1].Trim() : string.Empty)
+                            : (start >= 1 && start <= line.Length ? line.Substring(start - 1, Math.Min(field.Width, line.Length - start + 1)).Trim() : string.Empty);
+                    };
                 }
-            }
-            return response;
         }
 
         /// <summary>
-        /// The row as the protocol's ETL sheet gives it: the fields' texts go in column C from row 3 (the INPUT), and
-        /// each field reads the OUTPUT (column D) of its row when a formula is there. Null when the validation
-        /// condition (D1) is not 1: the row is not loaded.
+        /// The field texts of a row as the protocol's ETL sheet gives them: the texts go in column C from row 3 (the
+        /// INPUT), and each field takes the OUTPUT (column D) of its row when a formula is there. Null when the
+        /// validation condition (D1) is not 1: the row is not loaded.
         /// </summary>
-        private static Func<int, int, string> ApplyETL(AsciiDataReadProtocol protocol, Func<int, int, string> read)
+        private static List<string> ApplyETL(List<ETLFormula> formulas, List<string> inputs)
         {
             var sheet = new FormulaSheet();
-            sheet.Reset(protocol.Fields.Count + 2, 7);
-            foreach (var formula in protocol.ETLFormulas)
+            sheet.Reset(inputs.Count + 2, 7);
+            foreach (var formula in formulas)
                 sheet.SetText("=" + formula.Formula, formula.Row - 1, formula.Col - 1);
-            for (int i = 0; i < protocol.Fields.Count; i++)
-                sheet.SetText(read(protocol.Fields[i].Start, protocol.Fields[i].Width), i + 2, 2);
+            for (int i = 0; i < inputs.Count; i++)
+                sheet.SetText(inputs[i], i + 2, 2);
             if (sheet.HasFormula(0, 3) && sheet.GetValueText(0, 3) != "1")
                 return null;
-            return (start, width) =>
-            {
-                int i = protocol.Fields.FindIndex(f => f.Start == start && f.Width == width);
-                return i < 0 ? read(start, width) : sheet.HasFormula(i + 2, 3) ? sheet.GetValueText(i + 2, 3) : read(start, width);
-            };
+            return inputs.Select((text, i) => sheet.HasFormula(i + 2, 3) ? sheet.GetValueText(i + 2, 3) : text).ToList();
         }
     }
 
@@ -275,12 +284,12 @@ namespace BoardServerInterface
         /// field appends) at the elements the row's codes give, one value per across element when the cube is stored
         /// by the across entity. False when the row names an element that is not there, or misses an entity a cube needs.
         /// </summary>
-        public bool LoadRow(AsciiDataReadProtocol protocol, Func<int, int, string> read)
+        public bool LoadRow(List<DataReadField> fields, Func<DataReadField, int, string> read, int acrossEntityIdx, List<int> across)
         {
             var codes = new Dictionary<int, int>();
-            foreach (var field in protocol.Fields.Where(f => f.Mode != DBManagerReadTypeEnum.None || f.Type == DBManagerDataReaderFieldTypeEnum.Code || f.Type == DBManagerDataReaderFieldTypeEnum.Date))
+            foreach (var field in fields.Where(f => f.Mode != DBManagerReadTypeEnum.None || f.Type == DBManagerDataReaderFieldTypeEnum.Code || f.Type == DBManagerDataReaderFieldTypeEnum.Date))
             {
-                var text = read(field.Start, field.Width);
+                var text = read(field, 0);
                 if (field.Type == DBManagerDataReaderFieldTypeEnum.Code || field.Type == DBManagerDataReaderFieldTypeEnum.Date)
                 {
                     var element = Elements.FirstOrDefault(e => e.Entity == field.EntityIdx && e.Code == text);
@@ -293,23 +302,22 @@ namespace BoardServerInterface
                 else if (field.Type == DBManagerDataReaderFieldTypeEnum.Description && codes.ContainsKey(field.EntityIdx) && text.Length > 0)
                     Elements.First(e => e.Entity == field.EntityIdx && e.Idx == codes[field.EntityIdx]).Description = text;
             }
-            var across = protocol.AcrossElementIdx.Where(i => i > 0).ToList();
-            foreach (var field in protocol.Fields.Where(f => f.Type == DBManagerDataReaderFieldTypeEnum.Cube && f.Mode != DBManagerReadTypeEnum.None))
+            foreach (var field in fields.Where(f => f.Type == DBManagerDataReaderFieldTypeEnum.Cube && f.Mode != DBManagerReadTypeEnum.None))
             {
                 var cube = Cubes.First(c => c.Idx == field.HyperCubeIdx);
                 var structure = cube.StructureList;
-                bool byAcross = protocol.AcrossEntityIdx != 0 && across.Count > 0 && structure.Contains(protocol.AcrossEntityIdx);
-                if (structure.Any(e => !codes.ContainsKey(e) && !(byAcross && e == protocol.AcrossEntityIdx)))
+                bool byAcross = acrossEntityIdx != 0 && across.Count > 0 && structure.Contains(acrossEntityIdx);
+                if (structure.Any(e => !codes.ContainsKey(e) && !(byAcross && e == acrossEntityIdx)))
                     return false;
                 for (int i = 0; i < (byAcross ? across.Count : 1); i++)
                 {
-                    var text = protocol.CSVMode ? read(field.Start + i, field.Width) : read(field.Start + i * field.Width, field.Width);
+                    var text = read(field, i);
                     double value;
                     if (!double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
                         return false;
                     if (field.DivideBy != 0)
                         value /= field.DivideBy;
-                    var key = string.Join(" ", structure.Select(e => byAcross && e == protocol.AcrossEntityIdx ? across[i] : codes[e]));
+                    var key = string.Join(" ", structure.Select(e => byAcross && e == acrossEntityIdx ? across[i] : codes[e]));
                     var cell = cube.Cells.FirstOrDefault(c => c.Key == key);
                     if (cell == null)
                         cube.Cells.Add(cell = new ServerCell { Key = key });

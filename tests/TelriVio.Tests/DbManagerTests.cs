@@ -98,5 +98,70 @@ namespace TelriVio.Tests
             Assert.Equal("#ERROR", sheet.GetValueText(2, 2));
             Assert.Equal(new[] { "1,4", "2,4", "3,3", "4,4" }, sheet.GetFormulas().Select(f => f.Row + "," + f.Col));
         }
+    
+        private static MDBODBCAbstractItem Column(MDBODBCAbstractItem item, string table, string field, DBManagerReadTypeEnum mode, DataDictionary dd)
+        {
+            item.SqlLib = "public";
+            item.SqlTable = table;
+            item.SqlField = field;
+            item.Mode = mode;
+            item.SqlExpB = QueryBuilder.BuildODBCFieldString(item, item.Name, item.Width, 0, (byte)RDBMSType.POSTGRESQL, RDBMSType.POSTGRESQL, dd);
+            return item;
+        }
+
+        private static List<MDBODBCAbstractItem> WarehouseColumns(DataDictionary dd)
+        {
+            return new List<MDBODBCAbstractItem>
+            {
+                Column(new MDBODBCEntity(dd.Entities[2], DBManagerDataReaderFieldTypeEnum.xDBItem), "sales", "month", DBManagerReadTypeEnum.None, dd),
+                Column(new MDBODBCEntity(dd.Entities[3], DBManagerDataReaderFieldTypeEnum.xDBItem), "sales", "city", DBManagerReadTypeEnum.to, dd),
+                Column(new MDBODBCEntity(dd.Entities[3], DBManagerDataReaderFieldTypeEnum.Measure), "cities", "name", DBManagerReadTypeEnum.from, dd),
+                Column(new MDBODBCEntity(dd.Entities[5], DBManagerDataReaderFieldTypeEnum.xDBItem), "sales", "product", DBManagerReadTypeEnum.None, dd),
+                Column(new MDBODBCCube(dd.GetCube(1)), "sales", "amount", DBManagerReadTypeEnum.from, dd)
+            };
+        }
+
+        /// <summary>Saves an SQL protocol of the columns (the way the SQL reader maps them) over the PostgreSQL server that .ci/postgres starts.</summary>
+        private static int SaveWarehouseProtocol(List<MDBODBCAbstractItem> items, List<SqlJoin> joins, string sql, params ETLFormula[] etl)
+        {
+            var protocol = new ODBCDataReadProtocol { Title = "Warehouse", ProtocolConnection = Server.DataReader_GetConnection("Sales", "Sales warehouse"), SqlSelect = sql, SqlJoin = joins };
+            protocol.Fields.AddRange(items.Select(i => new ODBCDataReadField { Type = i.Type, Mode = i.Mode, EntityIdx = i is MDBODBCCube ? 0 : i.Idx, HyperCubeIdx = i is MDBODBCCube ? i.Idx : 0, SqlexpB = i.SqlExpB }));
+            protocol.ETLFormulas.AddRange(etl);
+            return Server.DataReader_SetODBCProtocol("Sales", protocol, null);
+        }
+
+        private static readonly List<SqlJoin> WarehouseJoins = new List<SqlJoin> { new SqlJoin { LLib = "public", LTable = "sales", LField = "city", RLib = "public", RTable = "cities", RField = "code" } };
+
+        [Fact]
+        public void SqlReaderQueryOfJoinedTablesLoadsTheDatabase()
+        {
+            var items = WarehouseColumns(Server.AskDataDictionary("Sales"));
+
+            var sql = QueryBuilder.CreateSQLQuery(items, WarehouseJoins, 0, "\"public\".\"sales\".\"amount\" > 0", false, RDBMSType.POSTGRESQL);
+
+            Assert.Equal("SELECT \"public\".\"sales\".\"month\", \"public\".\"sales\".\"city\", \"public\".\"cities\".\"name\", \"public\".\"sales\".\"product\", \"public\".\"sales\".\"amount\" " + Environment.NewLine
+                + "FROM \"public\".\"sales\", \"public\".\"cities\" " + Environment.NewLine + "WHERE \"public\".\"sales\".\"city\" = \"public\".\"cities\".\"code\" \r\nAND \"public\".\"sales\".\"amount\" > 0 \r\n", sql);
+            var result = Server.DataReader_RunProtocol("Sales", SaveWarehouseProtocol(items, WarehouseJoins, sql));
+
+            Assert.Equal(3, result.RowsRead);
+            Assert.Equal(40, Cell("5 1 3"));
+            Assert.Equal(35.5, Cell("4 4 2"));
+            Assert.Equal("Milano", Server.GetElementByIdx("Sales", 3, 1).Description);
+        }
+
+        [Fact]
+        public void SqlEtlFiltersAndTransformsQueryRows()
+        {
+            var items = WarehouseColumns(Server.AskDataDictionary("Sales"));
+            var sql = QueryBuilder.CreateSQLQuery(items, WarehouseJoins, 1, string.Empty, false, RDBMSType.POSTGRESQL);
+
+            var result = Server.DataReader_RunProtocol("Sales", SaveWarehouseProtocol(items, WarehouseJoins, sql,
+                new ETLFormula { Row = 1, Col = 4, Formula = "C7>50" }, new ETLFormula { Row = 5, Col = 4, Formula = "UPPER(C5)" }));
+
+            Assert.Equal(1, result.RowsRead);
+            Assert.Equal(2, result.RowsRejected);
+            Assert.Equal("NEW YORK CITY", Server.GetElementByIdx("Sales", 3, 3).Description);
+            Assert.Equal(0, Cell("5 1 3"));
+        }
     }
 }

@@ -28,6 +28,8 @@ namespace EvvaRex.DB_Manager
         {
             InitializeComponent();
             AsciiList.DataReader = this;
+            OdbcList.DataReader = this;
+            DrillThroughList.DataReader = this;
         }
 
         protected override void InitializeButtons()
@@ -65,6 +67,8 @@ namespace EvvaRex.DB_Manager
                 return;
             _protocols = Server.DataReader_GetProtocols(databaseName, withDataMarts);
             AsciiList.TempASCIIGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.AsciiGroups, _protocols.SortedAsciiProtocols, true);
+            OdbcList.TempODBCGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.ODBCGroups, _protocols.SortedODBCProtocols, true);
+            DrillThroughList.TempDrillThroughGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.DrillThroughGroups, _protocols.DrillThroughProtocols.OrderBy(p => p.Title), true);
             _savedGroups = GroupsText();
         }
 
@@ -82,6 +86,16 @@ namespace EvvaRex.DB_Manager
             return ToGroups(AsciiList.TempASCIIGroups);
         }
 
+        public List<DB_Group> GetODBCGroups()
+        {
+            return ToGroups(OdbcList.TempODBCGroups);
+        }
+
+        public List<DB_Group> GetDTGroups()
+        {
+            return ToGroups(DrillThroughList.TempDrillThroughGroups);
+        }
+
         private string GroupsText()
         {
             return string.Join("|", AllGroups().SelectMany(g => g.Value).Select(g => g.Description + ":" + string.Join(",", g.Items)));
@@ -89,7 +103,7 @@ namespace EvvaRex.DB_Manager
 
         private Dictionary<string, List<DB_Group>> AllGroups()
         {
-            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() } };
+            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() }, { "ODBC", GetODBCGroups() }, { "DT", GetDTGroups() } };
         }
 
         /// <summary>The titles a protocol may not take: those of the other protocols of its kind.</summary>
@@ -116,6 +130,27 @@ namespace EvvaRex.DB_Manager
             var protocol = idx == 0 ? new AsciiDataReadProtocol() : Server.DataReader_GetAsciiProtocol(CurrentDatabase, idx);
             var reader = new ASCIIReader(protocol, CurrentDatabase, GetASCIIGroups(), ForbiddenNames(_protocols.AsciiProtocols, idx));
             ShowReader(reader, reader._cancelButton, "Text File Data Reader");
+        }
+
+        /// <summary>Edits an SQL protocol; index 0 is a new one.</summary>
+        public void EditODBCProtocol(int idx)
+        {
+            var protocol = idx == 0 ? new ODBCDataReadProtocol() : Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
+            var reader = new SQLReader(protocol, CurrentDatabase, GetODBCGroups(), ForbiddenNames(_protocols.ODBCProtocols, idx));
+            ShowReader(reader, reader._cancelButton, "SQL Data Reader");
+        }
+
+        /// <summary>Edits a drill-through protocol; index 0 is a new one.</summary>
+        public void EditDT(int idx)
+        {
+            var protocol = idx == 0 ? new DrillThroughDataReadProtocol() : (DrillThroughDataReadProtocol)Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
+            var reader = new SQLReader(protocol, CurrentDatabase, GetDTGroups(), ForbiddenNames(_protocols.DrillThroughProtocols, idx));
+            ShowReader(reader, reader._cancelButton, "Drill-Through Reader");
+        }
+
+        public void GoODBCProtocolClick(ODBCDataReadProtocol protocol)
+        {
+            RunProtocol(protocol);
         }
 
         public void GoAsciiProtocolClick(AsciiDataReadProtocol protocol)
@@ -158,9 +193,16 @@ namespace EvvaRex.DB_Manager
                 GetProtocols(CurrentDatabase, false);
                 return;
             }
-            var ascii = protocol as AsciiDataReadProtocol;
-            if (ascii != null && AsciiList.TempASCIIGroups.GetGroup(ascii) != null)
-                AsciiList.TempASCIIGroups.GetGroup(ascii).AdvancedObservableDataModel.ObservableDataModel.Remove(ascii);
+            RemoveNew(AsciiList.TempASCIIGroups, protocol as AsciiDataReadProtocol);
+            RemoveNew(OdbcList.TempODBCGroups, protocol as ODBCDataReadProtocol);
+            RemoveNew(DrillThroughList.TempDrillThroughGroups, protocol as DrillThroughDataReadProtocol);
+        }
+
+        private static void RemoveNew<T>(GroupContainer<T, Group<T>> container, T protocol) where T : DataReadProtocol
+        {
+            var group = protocol == null || container == null ? null : container.GetGroup(protocol);
+            if (group != null)
+                group.AdvancedObservableDataModel.ObservableDataModel.Remove(protocol);
         }
 
         /// <summary>Saves a copy of a protocol, titled "Copy of ..." and placed in the original's group.</summary>
@@ -192,12 +234,21 @@ namespace EvvaRex.DB_Manager
 
         private int SaveProtocol(DataReadProtocol protocol)
         {
-            return Server.DataReader_SetTextProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, null);
+            if (protocol is DrillThroughDataReadProtocol)
+                return Server.DataReader_SetDTProtocol(CurrentDatabase, (DrillThroughDataReadProtocol)protocol, GetDTGroups());
+            if (protocol is ODBCDataReadProtocol)
+                return Server.DataReader_SetODBCProtocol(CurrentDatabase, (ODBCDataReadProtocol)protocol, GetODBCGroups());
+            return Server.DataReader_SetTextProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, GetASCIIGroups());
         }
 
         private void SaveGroups(DataReadProtocol protocol, List<DB_Group> groups)
         {
-            Server.DataReader_SetASCIIGroups(CurrentDatabase, groups);
+            if (protocol is DrillThroughDataReadProtocol)
+                Server.DataReader_SetDTGroups(CurrentDatabase, groups);
+            else if (protocol is ODBCDataReadProtocol)
+                Server.DataReader_SetODBCGroups(CurrentDatabase, groups);
+            else
+                Server.DataReader_SetASCIIGroups(CurrentDatabase, groups);
         }
 
         public override bool SaveIsNeeded()
@@ -210,6 +261,8 @@ namespace EvvaRex.DB_Manager
             if (!IsCurrentDatabaseSet)
                 return true;
             Server.DataReader_SetASCIIGroups(CurrentDatabase, GetASCIIGroups());
+            Server.DataReader_SetODBCGroups(CurrentDatabase, GetODBCGroups());
+            Server.DataReader_SetDTGroups(CurrentDatabase, GetDTGroups());
             _savedGroups = GroupsText();
             return true;
         }

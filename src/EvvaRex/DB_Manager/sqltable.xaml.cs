@@ -9,7 +9,6 @@ using Telerik.Windows.Controls.DragDrop;
 using Telerik.Windows.Controls;
 using BoardSharedStructures;
 using GalaSoft.MvvmLight.Command;
-using BoardSharedStructures.SelectExportWizard;
 using System.Windows.Media;
 using ActiproSoftware.Windows.Controls;
 
