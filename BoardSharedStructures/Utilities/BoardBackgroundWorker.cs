@@ -38,8 +38,6 @@ namespace BoardSilverlightSharedStructures
 
     public delegate void BoardDoWorkEventHandler<TInput, TOutput>(object sender, DoWorkEventArgs<TInput, TOutput> e);
 
-    public delegate void BoardRunWorkerCompletedEventHandler<TOutput>(object sender, RunWorkerCompletedEventArgs<TOutput> e);
-
     public delegate void RunWorkerCompletedDelegate<TOutput>(TOutput result);
 
     public delegate void RunWorkerFailedDelegate<TOutput>(TOutput result);
@@ -51,11 +49,13 @@ namespace BoardSilverlightSharedStructures
     /// </summary>
     public class BoardBackgroundWorker<TInput, TOutput>
     {
+        public delegate void RunWorkerCompletedEventHandler(object sender, RunWorkerCompletedEventArgs<TOutput> e);
+
         public event BoardDoWorkEventHandler<TInput, TOutput> DoWork;
 
-        public event BoardRunWorkerCompletedEventHandler<TOutput> RunWorkerCompleted;
+        public event RunWorkerCompletedEventHandler RunWorkerCompleted;
 
-        public event BoardRunWorkerCompletedEventHandler<TOutput> RunWorkerFailed;
+        public event RunWorkerCompletedEventHandler RunWorkerFailed;
 
         public void RunWorkerAsync()
         {

@@ -134,10 +134,13 @@ namespace BoardServerInterface
             return Directory.GetFiles(folder, string.IsNullOrEmpty(pattern) ? "*" : pattern).Select(f => new DataReaderFile(Path.GetFileName(f))).OrderBy(f => f.FileName).ToList();
         }
 
-        /// <summary>The lines of a file of the folder, or of the URL when no folder is given.</summary>
+        /// <summary>The lines of a file of the folder, or of the URL when no folder is given (a SAP connector service's, or any other).</summary>
         private static string[] ReadLines(string path, string fileName, string encoding)
         {
             var enc = string.IsNullOrEmpty(encoding) ? Encoding.UTF8 : Encoding.GetEncoding(encoding);
+            var served = path == null ? Data.SAPConnectors.Select(s => s.Read(fileName)).FirstOrDefault(lines => lines != null) : null;
+            if (served != null)
+                return served;
             if (path == null)
                 using (var client = new WebClient { Encoding = enc })
                     return client.DownloadString(fileName).Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Where(l => l.Length > 0).ToArray();

@@ -15,7 +15,7 @@ namespace BoardServerInterface
         [XmlIgnore] public Dictionary<string, string> DbManagerLocks { get; } = new Dictionary<string, string>();
     }
 
-    public class ServerDataReaders
+    public partial class ServerDataReaders
     {
         [XmlAttribute] public string Database { get; set; }
         [XmlElement("Protocol")] public List<DataReadProtocol> Protocols { get; set; } = new List<DataReadProtocol>();

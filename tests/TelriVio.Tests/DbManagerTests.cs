@@ -163,5 +163,28 @@ namespace TelriVio.Tests
             Assert.Equal("NEW YORK CITY", Server.GetElementByIdx("Sales", 3, 3).Description);
             Assert.Equal(0, Cell("5 1 3"));
         }
+    
+        [Fact]
+        public void SapReaderLoadsAnExtractionOfTheConnectorService()
+        {
+            var connection = Server.DataReader_TheobaldGetConnections("Sales").Single();
+            var query = Server.DataReader_GetSAPQueries("Sales", connection.URL).RepositoryMetadataList.Single();
+            var metaData = Server.DataReader_ParseSAPQuery("Sales", connection.URL, query.Name);
+            var preview = Server.DataReader_ParseCSVFile("Sales", null, metaData.BaseURL + "&preview=true", 1, 100, ',', true);
+
+            Assert.Equal(metaData.ExtractionMetadataList.Select(c => c.Name), preview.DataTable.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(2, preview.DataTable.Rows.Count);
+            var protocol = new AsciiDataReadProtocol { Title = "SAP sales", TheobaldConnector = true, HTTPMode = true, CSVMode = true, CSVFirstRowAsHeader = true, TheobaldConnectionName = connection.Name, TheobaldQuery = query.Name, URL = metaData.BaseURL };
+            protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Date, EntityIdx = 2, Start = 1 });
+            protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Date, EntityIdx = 3, Start = 2 });
+            protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Date, EntityIdx = 5, Start = 3 });
+            protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Cube, HyperCubeIdx = 1, Start = 4, Mode = DBManagerReadTypeEnum.Replace });
+            int idx = Server.DataReader_SetTextProtocol("Sales", protocol, null);
+
+            Assert.Equal(idx, Server.DataReader_GetProtocols("Sales", false).SAPProtocols.Single().Idx);
+            Assert.Equal(2, Server.DataReader_RunProtocol("Sales", idx).RowsRead);
+            Assert.Equal(820, Cell("5 4 1"));
+            Assert.Equal(64, Cell("4 2 2"));
+        }
     }
 }

@@ -30,6 +30,7 @@ namespace EvvaRex.DB_Manager
             AsciiList.DataReader = this;
             OdbcList.DataReader = this;
             DrillThroughList.DataReader = this;
+            SapList.DataReader = this;
         }
 
         protected override void InitializeButtons()
@@ -68,6 +69,7 @@ namespace EvvaRex.DB_Manager
             _protocols = Server.DataReader_GetProtocols(databaseName, withDataMarts);
             AsciiList.TempASCIIGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.AsciiGroups, _protocols.SortedAsciiProtocols, true);
             OdbcList.TempODBCGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.ODBCGroups, _protocols.SortedODBCProtocols, true);
+            SapList.TempSAPGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.SAPGroups, _protocols.SortedSAPProtocols, true);
             DrillThroughList.TempDrillThroughGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.DrillThroughGroups, _protocols.DrillThroughProtocols.OrderBy(p => p.Title), true);
             _savedGroups = GroupsText();
         }
@@ -96,6 +98,11 @@ namespace EvvaRex.DB_Manager
             return ToGroups(DrillThroughList.TempDrillThroughGroups);
         }
 
+        public List<DB_Group> GetSAPGroups()
+        {
+            return ToGroups(SapList.TempSAPGroups);
+        }
+
         private string GroupsText()
         {
             return string.Join("|", AllGroups().SelectMany(g => g.Value).Select(g => g.Description + ":" + string.Join(",", g.Items)));
@@ -103,7 +110,7 @@ namespace EvvaRex.DB_Manager
 
         private Dictionary<string, List<DB_Group>> AllGroups()
         {
-            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() }, { "ODBC", GetODBCGroups() }, { "DT", GetDTGroups() } };
+            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() }, { "ODBC", GetODBCGroups() }, { "DT", GetDTGroups() }, { "SAP", GetSAPGroups() } };
         }
 
         /// <summary>The titles a protocol may not take: those of the other protocols of its kind.</summary>
@@ -146,6 +153,19 @@ namespace EvvaRex.DB_Manager
             var protocol = idx == 0 ? new DrillThroughDataReadProtocol() : (DrillThroughDataReadProtocol)Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
             var reader = new SQLReader(protocol, CurrentDatabase, GetDTGroups(), ForbiddenNames(_protocols.DrillThroughProtocols, idx));
             ShowReader(reader, reader._cancelButton, "Drill-Through Reader");
+        }
+
+        /// <summary>Edits an SAP protocol (a text protocol read as CSV from a SAP connector service); index 0 is a new one.</summary>
+        public void EditSAPProtocol(int idx)
+        {
+            var protocol = idx == 0 ? new AsciiDataReadProtocol { TheobaldConnector = true, HTTPMode = true, CSVMode = true, CSVFirstRowAsHeader = true } : Server.DataReader_GetSAPProtocol(CurrentDatabase, idx);
+            var reader = new SAPReader(protocol, CurrentDatabase, GetSAPGroups(), ForbiddenNames(_protocols.SAPProtocols, idx));
+            ShowReader(reader, reader._cancelButton, "SAP Data Reader");
+        }
+
+        public void GoSAPProtocolClick(AsciiDataReadProtocol protocol)
+        {
+            RunProtocol(protocol);
         }
 
         public void GoODBCProtocolClick(ODBCDataReadProtocol protocol)
@@ -196,6 +216,7 @@ namespace EvvaRex.DB_Manager
             RemoveNew(AsciiList.TempASCIIGroups, protocol as AsciiDataReadProtocol);
             RemoveNew(OdbcList.TempODBCGroups, protocol as ODBCDataReadProtocol);
             RemoveNew(DrillThroughList.TempDrillThroughGroups, protocol as DrillThroughDataReadProtocol);
+            RemoveNew(SapList.TempSAPGroups, protocol as AsciiDataReadProtocol);
         }
 
         private static void RemoveNew<T>(GroupContainer<T, Group<T>> container, T protocol) where T : DataReadProtocol
@@ -238,7 +259,7 @@ namespace EvvaRex.DB_Manager
                 return Server.DataReader_SetDTProtocol(CurrentDatabase, (DrillThroughDataReadProtocol)protocol, GetDTGroups());
             if (protocol is ODBCDataReadProtocol)
                 return Server.DataReader_SetODBCProtocol(CurrentDatabase, (ODBCDataReadProtocol)protocol, GetODBCGroups());
-            return Server.DataReader_SetTextProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, GetASCIIGroups());
+            return Server.DataReader_SetTextProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, ((AsciiDataReadProtocol)protocol).TheobaldConnector ? GetSAPGroups() : GetASCIIGroups());
         }
 
         private void SaveGroups(DataReadProtocol protocol, List<DB_Group> groups)
@@ -247,6 +268,8 @@ namespace EvvaRex.DB_Manager
                 Server.DataReader_SetDTGroups(CurrentDatabase, groups);
             else if (protocol is ODBCDataReadProtocol)
                 Server.DataReader_SetODBCGroups(CurrentDatabase, groups);
+            else if (((AsciiDataReadProtocol)protocol).TheobaldConnector)
+                Server.DataReader_SetSAPGroups(CurrentDatabase, groups);
             else
                 Server.DataReader_SetASCIIGroups(CurrentDatabase, groups);
         }
@@ -263,6 +286,7 @@ namespace EvvaRex.DB_Manager
             Server.DataReader_SetASCIIGroups(CurrentDatabase, GetASCIIGroups());
             Server.DataReader_SetODBCGroups(CurrentDatabase, GetODBCGroups());
             Server.DataReader_SetDTGroups(CurrentDatabase, GetDTGroups());
+            Server.DataReader_SetSAPGroups(CurrentDatabase, GetSAPGroups());
             _savedGroups = GroupsText();
             return true;
         }

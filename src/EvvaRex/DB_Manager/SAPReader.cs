@@ -8,13 +8,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
-using PelroRen;
-using CylaVel;
-using TalviLia;
-using TalviLia.DBManagement;
+using BoardBaseClasses;
+using BoardClientLibrary;
+using BoardSharedStructures;
+using BoardSharedStructures.DBManagement;
 using TelriVio;
-using SelneVo;
-using SelneVo.Globalization;
+using BoardUtilities;
+using BoardUtilities.Globalization;
 using Button = System.Windows.Controls.Button;
 using TextBox = System.Windows.Controls.TextBox;
 
@@ -54,7 +54,7 @@ namespace EvvaRex.DB_Manager
             Initialized += delegate
             {
                 DisableGUI();
-                DataDictionary dd = PriveNor.Current.GetDataDictionary(DBName);
+                DataDictionary dd = BoardContext.Current.GetDataDictionary(DBName);
                 List<MDBAbstractItem> list = new MDBEntitiesContainer(dd).List;
                 MDBListView.Init(list);
 
@@ -196,7 +196,7 @@ namespace EvvaRex.DB_Manager
         }
         private void ClearClick(object sender, RoutedEventArgs e)
         {
-            if (MivoLia.Show("Are you sure you want to clear this protocol?", "Clear Protocol", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            if (BoardMessageBox.Show("Are you sure you want to clear this protocol?", "Clear Protocol", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 // Every field is reset, including Mode, before the list is emptied. Removing
                 // fields one by one resets everything except Mode.
@@ -221,12 +221,12 @@ namespace EvvaRex.DB_Manager
             }
             catch (BadFieldException ex)
             {
-                MivoLia.Show(ex.CustomMessage, "SAP Reader", MessageBoxButton.OK, MessageBoxImage.Exclamation, false);
+                BoardMessageBox.Show(ex.CustomMessage, "SAP Reader", MessageBoxButton.OK, MessageBoxImage.Exclamation, false);
                 e.Handled = true;
             }
             catch (BadNameException)
             {
-                MivoLia.Show("A protocol with this name already exists.", "SAP Reader", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                BoardMessageBox.Show("A protocol with this name already exists.", "SAP Reader", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 e.Handled = true;
             }
         }
@@ -315,12 +315,12 @@ namespace EvvaRex.DB_Manager
 
             if (m_Protocol.ETLFormulas.Count > 0)
             {
-                MivoLia.Show("You have an active ETL.\r\nPlease update it in order to reflect the new changes made here.", "ETL active", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                BoardMessageBox.Show("You have an active ETL.\r\nPlease update it in order to reflect the new changes made here.", "ETL active", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             
             // The server call returns the protocol's index, and that index must be known before it
             // is placed into a group slot below.
-            m_Protocol.Idx = DorviRio.DorviRio.DataReader_SetTextProtocol(m_DBname, m_Protocol, m_Groups);
+            m_Protocol.Idx = BoardServerInterface.BoardServerInterface.DataReader_SetTextProtocol(m_DBname, m_Protocol, m_Groups);
 
             bool found = false;
             // The index goes into the first zero slot of the first group that has one, and then
@@ -338,7 +338,7 @@ namespace EvvaRex.DB_Manager
                     break;
 			}
 
-            DorviRio.DorviRio.DataReader_SetSAPGroups(m_DBname, m_Groups);
+            BoardServerInterface.BoardServerInterface.DataReader_SetSAPGroups(m_DBname, m_Groups);
 		}
 	    protected override void InitializeButtons()
 	    {
@@ -437,11 +437,11 @@ namespace EvvaRex.DB_Manager
         {
             try
             {
-                TheobaldConnections = DorviRio.DorviRio.DataReader_TheobaldGetConnections(m_DBname);
+                TheobaldConnections = BoardServerInterface.BoardServerInterface.DataReader_TheobaldGetConnections(m_DBname);
             }
             catch (Exception)
             {
-                MivoLia.Show("Unable to retrieve SAP connections.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                BoardMessageBox.Show("Unable to retrieve SAP connections.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
         }
         
@@ -462,12 +462,12 @@ namespace EvvaRex.DB_Manager
                 MouseManager.SetWait();
                 if (SelectedTheobaldConnection != null)
                 {
-                    repositoryMetadata = DorviRio.DorviRio.DataReader_GetSAPQueries(m_DBname, SelectedTheobaldConnection.URL);
+                    repositoryMetadata = BoardServerInterface.BoardServerInterface.DataReader_GetSAPQueries(m_DBname, SelectedTheobaldConnection.URL);
                 }
             }
             catch
             {
-                MivoLia.Show("Unable to detect the Tessera SAP Connector service.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                BoardMessageBox.Show("Unable to detect the Tessera SAP Connector service.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
             // The wait cursor is reset after the try block. The catch does not rethrow, so the
             // reset also runs on failure.
@@ -542,7 +542,7 @@ namespace EvvaRex.DB_Manager
                 MouseManager.SetWait();
                 if (query != null && SelectedTheobaldConnection != null)
                 {
-                    SAPQueryMetaData sqMetaData = DorviRio.DorviRio.DataReader_ParseSAPQuery(m_DBname, SelectedTheobaldConnection.URL, query);
+                    SAPQueryMetaData sqMetaData = BoardServerInterface.BoardServerInterface.DataReader_ParseSAPQuery(m_DBname, SelectedTheobaldConnection.URL, query);
 
                     var dt = CreateCSVTable();
                     foreach (SerializableExtractionMetadata mdata in sqMetaData.ExtractionMetadataList)
@@ -573,7 +573,7 @@ namespace EvvaRex.DB_Manager
             }
             catch (Exception)
             {
-                MivoLia.Show("Unable to retrieve query metadata.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                BoardMessageBox.Show("Unable to retrieve query metadata.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
             // This runs even after a failure, so that the combo boxes and the Start bindings pick
@@ -649,7 +649,7 @@ namespace EvvaRex.DB_Manager
         private void NewOrEditSAPConnection(object sender, ExecuteRoutedEventArgs e)
         {
             var editAndNewSAPConnectionWindow = new EditSAPConnectionWindow(_connectionsCombo.SelectedItem as TheobaldConnection);
-            var modalWindow = new TelriVio.MiveVik(editAndNewSAPConnectionWindow, editAndNewSAPConnectionWindow.OkButton, editAndNewSAPConnectionWindow.CancelButton, editAndNewSAPConnectionWindow.DeleteButton)
+            var modalWindow = new TelriVio.BoardModalWindow(editAndNewSAPConnectionWindow, editAndNewSAPConnectionWindow.OkButton, editAndNewSAPConnectionWindow.CancelButton, editAndNewSAPConnectionWindow.DeleteButton)
                                   {
                                       Title = Localize.Me("SAP Connection")
                                   };
@@ -658,7 +658,7 @@ namespace EvvaRex.DB_Manager
             {
                 if (args.ClickedClosingButton == editAndNewSAPConnectionWindow.OkButton)
                 { // we save the windows
-                    DorviRio.DorviRio.DataReader_TheobaldSaveConnection(m_DBname, editAndNewSAPConnectionWindow.Connection);
+                    BoardServerInterface.BoardServerInterface.DataReader_TheobaldSaveConnection(m_DBname, editAndNewSAPConnectionWindow.Connection);
                     InitSAPConnections();
                     // The list is reloaded first so the new or edited connection can be found by
                     // name. Selecting it triggers a metadata load when the name differs from the
@@ -670,7 +670,7 @@ namespace EvvaRex.DB_Manager
                 { // We delete the connection
                     // This deletes the connection that is currently selected, which is the one the
                     // edit window was opened with.
-                    DorviRio.DorviRio.DataReader_TheobaldRemoveConnection(m_DBname, SelectedTheobaldConnection);
+                    BoardServerInterface.BoardServerInterface.DataReader_TheobaldRemoveConnection(m_DBname, SelectedTheobaldConnection);
                     InitSAPConnections();
                     NotifyPropertyChanged("SelectedTheobaldConnection");
                 }
@@ -742,7 +742,7 @@ namespace EvvaRex.DB_Manager
                 {
                     if (item.Start < 1)
                     {
-                        MivoLia.Show(string.Format(Localize.Me("The field {0} must be mapped to a column."), item.Name), Localize.Me("Server error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, false);
+                        BoardMessageBox.Show(string.Format(Localize.Me("The field {0} must be mapped to a column."), item.Name), Localize.Me("Server error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, false);
                         return;
                     }
                 }
@@ -756,11 +756,11 @@ namespace EvvaRex.DB_Manager
                 // than "?".
                 if (!url.ToLower().Contains("&preview=true"))
                     url += "&preview=true";
-                var backgroundWorker = new LandeMex.SolleNix<object, CSVParseFileResponse>();
+                var backgroundWorker = new BoardSilverlightSharedStructures.BoardBackgroundWorker<object, CSVParseFileResponse>();
                 // This runs on the worker thread, so it only reads values captured or taken from
                 // the protocol. It asks for a range of 1 to 100, and CSVDelimiter is read here on
                 // the worker thread.
-                backgroundWorker.DoWork += (o, workEvents) => { workEvents.Result = DorviRio.DorviRio.DataReader_ParseCSVFile(m_DBname, null, url, 1, 100, CSVDelimiter.ToChar(), m_Protocol.CSVFirstRowAsHeader); };
+                backgroundWorker.DoWork += (o, workEvents) => { workEvents.Result = BoardServerInterface.BoardServerInterface.DataReader_ParseCSVFile(m_DBname, null, url, 1, 100, CSVDelimiter.ToChar(), m_Protocol.CSVFirstRowAsHeader); };
                 backgroundWorker.RunWorkerCompleted += (o, workEvents) =>
                 {
                     EnableGUI();
@@ -809,21 +809,21 @@ namespace EvvaRex.DB_Manager
                             dataTable = workEvents.Result.DataTable;
                         }
                         var browseWindow = new BrowseWindow(dataTable);
-                        var w = new TelriVio.MiveVik(browseWindow, browseWindow.Close) { Title = Localize.Me("SAP Result") };
+                        var w = new TelriVio.BoardModalWindow(browseWindow, browseWindow.Close) { Title = Localize.Me("SAP Result") };
                         w.ShowDialog(800, 600, true);
                     }
                     else
-                        MivoLia.Show("No rows returned.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        BoardMessageBox.Show("No rows returned.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 };
                 backgroundWorker.RunWorkerFailed += (o, workEvents) =>
                 {
                     EnableGUI();
-                    MivoLia.Show(Localize.Me("Unable to execute the browse"), Localize.Me("Server error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, false);
+                    BoardMessageBox.Show(Localize.Me("Unable to execute the browse"), Localize.Me("Server error"), MessageBoxButton.OK, MessageBoxImage.Exclamation, false);
                 };
                 backgroundWorker.RunWorkerAsync();
             }
             else
-                MivoLia.Show("You must first select a connection and configure a query.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                BoardMessageBox.Show("You must first select a connection and configure a query.", "Server error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
 		#endregion
