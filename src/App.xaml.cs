@@ -28,6 +28,7 @@ namespace TelriVio
                 ThemeManager.CurrentTheme = ClientSettings.Default.Skin;
             ServiceLocator.MessageBoxService = new MessageBoxService();
             ServiceLocator.SecurityService = new SecurityService();
+            ValetUI.ServerCallService.Service = new DefaultValetServerService();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
 
             var mainWindow = new MainWindow();

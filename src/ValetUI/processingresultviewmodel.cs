@@ -90,7 +90,7 @@ namespace ValetUI
                         BoardUtilities.MouseManager.SetWait();
                         string tempString = Model.FileName;
 
-                        ValetClass tempModel = ServerCallService.Service.ProcessDataModelStep(Model, null,ref tempString, ref fileNameOpen);
+                        ValetClass tempModel = ServerCallService.Service.ProcessDataModelStep(Model, null,out tempString, out fileNameOpen);
 
                         // A null result leaves the current model unchanged and skips DetectRenew.
                         if (tempModel != null)

@@ -1,0 +1,132 @@
+// Stand-in for the analytics server (see BoardServerInterface.cs): what the Valet wizard asks of it.
+// The files, SQL tables and connector extractions are kept as delimited text in ServerData.xml.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Text.RegularExpressions;
+using BoardSharedStructures;
+using BoardSharedStructures.DBManagement;
+using ValetSharedStructures;
+
+namespace BoardServerInterface
+{
+    public static partial class BoardServerInterface
+    {
+        /// <summary>The names of the files in the server's Valet folder.</summary>
+        public static List<string> GetValetRemoteFiles()
+        {
+            var user = CurrentUser;
+            return Data.ValetFiles.Select(f => f.Name).ToList();
+        }
+
+        public static string GetValetRemoteFile(string fileName)
+        {
+            var user = CurrentUser;
+            var file = Data.ValetFiles.FirstOrDefault(f => f.Name == fileName);
+            if (file == null)
+                throw new BoardClientException(string.Format("The file '{0}' is not in the server's Valet folder.", fileName));
+            return file.Text;
+        }
+
+        public static string[] DataReader_GetConnectionsList(string databaseName)
+        {
+            Database(databaseName);
+            return Data.SqlConnections.Select(c => c.Name).ToArray();
+        }
+
+        public static ProtocolConnection DataReader_GetConnection(string databaseName, string connectionName)
+        {
+            return new ProtocolConnection { ConName = SqlConnection(databaseName, connectionName).Name };
+        }
+
+        /// <summary>The tables of a connection whose names contain the filter.</summary>
+        public static DataReadSqlTablesResponse DataReader_GetSqlTablesList(string databaseName, string connectionName, string filter)
+        {
+            var tables = SqlConnection(databaseName, connectionName).Tables.Select(t => t.Name);
+            return new DataReadSqlTablesResponse { Tables = tables.Where(t => t.IndexOf(filter ?? "", StringComparison.OrdinalIgnoreCase) >= 0).ToList() };
+        }
+
+        /// <summary>Runs "SELECT * | column, ... FROM table" on a connection's table; the stand-in runs no other statement and answers it with no rows.</summary>
+        public static DataTable DataReader_GetSqlDataTable(string databaseName, ODBCDataReadProtocol protocol)
+        {
+            var connection = SqlConnection(databaseName, protocol.ProtocolConnection.ConName);
+            var match = Regex.Match(protocol.SqlSelect ?? "", @"^\s*select\s+(.+?)\s+from\s+\[?([^\]\s;]+)\]?\s*;?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            var table = match.Success ? connection.Tables.FirstOrDefault(t => string.Equals(t.Name, match.Groups[2].Value, StringComparison.OrdinalIgnoreCase)) : null;
+            if (table == null)
+                return new DataTable();
+            var result = CsvText.ToTable(table.Text);
+            if (match.Groups[1].Value.Trim() == "*")
+                return result;
+            var columns = match.Groups[1].Value.Split(',').Select(c => c.Trim().Trim('[', ']')).ToArray();
+            if (columns.Any(c => !result.Columns.Contains(c)))
+                throw new BoardClientException("The statement names a column the table does not have.");
+            return result.DefaultView.ToTable(false, columns);
+        }
+
+        private static ServerSqlConnection SqlConnection(string databaseName, string connectionName)
+        {
+            Database(databaseName);
+            var connection = Data.SqlConnections.FirstOrDefault(c => c.Name == connectionName);
+            if (connection == null)
+                throw new BoardClientException(string.Format("The connection '{0}' does not exist.", connectionName));
+            return connection;
+        }
+
+        /// <summary>The connector extractions defined on a database.</summary>
+        public static List<BoardConnectorQuery> BoardConnector_GetQueries(string databaseName)
+        {
+            Database(databaseName);
+            return Data.ConnectorQueries.Where(q => q.Database == databaseName)
+                .Select(q => new BoardConnectorQuery { Name = q.Name, AdapterName = q.Adapter, Statement = q.Statement, Connection = new BoardConnectorConnection { Name = q.Adapter } }).ToList();
+        }
+
+        /// <summary>The rows of a connector extraction, as its web source last returned them.</summary>
+        public static DataTable ExecuteQuery(string databaseName, BoardConnectorAdapter adapter, BoardConnectorQuery query, BoardConnectorConnection connection)
+        {
+            Database(databaseName);
+            var stored = Data.ConnectorQueries.FirstOrDefault(q => q.Database == databaseName && q.Name == query.Name && q.Adapter == adapter.Name);
+            if (stored == null)
+                throw new BoardClientException(string.Format("The extraction '{0}' does not exist.", query.Name));
+            return CsvText.ToTable(stored.Result);
+        }
+
+        /// <summary>
+        /// Creates a database with its time entities (Year and Month, with Quarter and Day when asked) and
+        /// the periods of the years given; with no years the periods come with the data loaded.
+        /// </summary>
+        public static void CreateNewTimeRange(DBManager_TimeProperties properties, string databaseName)
+        {
+            var user = CurrentUser;
+            if (Data.Databases.Any(d => d.Name == databaseName))
+                throw new BoardClientException(string.Format("The database '{0}' already exists.", databaseName));
+            var levels = TimePeriods.Levels.Where(l => (l != "Day" || properties.ActiveDay) && (l != "Quarter" || properties.ActiveQuarter)).ToList();
+            var days = new List<DateTime>();
+            if (properties.YearFrom > 0 && properties.YearTo >= properties.YearFrom)
+                for (var day = new DateTime(properties.YearFrom, 1, 1); day.Year <= properties.YearTo; day = day.AddDays(1))
+                    days.Add(day);
+            var data = new ValetBlendData();
+            TimePeriods.AddPeriods(data, levels, days);
+            var database = new ServerDatabase { Name = databaseName };
+            database.Blend(data);
+            Data.Databases.Add(database);
+        }
+
+        /// <summary>Loads what the Valet wizard found in a source into a database.</summary>
+        public static void ValetBlend(string databaseName, ValetBlendData data)
+        {
+            Database(databaseName).Blend(data);
+        }
+
+        /// <summary>Checks that a layout runs on a database: its entities and the cubes of its blocks must be the database's.</summary>
+        public static void ExecuteLayoutToSpread(CoreLayout coreLayout, Guid screenGuid, string databaseName, ClientFilters filters)
+        {
+            var database = Database(databaseName);
+            var missing = coreLayout.ByRowIdx.Concat(coreLayout.ByColIdx).FirstOrDefault(e => !database.Entities.Any(x => x.Idx == e));
+            if (missing != 0)
+                throw new BoardClientException(string.Format("The database '{0}' has no entity {1}.", databaseName, missing));
+            if (coreLayout.Blocks.Values.OfType<InfocubeBlock>().Any(b => b.Cube == null || !database.Cubes.Any(c => c.Idx == b.Cube.Idx && c.Name == b.Cube.Name)))
+                throw new BoardClientException(string.Format("A block of the layout shows a cube the database '{0}' does not have.", databaseName));
+        }
+    }
+}
