@@ -166,6 +166,8 @@ namespace BoardClientLibrary.Valet
             RelationshipPairs = relations.Select(r => new RelationshipPair { Child = Column(r.First), Parent = Column(r.Second) }).ToList();
             var children = new HashSet<ValetColumn>(RelationshipPairs.Select(p => p.Child));
             RelationshipsHierarchy = RelationshipPairs.Select(p => p.Parent).Where(p => !children.Contains(p)).Distinct().Select(Node).ToList();
+            RaisePropertyChanged(() => RelationshipPairs);
+            RaisePropertyChanged(() => RelationshipsHierarchy);
         }
 
         private EntityTreeItem Node(ValetColumn column)
@@ -224,6 +226,7 @@ namespace BoardClientLibrary.Valet
                 }
             }
             Alerts = alerts;
+            RaisePropertyChanged(() => Alerts);
         }
 
         /// <summary>The entities the cubes are stored by: those no other entity aggregates into, and the period of the dates.</summary>

@@ -88,7 +88,7 @@ namespace BoardClientLibrary.Valet
         {
             var cubes = model.GetNewAndMergedCubes(dataDictionary);
             var entities = model.GetNewAndMergedEntities(dataDictionary);
-            Func<string, Entity> stored = name => dataDictionary == null ? null : dataDictionary.GetEntityTreeAsList(e => !string.Equals(e.CoreEntity.Name, name, StringComparison.OrdinalIgnoreCase)).FirstOrDefault();
+            Func<string, Entity> stored = name => dataDictionary == null ? null : dataDictionary.Entities.Values.FirstOrDefault(e => string.Equals(e.CoreEntity.Name, name, StringComparison.OrdinalIgnoreCase));
             return new NewMergeSummary
             {
                 NewCubesCount = cubes.Count(c => c.MergeType == MergeTypeEnum.New),
