@@ -53,17 +53,19 @@ namespace BoardClientLibrary.Valet
             deleteAfter = false;
             var encoding = string.IsNullOrEmpty(model.Encoding) ? System.Text.Encoding.UTF8 : System.Text.Encoding.GetEncoding(model.Encoding);
             string text = null;
+            // The wizard lists the SQL connections and connector extractions of the first database.
+            string listed = BoardUtilities.Utils.GetFirstPermittedDb(BoardContext.Current.AvailableDatabases);
             if (model.IsRemoteFile)
                 text = Server.GetValetRemoteFile(model.FileName);
             else if (!string.IsNullOrEmpty(model.Statement))
             {
-                var protocol = new ODBCDataReadProtocol { ProtocolConnection = Server.DataReader_GetConnection(model.SelectedDatabase, model.ConnectionString), SqlSelect = model.Statement };
-                text = CsvText.FromTable(Server.DataReader_GetSqlDataTable(model.SelectedDatabase, protocol));
+                var protocol = new ODBCDataReadProtocol { ProtocolConnection = Server.DataReader_GetConnection(listed, model.ConnectionString), SqlSelect = model.Statement };
+                text = CsvText.FromTable(Server.DataReader_GetSqlDataTable(listed, protocol));
             }
             else if (model.BoardConnectorQuery != null)
             {
                 var query = model.BoardConnectorQuery;
-                text = CsvText.FromTable(Server.ExecuteQuery(model.SelectedDatabase, getAdapter(query), query, query.Connection));
+                text = CsvText.FromTable(Server.ExecuteQuery(listed, getAdapter(query), query, query.Connection));
             }
             if (text != null)
             {
