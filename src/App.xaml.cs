@@ -34,6 +34,7 @@ namespace TelriVio
             ServiceLocator.DialogService = new DialogService();
             LicenseUtils.CurrentLicense = () => BoardContext.Current.ClientLicense;
             BoardServerInterface.BoardServerInterface.DataDictionaryChanged += db => BoardContext.Current.SetDataDictionary(db, BoardServerInterface.BoardServerInterface.AskDataDictionary(db));
+            ValetUI.ServerCallService.Service = new DefaultValetServerService();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
 
             var mainWindow = new MainWindow();

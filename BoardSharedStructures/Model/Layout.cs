@@ -55,7 +55,7 @@ namespace BoardSharedStructures
     {
         public string Title { get; set; }
 
-        public GenericSerializableHashtable<Guid, Block> Blocks { get; set; } = new GenericSerializableHashtable<Guid, Block>();
+        public SortedList<Guid, Block> Blocks { get; set; } = new SortedList<Guid, Block>();
 
         /// <summary>The blocks in the order the layout shows them.</summary>
         public List<Block> BlocksDisplayTable
