@@ -4,7 +4,7 @@ using System.Windows.Media;
 
 namespace BoardClientLibrary
 {
-    public static class BoardClientUtils
+    public static partial class BoardClientUtils
     {
         /// <summary>The nearest element of the given type above the element in the visual tree; null when there is none.</summary>
         public static DependencyObject FindVisualParent(DependencyObject element, Type type)

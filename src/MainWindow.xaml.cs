@@ -22,7 +22,8 @@ namespace TelriVio
         {
             Register(WorkspaceCommands.ShowNotification, (w, e) => w.NotificationPanel.ShowNotification(e.Parameter as Notification));
             Register(WorkspaceCommands.Disconnect, (w, e) => w.Disconnect());
-            Register(WorkspaceCommands.CloseCapsule, (w, e) => w.WorkspaceTabs.Items.Clear());
+            Register(WorkspaceCommands.CloseCapsule, (w, e) => w.CloseCapsule());
+            RegisterCapsules();
         }
 
         /// <summary>Every window (the dialogs too) passes the command to the main window.</summary>
@@ -95,8 +96,7 @@ namespace TelriVio
 
         private void Disconnect()
         {
-            if (!BoardContext.Current.IsConnected) return;
-            WorkspaceTabs.Items.Clear();
+            if (!BoardContext.Current.IsConnected || !CloseCapsule()) return;
             BoardMailboxChecker.Current.Stop();
             LockManager.Current.ForceStop();
             BoardServerInterface.BoardServerInterface.Disconnect();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace BoardUtilities
@@ -28,5 +29,16 @@ namespace BoardUtilities
         public GenericSerializableHashtable() { }
 
         protected GenericSerializableHashtable(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        public bool Contains(TKey key)
+        {
+            return ContainsKey(key);
+        }
+
+        /// <summary>The first key that holds the value; the key type's default when none does.</summary>
+        public TKey GetKey(TValue value)
+        {
+            return this.FirstOrDefault(pair => Equals(pair.Value, value)).Key;
+        }
     }
 }

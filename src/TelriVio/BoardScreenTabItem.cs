@@ -15,6 +15,7 @@ using BoardUtilities.Developer;
 using BoardUtilities.Globalization;
 using BoardUtilities;
 using System.Windows.Input;
+using BoardBaseClasses;
 
 namespace TelriVio
 {

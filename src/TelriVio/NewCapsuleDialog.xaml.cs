@@ -11,6 +11,7 @@ using BoardUtilities;
 using BoardBaseClasses;
 using BoardCapsuleManager;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using Button = System.Windows.Controls.Button;
 using BoardClientLibrary;
 using System.Dynamic;
 using System.Windows.Automation;

@@ -16,7 +16,7 @@ namespace TelriVio
         /// picker starts in remote mode through FPicker_Loaded instead.
         /// </summary>
         public static DependencyProperty LocationProperty =
-            DependencyProperty.Register("Location", typeof(LocationEnum), typeof(OpenCapsuleDialog), new PropertyMetadata(LocationEnum.remote, LocationChanged));
+            DependencyProperty.Register("Location", typeof(LocationEnum), typeof(OpenCapsuleDialog), new PropertyMetadata(LocationEnum.Remote, LocationChanged));
        
         public string CpsPath
         {
@@ -96,7 +96,7 @@ namespace TelriVio
         }
         private bool LocalFileExists()
         {
-            if (Location == LocationEnum.local && !File.Exists(CpsPath))
+            if (Location == LocationEnum.Local && !File.Exists(CpsPath))
             {
                 BoardMessageBox.Show("The selected capsule does not exist.", "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return false;
@@ -110,7 +110,7 @@ namespace TelriVio
 
             // Local mode is passed straight to the picker; any other value uses the cached remote
             // tree.
-            if ((LocationEnum)e.NewValue == LocationEnum.local)
+            if ((LocationEnum)e.NewValue == LocationEnum.Local)
             {
                 dlg.FPicker.SetLocalMode();
             }
@@ -170,7 +170,7 @@ namespace TelriVio
         private void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Search only runs in remote mode; typing has no effect when browsing local files.
-            if (this.Location != LocationEnum.remote)
+            if (this.Location != LocationEnum.Remote)
                 return;
             FPicker.TrySelectFile(((TextBox)sender).Text);
             // Focus goes back to the search box, since TrySelectFile may move it to the picker.

@@ -1,0 +1,90 @@
+using System;
+using System.IO;
+using System.Linq;
+using BoardCapsuleManager;
+using BoardSharedStructures;
+using BoardUtilities;
+using Xunit;
+using Server = BoardServerInterface.BoardServerInterface;
+
+namespace TelriVio.Tests
+{
+    /// <summary>The capsules (jobs 13 to 22): new, open, save, the server's capsule tree, passwords and the capsule's parts.</summary>
+    [Collection("Server")]
+    public class CapsuleTests : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public CapsuleTests()
+        {
+            Directory.CreateDirectory(_folder);
+            Server.Data = null;
+            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
+            host.SetPassword("admin123");
+            Server.Connect(false, host);
+        }
+
+        public void Dispose()
+        {
+            Server.Disconnect();
+            Directory.Delete(_folder, true);
+        }
+
+        [Fact]
+        public void NewCapsuleSavedAndOpenedAgainHasItsScreensAndTemplate()
+        {
+            var capsule = CapsuleManager.NewCapsule("Google");
+            Assert.True(CapsuleManager.SaveCapsuleAs(capsule, Path.Combine(_folder, "Sales.cpsx"), LocationEnum.Local));
+
+            var opened = CapsuleManager.OpenCapsule(capsule.Path, LocationEnum.Local);
+            var screen = opened.ScreenList.Single();
+            Assert.Equal("Sales", opened.Name);
+            Assert.Equal("Screen 1", screen.Value);
+            Assert.Equal("Google", opened.ScreenTemplateList[(Guid)opened.TemplatesMapping[screen.Key]]);
+            Assert.Equal("Screen 1", opened.Screens[screen.Key].ScreenName);
+            Assert.NotNull(opened.Screens[screen.Key].TemplateXaml);
+        }
+
+        [Fact]
+        public void CapsuleSavedOnTheServerIsOpenedFromItsTree()
+        {
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            Assert.True(CapsuleManager.SaveCapsuleAs(capsule, "Sales\\Budget.cpsx", LocationEnum.Remote));
+
+            Assert.Contains("Sales\\Budget.cpsx", Server.GetCapsulesTree().GetFiles());
+            var opened = CapsuleManager.OpenCapsule("Sales\\Budget.cpsx", LocationEnum.Remote);
+            Assert.Equal("Budget", opened.Name);
+            Assert.Equal(capsule.ScreenList.Keys, opened.ScreenList.Keys);
+            Assert.Empty(opened.ScreenTemplateList);
+        }
+
+        [Fact]
+        public void FolderTreeFollowsMakeRenameAndDelete()
+        {
+            Server.MakeDirectory("\\Plans");
+            Server.MakeDirectory("Plans\\2026");
+            Server.SaveCapsule("Plans\\2026\\Q1.cpsx", CapsuleManager.NewCapsule("Blank"));
+            Server.RenameCapsule("Plans\\2026\\Q1.cpsx", "Plans\\2026\\Q2.cpsx");
+            var tree = Server.RenameDirectory("Plans\\2026", "Plans\\2027");
+            Assert.Equal(new[] { "Plans\\2027\\Q2.cpsx" }, tree.GetFiles());
+            Assert.Equal(new[] { "Finance", "Plans", "Sales" }, tree.Children.Select(c => c.Name));
+
+            Assert.Empty(Server.DeleteCapsule("Plans\\2027\\Q2.cpsx").GetFiles());
+            Assert.DoesNotContain(Server.DeleteDirectory("Plans").Children, c => c.Name == "Plans");
+            Assert.Throws<BoardClientException>(() => Server.MakeDirectory("Sales"));
+            Assert.Throws<BoardClientException>(() => Server.GetCapsule("Sales\\Missing.cpsx"));
+        }
+
+        [Fact]
+        public void ProtectedCapsuleKeepsItsPasswordAndChecksIt()
+        {
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            capsule.OpeningSecurityToken = Utils.ComputeHash("secret");
+            CapsuleManager.SaveCapsuleAs(capsule, Path.Combine(_folder, "Locked.cpsx"), LocationEnum.Local);
+
+            var opened = CapsuleManager.OpenCapsule(capsule.Path, LocationEnum.Local);
+            Assert.Equal(BoardSharedStructures.Security.CheckPasswordResult.SameCapsuleHash, Utils.isPwdOk("secret", opened.OpeningSecurityToken));
+            Assert.Equal(BoardSharedStructures.Security.CheckPasswordResult.PwdKO, Utils.isPwdOk("guess", opened.OpeningSecurityToken));
+        }
+    }
+}
