@@ -98,6 +98,20 @@ namespace TelriVio
             return null;
         }
 
+        /// <summary>Closes the window on behalf of its content, as if no closing button was clicked.</summary>
+        public void Close(object content)
+        {
+            if (content == Content)
+                Close();
+        }
+
+        /// <summary>Lets go of the content and of the window's listeners.</summary>
+        public void Dispose()
+        {
+            WindowClosed = null;
+            Content = null;
+        }
+
         /// <summary>Whether the title is shown without the application's name.</summary>
         public bool HideApplicationName { get; set; }
 

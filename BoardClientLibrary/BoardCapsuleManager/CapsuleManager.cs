@@ -165,6 +165,9 @@ namespace BoardCapsuleManager
             }
             if (screen.PageDesigner != null)
                 KeepControls(screen);
+            // The screens that follow a template are drawn over what it is now.
+            foreach (var follower in capsule.TemplatesMapping.Keys.Cast<Guid>().Where(g => screen.Guid.Equals(capsule.TemplatesMapping[g])).ToList())
+                ApplyScreenTemplateBasedOnScreenGuid(capsule, follower);
             return SaveCapsule(capsule);
         }
 
@@ -188,6 +191,18 @@ namespace BoardCapsuleManager
             screen.IsChanged = true;
             if (screen.PageDesigner != null)
                 ShowTemplate(screen);
+        }
+
+        /// <summary>Removes a screen template; the screens that followed it follow none.</summary>
+        public static void DeleteScreenTemplate(Capsule capsule, Guid templateGuid)
+        {
+            capsule.ScreenTemplateList.Remove(templateGuid);
+            capsule.Screens.Remove(templateGuid);
+            foreach (var follower in capsule.TemplatesMapping.Keys.Cast<Guid>().Where(g => templateGuid.Equals(capsule.TemplatesMapping[g])).ToList())
+            {
+                capsule.TemplatesMapping.Remove(follower);
+                ApplyScreenTemplateBasedOnScreenGuid(capsule, follower);
+            }
         }
 
         private static void ShowTemplate(Screen screen)

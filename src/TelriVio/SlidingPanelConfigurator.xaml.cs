@@ -1,5 +1,5 @@
 using BoardBaseClasses;
-using BoardSharedStructures.Layout;
+using Layout = BoardSharedStructures.Layout;
 using BoardUtilities;
 using EvvaRex;
 using System.Windows;
