@@ -14,17 +14,19 @@ using BoardUtilities;
 
 namespace BoardClientLibrary
 {
-    /// <summary>A screen drawn: its controls, placed by Canvas.Left and Canvas.Top, over the controls of its template.</summary>
+    /// <summary>A screen drawn: its background, the controls of its template, and its controls placed by Canvas.Left and Canvas.Top.</summary>
     public class BoardPageDesigner : Canvas, IBoardPageDesigner, IDisposable
     {
         private readonly Screen _screen;
         private bool _loaded;
+        private Brush _template;
 
         public BoardPageDesigner(Screen screen)
         {
             _screen = screen;
             foreach (var xaml in screen.ControlsXaml)
                 Children.Add((UIElement)XamlReader.Parse(xaml));
+            Background = string.IsNullOrEmpty(screen.BackgroundXaml) ? Brushes.White : (Brush)XamlReader.Parse(screen.BackgroundXaml);
             ShowTemplate(screen.TemplateXaml);
             _loaded = true;
         }
@@ -50,17 +52,24 @@ namespace BoardClientLibrary
         /// <summary>Draws the template's controls beneath the screen's own; null draws none.</summary>
         public void ShowTemplate(List<string> templateXaml)
         {
-            if (templateXaml == null)
+            _template = null;
+            if (templateXaml != null)
             {
-                Background = Brushes.White;
-                return;
+                var layer = new Canvas();
+                foreach (var xaml in templateXaml)
+                    layer.Children.Add((UIElement)XamlReader.Parse(xaml));
+                layer.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                layer.Arrange(new Rect(layer.DesiredSize));
+                _template = new VisualBrush(layer) { Stretch = Stretch.None, AlignmentX = AlignmentX.Left, AlignmentY = AlignmentY.Top };
             }
-            var layer = new Canvas();
-            foreach (var xaml in templateXaml)
-                layer.Children.Add((UIElement)XamlReader.Parse(xaml));
-            layer.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-            layer.Arrange(new Rect(layer.DesiredSize));
-            Background = new VisualBrush(layer) { Stretch = Stretch.None, AlignmentX = AlignmentX.Left, AlignmentY = AlignmentY.Top };
+            InvalidateVisual();
+        }
+
+        protected override void OnRender(DrawingContext dc)
+        {
+            base.OnRender(dc);
+            if (_template != null)
+                dc.DrawRectangle(_template, null, new Rect(0, 0, ActualWidth, ActualHeight));
         }
 
         public void Dispose()

@@ -28,16 +28,14 @@ namespace BoardCapsuleManager
         {
             var capsule = new Capsule { Name = Localize.Me("New Capsule") };
             capsule.SiteMapDefinition.Root.Name = capsule.Name;
-            var screen = new Screen { ScreenName = capsule.GetFreshScreenName(capsule.ScreenList.Values.ToList(), Localize.Me("Screen")), DefaultDatabase = BoardContext.Current.AvailableDatabases.FirstOrDefault() };
-            capsule.AddScreenToOpenedScreens(screen);
+            string database = BoardContext.Current.AvailableDatabases.FirstOrDefault();
+            var mask = new Screen { ScreenName = template, DefaultDatabase = database };
             if (!string.IsNullOrEmpty(template) && template != "Blank")
             {
-                var mask = new Screen { ScreenName = template, DefaultDatabase = screen.DefaultDatabase };
                 capsule.Screens[mask.Guid] = mask;
                 capsule.ScreenTemplateList[mask.Guid] = template;
-                capsule.TemplatesMapping[screen.Guid] = mask.Guid;
-                ApplyScreenTemplateBasedOnScreenGuid(capsule, screen.Guid);
             }
+            var screen = AddScreen(capsule, Guid.NewGuid(), capsule.GetFreshScreenName(capsule.ScreenList.Values.ToList(), Localize.Me("Screen")), database, mask.Guid);
             screen.IsChanged = false;
             return capsule;
         }
@@ -208,6 +206,28 @@ namespace BoardCapsuleManager
         private static void ShowTemplate(Screen screen)
         {
             ((BoardPageDesigner)screen.PageDesigner).ShowTemplate(screen.TemplateXaml);
+        }
+
+        /// <summary>Sets the background of a screen (the XAML of the brush is kept with it).</summary>
+        public static void SetScreenBackground(Screen screen, System.Windows.Media.Brush background)
+        {
+            screen.BackgroundXaml = System.Windows.Markup.XamlWriter.Save(background);
+            screen.IsChanged = true;
+            if (screen.PageDesigner != null)
+                ((BoardPageDesigner)screen.PageDesigner).Background = background;
+        }
+
+        /// <summary>Adds a screen to the capsule, following the template (mask) when one is given.</summary>
+        public static Screen AddScreen(Capsule capsule, Guid guid, string name, string database, Guid mask)
+        {
+            var screen = new Screen { Guid = guid, ScreenName = name, DefaultDatabase = database };
+            capsule.AddScreenToOpenedScreens(screen);
+            if (mask != Guid.Empty && capsule.ScreenTemplateList.ContainsKey(mask))
+            {
+                capsule.TemplatesMapping[guid] = mask;
+                ApplyScreenTemplateBasedOnScreenGuid(capsule, guid);
+            }
+            return screen;
         }
 
         /// <summary>Adds an image file to the capsule's media; gives its Guid.</summary>

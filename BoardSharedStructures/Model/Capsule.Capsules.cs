@@ -52,6 +52,9 @@ namespace BoardSharedStructures
 
         public GenericSerializableHashtable<Guid, PrintTemplateData> PrintTemplateList { get; set; } = new GenericSerializableHashtable<Guid, PrintTemplateData>();
 
+        /// <summary>The screen template chosen last for a new screen.</summary>
+        public Guid LastMaskSelected { get; set; }
+
         /// <summary>The screens added to the capsule and not saved yet.</summary>
         public List<Guid> NotYetSavedScreens { get; set; } = new List<Guid>();
 
@@ -119,6 +122,9 @@ namespace BoardSharedStructures
         /// <summary>The controls of the template the screen follows, drawn beneath its own; null when it follows none.</summary>
         public List<string> TemplateXaml { get; set; }
 
+        /// <summary>The XAML of the screen's background brush; null for white.</summary>
+        public string BackgroundXaml { get; set; }
+
         /// <summary>Whether the screen was changed since it was last saved.</summary>
         public bool IsChanged { get; set; }
 
@@ -154,6 +160,15 @@ namespace BoardSharedStructures
         public static readonly Guid DEFAULT_BLACKBOARD_SCREEN_ID = new Guid("00000000-0000-0000-0000-00000000b0ad");
     }
 
+    public enum ScreenType
+    {
+        Screen,
+        Masks,
+        Proactive,
+        MainBlackBoard,
+        HTML
+    }
+
     /// <summary>Names by Guid, enumerated as DictionaryEntry like the capsule's callers read them.</summary>
     [Serializable]
     public class GuidNameTable : GenericSerializableHashtable<Guid, string>
@@ -161,6 +176,12 @@ namespace BoardSharedStructures
         public GuidNameTable() { }
 
         protected GuidNameTable(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        /// <summary>The entries as pairs, the way the lists of the capsule's dialogs read them.</summary>
+        public List<TypedPair<Guid, string>> DataValuesSerialize
+        {
+            get { return this.Select(pair => new TypedPair<Guid, string>(pair.Key, pair.Value)).ToList(); }
+        }
 
         public new IDictionaryEnumerator GetEnumerator()
         {

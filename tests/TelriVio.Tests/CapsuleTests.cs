@@ -86,5 +86,59 @@ namespace TelriVio.Tests
             Assert.Equal(BoardSharedStructures.Security.CheckPasswordResult.SameCapsuleHash, Utils.isPwdOk("secret", opened.OpeningSecurityToken));
             Assert.Equal(BoardSharedStructures.Security.CheckPasswordResult.PwdKO, Utils.isPwdOk("guess", opened.OpeningSecurityToken));
         }
+
+        [Fact]
+        public void SlidingPanelTabsAreKeptWithTheCapsule()
+        {
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            capsule.SlidingPanelSettings.IsCrawlerTabVisible = false;
+            capsule.SlidingPanelSettings.IsCartTabVisible = false;
+            CapsuleManager.SaveCapsuleAs(capsule, Path.Combine(_folder, "Panel.cpsx"), LocationEnum.Local);
+
+            var settings = CapsuleManager.OpenCapsule(capsule.Path, LocationEnum.Local).SlidingPanelSettings;
+            Assert.True(settings.IsLayoutTabVisible && settings.IsMenuTabVisible);
+            Assert.False(settings.IsCrawlerTabVisible || settings.IsCartTabVisible);
+        }
+
+        [Fact]
+        public void ScreensFollowTheirTemplateUntilItIsRemoved()
+        {
+            var capsule = CapsuleManager.NewCapsule("Mike1");
+            CapsuleManager.SaveCapsuleAs(capsule, Path.Combine(_folder, "Templates.cpsx"), LocationEnum.Local);
+            var template = capsule.Screens[capsule.ScreenTemplateList.GetKey("Mike1")];
+            var screen = capsule.Screens[capsule.ScreenList.Keys.Single()];
+            var other = CapsuleManager.AddScreen(capsule, Guid.NewGuid(), "Other", "Sales", Guid.Empty);
+
+            template.ControlsXaml.Add("<Label Content=\"Logo\" />");
+            Assert.True(CapsuleManager.SaveScreen(capsule, template, null));
+            Assert.Equal(template.ControlsXaml, screen.TemplateXaml);
+            Assert.Null(other.TemplateXaml);
+
+            CapsuleManager.DeleteScreenTemplate(capsule, template.Guid);
+            Assert.Null(screen.TemplateXaml);
+            Assert.Empty(capsule.TemplatesMapping);
+            Assert.False(capsule.Screens.ContainsKey(template.Guid));
+        }
+
+        [Fact]
+        public void MediaTravelWithTheCapsuleAndAreCachedForDrawing()
+        {
+            var image = Path.Combine(_folder, "logo.png");
+            File.WriteAllBytes(image, new byte[] { 1, 2, 3 });
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            var guid = CapsuleManager.AddMedia(capsule, image);
+            CapsuleManager.SaveCapsuleAs(capsule, Path.Combine(_folder, "Media.cpsx"), LocationEnum.Local);
+
+            var opened = CapsuleManager.OpenCapsule(capsule.Path, LocationEnum.Local);
+            Assert.Equal(guid, MediaMetaDataManager.FindGuidFromFileName(opened, "logo.png"));
+            Assert.Equal("logo.png", MediaMetaDataManager.FindFileNameFromGuid(opened, guid));
+            File.Delete(BoardCapsuleManager.BoardCapsuleManager.TMP_MEDIA_DIRECTORY + guid);
+            Assert.True(MediaMetaDataManager.WriteToCache(opened, guid));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(BoardCapsuleManager.BoardCapsuleManager.TMP_MEDIA_DIRECTORY + guid));
+
+            CapsuleManager.DeleteMedia(opened, guid);
+            Assert.Null(MediaMetaDataManager.FindFileNameFromGuid(opened, guid));
+            Assert.False(MediaMetaDataManager.WriteToCache(opened, Guid.NewGuid()));
+        }
     }
 }
