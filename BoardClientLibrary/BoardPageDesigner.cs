@@ -104,6 +104,12 @@ namespace BoardClientLibrary
         {
             return new BoardRasterCanvas { Name = "rasterCanvas" };
         }
+
+        /// <summary>The image at a path or pack URI.</summary>
+        public static ImageSource GetImageFromPath(string path)
+        {
+            return (ImageSource)new ImageSourceConverter().ConvertFromString(path);
+        }
     }
 
     /// <summary>True gives Visible, anything else Collapsed.</summary>

@@ -160,15 +160,6 @@ namespace BoardSharedStructures
         public static readonly Guid DEFAULT_BLACKBOARD_SCREEN_ID = new Guid("00000000-0000-0000-0000-00000000b0ad");
     }
 
-    public enum ScreenType
-    {
-        Screen,
-        Masks,
-        Proactive,
-        MainBlackBoard,
-        HTML
-    }
-
     /// <summary>Names by Guid, enumerated as DictionaryEntry like the capsule's callers read them.</summary>
     [Serializable]
     public class GuidNameTable : GenericSerializableHashtable<Guid, string>
@@ -244,6 +235,16 @@ namespace BoardSharedStructures
 
 namespace BoardUtilities
 {
+    /// <summary>The kinds of screens: screens, screen templates (masks), and the special ones.</summary>
+    public enum ScreenType
+    {
+        Screen,
+        Masks,
+        Proactive,
+        MainBlackBoard,
+        HTML
+    }
+
     /// <summary>Where a capsule is kept.</summary>
     public enum LocationEnum
     {

@@ -12,6 +12,23 @@ namespace BoardSharedStructures
 
         /// <summary>The favourite folder for local capsules.</summary>
         public string FavoriteLocalFolder { get; set; }
+
+        /// <summary>The database chosen last for a new screen, by host.</summary>
+        public StringStringHashtable LastDatabases { get; set; } = new StringStringHashtable();
+
+        /// <summary>Whether a new screen is confirmed in the new screen dialog.</summary>
+        public bool AskNewScreenConfirmation { get; set; } = true;
+
+        public string GetLastDatabase(string host)
+        {
+            string database;
+            return LastDatabases.TryGetValue(host ?? "", out database) ? database : null;
+        }
+
+        public void SetLastDatabase(string database, string host)
+        {
+            LastDatabases[host ?? ""] = database;
+        }
     }
 
     /// <summary>Texts by text, kept in the settings file as Item elements.</summary>

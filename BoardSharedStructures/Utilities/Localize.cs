@@ -10,5 +10,11 @@ namespace BoardUtilities.Globalization
         {
             return text;
         }
+
+        /// <summary>A text of a capsule (e.g. a screen's name): in design mode as written, otherwise in the user's language, here also as written.</summary>
+        public static string CapsuleWithCheckDesignMode(string text)
+        {
+            return text;
+        }
     }
 }

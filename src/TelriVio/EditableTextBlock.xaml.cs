@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using TextBox = System.Windows.Controls.TextBox;
 using BoardClientLibrary;
 using BoardUtilities.Globalization;
 

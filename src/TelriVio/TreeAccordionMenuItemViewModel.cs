@@ -206,7 +206,7 @@ namespace TelriVio
 
         public TreeAccordionMenuContainerViewModel Parent { get; set; }
 
-        public System.Collections.ObjectModel.Collection<TreeAccordionMenuItemViewModel> Children
+        public System.Collections.ObjectModel.ObservableCollection<TreeAccordionMenuItemViewModel> Children
         {
             get
             {

@@ -140,5 +140,30 @@ namespace TelriVio.Tests
             Assert.Null(MediaMetaDataManager.FindFileNameFromGuid(opened, guid));
             Assert.False(MediaMetaDataManager.WriteToCache(opened, Guid.NewGuid()));
         }
+
+        [Fact]
+        public void SiteMapGroupsAndScreensAreKeptWithTheCapsule()
+        {
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            var screen = capsule.ScreenList.Single();
+            var sales = new SiteMapFolder("Sales");
+            capsule.SiteMapDefinition.Root.AddContainer(sales);
+            sales.AddContainer(new SiteMapNode(screen.Key.ToString()) { Name = screen.Value });
+            sales.AddContainer(new SiteMapFolder("Regions", sales));
+            CapsuleManager.SaveCapsuleAs(capsule, Path.Combine(_folder, "Menu.cpsx"), LocationEnum.Local);
+
+            var root = CapsuleManager.OpenCapsule(capsule.Path, LocationEnum.Local).SiteMapDefinition.Root;
+            var folder = (SiteMapFolder)root.Folders.Single();
+            var node = (SiteMapNode)folder.Folders[0];
+            Assert.Equal(new[] { "Sales", sales.ID }, new[] { folder.Name, folder.ID });
+            Assert.Equal(screen.Value, node.RealName);
+            Assert.Equal(screen.Key.ToString(), node.ID);
+            Assert.Same(folder, node.Parent);
+            Assert.Equal("Regions", folder.Folders[1].Name);
+
+            folder.RemoveContainer(node);
+            Assert.Null(node.Parent);
+            Assert.Single(folder.Folders);
+        }
     }
 }
