@@ -11,7 +11,7 @@ namespace TelriVio
     /// clicked (unless the button's own handler marked the click handled, or the content finds itself
     /// invalid), and then raises WindowClosed with the button that closed it.
     /// </summary>
-    public class BoardModalWindow : Window
+    public class BoardModalWindow : Window, IDisposable
     {
         private Button _clickedClosingButton;
 

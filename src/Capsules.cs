@@ -31,3 +31,51 @@ namespace Developer
 namespace BoardSharedStructures.Globalization
 {
 }
+
+namespace TelriVio
+{
+    /// <summary>The corporate identity (toolbox defaults, colour palette) was saved or put back.</summary>
+    public class CorporateCustomizationHasBeenChanges : global::ViewModelUtils.Message
+    {
+    }
+}
+
+namespace TelriVio.ToolBoxes.NewStickyNotes
+{
+}
+
+namespace BoardAnalyzerUtils.Configuration
+{
+}
+
+namespace BoardSharedStructures.Factory
+{
+}
+
+namespace BoardModelView.ViewModel.ToolBoxes.TextBox
+{
+}
+
+namespace BoardModelView.ViewModel.ToolBoxes.StickyNotes
+{
+}
+
+namespace BoardUtilities.Boards
+{
+}
+
+namespace BoardSiteMapLibrary
+{
+}
+
+namespace ViewModelUtils.BoardMVVM
+{
+}
+
+namespace BoardProcedures.UnitConversion
+{
+}
+
+namespace BoardUtilities.BoardLinkage
+{
+}

@@ -44,14 +44,24 @@ namespace BoardBaseClasses
         public string ToolboxCustomization
         {
             get { return Cached("TOOLBOX", () => BoardServerInterface.BoardServerInterface.GetToolboxCustomization()); }
-            set { lock (Cache) Cache["TOOLBOX"] = value; }
+            set
+            {
+                lock (Cache)
+                    Cache["TOOLBOX"] = value;
+                NotifyPropertyChanged("ToolboxCustomization");
+            }
         }
 
         /// <summary>The server's corporate colour palette (XML), read once per connection; null for none.</summary>
         public string CorporateColors
         {
             get { return Cached("COLORS", () => BoardServerInterface.BoardServerInterface.GetColorCustomization()); }
-            set { lock (Cache) Cache["COLORS"] = value; }
+            set
+            {
+                lock (Cache)
+                    Cache["COLORS"] = value;
+                NotifyPropertyChanged("CorporateColors");
+            }
         }
     }
 }

@@ -10,7 +10,9 @@ namespace BoardUtilities
         AllNoImageBrush,
         Colors = AllNoImageBrush,
         Images = Image,
-        LocalImage = Image
+        LocalImage = Image,
+        TransparentAndMore = All,
+        CustomImage = All
     }
 
     /// <summary>Where a background image comes from: the capsule's media, an address, or nowhere yet.</summary>

@@ -165,5 +165,28 @@ namespace TelriVio.Tests
             Assert.Null(node.Parent);
             Assert.Single(folder.Folders);
         }
+
+        [Fact]
+        public void CorporateToolboxSavedByTheAdministratorIsReadBack()
+        {
+            var tools = new BoardToolbox.ToolBoxUtils().LoadDefaultBoardToolbox().Groups[0].Tools;
+            tools[1].AvailableInWinClient = 0;
+            string customization = SerializationHelper.SerializeToXmlString(tools.Select(t => new ToolModel { Tool = t, Layout = "<Layout />" }).ToList());
+            Server.SaveToolboxCustomization(customization);
+            Server.SaveColorCustomization("<CorporateColorConfigurations />");
+
+            var read = new BoardToolbox.ToolBoxUtils().LoadToolModels(Server.GetToolboxCustomization());
+            Assert.Equal(new[] { "Label", "Shape" }, read.Select(m => m.Tool.ToolName));
+            Assert.Equal(new[] { 1, 0 }, read.Select(m => m.Tool.AvailableInWinClient));
+            Assert.Equal("<Layout />", read[0].Layout);
+            Assert.Equal("<CorporateColorConfigurations />", Server.GetColorCustomization());
+
+            Server.Disconnect();
+            var analyst = new HostDescription { Title = "localhost", Host = "localhost", Username = "Analyst" };
+            analyst.SetPassword("analyst123");
+            Server.Connect(false, analyst);
+            Assert.Equal(customization, Server.GetToolboxCustomization());
+            Assert.Throws<BoardClientException>(() => Server.SaveColorCustomization(null));
+        }
     }
 }
