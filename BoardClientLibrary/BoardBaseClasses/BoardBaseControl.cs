@@ -40,6 +40,12 @@ namespace BoardBaseClasses
             set { SetValue(ConfigurationPropertiesProperty, value); }
         }
 
+        // Its look follows ConfigurationProperties, so only the settings are kept in its XAML.
+        protected override bool ShouldSerializeProperty(DependencyProperty dp)
+        {
+            return dp != BackgroundProperty && dp != ForegroundProperty && dp != FontSizeProperty && dp != ContentProperty && base.ShouldSerializeProperty(dp);
+        }
+
         /// <summary>Lets go of the content.</summary>
         public virtual void Dispose()
         {
