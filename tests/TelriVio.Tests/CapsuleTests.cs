@@ -188,5 +188,43 @@ namespace TelriVio.Tests
             Assert.Equal(customization, Server.GetToolboxCustomization());
             Assert.Throws<BoardClientException>(() => Server.SaveColorCustomization(null));
         }
+
+        [Fact]
+        public void FavouriteFoldersAndLastDatabasesAreKeptBetweenRuns()
+        {
+            string basePath = BoardSettings.BasePath;
+            BoardSettings.BasePath = _folder;
+            try
+            {
+                var settings = new ClientSettings { FavoriteRemoteFolders = new StringStringHashtable { { "srv1", "Sales\\2026" } } };
+                settings.SetLastDatabase("Finance", "srv1");
+                settings.SetLastDatabase("Sales", null);
+                settings.Save(false);
+
+                var read = ClientSettings.Load();
+                Assert.Equal("Sales\\2026", read.FavoriteRemoteFolders["srv1"]);
+                Assert.Equal("Finance", read.GetLastDatabase("srv1"));
+                Assert.Equal("Sales", read.GetLastDatabase(null));
+                Assert.Null(read.GetLastDatabase("srv2"));
+            }
+            finally
+            {
+                BoardSettings.BasePath = basePath;
+            }
+        }
+
+        [Fact]
+        public void ScreenNamesAreFoundByNameAndListedAsEntries()
+        {
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            var second = CapsuleManager.AddScreen(capsule, Guid.NewGuid(), capsule.GetFreshScreenName(capsule.ScreenList.Values.ToList(), "Screen"), "Sales", Guid.Empty);
+            Assert.Equal("Screen 2", second.ScreenName);
+            Assert.Equal(second.Guid, capsule.ScreenList.GetKey("Screen 2"));
+            Assert.Equal(Guid.Empty, capsule.ScreenList.GetKey("Missing"));
+            var names = new System.Collections.Generic.List<string>();
+            foreach (System.Collections.DictionaryEntry entry in capsule.ScreenList)
+                names.Add((string)entry.Value);
+            Assert.Equal(new[] { "Screen 1", "Screen 2" }, names.OrderBy(n => n));
+        }
     }
 }
