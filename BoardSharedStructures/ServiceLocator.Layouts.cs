@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Media;
+using BoardUtilities;
 
 namespace BoardSharedStructures
 {
@@ -27,5 +29,11 @@ namespace BoardSharedStructures
     {
         /// <summary>Configures the block at that place of the layout; onOk runs when the user confirms.</summary>
         void ShowBlockWindow(int blockIndex, DataViewLayout layout, bool canUseMultiValueAlert, bool isOfficeAddIn, Action onOk);
+
+        /// <summary>Lets the user pick an icon; answers with a message to the sender.</summary>
+        void ShowSelectBoardIconDialog(Guid senderId, ImageBrush icon);
+
+        /// <summary>Lets the user pick screens of the current capsule; answers with a message to the sender.</summary>
+        void ShowOpenScreensDialog(Guid senderId, ScreenType screenType);
     }
 }

@@ -11,7 +11,7 @@ namespace TelriVio
     /// clicked (unless the button's own handler marked the click handled, or the content finds itself
     /// invalid), and then raises WindowClosed with the button that closed it.
     /// </summary>
-    public class BoardModalWindow : Window
+    public class BoardModalWindow : Window, IDisposable
     {
         private Button _clickedClosingButton;
 
@@ -106,6 +106,20 @@ namespace TelriVio
                 return base.ShowDialog();
             Show();
             return null;
+        }
+
+        /// <summary>Closes the window on behalf of its content, as if no closing button was clicked.</summary>
+        public void Close(object content)
+        {
+            if (content == Content)
+                Close();
+        }
+
+        /// <summary>Lets go of the content and of the window's listeners.</summary>
+        public void Dispose()
+        {
+            WindowClosed = null;
+            Content = null;
         }
 
         /// <summary>Whether the title is shown without the application's name.</summary>

@@ -23,12 +23,6 @@ namespace BoardBaseClasses
             }
         }
 
-        /// <summary>The title of the host connected to; null when not connected.</summary>
-        public string ConnectedHost
-        {
-            get { return IsConnected ? SelectedHost.Title : null; }
-        }
-
         /// <summary>
         /// Reads a database's structure in the background, so that it is ready when needed. The callbacks
         /// (each optional) get the sender and run on the scheduler given, or else the caller's.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace BoardUtilities
@@ -37,5 +38,11 @@ namespace BoardUtilities
         }
 
         protected GenericSerializableHashtable(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        /// <summary>The first key that holds the value; the key type's default when none does.</summary>
+        public TKey GetKey(TValue value)
+        {
+            return this.FirstOrDefault(pair => Equals(pair.Value, value)).Key;
+        }
     }
 }

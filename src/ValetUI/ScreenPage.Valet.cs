@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media;
+using BoardBaseClasses;
 using BoardUtilities;
 
 namespace ValetUI
 {
     /// <summary>
-    /// The page of the screens Discover makes (the screen renderer is not in this client): it lays its
-    /// elements out in rows and gives the toolbox controls among them.
+    /// The page of the screen template Discover fills (Templates/Screen.xaml): it gives the toolbox
+    /// controls among its elements, which then move onto the page of the capsule's new screen.
     /// </summary>
-    public class ScreenPage : WrapPanel, IBoardPageDesigner
+    public class ScreenPage : WrapPanel, IBoardPageDesigner, IBoardConfigurableControl
     {
         public ScreenPage()
         {
-            ConfigurationProperties = new ControlConfigurationProperties();
-            Loaded += (s, e) => Background = ConfigurationProperties.Background ?? Brushes.White;
+            ConfigurationProperties = new ControlConfigurationProperties { Background = Brushes.White };
         }
 
         public ControlConfigurationProperties ConfigurationProperties { get; set; }
@@ -26,9 +26,9 @@ namespace ValetUI
             get { return Children; }
         }
 
-        public IEnumerable<IBoardToolboxControl> AllChildren
+        public List<IBoardToolboxControl> AllChildren
         {
-            get { return Children.OfType<IBoardToolboxControl>(); }
+            get { return Children.OfType<IBoardToolboxControl>().ToList(); }
         }
     }
 }

@@ -1,6 +1,5 @@
-// The smallest forms of two classes of the first commit that other parts bring into the build, each
-// with more than the Valet wizard needs: drop them when those parts come in.
-// - TemporaryScreen is in TelriVio/TreeCreator.xaml.cs (the capsules' screen tree).
+// The smallest form of a class of the first commit that another part brings into the build, with more
+// than the Valet wizard needs: drop it when that part comes in.
 // - ConnectorListView (EvvaRex/DB_Manager/ConnectorListView.xaml.cs, the DB Manager's) builds only with
 //   the Extract Manager (TelriVio/Adapters, BoardConnectorView) that its Edit and New buttons open.
 using System;
@@ -8,16 +7,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
 using BoardSharedStructures;
-
-namespace TelriVio
-{
-    /// <summary>The name and database of a screen to add.</summary>
-    public class TemporaryScreen
-    {
-        public string Name { get; set; }
-        public string Db { get; set; }
-    }
-}
 
 namespace EvvaRex.DB_Manager
 {

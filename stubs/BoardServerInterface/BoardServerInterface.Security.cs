@@ -121,32 +121,16 @@ namespace BoardServerInterface
             return profiles;
         }
 
-        /// <summary>Every capsule folder and capsule, below the root folder (which is not shown).</summary>
+        /// <summary>Every capsule folder and capsule (the capsule tree, BoardServerInterface.Capsules.cs).</summary>
         public static FullSelectableDirectory GetFullCapsulesTree()
         {
-            var user = CurrentUser;
-            return CapsulesTree(Data.Capsules, "");
+            return GetCapsulesTree();
         }
 
         /// <summary>The capsule folders whatever the user's preferences: the stand-in keeps none, so the whole tree.</summary>
         public static FullSelectableDirectory GetCapsulesTreeIgnorePreferences()
         {
             return GetFullCapsulesTree();
-        }
-
-        private static FullSelectableDirectory CapsulesTree(ServerFolder folder, string path)
-        {
-            var directory = new FullSelectableDirectory { Name = folder.Name, Path = path };
-            foreach (var subfolder in folder.Folders)
-                directory.Add(CapsulesTree(subfolder, PathOf(path, subfolder.Name)));
-            foreach (var capsule in folder.Capsules)
-                directory.Add(new FullSelectableDirectory { Name = capsule, Path = PathOf(path, capsule), IsFile = true });
-            return directory;
-        }
-
-        private static string PathOf(string folder, string name)
-        {
-            return folder.Length == 0 ? name : folder + "\\" + name;
         }
     }
 }

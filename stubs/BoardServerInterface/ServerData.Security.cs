@@ -1,4 +1,4 @@
-// Stand-in for the analytics server (see BoardServerInterface.cs): its security state and capsule folders.
+// Stand-in for the analytics server (see BoardServerInterface.cs): its security state.
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using BoardSharedStructures;
@@ -13,8 +13,6 @@ namespace BoardServerInterface
         [XmlElement("FolderProfile")] public List<FolderProfile> FolderProfiles { get; set; } = new List<FolderProfile>();
         /// <summary>Whether the folder profiles apply to the capsule folders.</summary>
         [XmlAttribute] public bool FolderProfileSecurity { get; set; }
-        /// <summary>The root of the capsule folders.</summary>
-        [XmlElement("CapsuleFolder")] public ServerFolder Capsules { get; set; } = new ServerFolder();
     }
 
     public partial class ServerUser
@@ -31,13 +29,5 @@ namespace BoardServerInterface
     {
         [XmlIgnore] public GenericSerializableHashtable<string, CubeAccessMode> CubesProfiles { get; set; }
         [XmlIgnore] public List<UserSelection> UserSelection { get; set; }
-    }
-
-    public class ServerFolder
-    {
-        [XmlAttribute] public string Name { get; set; }
-        [XmlElement("Folder")] public List<ServerFolder> Folders { get; set; } = new List<ServerFolder>();
-        /// <summary>The capsules' file names.</summary>
-        [XmlElement("Capsule")] public List<string> Capsules { get; set; } = new List<string>();
     }
 }

@@ -1,0 +1,81 @@
+using System;
+
+namespace TelriVio
+{
+    /// <summary>The start page asks to open the capsule at the path of the server's tree.</summary>
+    public delegate void CapsuleOpenRequestedDelegate(string path);
+
+    /// <summary>A database of a capsule to be named otherwise.</summary>
+    public class RenameDatabaseName
+    {
+        public Guid Id { get; } = Guid.NewGuid();
+
+        public string OldDbName { get; set; }
+
+        public string NewDbName { get; set; }
+    }
+}
+
+namespace ViewModelUtils
+{
+    /// <summary>A message that view models send each other through the messenger.</summary>
+    public abstract class Message : GalaSoft.MvvmLight.Messaging.MessageBase
+    {
+    }
+}
+
+namespace Developer
+{
+}
+
+namespace BoardSharedStructures.Globalization
+{
+}
+
+namespace TelriVio
+{
+    /// <summary>The corporate identity (toolbox defaults, colour palette) was saved or put back.</summary>
+    public class CorporateCustomizationHasBeenChanges : global::ViewModelUtils.Message
+    {
+    }
+}
+
+namespace TelriVio.ToolBoxes.NewStickyNotes
+{
+}
+
+namespace BoardAnalyzerUtils.Configuration
+{
+}
+
+namespace BoardSharedStructures.Factory
+{
+}
+
+namespace BoardModelView.ViewModel.ToolBoxes.TextBox
+{
+}
+
+namespace BoardModelView.ViewModel.ToolBoxes.StickyNotes
+{
+}
+
+namespace BoardUtilities.Boards
+{
+}
+
+namespace BoardSiteMapLibrary
+{
+}
+
+namespace ViewModelUtils.BoardMVVM
+{
+}
+
+namespace BoardProcedures.UnitConversion
+{
+}
+
+namespace BoardUtilities.BoardLinkage
+{
+}
