@@ -4,7 +4,7 @@ using BoardSharedStructures;
 
 namespace BoardClientLibrary
 {
-    public static class ReportingUtilities
+    public static partial class ReportingUtilities
     {
         /// <summary>Asks the user for a printer and its page set-up; false when the user cancels.</summary>
         public static bool ConfigurePrinterSettings(out BoardPrintJobSettings settings)
@@ -13,12 +13,10 @@ namespace BoardClientLibrary
             var dialog = new PrintDialog();
             if (dialog.ShowDialog() != true)
                 return false;
-            settings = new BoardPrintJobSettings
-            {
-                PrinterName = dialog.PrintQueue.FullName,
-                Landscape = dialog.PrintTicket.PageOrientation == PageOrientation.Landscape,
-                Copies = dialog.PrintTicket.CopyCount ?? 1
-            };
+            settings = new BoardPrintJobSettings();
+            settings.PrinterSettings.XMLPrintTicket = System.Convert.ToBase64String(dialog.PrintTicket.GetXmlStream().ToArray());
+            settings.PrinterSettings.PrinterName = dialog.PrintQueue.Name;
+            settings.PrinterSettings.PrintServerName = dialog.PrintQueue.HostingPrintServer.Name;
             return true;
         }
     }

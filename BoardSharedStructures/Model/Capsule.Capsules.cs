@@ -220,13 +220,13 @@ namespace BoardSharedStructures
 
     /// <summary>A print template of the capsule: its cells.</summary>
     [Serializable]
-    public class PrintTemplateData
+    public partial class PrintTemplateData
     {
         public List<TemplateCellContent> TemplateCells { get; set; } = new List<TemplateCellContent>();
     }
 
     [Serializable]
-    public class TemplateCellContent
+    public partial class TemplateCellContent
     {
         /// <summary>The XAML of the cell's background image (a BoardBitmapImage), or empty.</summary>
         public string ImageBackgroundGuid { get; set; }
@@ -259,6 +259,9 @@ namespace BoardUtilities
         IList Children { get; }
 
         List<IBoardToolboxControl> AllChildren { get; }
+
+        /// <summary>What holds the drawn screen (its tab).</summary>
+        System.Windows.DependencyObject Parent { get; }
     }
 
     /// <summary>A control that can be put on a screen: its identity and the Guid of the screen it is on.</summary>

@@ -48,6 +48,7 @@ namespace BoardSharedStructures.Security
         public bool IsMSOfficeEnabled { get; set; }
         public bool IsMobileEnabled { get; set; }
         public bool AllowValet { get; set; }
+        public bool DenyExportAndPrint { get; set; }
         public string CapsuleLanguage { get; set; }
 
         /// <summary>The capsule folders its users may open (lower case).</summary>

@@ -11,6 +11,7 @@ namespace BoardUtilities
         Colors = AllNoImageBrush,
         Images = Image,
         LocalImage = Image,
+        Picture = Image,
         TransparentAndMore = All,
         CustomImage = All
     }

@@ -137,12 +137,4 @@ namespace BoardSharedStructures
         /// <summary>How much the add-in writes to its trace log.</summary>
         public LoggingLevelEnum LoggingLevel { get; set; } = LoggingLevelEnum.Errors;
     }
-
-    /// <summary>The printer and page set-up chosen for printing.</summary>
-    public class BoardPrintJobSettings
-    {
-        public string PrinterName { get; set; }
-        public bool Landscape { get; set; }
-        public int Copies { get; set; } = 1;
-    }
 }

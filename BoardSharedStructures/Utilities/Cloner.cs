@@ -8,7 +8,7 @@ namespace BoardUtilities
     public static class Cloner
     {
         /// <summary>Copies a [Serializable] object graph; null gives null.</summary>
-        public static T Clone<T>(T source)
+        public static T Clone<T>(this T source)
         {
             if (source == null)
                 return default(T);

@@ -145,7 +145,7 @@ namespace BoardServerInterface
         {
             var user = CurrentUser;
             return Data.Messages.Where(m => string.Equals(m.To, user.Name, StringComparison.OrdinalIgnoreCase))
-                .Select(m => new MailboxMessage { Guid = m.Guid, Source = m.Source, Message = m.Text })
+                .Select(ToMailboxMessage)
                 .ToArray();
         }
     

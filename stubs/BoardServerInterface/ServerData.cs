@@ -45,7 +45,7 @@ namespace BoardServerInterface
     }
 
 
-    public class ServerMessage
+    public partial class ServerMessage
     {
         [XmlAttribute] public Guid Guid { get; set; }
         /// <summary>The user the message is for.</summary>
