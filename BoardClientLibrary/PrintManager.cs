@@ -38,11 +38,12 @@ namespace BoardClientLibrary
         private readonly string _filePath;
         private readonly ElaborationType _elaboration;
 
+        /// <param name="settings">The printer; null for the client's.</param>
         /// <param name="filePath">The file to write; null for the screen's path of the type.</param>
         public PrintManagerInfragistics(Screen screen, BoardPrintJobSettings settings, string filePath, ElaborationType elaboration = ElaborationType.Printer)
         {
             _screen = screen;
-            _settings = settings;
+            _settings = settings ?? ClientSettings.Default.PrintSettings;
             _filePath = filePath;
             _elaboration = elaboration;
         }
@@ -63,6 +64,12 @@ namespace BoardClientLibrary
             Output(BuildPages(new[] { element }, false), preview);
         }
 
+        /// <summary>Prints the drawn screen as it is.</summary>
+        public void PrintFrameworkElement(IBoardPageDesigner pageDesigner, bool preview)
+        {
+            PrintFrameworkElement((FrameworkElement)pageDesigner, preview);
+        }
+
         /// <summary>The elements of the screen's print list, in its order.</summary>
         public static List<FrameworkElement> PrintElements(Screen screen)
         {
@@ -73,7 +80,7 @@ namespace BoardClientLibrary
         /// <summary>The pages, drawn at the screen's resolution, as the Word, RTF, PowerPoint and PDF files take them.</summary>
         public static List<PrintPage> RenderPages(Screen screen)
         {
-            var manager = new PrintManagerInfragistics(screen, screen.PrintSettings ?? ClientSettings.Default.PrintSettings, null);
+            var manager = new PrintManagerInfragistics(screen, screen.PrintSettings, null);
             return manager.BuildPages(PrintElements(screen), screen.PrintAnnotations).Select(manager.Rasterize).ToList();
         }
 

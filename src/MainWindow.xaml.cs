@@ -25,6 +25,7 @@ namespace TelriVio
             Register(WorkspaceCommands.CloseCapsule, (w, e) => w.CloseCapsule());
             RegisterCapsules();
             RegisterValetCommands();
+            RegisterPrint();
         }
 
         /// <summary>Every window (the dialogs too) passes the command to the main window.</summary>

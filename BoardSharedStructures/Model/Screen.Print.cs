@@ -7,6 +7,9 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
+using System.Xml;
+using System.Xml.Schema;
+using System.Xml.Serialization;
 using BoardUtilities;
 
 namespace BoardSharedStructures
@@ -149,9 +152,10 @@ namespace BoardSharedStructures
 
     /// <summary>
     /// A cell of a print template: its text (with placeholders such as @Screen or @PageNumber), its image
-    /// and its format. The format is kept as text and numbers, so the capsule file holds no window types.
+    /// and its format. The format is kept as text and numbers, written as the attributes of the cell's
+    /// element, so the capsule file is read and written without the window types of the properties.
     /// </summary>
-    public partial class TemplateCellContent
+    public partial class TemplateCellContent : IXmlSerializable
     {
         private string _text;
         private double _fontSize = 12;
@@ -225,6 +229,40 @@ namespace BoardSharedStructures
             _verticalAlign = 1;
             Changed();
         }
+
+        public XmlSchema GetSchema()
+        {
+            return null;
+        }
+
+        public void WriteXml(XmlWriter writer)
+        {
+            var values = new object[] { TemplateCellPosition, ImageBackgroundGuid, _text, _fontSize, _fontFamily, _fontWeight, _fontStyle, _foreground, _background, _borderBrush, _thickness, _horizontalAlign, _verticalAlign };
+            for (int i = 0; i < values.Length; i++)
+                if (values[i] != null)
+                    writer.WriteAttributeString(XmlNames[i], Convert.ToString(values[i], CultureInfo.InvariantCulture));
+        }
+
+        public void ReadXml(XmlReader reader)
+        {
+            Func<int, string> value = i => reader.GetAttribute(XmlNames[i]);
+            TemplateCellPosition = (TemplateCellPositionEnum)Enum.Parse(typeof(TemplateCellPositionEnum), value(0));
+            ImageBackgroundGuid = value(1);
+            _text = value(2);
+            _fontSize = double.Parse(value(3), CultureInfo.InvariantCulture);
+            _fontFamily = value(4);
+            _fontWeight = int.Parse(value(5), CultureInfo.InvariantCulture);
+            _fontStyle = value(6);
+            _foreground = value(7);
+            _background = value(8);
+            _borderBrush = value(9);
+            _thickness = value(10);
+            _horizontalAlign = int.Parse(value(11), CultureInfo.InvariantCulture);
+            _verticalAlign = int.Parse(value(12), CultureInfo.InvariantCulture);
+            reader.Skip();
+        }
+
+        private static readonly string[] XmlNames = { "Position", "Image", "Text", "FontSize", "FontFamily", "FontWeight", "FontStyle", "Foreground", "Background", "BorderBrush", "Thickness", "HorizontalAlign", "VerticalAlign" };
 
         private void Changed()
         {
@@ -312,8 +350,21 @@ namespace BoardUtilities
 
     public static partial class Utils
     {
-        public static readonly Thickness DefaultPrintMarginsPortrait = new Thickness(48, 48, 48, 48);
-        public static readonly Thickness DefaultPrintMarginsLandscape = new Thickness(40, 40, 40, 40);
+        // Properties, not fields: Utils loads where no window library is.
+        public static Thickness DefaultPrintMarginsPortrait { get { return new Thickness(48); } }
+        public static Thickness DefaultPrintMarginsLandscape { get { return new Thickness(40); } }
+
+        /// <summary>The element drawn on a white ground at the resolution given (width and height in device-independent pixels).</summary>
+        public static System.Windows.Media.Imaging.BitmapSource GetBitmapImageSnapshot(FrameworkElement element, int width, int height, double dpiX, double dpiY)
+        {
+            var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)Math.Max(width * dpiX / 96, 1), (int)Math.Max(height * dpiY / 96, 1), dpiX, dpiY, PixelFormats.Pbgra32);
+            var background = new DrawingVisual();
+            using (var dc = background.RenderOpen())
+                dc.DrawRectangle(Brushes.White, null, new Rect(0, 0, width, height));
+            bitmap.Render(background);
+            bitmap.Render(element);
+            return bitmap;
+        }
 
         /// <summary>A solid brush as its colour (#AARRGGBB), any other as its XAML.</summary>
         public static string ConvertBrushToString(Brush brush)

@@ -8,6 +8,9 @@ namespace BoardSharedStructures
     {
         public BoardClientException(string message) : base(message) { }
         public BoardClientException(string message, Exception inner) : base(message, inner) { }
+        public BoardClientException(string message, Communication.ExceptionTypeEnum type) : base(message) { ExceptionType = type; }
+
+        public Communication.ExceptionTypeEnum ExceptionType { get; private set; }
     }
 
     /// <summary>The server refuses a client of another version.</summary>

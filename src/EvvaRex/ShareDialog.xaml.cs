@@ -153,6 +153,7 @@ namespace EvvaRex
             encoder.Frames.Add(BitmapFrame.Create(bitmapSnapshot));
 
             // File.Create overwrites any earlier attachment with the same name.
+            Directory.CreateDirectory(BasePath);
             using (Stream stream = File.Create(TempFilePath))
                 encoder.Save(stream);
         }
