@@ -41,7 +41,9 @@ namespace BoardClientLibrary
         /// <param name="filePath">The file to write; null for the screen's.</param>
         public static void GenerateWord(Screen screen, OfficeVersion version, string filePath)
         {
-            string path = filePath ?? screen.SaveDocFilePath;
+            string path = Target(filePath ?? screen.SaveDocFilePath, ReportingUtilities.GetWordDialogFilter(false), screen, p => screen.SaveDocFilePath = p);
+            if (path == null)
+                return;
             WriteWord(path, PrintManagerInfragistics.RenderPages(screen), screen.SaveTemplateDocFilePath);
             Written(path);
             // The Office that opens Word documents prints it.
@@ -51,16 +53,32 @@ namespace BoardClientLibrary
 
         public static void GenerateRTF(Screen screen, string filePath)
         {
-            string path = filePath ?? screen.SaveRTFFilePath;
+            string path = Target(filePath ?? screen.SaveRTFFilePath, ReportingUtilities.GetRTFDialogFilter(), screen, p => screen.SaveRTFFilePath = p);
+            if (path == null)
+                return;
             WriteRtf(path, PrintManagerInfragistics.RenderPages(screen));
             Written(path);
         }
 
         public static void GeneratePPT(Screen screen, string filePath)
         {
-            string path = filePath ?? screen.SavePPTFilePath;
+            string path = Target(filePath ?? screen.SavePPTFilePath, ReportingUtilities.GetPowerPointDialogFilter(false), screen, p => screen.SavePPTFilePath = p);
+            if (path == null)
+                return;
             WritePowerPoint(path, PrintManagerInfragistics.RenderPages(screen), screen.SaveTemplatePPTFilePath);
             Written(path);
+        }
+
+        /// <summary>The file to write; asked for when none is set (and then kept with the screen). Null when the user cancels.</summary>
+        private static string Target(string path, string filter, Screen screen, Action<string> keep)
+        {
+            if (!string.IsNullOrEmpty(path))
+                return path;
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = filter, FileName = screen.FileName };
+            if (dialog.ShowDialog() != true)
+                return null;
+            keep(dialog.FileName);
+            return dialog.FileName;
         }
 
         private static void Written(string path)

@@ -323,7 +323,7 @@ namespace EvvaRex
                 {
                     if (!string.IsNullOrEmpty(ScreenToPrint.SaveTemplatePPTFilePath) && !File.Exists(ScreenToPrint.SaveTemplatePPTFilePath))
                     {
-                        ScreenToPrint.SaveTemplateDocFilePath = string.Empty;
+                        ScreenToPrint.SaveTemplatePPTFilePath = string.Empty;
 
                         if (BoardMessageBox.Show("The PowerPoint template doesn't exist. Do you want to continue without template?", "Warning", MessageBoxButton.YesNo) == MessageBoxResult.No)
                         {

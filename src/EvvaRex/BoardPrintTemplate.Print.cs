@@ -1,12 +1,19 @@
 using System.Windows.Controls;
 using System.Windows.Media;
+using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using ActiproSoftware.Windows.Controls.Ribbon.Input;
 
 namespace EvvaRex
 {
-    // The font boxes of the template's ribbon raise its font commands with the chosen value.
+    // The font boxes of the template's ribbon raise its font commands with the chosen value; its bold,
+    // italic and font size buttons run their commands' handlers.
     public partial class BoardPrintTemplate
     {
+        private void Bold_Click(object sender, ExecuteRoutedEventArgs e) { ToggleBoldCommandExecute(sender, null); }
+        private void Italic_Click(object sender, ExecuteRoutedEventArgs e) { ToggleItalicCommandExecute(sender, null); }
+        private void IncreaseFontSize_Click(object sender, ExecuteRoutedEventArgs e) { IncreaseFontSizeCommandExecute(sender, null); }
+        private void DecreaseFontSize_Click(object sender, ExecuteRoutedEventArgs e) { DecreaseFontSizeCommandExecute(sender, null); }
+
         private void FontFamilyCB_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var family = FontFamilyCB.SelectedValue as FontFamily;

@@ -1,8 +1,11 @@
 // Stand-in for the system mail client that Simple MAPI hands a new mail to, which this machine lacks:
 // the mail, with its attachments, is written as a draft message file (.eml) to the outbox folder, where any
-// mail client opens it.
+// mail client opens it. The file is then opened as the system opens such files (in the mail client, where
+// there is one).
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 
@@ -37,6 +40,14 @@ namespace BoardClientLibrary.Utilities
             Directory.CreateDirectory(OutboxFolder);
             string path = Path.Combine(OutboxFolder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".eml");
             File.WriteAllText(path, mail.ToString(), new UTF8Encoding(false));
+            try
+            {
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+            }
+            catch (Win32Exception)
+            {
+                // No program opens message files here: the mail stays in the outbox.
+            }
             return path;
         }
     }
