@@ -7,6 +7,7 @@ using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using BoardCapsuleManager;
 using BoardUtilities;
 using BoardClientLibrary;
+using Button = System.Windows.Controls.Button;
 
 namespace TelriVio
 {
