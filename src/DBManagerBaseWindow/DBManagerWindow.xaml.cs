@@ -23,6 +23,7 @@ namespace TelriVio
         {
             InitializeComponent();
             AddTab(Localize.Me("Data Reader"), new DataReader());
+            AddTab(Localize.Me("SQL Federator"), new TelriVio.FastTrack.View.SqlFederatorTab());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();
         }
 

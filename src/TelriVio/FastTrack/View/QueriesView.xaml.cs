@@ -9,6 +9,8 @@ using Telerik.Windows.Controls.DragDrop;
 
 namespace TelriVio.FastTrack.View
 {
+    using DragDropEventArgs = Telerik.Windows.Controls.DragDrop.DragDropEventArgs;
+
     /// <summary>
     /// Interaction logic for QueriesView.xaml
     /// </summary>

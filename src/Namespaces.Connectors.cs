@@ -1,0 +1,5 @@
+// Namespaces that the SQL federator's and the connectors' files import but that hold none of the types those files use.
+namespace TelriVio.FastTrack.Interface { }
+namespace BoardSharedStructures.TaskAndProceduresClasses { }
+namespace BoardClientLibrary.BoardBusinessClasses { }
+namespace ScriptManager.Infrastructure { }
