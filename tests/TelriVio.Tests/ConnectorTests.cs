@@ -52,7 +52,7 @@ namespace TelriVio.Tests
         public void FastTrackQueryIsBuiltSavedAndRunIntoTheDatabase()
         {
             var main = new MainViewModel("Sales");
-            Wait(() => main.Queries != null);
+            Wait(() => main.Queries != null && !main.NeedsSaving());
             Assert.Equal(new[] { "Sales warehouse" }, main.AvailableConnections);
             var query = (TextualQueryViewModel)main.Queries.SelectedQuery;
             Assert.Equal("Track 1", query.Name);
