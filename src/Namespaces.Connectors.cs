@@ -3,3 +3,10 @@ namespace TelriVio.FastTrack.Interface { }
 namespace BoardSharedStructures.TaskAndProceduresClasses { }
 namespace BoardClientLibrary.BoardBusinessClasses { }
 namespace ScriptManager.Infrastructure { }
+namespace BoardSharedStructures.SQLServer.Model { }
+namespace BoardSharedStructures.Properties { }
+namespace BoardSharedStructures.ServerCommunication { }
+namespace BoardProcedures.Globalization { }
+namespace BoardProcedures.Model { }
+namespace TelriVio.Settings { }
+namespace BoardControls.ListView.TreeView { }

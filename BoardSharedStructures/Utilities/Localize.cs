@@ -10,5 +10,11 @@ namespace BoardUtilities.Globalization
         {
             return text;
         }
+
+        /// <summary>A text a capsule shows, in the capsule's language (the client has the one).</summary>
+        public static string Capsule(string text)
+        {
+            return Me(text);
+        }
     }
 }

@@ -135,7 +135,7 @@ namespace TelriVio
             // adapter still get the view built on the first call.
             if (AdapterView != null) return AdapterView;
             AdapterView = new GoogleBigQuery.View.MainView (
-                new GoogleBigQuery.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new GoogleBigQuery.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName, null, null));
             return AdapterView;
         }
 
@@ -147,7 +147,7 @@ namespace TelriVio
         {
             if (LoginView != null) return LoginView;
             LoginView = new GoogleBigQuery.View.LoginView (
-                new GoogleBigQuery.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new GoogleBigQuery.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName, null));
             return LoginView;
         }
 
@@ -196,7 +196,7 @@ namespace TelriVio
             // Only the first call builds the view; later arguments are ignored.
             if (AdapterView != null) return AdapterView;
             AdapterView = new TelriVio.Odata.View.MainView (
-                new TelriVio.Odata.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.Odata.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName, null, null));
             return AdapterView;
         }
 
@@ -204,7 +204,7 @@ namespace TelriVio
         {
             if (LoginView != null) return LoginView;
             LoginView = new TelriVio.Odata.View.LoginView (
-                new TelriVio.Odata.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.Odata.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName, null));
             return LoginView;
         }
 
@@ -251,7 +251,7 @@ namespace TelriVio
             // Cached for the process lifetime, as for the other adapters.
             if (AdapterView != null) return AdapterView;
             AdapterView = new TelriVio.REST.View.MainView(
-                new TelriVio.REST.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.REST.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName, null, null));
             return AdapterView;
         }
 
@@ -259,7 +259,7 @@ namespace TelriVio
         {
             if (LoginView != null) return LoginView;
             LoginView = new TelriVio.REST.View.LoginView(
-                new TelriVio.REST.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.REST.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName, null));
             return LoginView;
         }
 
@@ -302,7 +302,7 @@ namespace TelriVio
             // Only the first call builds the view; later arguments are ignored.
             if (AdapterView != null) return AdapterView;
             AdapterView = new TelriVio.Salesforce.View.MainView(
-                new TelriVio.Salesforce.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.Salesforce.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName, null, null));
             return AdapterView;
         }
 
@@ -310,7 +310,7 @@ namespace TelriVio
         {
             if (LoginView != null) return LoginView;
             LoginView = new TelriVio.Salesforce.View.LoginView(
-                new TelriVio.Salesforce.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.Salesforce.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName, null));
             return LoginView;
         }
 
@@ -355,7 +355,7 @@ namespace TelriVio
             // Only the first call builds the view; later arguments are ignored.
             if (AdapterView != null) return AdapterView;
             AdapterView = new TelriVio.Yahoo.View.MainView (
-                new TelriVio.Yahoo.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.Yahoo.ViewModel.MainViewModel(service, wrappedConnections, adapter, adapter.DbName, null, null));
             return AdapterView;
 
         }
@@ -364,7 +364,7 @@ namespace TelriVio
         {
             if (LoginView != null) return LoginView;
             LoginView = new TelriVio.Yahoo.View.LoginView (
-                new TelriVio.Yahoo.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName));
+                new TelriVio.Yahoo.ViewModel.LoginViewModel(service, wrappedConnections, adapter, adapter.DbName, null));
             return LoginView;
         }
 

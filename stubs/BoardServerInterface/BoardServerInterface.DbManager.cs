@@ -237,9 +237,18 @@ namespace BoardServerInterface
             return response;
         }
 
-        /// <summary>The lines of a text protocol, each as a reader of a field's text (the i-th across value for i > 0).</summary>
+        /// <summary>The lines of a text protocol (a connector protocol: its query's rows), each as a reader of a field's text (the i-th across value for i > 0).</summary>
         private static IEnumerable<Func<DataReadField, int, string>> TextRows(string databaseName, AsciiDataReadProtocol protocol)
         {
+            if (protocol.IsConnector)
+            {
+                foreach (DataRow connectorRow in ConnectorTable(databaseName, protocol.BoardConnectorQueryName).Rows)
+                {
+                    var cells = connectorRow.ItemArray.Select(v => Convert.ToString(v, CultureInfo.InvariantCulture).Trim()).ToList();
+                    yield return (field, i) => field.Start + i >= 1 && field.Start + i <= cells.Count ? cells[field.Start + i - 1] : string.Empty;
+                }
+                yield break;
+            }
             IEnumerable<string> files = protocol.Files.Select(f => f.FileName).Where(f => f != AsciiDataReadProtocol.READALLFILES).ToList();
             if (protocol.HTTPMode)
                 files = new[] { protocol.URL };

@@ -1,5 +1,5 @@
 // Stand-in for the analytics server (see BoardServerInterface.cs): what the Valet wizard asks of it.
-// The files and connector extractions are kept as delimited text in ServerData.xml.
+// The files are kept as delimited text in ServerData.xml.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -27,24 +27,6 @@ namespace BoardServerInterface
             if (file == null)
                 throw new BoardClientException(string.Format("The file '{0}' is not in the server's Valet folder.", fileName));
             return file.Text;
-        }
-
-        /// <summary>The connector extractions defined on a database.</summary>
-        public static List<BoardConnectorQuery> BoardConnector_GetQueries(string databaseName)
-        {
-            Database(databaseName);
-            return Data.ConnectorQueries.Where(q => q.Database == databaseName)
-                .Select(q => new BoardConnectorQuery { Name = q.Name, AdapterName = q.Adapter, Statement = q.Statement, Connection = new BoardConnectorConnection { Name = q.Adapter } }).ToList();
-        }
-
-        /// <summary>The rows of a connector extraction, as its web source last returned them.</summary>
-        public static DataTable ExecuteQuery(string databaseName, BoardConnectorAdapter adapter, BoardConnectorQuery query, BoardConnectorConnection connection)
-        {
-            Database(databaseName);
-            var stored = Data.ConnectorQueries.FirstOrDefault(q => q.Database == databaseName && q.Name == query.Name && q.Adapter == adapter.Name);
-            if (stored == null)
-                throw new BoardClientException(string.Format("The extraction '{0}' does not exist.", query.Name));
-            return CsvText.ToTable(stored.Result);
         }
 
         /// <summary>

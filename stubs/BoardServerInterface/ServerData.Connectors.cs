@@ -1,5 +1,5 @@
-// Stand-in for the analytics server (see BoardServerInterface.cs): the FastTracks it keeps, and the
-// descriptions a FastTrack gives the members of a database.
+// Stand-in for the analytics server (see BoardServerInterface.cs): the FastTracks and the Extract Manager's
+// connectors it keeps, the tables of the web sources it cannot reach, and the descriptions a FastTrack gives members.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +13,25 @@ namespace BoardServerInterface
     public partial class ServerData
     {
         [XmlElement("FastTrack")] public List<ServerFastTrack> FastTracks { get; set; } = new List<ServerFastTrack>();
+        [XmlElement("BoardConnector")] public List<ServerBoardConnector> BoardConnectors { get; set; } = new List<ServerBoardConnector>();
+        [XmlElement("WebSource")] public List<ServerWebSource> WebSources { get; set; } = new List<ServerWebSource>();
+    }
+
+    /// <summary>The Extract Manager's connections and queries of a database.</summary>
+    public class ServerBoardConnector
+    {
+        [XmlAttribute] public string Database { get; set; }
+        [XmlElement("Connection")] public List<BoardConnectorConnection> Connections { get; set; } = new List<BoardConnectorConnection>();
+        [XmlElement("Query")] public List<BoardConnectorQuery> Queries { get; set; } = new List<BoardConnectorQuery>();
+    }
+
+    /// <summary>A table of a web source the server cannot reach (Google BigQuery: of a dataset), as delimited text.</summary>
+    public class ServerWebSource
+    {
+        [XmlAttribute] public BoardConnectorExtractionType Adapter { get; set; }
+        [XmlAttribute] public string Dataset { get; set; }
+        [XmlAttribute] public string Table { get; set; }
+        [XmlText] public string Text { get; set; }
     }
 
     public class ServerFastTrack

@@ -5,7 +5,6 @@ using BoardSharedStructures;
 using BoardSharedStructures.Grouping;
 using BoardSilverlightSharedStructures;
 using TelriVio;
-using TelriVio.Grid;
 using BoardUtilities;
 using ScriptManager.Infrastructure;
 using System.ComponentModel;

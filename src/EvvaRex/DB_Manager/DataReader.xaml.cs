@@ -31,6 +31,7 @@ namespace EvvaRex.DB_Manager
             OdbcList.DataReader = this;
             DrillThroughList.DataReader = this;
             SapList.DataReader = this;
+            ConnectorList.DataReader = this;
         }
 
         protected override void InitializeButtons()
@@ -70,6 +71,7 @@ namespace EvvaRex.DB_Manager
             AsciiList.TempASCIIGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.AsciiGroups, _protocols.SortedAsciiProtocols, true);
             OdbcList.TempODBCGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.ODBCGroups, _protocols.SortedODBCProtocols, true);
             SapList.TempSAPGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.SAPGroups, _protocols.SortedSAPProtocols, true);
+            ConnectorList.TempConnectorGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.ConnectorGroups, _protocols.SortedConnectorProtocols, true);
             DrillThroughList.TempDrillThroughGroups = TelriVio.TreeListView.TreeListView.ParseIdxGroups(_protocols.DrillThroughGroups, _protocols.DrillThroughProtocols.OrderBy(p => p.Title), true);
             _savedGroups = GroupsText();
         }
@@ -110,7 +112,7 @@ namespace EvvaRex.DB_Manager
 
         private Dictionary<string, List<DB_Group>> AllGroups()
         {
-            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() }, { "ODBC", GetODBCGroups() }, { "DT", GetDTGroups() }, { "SAP", GetSAPGroups() } };
+            return new Dictionary<string, List<DB_Group>> { { "ASCII", GetASCIIGroups() }, { "ODBC", GetODBCGroups() }, { "DT", GetDTGroups() }, { "SAP", GetSAPGroups() }, { "Connector", GetConnectorGroups() } };
         }
 
         /// <summary>The titles a protocol may not take: those of the other protocols of its kind.</summary>
@@ -217,6 +219,7 @@ namespace EvvaRex.DB_Manager
             RemoveNew(OdbcList.TempODBCGroups, protocol as ODBCDataReadProtocol);
             RemoveNew(DrillThroughList.TempDrillThroughGroups, protocol as DrillThroughDataReadProtocol);
             RemoveNew(SapList.TempSAPGroups, protocol as AsciiDataReadProtocol);
+            RemoveNew(ConnectorList.TempConnectorGroups, protocol as AsciiDataReadProtocol);
         }
 
         private static void RemoveNew<T>(GroupContainer<T, Group<T>> container, T protocol) where T : DataReadProtocol
@@ -259,6 +262,8 @@ namespace EvvaRex.DB_Manager
                 return Server.DataReader_SetDTProtocol(CurrentDatabase, (DrillThroughDataReadProtocol)protocol, GetDTGroups());
             if (protocol is ODBCDataReadProtocol)
                 return Server.DataReader_SetODBCProtocol(CurrentDatabase, (ODBCDataReadProtocol)protocol, GetODBCGroups());
+            if (((AsciiDataReadProtocol)protocol).IsConnector)
+                return Server.DataReader_SetBoardConnectorProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, GetConnectorGroups());
             return Server.DataReader_SetTextProtocol(CurrentDatabase, (AsciiDataReadProtocol)protocol, ((AsciiDataReadProtocol)protocol).TheobaldConnector ? GetSAPGroups() : GetASCIIGroups());
         }
 
@@ -268,6 +273,8 @@ namespace EvvaRex.DB_Manager
                 Server.DataReader_SetDTGroups(CurrentDatabase, groups);
             else if (protocol is ODBCDataReadProtocol)
                 Server.DataReader_SetODBCGroups(CurrentDatabase, groups);
+            else if (((AsciiDataReadProtocol)protocol).IsConnector)
+                Server.DataReader_SetBoardConnectorGroups(CurrentDatabase, groups);
             else if (((AsciiDataReadProtocol)protocol).TheobaldConnector)
                 Server.DataReader_SetSAPGroups(CurrentDatabase, groups);
             else
@@ -287,6 +294,7 @@ namespace EvvaRex.DB_Manager
             Server.DataReader_SetODBCGroups(CurrentDatabase, GetODBCGroups());
             Server.DataReader_SetDTGroups(CurrentDatabase, GetDTGroups());
             Server.DataReader_SetSAPGroups(CurrentDatabase, GetSAPGroups());
+            Server.DataReader_SetBoardConnectorGroups(CurrentDatabase, GetConnectorGroups());
             _savedGroups = GroupsText();
             return true;
         }

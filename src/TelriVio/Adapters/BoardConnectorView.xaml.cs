@@ -60,6 +60,7 @@ namespace TelriVio.Adapters
         {
             _dbName = dbName;
             _query = query;
+            AdaptersFactoryForClient.DatabaseName = dbName;
             this.DataContext = new ConnectorMainViewModel(OnRefreshAction);
             (this.DataContext as ConnectorMainViewModel).Init(_dbName, query, resultWindow);
         }

@@ -620,10 +620,12 @@ namespace TelriVio.Adapters
             switch (message.OperationType)
             {
                 case BoardConnectorOperationType.Connection:
+                case BoardConnectorOperationType.NewConnection:
                     ViewToLoad = new CreateConnectionWindowView(new CreateConnectionWindowViewModel(AdaptersList));
                     PanelStep = PANELSTEP.NewConnection;
                     break;
                 case BoardConnectorOperationType.Query:
+                case BoardConnectorOperationType.NewXtract:
                     ViewToLoad = new CreateQueryWindowView(new CreateQueryWindowViewModel { Connections = Connections, Adapters = AdaptersList });
                     PanelStep = PANELSTEP.NewQuery;
                     break;

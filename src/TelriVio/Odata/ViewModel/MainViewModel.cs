@@ -325,8 +325,8 @@ namespace TelriVio.Odata.ViewModel
 
 		private void RestoreQueryParams(RestoreOriginalValuesRequestedMessage message)
 		{
-			if (message.SelectedAdapter == BoardConnectorExtractionType.Odata &&
-				message.OperationType == BoardConnectorOperationType.ExecuteQuery)
+			if (message.SelectedAdapter == BoardConnectorExtractionType.ODATA &&
+				message.OperationType == BoardConnectorOperationType.Query)
 			{
 				SelectedCurrentConnection = SelectedConnection;
 			}

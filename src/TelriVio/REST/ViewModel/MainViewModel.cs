@@ -218,8 +218,8 @@ namespace TelriVio.REST.ViewModel
 
     private void RestoreQueryParams(RestoreOriginalValuesRequestedMessage message)
     {
-      if ((message.SelectedAdapter == BoardConnectorExtractionType.REST_HISTORIAN)
-          && (message.OperationType == BoardConnectorOperationType.QUERY))
+      if ((message.SelectedAdapter == BoardConnectorExtractionType.REST)
+          && (message.OperationType == BoardConnectorOperationType.Query))
       {
         // Reverting a REST query puts the picker back on the saved connection.
         SelectedCurrentConnection = SelectedConnection;

@@ -207,7 +207,7 @@ namespace TelriVio.Salesforce.ViewModel
         {
             // Only reacts to select-type Salesforce restores, putting the live selection back to
             // the last saved connection.
-            if(message.SelectedAdapter != BoardConnectorExtractionType.SalesForce || message.OperationType != BoardConnectorOperationType.Select) return;
+            if(message.SelectedAdapter != BoardConnectorExtractionType.Salesforce || message.OperationType != BoardConnectorOperationType.Query) return;
             SelectedCurrentConnection = SelectedConnection;
         }
 

@@ -133,7 +133,7 @@ namespace TelriVio.Yahoo.ViewModel
 
         private void RestoreQueryParams(RestoreOriginalValuesRequestedMessage message)
         {
-            if (message.SelectedAdapter == BoardConnectorExtractionType.YAHOO && message.OperationType == BoardConnectorOperationType.QUERY)
+            if (message.SelectedAdapter == BoardConnectorExtractionType.Yahoo && message.OperationType == BoardConnectorOperationType.Query)
             {
                 this.SelectedCurrentConnection = this.SelectedConnection;
             }
