@@ -1,11 +1,22 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using BoardBaseClasses;
 using BoardClientLibrary;
 using BoardSharedStructures;
+using BoardSharedStructures.BoardConnector.Services;
+using BoardSharedStructures.DBManagement;
 using BoardSharedStructures.FastTrack;
+using BoardSharedStructures.Odata;
+using BoardSharedStructures.Odata.Model;
+using BoardSharedStructures.REST;
+using TelriVio.Adapters;
 using GalaSoft.MvvmLight.Messaging;
 using BoardUtilities;
 using TelriVio.FastTrack.ViewModel;
@@ -81,7 +92,109 @@ namespace TelriVio.Tests
             var sales = Server.Data.Databases.Single(d => d.Name == "Sales");
             Assert.Equal(60, sales.Cubes.Single(c => c.Name == "City amount").Cells.Single(c => c.Key == "3").Value);
             Assert.Equal("Milano", sales.ElementsOf(3).Single(e => e.Code == "MI").Description);
-            main.Cleanup();
+        }
+
+        /// <summary>A small web service on this machine: each path answers its text (JSON unless it starts with "&lt;").</summary>
+        private static HttpListener Serve(out string url, params string[] pathsAndAnswers)
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            url = "http://localhost:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            var answers = Enumerable.Range(0, pathsAndAnswers.Length / 2).ToDictionary(i => pathsAndAnswers[2 * i], i => pathsAndAnswers[2 * i + 1]);
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        var context = listener.GetContext();
+                        string answer;
+                        answers.TryGetValue(context.Request.Url.PathAndQuery, out answer);
+                        context.Response.StatusCode = answer == null ? 404 : 200;
+                        context.Response.ContentType = answer != null && answer.StartsWith("<") ? "application/xml" : "application/json";
+                        var bytes = Encoding.UTF8.GetBytes(answer ?? "");
+                        context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                        context.Response.Close();
+                    }
+                    catch (HttpListenerException)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        /// <summary>An extraction made in the REST adapter's query panel, browsed through its service and the server from a REST service on this machine.</summary>
+        [Fact]
+        public void RestExtractIsCreatedAndBrowsed()
+        {
+            string url;
+            using (Serve(out url, "/visits?by=month", "{\"count\":2,\"items\":[{\"month\":\"2026-01\",\"visits\":340,\"page\":{\"name\":\"home\"}},{\"month\":\"2026-02\",\"visits\":410}]}"))
+            {
+                AdaptersFactoryForClient.DatabaseName = "Sales";
+                var adapter = (RESTAdapter)AdaptersFactoryForClient.GetAdapter(BoardConnectorExtractionType.REST);
+                var connection = new BoardConnectorConnectionWrapper { AdapterName = adapter.FriendlyName, Connection = new RESTConnection("Visits service") { Url = url } };
+                var container = new BoardConnectorContainerWrapper { AdapterName = adapter.FriendlyName, Adapter = adapter, Type = adapter.AdapterType, Connections = { connection } };
+                var panel = new TelriVio.REST.ViewModel.MainViewModel((RESTService)adapter.Service, container.Connections, adapter, "Sales", null, null);
+                // What the new-extract panel sends for the connection chosen (its adapter's blank query comes from the UI extension, which Mono cannot load).
+                Messenger.Default.Send(new QueryChangedMessage { CurrentConnection = connection, CurrentQuery = new BoardConnectorQueryWrapper(new RESTQuery(connection.Connection, "", "")) });
+                Assert.Same(connection, panel.SelectedCurrentConnection);
+                Assert.Equal("", panel.SelectedQuery.Query.Name);
+
+                panel.Statement = "visits?by=month";
+                Assert.Equal(url + "visits?by=month", panel.CommandQuery);
+                DataTable shown = null;
+                Messenger.Default.Register<ShowDataRequestedMessage>(this, m => shown = m.Data);
+                panel.BrowseDataCommandClick.Execute(null);
+                Assert.Equal(new[] { "month", "visits", "page.name" }, shown.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+                Assert.Equal("410", Convert.ToString(shown.Rows[1]["visits"]));
+            }
+        }
+
+        private const string ShopMetadata = "<edmx:Edmx Version=\"4.0\" xmlns:edmx=\"http://docs.oasis-open.org/odata/ns/edmx\"><edmx:DataServices><Schema Namespace=\"Shop\" xmlns=\"http://docs.oasis-open.org/odata/ns/edm\">"
+            + "<EntityType Name=\"Order\"><Key><PropertyRef Name=\"Id\" /></Key><Property Name=\"Id\" Type=\"Edm.Int32\" Nullable=\"false\" /><Property Name=\"Month\" Type=\"Edm.String\" />"
+            + "<Property Name=\"City\" Type=\"Edm.String\" /><Property Name=\"Product\" Type=\"Edm.String\" /><Property Name=\"Amount\" Type=\"Edm.Decimal\" /><NavigationProperty Name=\"Buyer\" Type=\"Shop.Order\" /></EntityType>"
+            + "<EntityContainer Name=\"Container\"><EntitySet Name=\"Orders\" EntityType=\"Shop.Order\" /></EntityContainer></Schema></edmx:DataServices></edmx:Edmx>";
+
+        /// <summary>An OData service on this machine read through the OData adapter's service, then loaded by a connector data reader.</summary>
+        [Fact]
+        public void ODataExtractIsReadAndLoadedByAConnectorReader()
+        {
+            string url;
+            using (Serve(out url, "/$metadata", ShopMetadata, "/Orders/$count", "2",
+                "/Orders?$select=Month,City,Product,Amount", "{\"value\":[{\"Month\":\"2026-12\",\"City\":\"MI\",\"Product\":\"P3\",\"Amount\":5},{\"Month\":\"2026-11\",\"City\":\"BO\",\"Product\":\"P2\",\"Amount\":7.5}]}"))
+            {
+                AdaptersFactoryForClient.DatabaseName = "Sales";
+                var adapter = AdaptersFactoryForClient.GetAdapter(BoardConnectorExtractionType.ODATA);
+                var service = (ODataService)adapter.Service;
+                var connection = new ODataConnection("Shop") { Url = url };
+                Assert.True(service.Login(connection, Server.Login));
+                var orders = service.LoadData(connection, Server.GetAllTables).EntitySets.Single();
+                Assert.Equal("Orders", orders.Name);
+                Assert.Equal("Id Month City Product Amount", string.Join(" ", orders.EntityType.AllProperties.OfType<EntityTypeStructuralProperty>().Select(p => p.Name)));
+                Assert.Equal("Buyer", orders.EntityType.AllProperties.OfType<EntityTypeNavigationProperty>().Single().Name);
+                var query = new ODataQuery(connection, "Shop orders", "Orders?$select=Month,City,Product,Amount");
+                Assert.Equal(2, Server.ExecuteCount("Sales", adapter, query, connection));
+                Server.BoardConnector_SetConnections("Sales", new List<BoardConnectorConnection> { connection });
+                Server.BoardConnector_SetQueries("Sales", new List<BoardConnectorQuery> { query });
+
+                var columns = Server.DataReader_ParseBoardConnectorQuery("Sales", "Shop orders").ExtractionMetadataList;
+                Assert.Equal("Month City Product Amount", string.Join(" ", columns.Select(c => c.FieldName)));
+                var protocol = new AsciiDataReadProtocol { Title = "Shop", BoardConnectorQueryName = "Shop orders", CSVMode = true, HTTPMode = true, CSVDelimiter = "\t" };
+                protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Date, EntityIdx = 2, Start = 1 });
+                protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Date, EntityIdx = 3, Start = 2 });
+                protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Date, EntityIdx = 5, Start = 3 });
+                protocol.Fields.Add(new AsciiDataReadField { Type = DBManagerDataReaderFieldTypeEnum.Cube, HyperCubeIdx = 1, Start = 4, Mode = DBManagerReadTypeEnum.Replace });
+                int idx = Server.DataReader_SetBoardConnectorProtocol("Sales", protocol, null);
+                Assert.Equal(idx, Server.DataReader_GetProtocols("Sales", false).ConnectorProtocols.Single().Idx);
+                Assert.Equal(2, Server.DataReader_RunProtocol("Sales", idx).RowsRead);
+                var revenue = Server.Data.Databases.Single(d => d.Name == "Sales").Cubes.Single(c => c.Name == "Revenue");
+                Assert.Equal(7.5, revenue.Cells.Single(c => c.Key == "4 4 2").Value);
+            }
         }
     }
 }
