@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BoardUtilities;
 
 namespace BoardSharedStructures
 {
@@ -25,6 +26,9 @@ namespace BoardSharedStructures
         IEnumerable<string> DataReader_GetConnectionsList(string databaseName);
 
         DataReadSqlTablesResponse DataReader_GetSqlTablesList(string databaseName, string connectionName, string filter);
+
+        /// <summary>The parents of a member, by the parent entity.</summary>
+        GenericSerializableHashtable<int, int> RelationsMoreAggregateGetIdxs(string databaseName, int entityIdx, int elementIdx);
     }
 
     public partial interface IDialogService

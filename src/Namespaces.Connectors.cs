@@ -10,3 +10,6 @@ namespace BoardProcedures.Globalization { }
 namespace BoardProcedures.Model { }
 namespace TelriVio.Settings { }
 namespace BoardControls.ListView.TreeView { }
+namespace BoardServerInterface.ServerActions.Workspace { }
+namespace BoardSharedStructures.CodeQuery { }
+namespace BoardUtilities.Constants { }

@@ -146,7 +146,7 @@ namespace TelriVio
                         // Aggregations of the selected entity are listed right after it, indented
                         // by six spaces in Name so they read as children; an aggregation already
                         // present from an earlier tuner is not added twice.
-                        foreach (var aggregated in entity.MoreAggregate)
+                        foreach (var aggregated in entity.MoreAggregate.Select(BoardContext.Current.GetDataDictionary(tuner.DataBaseName).GetEntity))
                         {
                             if (DataSource.Count(configStr => configStr.EntityIdx == aggregated.Idx) == 0)
                             {

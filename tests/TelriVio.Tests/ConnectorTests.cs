@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Data;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
+using BoardCapsuleManager;
 using BoardBaseClasses;
 using BoardClientLibrary;
 using BoardSharedStructures;
@@ -195,6 +199,50 @@ namespace TelriVio.Tests
                 var revenue = Server.Data.Databases.Single(d => d.Name == "Sales").Cubes.Single(c => c.Name == "Revenue");
                 Assert.Equal(7.5, revenue.Cells.Single(c => c.Key == "4 4 2").Value);
             }
+        }
+
+        /// <summary>A member made on the fly under a parent made with it, the codes checked as the element builder checks them (job 34).</summary>
+        [Fact]
+        public void NewMemberIsCheckedAndGoesUnderItsNewParent()
+        {
+            ServiceLocator.DataDictionaryService = BoardContext.Current;
+            var city = BoardContext.Current.GetDataDictionary("Sales").Entities[3];
+            Assert.False(CheckElement.CodeIsValid(" TO", city));
+            Assert.False(CheckElement.CodeIsValid("TURIN-CITY", city));
+            Assert.True(CheckElement.CodeIsValid("TO", city));
+            Assert.False(CheckElement.DescriptionIsValid(new string('x', 31), city));
+            Assert.True(CheckElement.CodeExists(new Element(), city, "Sales", "MI", new List<Element>(), null));
+            var pending = new ObservableCollection<Operation> { new AddElementOperation(new Element(0, "TO", "Turin")) };
+            Assert.True(CheckElement.CodeExists(new Element(), city, "Sales", "TO", new List<Element>(), pending));
+            Assert.False(CheckElement.CodeExists(new Element(), city, "Sales", "TO", new List<Element>(), null));
+
+            var configuration = new ATOEntityConfigurationHashtable();
+            configuration.Add(3, new ATOEntityConfigurationStructure { Insert = true });
+            Assert.Throws<ArgumentException>(() => configuration.Add(3, new ATOEntityConfigurationStructure()));
+            Assert.Null(configuration[4]);
+            var region = new ATONewElement { DbName = "Sales", EntityIdx = 4, ThisElement = new Element(0, "SE", "South Europe") };
+            int turin = Server.InsertNewElement("Sales", new ATONewElement { DbName = "Sales", EntityIdx = 3, ThisElement = new Element(0, "TO", "Turin"), MoreAggElements = { region } });
+            var parents = ServiceLocator.BoardServerService.RelationsMoreAggregateGetIdxs("Sales", 3, turin);
+            Assert.Equal("SE", Server.GetElementByIdx("Sales", 4, parents[4]).Code);
+            Assert.Throws<BoardClientException>(() => Server.InsertNewElement("Sales", new ATONewElement { DbName = "Sales", EntityIdx = 3, ThisElement = new Element(0, "TO", "Torino") }));
+        }
+
+        /// <summary>A database's metadata written to a folder (job 36) and a capsule's screens moved to a renamed database (job 37).</summary>
+        [Fact]
+        public void MetadataIsWrittenAndDatabaseNamesAreMapped()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var file = MetaDataExtractor.WriteDatabase(folder, BoardContext.Current.GetDataDictionary("Sales"));
+            var xml = XDocument.Load(file).Root;
+            Assert.Equal("Region", xml.Elements("Entity").Single(e => (string)e.Attribute("Name") == "City").Attribute("Parents").Value);
+            Assert.Equal("Month,City,Product", xml.Elements("Cube").Single(e => (string)e.Attribute("Name") == "Revenue").Attribute("Entities").Value);
+            Directory.Delete(folder, true);
+
+            var capsule = new Capsule();
+            capsule.Screens[Guid.NewGuid()] = new Screen { DefaultDatabase = "Sales" };
+            capsule.Screens[Guid.NewGuid()] = new Screen { DefaultDatabase = "Finance" };
+            Assert.Equal(1, RenameDatabaseName.Apply(capsule, new[] { new RenameDatabaseName { OldDbName = "Sales", NewDbName = "Sales 2027" } }));
+            Assert.Equal(new[] { "Finance", "Sales 2027" }, capsule.Screens.Values.Select(s => s.DefaultDatabase).OrderBy(n => n));
         }
     }
 }
