@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
 
@@ -32,6 +33,7 @@ namespace BoardSharedStructures
         public bool Edit { get; set; }
         public bool Incremental { get; set; }
 
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public Entity Entity
         {
             get { return ServiceLocator.DataDictionaryService.GetDataDictionary(Database).Entities[EntityIdx]; }
