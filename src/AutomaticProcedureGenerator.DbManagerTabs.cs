@@ -1,0 +1,53 @@
+using System;
+using System.Windows;
+using BoardSilverlightSharedStructures;
+using BoardUtilities;
+using EvvaRex.BoardProcedures;
+using Server = BoardServerInterface.BoardServerInterface;
+
+namespace Procedures
+{
+    /// <summary>How the procedure progress window behaves.</summary>
+    public enum ProcedureWindowEnum
+    {
+        OpenWindow,
+        ItemsLoad,
+        EndProcedureMustNotClose
+    }
+}
+
+namespace Procedures.Action
+{
+    /// <summary>Runs on the server the procedures the client makes for one action (verify a database, align a cube...).</summary>
+    public static partial class AutomaticProcedureGenerator
+    {
+        /// <summary>
+        /// Runs the procedure in the background while the progress window shows its task; when it ends the
+        /// window closes and the server's report (or its error) is shown.
+        /// </summary>
+        private static void Run(string title, Func<string> procedure, System.Action onEnd = null)
+        {
+            var window = new ProcedureRunningWindow(ProcedureWindowEnum.OpenWindow);
+            var worker = new BoardBackgroundWorker<object, string>();
+            worker.DoWork += (o, e) => e.Result = procedure();
+            worker.RunWorkerCompleted += (o, e) =>
+            {
+                window.Close();
+                if (e.Error != null)
+                    BoardMessageBox.Show(e.Error.Message, title, MessageBoxButton.OK, MessageBoxImage.Error, false);
+                else
+                    BoardMessageBox.Show(e.Result, title, MessageBoxButton.OK, MessageBoxImage.Information, false);
+                if (e.Error == null && onEnd != null)
+                    onEnd();
+            };
+            worker.RunWorkerAsync();
+            window.Show(false, true);
+        }
+
+        /// <summary>Verifies the database, or optimizes it (drops what the verification finds wrong).</summary>
+        public static void ExecuteDBVerifyProcedure(string databaseName, bool optimize)
+        {
+            Run(optimize ? "Optimize" : "Verify", () => Server.DBVerify(databaseName, optimize));
+        }
+    }
+}

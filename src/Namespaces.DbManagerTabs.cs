@@ -1,0 +1,2 @@
+// Namespaces that the DB Manager tabs' files import but that hold none of the types those files use.
+namespace BoardClientLibrary.Managers.LogManager { }
