@@ -49,5 +49,17 @@ namespace Procedures.Action
         {
             Run(optimize ? "Optimize" : "Verify", () => Server.DBVerify(databaseName, optimize));
         }
+
+        /// <summary>Extracts the cells of a cube version to a CSV file on the server (with a header row when asked).</summary>
+        public static void ExecuteCubeExtractionProcedure(BoardSharedStructures.Cube cube, short version, string databaseName, bool withHeader)
+        {
+            Run("Extract", () => Server.CubeExtract(databaseName, cube.Idx, version, withHeader));
+        }
+
+        /// <summary>Aligns a version of the cube (every version for 0) with its first version.</summary>
+        public static void ExecuteCubeAlignmentProcedure(BoardSharedStructures.Cube cube, short version, string databaseName)
+        {
+            Run("Align", () => Server.CubeAlign(databaseName, cube.Idx, version));
+        }
     }
 }

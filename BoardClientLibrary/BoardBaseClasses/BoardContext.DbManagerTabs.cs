@@ -10,6 +10,12 @@ namespace BoardBaseClasses
     {
         private IProcedureRunningWindow _procedureRunningWindow;
 
+        /// <summary>An edition flag of the client's licence (the big-data engine's data types); without a licence it is off.</summary>
+        public bool IsBigBeng
+        {
+            get { return ClientLicense != null && ClientLicense.GetKeyProperties().ContainsKey("IsBigBeng"); }
+        }
+
         /// <summary>The name the connected user logged in with; empty when not connected.</summary>
         public string GetCurrentUsername()
         {

@@ -51,6 +51,7 @@ namespace BoardServerInterface
             foreach (var c in Cubes)
                 dd.Cubes.Add(new Cube { Idx = c.Idx, AssignedPosition = c.Idx, Name = c.Name, Description = c.Description, Structure = c.StructureList });
             AddLayoutStructures(dd);
+            AddDbManagerTabsStructures(dd);
             return dd;
         }
 
@@ -181,7 +182,7 @@ namespace BoardServerInterface
         }
     }
 
-    public class ServerEntity
+    public partial class ServerEntity
     {
         [XmlAttribute] public int Idx { get; set; }
         [XmlAttribute] public string Name { get; set; }
@@ -190,7 +191,7 @@ namespace BoardServerInterface
         [XmlAttribute] public int MaxItemNumber { get; set; } = 1000;
     }
 
-    public class ServerElement
+    public partial class ServerElement
     {
         [XmlAttribute] public int Entity { get; set; }
         [XmlAttribute] public int Idx { get; set; }
@@ -199,7 +200,7 @@ namespace BoardServerInterface
     }
 
     /// <summary>Each element of the Less entity aggregates into one element of the More entity.</summary>
-    public class ServerRelation
+    public partial class ServerRelation
     {
         [XmlAttribute] public int Less { get; set; }
         [XmlAttribute] public int More { get; set; }
@@ -213,7 +214,7 @@ namespace BoardServerInterface
         }
     }
 
-    public class ServerCube
+    public partial class ServerCube
     {
         [XmlAttribute] public int Idx { get; set; }
         [XmlAttribute] public string Name { get; set; }
@@ -229,7 +230,7 @@ namespace BoardServerInterface
         }
     }
 
-    public class ServerCell
+    public partial class ServerCell
     {
         /// <summary>One element index per entity of the cube's structure, separated by spaces.</summary>
         [XmlAttribute] public string Key { get; set; }

@@ -49,5 +49,61 @@ namespace TelriVio.Tests
             Server.RestoreDatabase("Finance");
             Assert.Single(Db("Finance").Cubes[0].Cells);
         }
+
+        [Fact]
+        public void VersionsGridAddsAndDropsAVersionByItsCells()
+        {
+            var dd = Server.AskDataDictionary("Sales");
+            var cube = dd.GetCube(1);
+            var rows = new System.Collections.ObjectModel.ObservableCollection<Entity>(dd.GetCubeEntities(dd.GetCubeRoots(cube)));
+            var grid = new global::EvvaRex.DB_Manager.CubeVersionControl.CubeVersionsDataSource(rows, cube, 255);
+            int year = rows.IndexOf(dd.GetEntity(1)), region = rows.IndexOf(dd.GetEntity(4));
+            grid.SetData(year, 1, new DataModel<CellVersionTypeEnum>(CellVersionTypeEnum.Normal));
+            grid.SetData(region, 1, new DataModel<CellVersionTypeEnum>(CellVersionTypeEnum.Sparsity));
+            Assert.Equal(new[] { 1, 4 }, cube.Version[2].Dimensions.Select(d => d.EntityIdx));
+            Assert.Equal(CellVersionTypeEnum.Sparsity, grid.GetData(region, 1).Data);
+            Assert.Equal(CellVersionTypeEnum.Normal, grid.GetData(rows.IndexOf(dd.GetEntity(2)), 0).Data);
+            grid.SetData(year, 1, new DataModel<CellVersionTypeEnum>(CellVersionTypeEnum.None));
+            grid.SetData(region, 1, new DataModel<CellVersionTypeEnum>(CellVersionTypeEnum.None));
+            Assert.False(cube.Version.Contains(2));
+        }
+
+        [Fact]
+        public void NewVersionIsAlignedAndVerifiedAgainstTheFirst()
+        {
+            var cube = Server.AskDataDictionary("Sales").GetCube(1);
+            cube.Version.Add(new CubeVersion { VersionNumber = 2, Dimensions = { new Dimension { EntityIdx = 1 }, new Dimension { EntityIdx = 4 } } });
+            Server.CubeDefine("Sales", cube, CubeVersionsCreationMode.Default, null, false, false);
+            var checksums = Server.DBManagement_CubeVerify("Sales", cube);
+            Assert.Equal(3250, checksums[1]);
+            Assert.Equal(checksums[1], checksums[2]);
+            Assert.Equal(1500, Db().Cubes[0].Versions[0].Cells.Single(c => c.Key == "1 1").Value);
+            Db().Cubes[0].Cells.Add(new BoardServerInterface.ServerCell { Key = "5 1 1", Value = 50 });
+            Assert.NotEqual(Server.DBManagement_CubeVerify("Sales", cube)[1], Server.DBManagement_CubeVerify("Sales", cube)[2]);
+            Server.CubeAlign("Sales", cube.Idx, 0);
+            Assert.Equal(3300, Server.DBManagement_CubeVerify("Sales", cube)[2]);
+        }
+
+        [Fact]
+        public void ClearingACubeOnASelectionKeepsTheOtherCells()
+        {
+            var filters = new ClientFilters();
+            var europe = new UserSelection { EntityIdx = 4 };
+            europe.ElementsList.Add(new UserSelectionElement { ElementIdx = 1 });
+            filters.Selections["Sales"] = new List<UserSelection> { europe };
+            Server.ClearCube("Sales", "Revenue", true, filters);
+            Assert.Equal(new[] { "3 3 1", "4 4 1" }, Db().Cubes[0].Cells.Select(c => c.Key));
+        }
+
+        [Fact]
+        public void MaxItemCheckNamesEntitiesOfStandardCubesWithoutMaximum()
+        {
+            var dd = Server.AskDataDictionary("Sales");
+            dd.GetEntity(5).CoreEntity.MaxItemNumber = 0;
+            Assert.Contains("Product", DBManagerUtils.CheckMaxItemConsistency(dd, dd.Entities_Flat));
+            dd.GetCube(1).BigDataMode = BigDataModeEnum.BigData;
+            dd.GetCube(2).BigDataMode = BigDataModeEnum.BigData;
+            Assert.Null(DBManagerUtils.CheckMaxItemConsistency(dd, dd.Entities_Flat));
+        }
     }
 }

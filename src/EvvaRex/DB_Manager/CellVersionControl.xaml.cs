@@ -6,6 +6,7 @@ using BoardUtilities.Globalization;
 using EvvaRex.DB_Manager.CubeVersionControl;
 using LayoutAnalysis;
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 
@@ -76,7 +77,7 @@ namespace EvvaRex.DB_Manager
 				CellVersionTypeEnum nextState = CellVersionTypeEnum.None;
 				if (isHBMP)
 				{
-					var values = Enum.GetValues(typeof(CellVersionTypeEnum));
+					var values = Enum.GetValues(typeof(CellVersionTypeEnum)).Cast<CellVersionTypeEnum>().Distinct().ToArray();
 					for (int i = 0; i < values.Length; i++)
 					{
 						// Finds the current value's position in the enum and moves to the next
@@ -150,7 +151,7 @@ namespace EvvaRex.DB_Manager
 							VirtualizedCell.ItemsSource.SetData(r, VirtualizedCell.Column, new DataModel<CellVersionTypeEnum>(CellVersionTypeEnum.None));
 						}
 					}
-					else if (row.LessAggregate.Contains(otherRow) || otherRow.LessAggregate.Contains(row))
+					else if (row.LessAggregate.Contains(otherRow.Idx) || otherRow.LessAggregate.Contains(row.Idx))
 					{
 						VirtualizedCell.ItemsSource.SetData(r, VirtualizedCell.Column, new DataModel<CellVersionTypeEnum>(CellVersionTypeEnum.None));
 					}

@@ -8,6 +8,7 @@ using TelriVio;
 using BoardSilverlightSharedStructures;
 using BoardUtilities;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using Button = System.Windows.Controls.Button;
 
 namespace EvvaRex.DB_Manager
 {

@@ -9,6 +9,7 @@ using TelriVio;
 using BoardSharedStructures;
 using BoardUtilities;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
+using Button = System.Windows.Controls.Button;
 
 namespace EvvaRex.DB_Manager
 {

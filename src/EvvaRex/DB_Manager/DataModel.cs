@@ -6,7 +6,7 @@ using BoardSharedStructures;
 using TelriVio;
 using System.Windows.Data;
 using System.Windows.Media;
-using LayoutAnalysis.CubeAnalysis;
+using static LayoutAnalysis.CubeAnalysis;
 using EvvaRex.DB_Manager.CubeVersionControl;
 
 namespace EvvaRex.DB_Manager

@@ -4,7 +4,7 @@ using BoardBaseClasses;
 using BoardSharedStructures;
 using TelriVio;
 using BoardUtilities.Globalization;
-using LayoutAnalysis.CubeAnalysis;
+using static LayoutAnalysis.CubeAnalysis;
 
 namespace EvvaRex.DB_Manager
 {
