@@ -38,27 +38,6 @@ namespace TelriVio
     /// <summary>A check a binding's validation rule runs on the value entered.</summary>
     public delegate ValidationResult CustomDelegate(object value);
 
-    /// <summary>A GridView column whose width stays at FixedWidth.</summary>
-    public class FixedWidthColumn : GridViewColumn
-    {
-        public static readonly DependencyProperty FixedWidthProperty = DependencyProperty.Register("FixedWidth", typeof(double), typeof(FixedWidthColumn),
-            new FrameworkPropertyMetadata(double.NaN, (d, e) => d.CoerceValue(WidthProperty)));
-
-        static FixedWidthColumn()
-        {
-            WidthProperty.OverrideMetadata(typeof(FixedWidthColumn), new FrameworkPropertyMetadata(null, (d, value) => ((FixedWidthColumn)d).FixedWidth));
-        }
-
-        public double FixedWidth
-        {
-            get { return (double)GetValue(FixedWidthProperty); }
-            set { SetValue(FixedWidthProperty, value); }
-        }
-    }
-}
-
-namespace TelriVio
-{
     /// <summary>The value a dictionary (values[0]) holds under an integer key (values[1]); empty when it holds none.</summary>
     public class DictionaryValueConverter : System.Windows.Data.IMultiValueConverter
     {
