@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BoardBaseClasses;
 using BoardSharedStructures;
 using BoardSharedStructures.DBManagement;
@@ -64,6 +65,50 @@ namespace BoardClientLibrary
                     failed(e.Error);
             };
             worker.RunWorkerAsync(input);
+        }
+    }
+}
+
+namespace BoardClientLibrary
+{
+    public partial class BoardServerService
+    {
+        public GenericSerializableHashtable<int, RowFormat> EntityRowsFormatLoad(string databaseName, int entityIdx, string name)
+        {
+            return Server.EntityRowsFormatLoad(databaseName, entityIdx, name);
+        }
+
+        public void EntityRowsFormatSave(string databaseName, int entityIdx, string name, GenericSerializableHashtable<int, RowFormat> formats, bool isDefault)
+        {
+            Server.EntityRowsFormatSave(databaseName, entityIdx, name, formats, isDefault);
+        }
+
+        public void EntityRowsFormatDelete(string databaseName, int entityIdx, string name)
+        {
+            Server.EntityRowsFormatDelete(databaseName, entityIdx, name);
+        }
+    }
+
+    /// <summary>The rules a member's code and description follow.</summary>
+    public static class CheckElement
+    {
+        /// <summary>A code is not empty and fits the entity's code width.</summary>
+        public static bool CodeIsValid(string code, Entity entity)
+        {
+            return !string.IsNullOrEmpty(code) && code.Length <= entity.CoreEntity.CodeWidth;
+        }
+
+        /// <summary>A description fits the entity's description width (an empty one takes the code).</summary>
+        public static bool DescriptionIsValid(string description, Entity entity)
+        {
+            return description == null || description.Length <= entity.CoreEntity.DescWidth;
+        }
+
+        /// <summary>Whether another member (of the list, or added or changed by a pending change) has the code.</summary>
+        public static bool CodeExists(Element element, Entity entity, string databaseName, string code, System.Collections.Generic.IList<Element> elements, System.Collections.ObjectModel.ObservableCollection<BoardServerInterface.ServerActions.Workspace.Operation> pendingChanges)
+        {
+            System.Func<Element, bool> other = e => e != null && e != element && (e.Idx != element.Idx || element.Idx == 0) && e.Code == code;
+            return (elements ?? new List<Element>()).Any(other) || (pendingChanges ?? new System.Collections.ObjectModel.ObservableCollection<BoardServerInterface.ServerActions.Workspace.Operation>()).Any(op => op.Action != DBActionEnum.Delete && other(op.Element));
         }
     }
 }

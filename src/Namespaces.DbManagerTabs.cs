@@ -3,3 +3,7 @@ namespace BoardClientLibrary.Managers.LogManager { }
 namespace ViewModelUtils { }
 namespace TelriVio.ViewObjects { }
 namespace BoardSharedStructures.Globalization { }
+namespace Jallelin.Shared.Expressions { }
+namespace Jallelin.Win32 { }
+namespace TelriVio.DataBinding { }
+namespace BoardUISharedServices.ContextForwarders { }

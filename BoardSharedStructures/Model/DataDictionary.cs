@@ -85,17 +85,20 @@ namespace BoardSharedStructures
         public int Idx
         {
             get { return CoreEntity.Idx; }
+            set { CoreEntity.Idx = value; }
         }
 
         public string Description
         {
             get { return CoreEntity.Description; }
+            set { CoreEntity.Description = value; }
         }
 
-        /// <summary>The description with the element count, as lists show an entity.</summary>
+        /// <summary>The description with the element count, as lists show an entity; setting it names the entity.</summary>
         public string Extended
         {
             get { return string.Format("{0} ({1})", CoreEntity.Description, CoreEntity.ItemNumber); }
+            set { CoreEntity.Description = value; }
         }
 
         /// <summary>Whether the entity is an active period of the time hierarchy.</summary>

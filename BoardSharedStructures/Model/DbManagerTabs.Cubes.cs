@@ -269,6 +269,9 @@ namespace BoardSharedStructures
         ServerResponse CubeDefineVariances(string databaseName, Cube cube);
         void ClearVariance(string databaseName, string cubeName, VarianceModeEnum variance);
         object ClearEntity(string databaseName, string profile, string user, int entityIdx);
+        GenericSerializableHashtable<int, RowFormat> EntityRowsFormatLoad(string databaseName, int entityIdx, string name);
+        void EntityRowsFormatSave(string databaseName, int entityIdx, string name, GenericSerializableHashtable<int, RowFormat> formats, bool isDefault);
+        void EntityRowsFormatDelete(string databaseName, int entityIdx, string name);
         /// <summary>Reads the database's structure again when the server's has changed.</summary>
         void CheckIfThereIsANewDataDictionary(string databaseName);
     }
@@ -339,6 +342,21 @@ namespace BoardUtilities
             if (max > 0 && length > max)
                 return new System.Windows.Controls.ValidationResult(false, string.Format("The text must be at most {0} characters long.", max));
             return System.Windows.Controls.ValidationResult.ValidResult;
+        }
+    }
+
+    /// <summary>Objects kept as text (the serialized form, in base 64) to compare or store them.</summary>
+    public static partial class SerializationHelper
+    {
+        public static string SerializeToString(object value)
+        {
+            if (value == null)
+                return string.Empty;
+            using (var stream = new System.IO.MemoryStream())
+            {
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, value);
+                return Convert.ToBase64String(stream.ToArray());
+            }
         }
     }
 

@@ -24,6 +24,7 @@ namespace TelriVio
             InitializeComponent();
             AddTab(Localize.Me("Data Reader"), new DataReader());
             AddTab(Localize.Me("Cubes"), new CubesConfigurationControl());
+            AddTab(Localize.Me("Entities"), new EntityConfigurationControl());
             AddTab(Localize.Me("Log"), new LogControl());
             AddTab(Localize.Me("Verify"), new DBVerifyControl());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();

@@ -56,3 +56,13 @@ namespace TelriVio
         }
     }
 }
+
+namespace TelriVio
+{
+    /// <summary>What the input box does when the text typed is one of its forbidden texts.</summary>
+    public enum ForbiddenTextAction
+    {
+        Refuse,
+        AskOverwrite
+    }
+}

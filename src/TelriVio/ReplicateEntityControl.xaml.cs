@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using BoardBaseClasses;
+using BoardClientLibrary;
 using System;
 using BoardSAMLUtils;
 using System.Windows.Input;

@@ -43,6 +43,22 @@ namespace BoardServerInterface
                     });
             }
             dd.AssignCubesGroups();
+            dd.EntitiesCutOff = EntitiesCutOff;
+            dd.EntitiesBooster = EntitiesBooster;
+            dd.EntityGroups = EntityGroups.Select(Cloner.Clone).ToList();
+            foreach (var e in Entities)
+            {
+                var entity = dd.GetEntity(e.Idx);
+                entity.CoreEntity.CodeWidth = e.CodeWidth;
+                entity.CoreEntity.DescWidth = e.DescWidth;
+                entity.CoreEntity.AllowUserView = e.AllowUserView;
+                entity.CoreEntity.DefaultRowFormatter = e.DefaultRowFormatter;
+                entity.IdxOriginal = e.IdxOriginal;
+                entity.IdxReplicated = e.IdxReplicated;
+            }
+            foreach (var format in RowFormats.GroupBy(f => f.Entity))
+                dd.EntityRowFormats[format.Key] = format.Select(f => f.Name).ToList();
+            dd.AssignEntityGroups();
         }
 
         public ServerCube CubeNamed(string name)

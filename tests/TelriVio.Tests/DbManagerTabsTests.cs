@@ -105,5 +105,46 @@ namespace TelriVio.Tests
             dd.GetCube(2).BigDataMode = BigDataModeEnum.BigData;
             Assert.Null(DBManagerUtils.CheckMaxItemConsistency(dd, dd.Entities_Flat));
         }
+
+        [Fact]
+        public void NewEntityGetsItsGroupAndMembersWhichItsReplicaShares()
+        {
+            var core = new CoreEntity { Idx = 0, Description = "Channel", MaxItemNumber = 50, CodeWidth = 4, DescWidth = 20 };
+            var changes = new BoardServerInterface.ServerActions.EntitiesManagementParams { GroupList = new List<BoardSharedStructures.DBManagement.DB_Group> { new BoardSharedStructures.DBManagement.DB_Group("Sales") { Items = { 0, 5 } } } };
+            changes.EntitiesChanged[core] = DBActionEnum.Add;
+            var dd = Server.CommitEntitiesChanges("Sales", changes).DD;
+            var channel = dd.Entities.Values.Single(e => e.Description == "Channel");
+            Assert.Equal(new[] { channel.Idx, 5 }, dd.EntityGroups[0].Items);
+            Assert.Equal("Sales", channel.AssignedGroup);
+            Server.ReplicateEntity("Sales", channel.Idx);
+            var members = new BoardServerInterface.ServerActions.Workspace.ElementsManagementParams { EntityIdx = channel.Idx, ElementsChanges = new List<TypedPair<Element, DBActionEnum>> { new TypedPair<Element, DBActionEnum>(new Element(0, "WEB", "Web shop"), DBActionEnum.Add) } };
+            dd = Server.CommitElementsChanges("Sales", members).DD;
+            var replica = dd.GetEntity(dd.GetEntity(channel.Idx).IdxReplicated);
+            Assert.Equal(1, replica.CoreEntity.ItemNumber);
+            Assert.Equal(channel.Idx, replica.IdxOriginal);
+        }
+
+        [Fact]
+        public void MemberCodeClashesWithPendingAddsButNotWithPendingRemovals()
+        {
+            var entity = Server.AskDataDictionary("Sales").GetEntity(5);
+            var bikes = new Element(1, "P1", "Bikes");
+            var pending = new System.Collections.ObjectModel.ObservableCollection<BoardServerInterface.ServerActions.Workspace.Operation> { new BoardServerInterface.ServerActions.Workspace.AddElementOperation(new Element(0, "P9", "Scooters")) };
+            Assert.True(BoardClientLibrary.CheckElement.CodeExists(new Element(0, "P9", null), entity, "Sales", "P9", new List<Element> { bikes }, pending));
+            Assert.False(BoardClientLibrary.CheckElement.CodeExists(bikes, entity, "Sales", "P1", new List<Element> { bikes }, pending));
+            pending.Add(new BoardServerInterface.ServerActions.Workspace.RemoveElementOperation(new Element(0, "P8", "Old")));
+            Assert.False(BoardClientLibrary.CheckElement.CodeExists(new Element(0, "P8", null), entity, "Sales", "P8", new List<Element>(), pending));
+        }
+
+        [Fact]
+        public void SparseEntitiesOfAVersionMakeASparsityWithItsCapacity()
+        {
+            Db().Cubes[0].Sparse = "3 5";
+            var sparsity = Server.GetSparsities("Sales").Single();
+            Assert.Equal("City x Product", sparsity.Name);
+            Assert.Equal(1000000, sparsity.MaxItemNr);
+            Server.SaveSparsities("Sales", new List<BoardSharedStructures.DBManagement.SparsityOperation> { new BoardSharedStructures.DBManagement.SparsityOperation(sparsity.Name, 5000, BoardSharedStructures.DBManagement.SparseModeEnum.Large) });
+            Assert.Equal(5000, Server.GetSparsities("Sales").Single().MaxItemNr);
+        }
     }
 }
