@@ -7,3 +7,7 @@ namespace Jallelin.Shared.Expressions { }
 namespace Jallelin.Win32 { }
 namespace TelriVio.DataBinding { }
 namespace BoardUISharedServices.ContextForwarders { }
+namespace TelriVio.Common.Messages { }
+namespace BoardProcedures.PMG { }
+namespace BoardUITestBed { }
+namespace BoardOptions.Configurator { }

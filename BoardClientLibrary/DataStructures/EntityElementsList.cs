@@ -16,7 +16,7 @@ namespace BoardClientLibrary.DataStructures
         private readonly SearchOption _searchOption;
         private List<Element> _elements;
 
-        public EntityElementsList(IEntity entity, string databaseName, string searchText, SearchOption searchOption = SearchOption.NoSearch)
+        public EntityElementsList(IEntity entity, string databaseName, string searchText = null, SearchOption searchOption = SearchOption.NoSearch)
         {
             _entity = entity;
             _databaseName = databaseName;
@@ -45,6 +45,12 @@ namespace BoardClientLibrary.DataStructures
         {
             var parameters = new RetrieveElementsParams(_entity.Idx, ClientFilters, 0, MaxNonCachedElements, _searchText, _searchOption);
             _elements = BoardServerInterface.BoardServerInterface.RetrieveElements(_databaseName, parameters, null).Elements;
+        }
+
+        /// <summary>The element of that index; null when there is none (index 0: no element).</summary>
+        public Element GetElement(int elementIdx)
+        {
+            return Elements.FirstOrDefault(e => e.Idx == elementIdx);
         }
 
         /// <summary>The matching elements that the server's filter on the entity leaves active.</summary>

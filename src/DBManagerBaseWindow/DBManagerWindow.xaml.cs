@@ -25,6 +25,7 @@ namespace TelriVio
             AddTab(Localize.Me("Data Reader"), new DataReader());
             AddTab(Localize.Me("Cubes"), new CubesConfigurationControl());
             AddTab(Localize.Me("Entities"), new EntityConfigurationControl());
+            AddTab(Localize.Me("Relationships"), new RelationsControl(false));
             AddTab(Localize.Me("Log"), new LogControl());
             AddTab(Localize.Me("Verify"), new DBVerifyControl());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();

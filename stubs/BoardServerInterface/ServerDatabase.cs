@@ -211,6 +211,7 @@ namespace BoardServerInterface
         public Dictionary<int, int> LinkMap
         {
             get { return Links.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split(':')).ToDictionary(p => int.Parse(p[0]), p => int.Parse(p[1])); }
+            set { Links = string.Join(" ", value.OrderBy(l => l.Key).Select(l => l.Key + ":" + l.Value)); }
         }
     }
 

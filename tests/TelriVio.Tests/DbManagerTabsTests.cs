@@ -146,5 +146,30 @@ namespace TelriVio.Tests
             Server.SaveSparsities("Sales", new List<BoardSharedStructures.DBManagement.SparsityOperation> { new BoardSharedStructures.DBManagement.SparsityOperation(sparsity.Name, 5000, BoardSharedStructures.DBManagement.SparseModeEnum.Large) });
             Assert.Equal(5000, Server.GetSparsities("Sales").Single().MaxItemNr);
         }
+
+        [Fact]
+        public void RelationsMatrixListsEachEntityWithTheEntitiesItAggregatesInto()
+        {
+            var dd = Server.AskDataDictionary("Sales");
+            var matrix = new RelationsDataSource(dd, false);
+            Assert.Equal(new[] { "City", "Region", "Product" }, Enumerable.Range(0, matrix.RowsCount).Select(r => matrix.GetRowHeader(r).Description));
+            Assert.Equal(1, matrix.ColumnsCount);
+            Assert.Equal("Region", matrix.GetData(0, 0).Description);
+            Assert.Null(matrix.GetData(1, 0));
+            Assert.Equal(new[] { "Month", "Year" }, new RelationsDataSource(dd, true).Entities.Select(e => e.Description));
+        }
+
+        [Fact]
+        public void NormalizingLinksMembersThroughTheIntermediateEntity()
+        {
+            Server.RelationDefine("Sales", 4, new List<int> { 5 });
+            Server.RelationDefine("Sales", 3, new List<int> { 4, 5 });
+            Assert.Throws<BoardClientException>(() => Server.RelationDefine("Sales", 5, new List<int> { 3 }));
+            Server.RelationElementsSetIdx("Sales", 4, 5, new GenericSerializableHashtable<int, int> { { 1, 1 }, { 2, 2 } });
+            Assert.Contains(Server.RelationsScanBottomUp("Sales"), p => p.First == 3 && p.Second == 5);
+            Server.NormalizeExec("Sales", new List<NormalizationPath> { new NormalizationPath(3, 5, 4, true) });
+            Assert.Equal(new[] { 0, 1, 1, 2, 2 }, Server.RelationElementsGetIdx("Sales", 3, 5));
+            Assert.DoesNotContain(Server.RelationsScanBottomUp("Sales"), p => p.First == 3 && p.Second == 5);
+        }
     }
 }

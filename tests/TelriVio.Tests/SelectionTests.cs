@@ -32,7 +32,7 @@ namespace TelriVio.Tests
         private static List<int> Active(SelectResponse response, int entity)
         {
             var filter = response.ServerFilters.Selections["Sales"].Single(f => f.EntityIdx == entity);
-            return filter.FilterMode == FiltersTypeEnum.IsEmpty ? null : filter.ElementIdxList;
+            return filter.FilterMode == FiltersTypeEnum.IsEmpty ? null : filter.ElementIdxList.ToList();
         }
 
         private static SelectResponse Run(params UserSelection[] selections)

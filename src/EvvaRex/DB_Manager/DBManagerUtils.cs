@@ -6,7 +6,7 @@ using BoardUtilities.Globalization;
 
 namespace EvvaRex.DB_Manager
 {
-    public static class DBManagerUtils
+    public static partial class DBManagerUtils
     {
         /// <summary>
         /// Returns null when nothing needs fixing. Otherwise it returns a message listing each

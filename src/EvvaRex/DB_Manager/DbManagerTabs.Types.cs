@@ -17,4 +17,16 @@ namespace EvvaRex.DB_Manager
         CloneIn,
         CloneOrCutIn
     }
+
+    /// <summary>What clicking a cell of the relations matrix edits (the first four), and how the relations are read.</summary>
+    public enum RelationsAccessModeEnum
+    {
+        Analytic,
+        Residual,
+        Summarized,
+        Default,
+        ManyToOne,
+        OneToMany,
+        Bidirectional
+    }
 }

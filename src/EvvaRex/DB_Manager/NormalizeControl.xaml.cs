@@ -242,11 +242,11 @@ namespace EvvaRex.DB_Manager
             // entity and of one of its attributes; that attribute becomes a possible through
             // entity. For example, EMPLOYEE with attributes A and B, where A aggregates B, gives
             // row (EMPLOYEE, B) via A.
-            foreach (Entity attribute in entity.MoreAggregate)
+            foreach (Entity attribute in entity.GetMoreAggregates(DataDictionary))
             {
-                foreach (Entity attributeMember in attribute.MoreAggregate)
+                foreach (Entity attributeMember in attribute.GetMoreAggregates(DataDictionary))
                 {
-                    if (entity.MoreAggregate.Contains(attributeMember))
+                    if (entity.MoreAggregate.Contains(attributeMember.Idx))
                     {
                         KeyValuePair<int, int> key = new KeyValuePair<int, int>(entity.Idx, attributeMember.Idx);
                         // The same pair reached through several attributes builds one row whose

@@ -1039,7 +1039,7 @@ namespace EvvaRex.DB_Manager {
                 return;
             }
             List<Entity> moreIdxs = new List<Entity>();
-            foreach (Entity item in childEntity.MoreAggregate)
+            foreach (Entity item in childEntity.GetMoreAggregates(DataDictionary))
             {
                 // The entity is already related to this parent, so no request is sent.
                 if (item == parentEntity)
@@ -1077,7 +1077,7 @@ namespace EvvaRex.DB_Manager {
             List<Entity> moreIdxs = new List<Entity>();
             // The parent is removed by resending every other current aggregate. DefineRelation
             // then replaces the relation list with that reduced set.
-            foreach (Entity item in childEntity.MoreAggregate)
+            foreach (Entity item in childEntity.GetMoreAggregates(DataDictionary))
             {
                 if (item != parentEntity)
                 {
