@@ -53,6 +53,12 @@ namespace BoardClientLibrary.DataStructures
             return Elements.FirstOrDefault(e => e.Idx == elementIdx);
         }
 
+        /// <summary>The element of that code; null when there is none.</summary>
+        public Element GetElementByCode(string code)
+        {
+            return Elements.FirstOrDefault(e => e.Code == code);
+        }
+
         /// <summary>The matching elements that the server's filter on the entity leaves active.</summary>
         public List<Element> GetActiveElements(FilterParams filter)
         {

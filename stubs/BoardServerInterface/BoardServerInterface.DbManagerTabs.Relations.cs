@@ -170,3 +170,31 @@ namespace BoardServerInterface
         }
     }
 }
+
+namespace BoardServerInterface
+{
+    public static partial class BoardServerInterface
+    {
+        /// <summary>The rules of a database with their groups.</summary>
+        public static RulesXmlList GetRules(string databaseName)
+        {
+            var database = Database(databaseName);
+            return Cloner.Clone(new RulesXmlList { Groups = database.RuleGroups, Records = database.Rules });
+        }
+
+        public static void SetRules(RulesXmlList rules, string databaseName)
+        {
+            var database = Database(databaseName);
+            rules = Cloner.Clone(rules);
+            database.Rules = rules.Records;
+            database.RuleGroups = rules.Groups;
+            Changed(database, string.Format("{0} rules saved.", rules.Records.Count));
+        }
+    }
+
+    public partial class ServerDatabase
+    {
+        [XmlElement("Rule")] public List<RecordRule> Rules { get; set; } = new List<RecordRule>();
+        [XmlElement("RuleGroup")] public List<BoardSharedStructures.DBManagement.DB_Group> RuleGroups { get; set; } = new List<BoardSharedStructures.DBManagement.DB_Group>();
+    }
+}

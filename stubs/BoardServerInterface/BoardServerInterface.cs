@@ -296,7 +296,7 @@ namespace BoardServerInterface
         }
 
         /// <summary>The elements of an entity that are active under the filters and match the search, one page of them.</summary>
-        public static ElementsResponse RetrieveElements(string databaseName, ServerActions.RetrieveElementsParams parameters, object context)
+        public static ElementsResponse RetrieveElements(string databaseName, ServerActions.RetrieveElementsParams parameters, object context = null)
         {
             var database = Database(databaseName);
             IEnumerable<Element> elements = database.ElementsOf(parameters.EntityIdx);

@@ -9,7 +9,7 @@ namespace BoardServerInterface.ServerActions
     /// <summary>Which elements of an entity to read: active under the filters, matching the search, from Start, at most Count.</summary>
     public class RetrieveElementsParams
     {
-        public RetrieveElementsParams(int entityIdx, ClientFilters clientFilters, int start, int count, string searchText, SearchOption searchOption)
+        public RetrieveElementsParams(int entityIdx, ClientFilters clientFilters, int start, int count, string searchText = null, SearchOption searchOption = SearchOption.NoSearch)
         {
             EntityIdx = entityIdx;
             ClientFilters = clientFilters;

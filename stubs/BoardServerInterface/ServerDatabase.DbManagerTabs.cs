@@ -59,6 +59,8 @@ namespace BoardServerInterface
             foreach (var format in RowFormats.GroupBy(f => f.Entity))
                 dd.EntityRowFormats[format.Key] = format.Select(f => f.Name).ToList();
             dd.AssignEntityGroups();
+            foreach (var rule in Rules)
+                dd.RulesList[rule.Idx] = rule.Title;
         }
 
         public ServerCube CubeNamed(string name)

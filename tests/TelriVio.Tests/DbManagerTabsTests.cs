@@ -171,5 +171,16 @@ namespace TelriVio.Tests
             Assert.Equal(new[] { 0, 1, 1, 2, 2 }, Server.RelationElementsGetIdx("Sales", 3, 5));
             Assert.DoesNotContain(Server.RelationsScanBottomUp("Sales"), p => p.First == 3 && p.Second == 5);
         }
+
+        [Fact]
+        public void RuleListShowsEveryMemberWithItsFormula()
+        {
+            var product = Server.AskDataDictionary("Sales").GetEntity(5);
+            var rules = new VirtualizedRulesList(product, "Sales", new List<RuleElementType> { new RuleElementType { ElementIdx = 2, Formula = "P1*0.1" } });
+            Assert.Equal(3, rules.Count);
+            Assert.Equal(new[] { "", "P1*0.1", "" }, rules.Select(r => r.Formula));
+            Assert.Equal("[P2] - Helmets", rules[1].Description);
+            Assert.Equal(2, rules[1].RuleElementType.ElementIdx);
+        }
     }
 }

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using BoardSharedStructures;
 using BoardSharedStructures.Grouping;
 using TelriVio.TreeListView;
-using TelriVio.Ribbon.RibbonMenuItems;
 using BoardUtilities.Globalization;
 
 namespace EvvaRex.DB_Manager
