@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Windows;
+using ActiproSoftware.Windows.Controls.Ribbon.Input;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using BoardBaseClasses;
 using BoardUtilities;
@@ -8,6 +10,30 @@ namespace TelriVio
 {
     public partial class MainWindow
     {
+        private static readonly bool DbManagerTabsCommandsRegistered = RegisterDbManagerTabsCommands();
+
+        private static bool RegisterDbManagerTabsCommands()
+        {
+            Register(BoardClientLibrary.WorkspaceCommands.ChangeAdminDb, (w, e) => w.ShowDbManager(((ObjectValueCommandParameter)e.Parameter).Value as string));
+            return true;
+        }
+
+        /// <summary>Opens the DB Manager (or brings it forward) on the database.</summary>
+        private void ShowDbManager(string database)
+        {
+            DBManager_Click(this, null);
+            var manager = WorkspaceTabs.Items.OfType<BoardAdminTabItem>().First().Content as DBManagerWindow;
+            if (manager != null && database != null)
+                manager.DatabaseCombo.SelectedItem = database;
+        }
+
+        /// <summary>Creates a database with its time range, in the dialog the time range tab makes for it; the DB Manager then opens on it.</summary>
+        private void NewDatabase_Click(object sender, ExecuteRoutedEventArgs e)
+        {
+            var dialog = new NewDb();
+            new BoardModalWindow(dialog, dialog.ButtonOk, dialog.ButtonCancel) { Title = "New Database" }.ShowDialog(520, 360, true);
+        }
+
         /// <summary>Asks which database to restore, then puts it back as its backup holds it.</summary>
         private void RestoreDatabase_Click(object sender, ExecuteRoutedEventArgs e)
         {

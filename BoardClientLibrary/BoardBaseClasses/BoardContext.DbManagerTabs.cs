@@ -16,6 +16,15 @@ namespace BoardBaseClasses
             get { return ClientLicense != null && ClientLicense.GetKeyProperties().ContainsKey("IsBigBeng"); }
         }
 
+        /// <summary>Lets the window process what is waiting (a wait loop on the window's thread calls it).</summary>
+        public static void DoEvents()
+        {
+            var frame = new System.Windows.Threading.DispatcherFrame();
+            System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background,
+                new System.Windows.Threading.DispatcherOperationCallback(f => { ((System.Windows.Threading.DispatcherFrame)f).Continue = false; return null; }), frame);
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
+        }
+
         /// <summary>The name the connected user logged in with; empty when not connected.</summary>
         public string GetCurrentUsername()
         {

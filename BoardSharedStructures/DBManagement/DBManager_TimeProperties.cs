@@ -4,7 +4,7 @@ namespace BoardSharedStructures.DBManagement
 {
     /// <summary>The time range of a database: the years it spans and the periods it keeps besides Year and Month.</summary>
     [Serializable]
-    public class DBManager_TimeProperties
+    public partial class DBManager_TimeProperties
     {
         public bool ActiveDay { get; set; }
         public bool ActiveQuarter { get; set; }

@@ -48,6 +48,8 @@ namespace BoardSharedStructures
     {
         /// <summary>The member count above which lists read an entity's members from the server rather than keep them.</summary>
         public int EntitiesCutOff { get; set; }
+        /// <summary>The version of the database's format (below 740 it has bimonths).</summary>
+        public int DBVersion { get; set; }
         /// <summary>Whether the server keeps the entities' members in memory.</summary>
         public bool EntitiesBooster { get; set; }
         /// <summary>The names of each entity's row templates, by entity.</summary>

@@ -27,6 +27,7 @@ namespace TelriVio
             AddTab(Localize.Me("Entities"), new EntityConfigurationControl());
             AddTab(Localize.Me("Relationships"), new RelationsControl(false));
             AddTab(Localize.Me("Rules"), new RulesControl());
+            AddTab(Localize.Me("Time Range"), new TimeRangeConfigurationControl(false));
             AddTab(Localize.Me("Log"), new LogControl());
             AddTab(Localize.Me("Verify"), new DBVerifyControl());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();

@@ -56,15 +56,8 @@ namespace BoardServerInterface
             var user = CurrentUser;
             if (Data.Databases.Any(d => d.Name == databaseName))
                 throw new BoardClientException(string.Format("The database '{0}' already exists.", databaseName));
-            var levels = TimePeriods.Levels.Where(l => (l != "Day" || properties.ActiveDay) && (l != "Quarter" || properties.ActiveQuarter)).ToList();
-            var days = new List<DateTime>();
-            if (properties.YearFrom > 0 && properties.YearTo >= properties.YearFrom)
-                for (var day = new DateTime(properties.YearFrom, 1, 1); day.Year <= properties.YearTo; day = day.AddDays(1))
-                    days.Add(day);
-            var data = new ValetBlendData();
-            TimePeriods.AddPeriods(data, levels, days);
             var database = new ServerDatabase { Name = databaseName };
-            database.Blend(data);
+            database.MergeTimeRange(properties);
             Data.Databases.Add(database);
         }
 

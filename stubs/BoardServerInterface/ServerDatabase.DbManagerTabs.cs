@@ -19,6 +19,7 @@ namespace BoardServerInterface
         private void AddDbManagerTabsStructures(DataDictionary dd)
         {
             dd.PageSize = PageSize;
+            dd.DBVersion = Version;
             dd.CubeGroups = CubeGroups.Select(Cloner.Clone).ToList();
             foreach (var c in Cubes)
             {

@@ -182,5 +182,23 @@ namespace TelriVio.Tests
             Assert.Equal("[P2] - Helmets", rules[1].Description);
             Assert.Equal(2, rules[1].RuleElementType.ElementIdx);
         }
+
+        [Fact]
+        public void NewDatabaseGetsItsTimeRangeWhichOnlyGrows()
+        {
+            var range = new BoardSharedStructures.DBManagement.DBManager_TimeProperties { YearFrom = 2025, YearTo = 2026, ActiveQuarter = true };
+            Server.CreateNewTimeRange(range, "Plan");
+            var read = Server.GetTimeRange("Plan");
+            Assert.Equal(range, read);
+            Assert.Equal(2025, read.GetAvailableYearsFrom(false).First());
+            Assert.Equal(1990, read.GetAvailableYearsFrom(true).First());
+            read.UpdateRange(2025, 2027);
+            Server.MergeTimeRange(read, "Plan");
+            Assert.Equal(2027, Server.GetTimeRange("Plan").YearTo);
+            Assert.Equal(new[] { "Month", "Quarter", "Year" }, Server.AskDataDictionary("Plan").Entities.Values.Select(e => e.Description).OrderBy(d => d));
+            read.ClearRange();
+            Server.MergeTimeRange(read, "Plan");
+            Assert.Equal(0, Server.GetTimeRange("Plan").YearFrom);
+        }
     }
 }

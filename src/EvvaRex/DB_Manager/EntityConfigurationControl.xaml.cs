@@ -888,7 +888,8 @@ namespace EvvaRex.DB_Manager
                     // and the stored group layout is ignored.
                     for (int entityIdx = 1; entityIdx <= 10; entityIdx++)
                     {
-                        group.AdvancedObservableDataModel.ObservableDataModel.Add(Cloner.Clone<Entity>(this.DataDictionary.Entities[entityIdx]));
+                        if (this.DataDictionary.Entities.ContainsKey(entityIdx) && this.DataDictionary.Entities[entityIdx].IsTime)
+                            group.AdvancedObservableDataModel.ObservableDataModel.Add(Cloner.Clone<Entity>(this.DataDictionary.Entities[entityIdx]));
                     }
                 }
                 else
