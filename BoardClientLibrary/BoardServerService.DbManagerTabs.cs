@@ -112,3 +112,41 @@ namespace BoardClientLibrary
         }
     }
 }
+
+namespace BoardClientLibrary
+{
+    public partial class BoardServerService
+    {
+        public List<BeamScenarioModel> GetBeamScenarios(string databaseName) { return Server.GetBeamScenarios(databaseName); }
+        public void SaveBeamScenario(BeamScenarioModel model, string databaseName, string name) { Server.SaveBeamScenario(model, databaseName, name); }
+        public void RemoveBeamScenario(string databaseName, string name) { Server.RemoveBeamScenario(databaseName, name); }
+        public string LoadBeamScenarioResults(string databaseName, string name) { return Server.LoadBeamScenarioResults(databaseName, name); }
+        public BLOBFileInfo GetBeamImage(string databaseName, string name) { return Server.GetBeamImage(databaseName, name); }
+        public string GetBeamXls(string databaseName, string name) { return Server.GetBeamXls(databaseName, name); }
+        public List<BeamClusteringModel> GetBeamClusterings(string databaseName) { return Server.GetBeamClusterings(databaseName); }
+        public void SaveBeamClustering(BeamClusteringModel model, string databaseName, string name) { Server.SaveBeamClustering(model, databaseName, name); }
+        public void RemoveBeamClustering(string databaseName, string name) { Server.RemoveBeamClustering(databaseName, name); }
+        public string LoadBeamClusteringResults(string databaseName, string name) { return Server.LoadBeamClusteringResults(databaseName, name); }
+    }
+
+    public static partial class BoardClientUtils
+    {
+        /// <summary>Whether the Office application is installed (its automation class is registered).</summary>
+        public static bool IsInstalled(OfficeApplication application)
+        {
+            return Type.GetTypeFromProgID(application + ".Application") != null;
+        }
+    }
+}
+
+namespace BoardExcelUtilities
+{
+    public static class ExcelUtilities
+    {
+        /// <summary>Opens the file with the application the system opens it with (Excel for a workbook or CSV file).</summary>
+        public static void OpenExcelFromPath(string path)
+        {
+            System.Diagnostics.Process.Start(path);
+        }
+    }
+}

@@ -34,7 +34,12 @@ namespace TelriVio
             ServiceLocator.DialogService = new DialogService();
             ServiceLocator.BackgroundWorkerService = new BackgroundWorkerService();
             LicenseUtils.CurrentLicense = () => BoardContext.Current.ClientLicense;
-            BoardServerInterface.BoardServerInterface.DataDictionaryChanged += db => BoardContext.Current.SetDataDictionary(db, BoardServerInterface.BoardServerInterface.AskDataDictionary(db));
+            BoardServerInterface.BoardServerInterface.DataDictionaryChanged += db =>
+            {
+                var dd = BoardServerInterface.BoardServerInterface.AskDataDictionary(db);
+                BoardContext.Current.SetDataDictionary(db, dd);
+                Dispatcher.BeginInvoke(new Action(() => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new UpdatedDataDictionaryMessage(dd))));
+            };
             ValetUI.ServerCallService.Service = new DefaultValetServerService();
             DispatcherUnhandledException += App_DispatcherUnhandledException;
 

@@ -61,5 +61,17 @@ namespace Procedures.Action
         {
             Run("Align", () => Server.CubeAlign(databaseName, cube.Idx, version));
         }
+
+        /// <summary>Runs a forecasting scenario (learning and forecast, or the model learned before only); the view model with the id is told when it ends.</summary>
+        public static void ExecuteBeamProcedure(BoardSharedStructures.BeamScenarioModel model, bool forecastOnly, string databaseName, Guid senderId)
+        {
+            Run("Forecast", () => Server.BeamForecast(model, forecastOnly, databaseName), () => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new BoardSharedStructures.ProcedureStepAddressedMessage(senderId)));
+        }
+
+        /// <summary>Runs a clustering; the view model with the id is told when it ends.</summary>
+        public static void ExecuteBeamClusteringProcedure(BoardSharedStructures.BeamClusteringModel model, string databaseName, Guid senderId)
+        {
+            Run("Clustering", () => Server.BeamCluster(model, databaseName), () => GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new BoardSharedStructures.ProcedureStepAddressedMessage(senderId)));
+        }
     }
 }

@@ -11,3 +11,15 @@ namespace TelriVio.Common.Messages { }
 namespace BoardProcedures.PMG { }
 namespace BoardUITestBed { }
 namespace BoardOptions.Configurator { }
+namespace BoardSharedStructures.Messages { }
+namespace BoardSilverlightSharedStructures.Messages { }
+namespace BoardSharedStructures.FileAttributes { }
+namespace BoardSharedStructures.Resources.DB_Manager_Resources.ViewModel { }
+namespace BoardSharedStructures.Static_Objects_and_Exstensions { }
+namespace EvvaRex.Visual { }
+namespace EvvaRex.ServiceReference { }
+namespace EvvaRex.ViewModelUtils { }
+namespace EvvaRex.DataPresentation { }
+namespace EvvaRex.DB_Manager.Challenger { }
+namespace BoardAPIParameterClasses { }
+namespace BoardAPIResultClasses { }

@@ -291,7 +291,7 @@ namespace BoardSharedStructures
 
     /// <summary>A block that an analytics function relates to another, with the lags it may use.</summary>
     [Serializable]
-    public class BeamBlock
+    public partial class BeamBlock
     {
         public Guid BlockId { get; set; }
         public int MaxLag { get; set; }

@@ -49,9 +49,9 @@ namespace BoardSharedStructures
         }
 
         /// <summary>Every entity, by index.</summary>
-        public List<Entity> Entities_NormalAll
+        public System.Collections.ObjectModel.ReadOnlyCollection<Entity> Entities_NormalAll
         {
-            get { return Entities.Values.OrderBy(e => e.Idx).ToList(); }
+            get { return Entities.Values.OrderBy(e => e.Idx).ToList().AsReadOnly(); }
         }
     }
 

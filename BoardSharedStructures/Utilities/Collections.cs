@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace BoardUtilities
@@ -37,5 +38,11 @@ namespace BoardUtilities
         }
 
         protected GenericSerializableHashtable(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+        /// <summary>The entries as pairs, in the table's order.</summary>
+        public List<TypedPair<TKey, TValue>> DataValuesSerialize
+        {
+            get { return this.Select(e => new TypedPair<TKey, TValue>(e.Key, e.Value)).ToList(); }
+        }
     }
 }

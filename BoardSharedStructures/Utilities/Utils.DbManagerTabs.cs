@@ -27,3 +27,16 @@ namespace BoardUtilities
         }
     }
 }
+
+namespace BoardUtilities
+{
+    public static partial class Utils
+    {
+        /// <summary>The hash (by the algorithm named, e.g. "SHA1") of the text followed by the salt, in base 64.</summary>
+        public static string ComputeHash(string text, string algorithm, byte[] salt)
+        {
+            using (var hash = System.Security.Cryptography.HashAlgorithm.Create(algorithm))
+                return System.Convert.ToBase64String(hash.ComputeHash(System.Text.Encoding.UTF8.GetBytes(text).Concat(salt ?? new byte[0]).ToArray()));
+        }
+    }
+}

@@ -28,6 +28,8 @@ namespace TelriVio
             AddTab(Localize.Me("Relationships"), new RelationsControl(false));
             AddTab(Localize.Me("Rules"), new RulesControl());
             AddTab(Localize.Me("Time Range"), new TimeRangeConfigurationControl(false));
+            AddTab(Localize.Me("Forecasting"), new BEAMConfigurationTabControl());
+            AddTab(Localize.Me("Clustering"), new BEAMClusteringConfigurationTabControl());
             AddTab(Localize.Me("Log"), new LogControl());
             AddTab(Localize.Me("Verify"), new DBVerifyControl());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();

@@ -200,5 +200,41 @@ namespace TelriVio.Tests
             Server.MergeTimeRange(read, "Plan");
             Assert.Equal(0, Server.GetTimeRange("Plan").YearFrom);
         }
+
+        [Fact]
+        public void ForecastContinuesEachSeriesTrendIntoTheCube()
+        {
+            var model = BeamScenarioModel.Create();
+            model.DisplayName = "Units";
+            model.TargetCubeIdx = 2;
+            model.TemporalEntityIdx = 2;
+            model.AutoComplete = true;
+            Server.BeamForecast(model, false, "Sales");
+            var cells = Db().Cubes[1].Cells.ToDictionary(c => c.Key, c => c.Value);
+            Assert.Equal(4, cells["4 1"], 6);
+            Assert.Equal(2.5, cells["5 1"], 6);
+            Assert.StartsWith("1 series learned from 2025-11 to 2026-01", Server.LoadBeamScenarioResults("Sales", model.Name));
+            model.AutoComplete = false;
+            Assert.Contains("model applied", Server.BeamForecast(model, true, "Sales"));
+        }
+
+        [Fact]
+        public void ClusteringGroupsMembersByTheirAttributeValues()
+        {
+            ServiceLocator.DataDictionaryService = BoardBaseClasses.BoardContext.Current;
+            var layout = new CoreLayout { DatabaseName = "Sales" };
+            var block = new InfocubeBlock("Sales", false);
+            layout.Blocks.Add(block.ID, block);
+            block.Cube = Server.AskDataDictionary("Sales").GetCube(1);
+            var model = BeamClusteringModel.Create();
+            model.CoreLayout = layout;
+            model.SourceEntityIdx = 3;
+            model.TargetEntityIdx = 4;
+            model.NumberOfClusters = 2;
+            model.Blocks = new[] { new BeamBlock { BlockId = block.ID, BlockType = BeamBlockType.Attribute } };
+            Server.BeamCluster(model, "Sales");
+            Assert.Equal(new[] { 0, 2, 1, 2, 2 }, Server.RelationElementsGetIdx("Sales", 3, 4));
+            Assert.StartsWith("Cluster 1: 1 members", Server.LoadBeamClusteringResults("Sales", model.Name));
+        }
     }
 }

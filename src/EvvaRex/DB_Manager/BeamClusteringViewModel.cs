@@ -6,7 +6,6 @@ using BoardBaseClasses;
 using BoardSharedStructures;
 using TelriVio;
 using TelriVio.ViewModelUtils;
-using TelriVio.Visual;
 using GalaSoft.MvvmLight.Command;
 using System.ServiceModel;
 using EvvaRex.Visual;
@@ -65,7 +64,7 @@ namespace EvvaRex.DB_Manager
             {
                 // Source candidates are the target's less-aggregate entities; null while no target
                 // is chosen or it has none.
-                return TargetEntity == null || !TargetEntity.HasLessAggregate ? null : TargetEntity.LessAggregate;
+                return TargetEntity == null || !TargetEntity.HasLessAggregate ? null : TargetEntity.GetLessAggregates(DD).Cast<Entity>();
             }
         }
 
@@ -78,10 +77,10 @@ namespace EvvaRex.DB_Manager
                     // Entities already related to the target by aggregation, plus the target and
                     // the source, are removed from the merge choices below; matching is by Idx,
                     // not by reference.
-                    var listToRemove = TargetEntity.LessAggregate.Union(TargetEntity.MoreAggregate).ToList();
+                    var listToRemove = TargetEntity.GetLessAggregates(DD).Union(TargetEntity.GetMoreAggregates(DD)).Cast<Entity>().ToList();
                     listToRemove.Add(TargetEntity);
                     listToRemove.Add(SourceEntity);
-                    var list = SourceEntity.MoreAggregate.Where(toRem => listToRemove.FirstOrDefault(rem => rem.Idx == toRem.Idx) == null).ToList();
+                    var list = SourceEntity.GetMoreAggregates(DD).Cast<Entity>().Where(toRem => listToRemove.FirstOrDefault(rem => rem.Idx == toRem.Idx) == null).ToList();
                     // A placeholder entity with Idx 0 is put first so the list always offers a
                     // "none" choice; for example, three eligible entities give a list of four.
                     list.Insert(0, new Entity{Idx = 0});
