@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using BoardBaseClasses;
 using BoardServerInterface.ServerActions;
+using BoardServerInterface.ServerActions.Workspace;
 using BoardSharedStructures;
 using BoardUtilities;
 using Server = BoardServerInterface.BoardServerInterface;
@@ -10,55 +11,6 @@ using Server = BoardServerInterface.BoardServerInterface;
 namespace BoardClientLibrary
 {
     /// <summary>A change to a member waiting to be sent to the server.</summary>
-    public abstract class Operation
-    {
-        protected Operation(Element element, DBActionEnum action)
-        {
-            Element = element;
-            Action = action;
-        }
-
-        public Element Element { get; private set; }
-        public DBActionEnum Action { get; private set; }
-    }
-
-    public class AddElementOperation : Operation
-    {
-        public AddElementOperation(Element element) : base(element, DBActionEnum.Add) { }
-
-        public override string ToString()
-        {
-            return string.Format("Add {0} {1}", Element.Code, Element.Description);
-        }
-    }
-
-    public class EditElementOperation : Operation
-    {
-        public EditElementOperation(Element element, string oldCode, string oldDescription) : base(element, DBActionEnum.Edit)
-        {
-            OldCode = oldCode;
-            OldDescription = oldDescription;
-        }
-
-        public string OldCode { get; private set; }
-        public string OldDescription { get; private set; }
-
-        public override string ToString()
-        {
-            return string.Format("Change {0} {1} into {2} {3}", OldCode, OldDescription, Element.Code, Element.Description);
-        }
-    }
-
-    public class RemoveElementOperation : Operation
-    {
-        public RemoveElementOperation(Element element) : base(element, DBActionEnum.Delete) { }
-
-        public override string ToString()
-        {
-            return string.Format("Remove {0} {1}", Element.Code, Element.Description);
-        }
-    }
-
     /// <summary>The rules a member's code and description follow.</summary>
     public static class CheckElement
     {

@@ -12,3 +12,4 @@ namespace BoardSharedStructures.ExtensionMethods { }
 namespace BoardUtilities.Developer { }
 namespace BoardApiContract.Wrapper { }
 namespace BoardClientLibrary.Extensions { }
+namespace BoardSharedStructures.Communication { }

@@ -9,11 +9,6 @@ using BoardSharedStructures.DBManagement;
 namespace BoardSharedStructures
 {
     /// <summary>How the versions of a new cube are made.</summary>
-    public enum CubeVersionsCreationMode
-    {
-        Default,
-        EMPTY
-    }
 }
 
 namespace BoardSharedStructures.FastTrack

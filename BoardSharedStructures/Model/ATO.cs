@@ -81,21 +81,4 @@ namespace BoardSharedStructures
         }
     }
 
-    public partial class Entity
-    {
-        /// <summary>Whether the members have descriptions of their own (an entity with no description width has none).</summary>
-        public bool IsDescriptionEnabled
-        {
-            get { return CoreEntity.DescWidth > 0; }
-        }
-
-        /// <summary>Whether the members' descriptions are kept per language.</summary>
-        public bool LangOn { get; set; }
-    }
-
-    public partial class ClientSettings
-    {
-        /// <summary>The language whose member descriptions the client shows (none: the entities' own).</summary>
-        public string EntityGlobalizationLanguage { get; set; }
-    }
 }

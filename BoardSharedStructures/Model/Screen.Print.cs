@@ -320,15 +320,7 @@ namespace BoardSharedStructures
 
 }
 
-namespace BoardSharedStructures.Communication
-{
-    /// <summary>What kind of error the client reports.</summary>
-    public enum ExceptionTypeEnum
-    {
-        Generic,
-        Security
-    }
-}
+
 
 namespace BoardUtilities
 {

@@ -44,5 +44,11 @@ namespace BoardUtilities
         {
             return this.FirstOrDefault(pair => Equals(pair.Value, value)).Key;
         }
+
+        /// <summary>The entries as pairs, in the table's order.</summary>
+        public List<TypedPair<TKey, TValue>> DataValuesSerialize
+        {
+            get { return this.Select(e => new TypedPair<TKey, TValue>(e.Key, e.Value)).ToList(); }
+        }
     }
 }

@@ -4,13 +4,10 @@ namespace BoardSharedStructures
 {
     /// <summary>An error the client reports to the user with its message.</summary>
     [Serializable]
-    public class BoardClientException : Exception
+    public partial class BoardClientException : Exception
     {
         public BoardClientException(string message) : base(message) { }
         public BoardClientException(string message, Exception inner) : base(message, inner) { }
-        public BoardClientException(string message, Communication.ExceptionTypeEnum type) : base(message) { ExceptionType = type; }
-
-        public Communication.ExceptionTypeEnum ExceptionType { get; private set; }
     }
 
     /// <summary>The server refuses a client of another version.</summary>

@@ -24,6 +24,15 @@ namespace TelriVio
             InitializeComponent();
             AddTab(Localize.Me("Data Reader"), new DataReader());
             AddTab(Localize.Me("SQL Federator"), new TelriVio.FastTrack.View.SqlFederatorTab());
+            AddTab(Localize.Me("Cubes"), new CubesConfigurationControl());
+            AddTab(Localize.Me("Entities"), new EntityConfigurationControl());
+            AddTab(Localize.Me("Relationships"), new RelationsControl(false));
+            AddTab(Localize.Me("Rules"), new RulesControl());
+            AddTab(Localize.Me("Time Range"), new TimeRangeConfigurationControl(false));
+            AddTab(Localize.Me("Forecasting"), new BEAMConfigurationTabControl());
+            AddTab(Localize.Me("Clustering"), new BEAMClusteringConfigurationTabControl());
+            AddTab(Localize.Me("Log"), new LogControl());
+            AddTab(Localize.Me("Verify"), new DBVerifyControl());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();
         }
 

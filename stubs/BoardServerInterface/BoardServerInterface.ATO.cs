@@ -1,5 +1,5 @@
 // Stand-in for the analytics server (see BoardServerInterface.cs): members made on the fly (ATO) and the member
-// changes of the DB Manager's element list, with the relations that put members under their parents.
+// relations that put them under their parents.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,16 +9,6 @@ using BoardSharedStructures;
 using BoardSharedStructures.DBManagement;
 using BoardServerInterface.ServerActions.Workspace;
 using BoardUtilities;
-
-namespace BoardServerInterface.ServerActions.Workspace
-{
-    /// <summary>Member changes of an entity, applied in order.</summary>
-    public class ElementsManagementParams
-    {
-        public int EntityIdx { get; set; }
-        public List<TypedPair<Element, DBActionEnum>> ElementsChanges { get; set; }
-    }
-}
 
 namespace BoardServerInterface
 {
@@ -71,64 +61,6 @@ namespace BoardServerInterface
                 if (relation.LinkMap.TryGetValue(elementIdx, out parent))
                     parents[relation.More] = parent;
             return parents;
-        }
-
-        /// <summary>Adds, changes or deletes members (a deleted member is taken out of the relations and the cubes' cells).</summary>
-        public static void CommitElementsChanges(string databaseName, ElementsManagementParams parameters)
-        {
-            var database = Database(databaseName);
-            foreach (var change in parameters.ElementsChanges)
-            {
-                var element = change.First;
-                if (change.Second == DBActionEnum.Add)
-                    InsertNewElement(databaseName, new ATONewElement { DbName = databaseName, EntityIdx = parameters.EntityIdx, ThisElement = new Element(0, element.Code, element.Description) });
-                else if (change.Second == DBActionEnum.Edit)
-                {
-                    var stored = database.Elements.Single(e => e.Entity == parameters.EntityIdx && e.Idx == element.Idx);
-                    stored.Code = element.Code;
-                    stored.Description = element.Description;
-                }
-                else if (change.Second == DBActionEnum.Delete)
-                {
-                    database.Elements.RemoveAll(e => e.Entity == parameters.EntityIdx && e.Idx == element.Idx);
-                    foreach (var relation in database.Relations.Where(r => r.Less == parameters.EntityIdx || r.More == parameters.EntityIdx))
-                        relation.Links = string.Join(" ", relation.LinkMap.Where(l => relation.Less == parameters.EntityIdx ? l.Key != element.Idx : l.Value != element.Idx).Select(l => l.Key + ":" + l.Value));
-                    foreach (var cube in database.Cubes)
-                    {
-                        int position = cube.StructureList.IndexOf(parameters.EntityIdx);
-                        if (position >= 0)
-                            cube.Cells.RemoveAll(c => c.KeyList[position] == element.Idx);
-                    }
-                }
-            }
-            DataDictionaryChanged?.Invoke(databaseName);
-        }
-
-        /// <summary>Writes the members of an entity (code and description) to "&lt;entity&gt;.txt" in the server's Extract folder; replaces the file when asked.</summary>
-        public static void ExtractEntity(string databaseName, int entityIdx, bool replace)
-        {
-            var database = Database(databaseName);
-            WriteExtract(database, entityIdx, replace, database.ElementsOf(entityIdx).Select(e => e.Code + "\t" + e.Description));
-        }
-
-        /// <summary>Writes each member with the codes of its parents, up the tree, to "&lt;entity&gt; tree.txt" in the Extract folder.</summary>
-        public static void ExtractTree(string databaseName, int entityIdx, bool replace)
-        {
-            var database = Database(databaseName);
-            Func<int, int, IEnumerable<string>> up = null;
-            up = (entity, idx) => database.Relations.Where(r => r.Less == entity && r.LinkMap.ContainsKey(idx))
-                .SelectMany(r => new[] { database.Elements.Single(e => e.Entity == r.More && e.Idx == r.LinkMap[idx]).Code }.Concat(up(r.More, r.LinkMap[idx])));
-            WriteExtract(database, entityIdx, replace, database.ElementsOf(entityIdx).Select(e => string.Join("\t", new[] { e.Code }.Concat(up(entityIdx, e.Idx)))), " tree");
-        }
-
-        private static void WriteExtract(ServerDatabase database, int entityIdx, bool replace, IEnumerable<string> lines, string suffix = "")
-        {
-            var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Extract", database.Name);
-            Directory.CreateDirectory(folder);
-            var path = Path.Combine(folder, database.Entities.Single(e => e.Idx == entityIdx).Name + suffix + ".txt");
-            if (File.Exists(path) && !replace)
-                throw new BoardClientException(string.Format("The file {0} exists already.", path));
-            File.WriteAllLines(path, lines);
         }
     }
 }

@@ -1,3 +1,4 @@
+using BoardServerInterface.ServerActions.Workspace;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
