@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using BoardUtilities.Developer;
 using BoardClientLibrary;
-using BoardGlobals;
 
 namespace TelriVio
 {

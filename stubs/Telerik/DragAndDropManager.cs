@@ -96,8 +96,9 @@ namespace Telerik.Windows.Controls.DragDrop
         private static bool accepted;
         private static Popup cue;
 
-        public static void AddDragQueryHandler(FrameworkElement element, EventHandler<DragDropQueryEventArgs> handler)
+        public static void AddDragQueryHandler(DependencyObject target, EventHandler<DragDropQueryEventArgs> handler)
         {
+            var element = (UIElement)target;
             element.AddHandler(DragQueryEvent, handler);
             element.PreviewMouseLeftButtonDown -= OnSourcePress;
             element.PreviewMouseLeftButtonDown += OnSourcePress;
@@ -107,19 +108,22 @@ namespace Telerik.Windows.Controls.DragDrop
             element.PreviewMouseMove += OnSourceMove;
         }
 
-        public static void AddDropQueryHandler(FrameworkElement element, EventHandler<DragDropQueryEventArgs> handler)
+        public static void AddDropQueryHandler(DependencyObject target, EventHandler<DragDropQueryEventArgs> handler)
         {
+            var element = (UIElement)target;
             element.AddHandler(DropQueryEvent, handler);
             element.SetValue(IsDropTargetProperty, true);
         }
 
-        public static void AddDragInfoHandler(FrameworkElement element, EventHandler<DragDropEventArgs> handler)
+        public static void AddDragInfoHandler(DependencyObject target, EventHandler<DragDropEventArgs> handler)
         {
+            var element = (UIElement)target;
             element.AddHandler(DragInfoEvent, handler);
         }
 
-        public static void AddDropInfoHandler(FrameworkElement element, EventHandler<DragDropEventArgs> handler)
+        public static void AddDropInfoHandler(DependencyObject target, EventHandler<DragDropEventArgs> handler)
         {
+            var element = (UIElement)target;
             element.AddHandler(DropInfoEvent, handler);
             element.SetValue(IsDropTargetProperty, true);
         }
