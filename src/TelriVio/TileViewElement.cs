@@ -1,9 +1,7 @@
 using System.Windows.Controls;
 using System.Windows;
-using BoardClientLibrary.ClientDataService;
 using BoardClientLibrary;
 using BoardSharedStructures;
-using BoardClientLibrary.StatusDataService;
 
 namespace TelriVio
 {
