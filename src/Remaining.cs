@@ -122,4 +122,10 @@ namespace BoardUtilities
     public interface IWaitControl
     {
     }
+
+    /// <summary>A control that readies its content (all of it, not only what is in view) before it is printed.</summary>
+    public interface IBoardInitializeForPrinting
+    {
+        void InitializeContentForPrinting();
+    }
 }
