@@ -7,13 +7,6 @@ using BoardUtilities.Globalization;
 
 namespace TelriVio
 {
-    /// <summary>What InputBox does when the typed text is among the forbidden ones.</summary>
-    public enum ForbiddenTextAction
-    {
-        Refuse,
-        AskOverwrite
-    }
-
     /// <summary>The colour picker's optional buttons (the converter parameter of ColorButtonVisibilityMultiConverter).</summary>
     public enum ColorPickerMenuItems
     {

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -7,14 +6,6 @@ namespace BoardUtilities
 {
     public static partial class Utils
     {
-        /// <summary>Whether the text holds a character a name can't hold (one not allowed in a file name); the first one found is returned.</summary>
-        public static bool StringContainsInvalidChars(string text, out string invalidChar)
-        {
-            int i = (text ?? "").IndexOfAny(Path.GetInvalidFileNameChars());
-            invalidChar = i < 0 ? null : text[i].ToString();
-            return i >= 0;
-        }
-
         /// <summary>Encrypts a text for the current Windows user under a password (base64).</summary>
         public static string Encrypt(string text, string password)
         {
