@@ -23,3 +23,4 @@ namespace EvvaRex.DataPresentation { }
 namespace EvvaRex.DB_Manager.Challenger { }
 namespace BoardAPIParameterClasses { }
 namespace BoardAPIResultClasses { }
+namespace EvvaRex.Servers { }

@@ -31,6 +31,7 @@ namespace BoardSharedStructures.Grouping
         int Count { get; }
     }
 
+    [Serializable]
     public class AdvancedObservableDataModel<T> : IObservableDataModel
     {
         private readonly ObservableCollection<T> _items = new ObservableCollection<T>();
@@ -105,6 +106,7 @@ namespace BoardSharedStructures.Grouping
         public event PropertyChangedEventHandler PropertyChanged;
     }
 
+    [Serializable]
     public class Group<T> : IGroup, INotifyPropertyChanged where T : class, IItem
     {
         private string _description;
@@ -128,6 +130,7 @@ namespace BoardSharedStructures.Grouping
 
         public AdvancedObservableDataModel<T> AdvancedObservableDataModel { get; } = new AdvancedObservableDataModel<T>();
 
+        [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
         public override string ToString()

@@ -130,6 +130,7 @@ namespace BoardSharedStructures
 namespace BoardUtilities
 {
     /// <summary>A string a list can edit in place.</summary>
+    [Serializable]
     public class StringWrapper
     {
         public StringWrapper(string value)

@@ -30,6 +30,7 @@ namespace TelriVio
             AddTab(Localize.Me("Time Range"), new TimeRangeConfigurationControl(false));
             AddTab(Localize.Me("Forecasting"), new BEAMConfigurationTabControl());
             AddTab(Localize.Me("Clustering"), new BEAMClusteringConfigurationTabControl());
+            AddTab(Localize.Me("Federator"), new global::EvvaRex.BoardProcedures.FederatorControl());
             AddTab(Localize.Me("Log"), new LogControl());
             AddTab(Localize.Me("Verify"), new DBVerifyControl());
             DatabaseCombo.SelectedItem = database ?? BoardContext.Current.AvailableDatabases.FirstOrDefault();

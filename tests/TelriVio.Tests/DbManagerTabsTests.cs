@@ -236,5 +236,18 @@ namespace TelriVio.Tests
             Assert.Equal(new[] { 0, 2, 1, 2, 2 }, Server.RelationElementsGetIdx("Sales", 3, 4));
             Assert.StartsWith("Cluster 1: 1 members", Server.LoadBeamClusteringResults("Sales", model.Name));
         }
+
+        [Fact]
+        public void FederatorReadsTheSourceCubeIntoEntitiesAndACube()
+        {
+            var dimensions = Server.DataReader_GetMdxDimensions("Sales", "Sales warehouse", "public.sales");
+            Assert.Equal(new[] { "month", "city", "product" }, dimensions.Keys);
+            var report = Server.RunFederator("Sales", "Sales warehouse", "public.sales", dimensions.Keys.ToList(), new List<string>(), new List<string>());
+            Assert.Contains("3 rows read, 3 cells loaded into amount", report);
+            var amount = Db().Cubes.Single(c => c.Name == "amount");
+            Assert.Equal("2 3 5", amount.Structure);
+            Assert.Equal(40, amount.Cells.Single(c => c.Key == "5 1 3").Value);
+            Assert.Contains(report, Server.GetLog("Sales", false)["Federator"]);
+        }
     }
 }

@@ -1,0 +1,121 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using BoardSharedStructures;
+using BoardSharedStructures.Grouping;
+using BoardUtilities;
+
+namespace Procedures
+{
+    /// <summary>The kinds of procedure.</summary>
+    public enum ProcedureType
+    {
+        Standard,
+        Federator
+    }
+
+    /// <summary>A procedure: its groups of actions, run in order on its database.</summary>
+    [Serializable]
+    public partial class Procedure : Group<Action.ActionsGroup>
+    {
+        public string Name { get; set; }
+        public string DefaultDatabase { get; set; }
+        public ProcedureType ProcedureType { get; set; }
+    }
+
+    /// <summary>Runs procedures from the client: each action on the server, in order.</summary>
+    public static partial class ClientProcedureRunner
+    {
+        /// <summary>Runs the actions of the procedure under the selection; shows what the server reports.</summary>
+        public static void RunProcedure(Procedure procedure, ClientFilters filters)
+        {
+            MouseManager.SetWait();
+            try
+            {
+                var reports = new List<string>();
+                foreach (var group in procedure.AdvancedObservableDataModel.ObservableDataModel)
+                    foreach (var mdx in group.ObservableCollection.OfType<Action.MdxAction>())
+                        reports.Add(BoardServerInterface.BoardServerInterface.RunFederator(mdx.DatabaseName, mdx.ConnectionName, mdx.CubeName, mdx.IncludedEntities.Keys.ToList(),
+                            mdx.ForcedBaseEntities.Select(f => f.String).ToList(), mdx.ForcedMeasures.Select(f => f.String).ToList()));
+                BoardMessageBox.Show(string.Join(Environment.NewLine, reports), procedure.Description, MessageBoxButton.OK, MessageBoxImage.Information, false);
+            }
+            finally
+            {
+                MouseManager.SetToNull();
+            }
+        }
+    }
+}
+
+namespace Procedures.Action
+{
+    /// <summary>An action of a procedure, run on a database.</summary>
+    public interface ISimpleAction : IItem
+    {
+        string DatabaseName { get; set; }
+    }
+
+    [Serializable]
+    public partial class ActionsGroup : Group<ISimpleAction>
+    {
+        public IList ObservableCollection
+        {
+            get { return AdvancedObservableDataModel.ObservableCollection; }
+        }
+    }
+
+    /// <summary>
+    /// Reads an OLAP cube of a connection into the database: the dimensions included become entities (with the levels
+    /// chosen), its measures cubes; the forced base entities structure the cubes, the forced measures are read too.
+    /// </summary>
+    [Serializable]
+    public partial class MdxAction : ISimpleAction, INotifyPropertyChanged
+    {
+        public string DatabaseName { get; set; }
+        public string ConnectionName { get; set; }
+        public string CubeName { get; set; }
+        /// <summary>Whether the connection is to SAP Business Warehouse (else to MS Analysis Services).</summary>
+        public bool IsBW { get; set; }
+        /// <summary>The dimensions included, each with the hierarchies (levels) chosen.</summary>
+        public Dictionary<string, List<string>> IncludedEntities { get; set; } = new Dictionary<string, List<string>>();
+        public List<StringWrapper> ForcedBaseEntities { get; set; } = new List<StringWrapper>();
+        public List<StringWrapper> ForcedMeasures { get; set; } = new List<StringWrapper>();
+
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public void NotifyForcedBaseEntities()
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ForcedBaseEntities"));
+        }
+    }
+}
+
+namespace BoardClientLibrary
+{
+    /// <summary>A screen that edits an action of a procedure (the one its parts show).</summary>
+    public interface IActionContainer : INotifyPropertyChanged
+    {
+        Procedures.Action.ISimpleAction TempAction { get; set; }
+    }
+}
+
+namespace BoardUtilities
+{
+    public static partial class SerializationHelper
+    {
+        public static string SerializeProcedureToString(Procedures.Procedure procedure)
+        {
+            return SerializeToString(procedure);
+        }
+
+        public static Procedures.Procedure DeserializeProcedureFromString(string text)
+        {
+            using (var stream = new System.IO.MemoryStream(Convert.FromBase64String(text)))
+                return (Procedures.Procedure)new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(stream);
+        }
+    }
+}
