@@ -6,7 +6,7 @@ using BoardBaseClasses;
 using BoardSharedStructures;
 using TelriVio;
 using TelriVio.ViewModelUtils;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System.ServiceModel;
 using EvvaRex.Visual;
 using EvvaRex.ServiceReference;

@@ -10,7 +10,7 @@ using BoardBaseClasses;
 using BoardClientLibrary.DataStructures;
 using EvvaRex.DB_Manager.Challenger;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using System.Collections.ObjectModel;

@@ -11,7 +11,7 @@ using GalaSoft.MvvmLight.Threading;
 using BoardSharedStructures.Resources.DB_Manager_Resources.ViewModel;
 using System.Windows;
 using System.Linq.Expressions;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardSharedStructures.Static_Objects_and_Exstensions;
 
 namespace EvvaRex.DB_Manager

@@ -104,18 +104,18 @@ namespace EvvaRex.DB_Manager
             get { return Visibility.Collapsed; }
         }
 
-        public GalaSoft.MvvmLight.Command.RelayCommand StartClusteringCommand { get; private set; }
-        public GalaSoft.MvvmLight.Command.RelayCommand ViewResultCommand { get; private set; }
-        public GalaSoft.MvvmLight.Command.RelayCommand OpenSelectWindowCommand { get; private set; }
+        public GalaSoft.MvvmLight.CommandWpf.RelayCommand StartClusteringCommand { get; private set; }
+        public GalaSoft.MvvmLight.CommandWpf.RelayCommand ViewResultCommand { get; private set; }
+        public GalaSoft.MvvmLight.CommandWpf.RelayCommand OpenSelectWindowCommand { get; private set; }
 
         public ClusterViewModel()
         {
             // Clustering needs a target entity, a source entity, at least two blocks and at least
             // two clusters.
-            StartClusteringCommand = new GalaSoft.MvvmLight.Command.RelayCommand(StartClustering, () => CurrentScenario != null && CurrentScenario.TargetEntity != null && CurrentScenario.SourceEntity != null && CurrentScenario.BeamBlocks.Count > 1 
+            StartClusteringCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(StartClustering, () => CurrentScenario != null && CurrentScenario.TargetEntity != null && CurrentScenario.SourceEntity != null && CurrentScenario.BeamBlocks.Count > 1 
                && CurrentScenario.Model.NumberOfClusters > 1);
-            OpenSelectWindowCommand = new GalaSoft.MvvmLight.Command.RelayCommand(OpenSelectWindow, () => IsCurrentSelected);
-            ViewResultCommand = new GalaSoft.MvvmLight.Command.RelayCommand(ViewRelationships, () => CurrentScenario.TargetEntity != null && CurrentScenario.SourceEntity != null);
+            OpenSelectWindowCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(OpenSelectWindow, () => IsCurrentSelected);
+            ViewResultCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(ViewRelationships, () => CurrentScenario.TargetEntity != null && CurrentScenario.SourceEntity != null);
         }
 
         private void StartClustering()
