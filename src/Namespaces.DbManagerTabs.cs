@@ -22,3 +22,4 @@ namespace EvvaRex.DataPresentation { }
 namespace EvvaRex.DB_Manager.Challenger { }
 namespace BoardAPIParameterClasses { }
 namespace BoardAPIResultClasses { }
+namespace EvvaRex.Servers { }
