@@ -18,7 +18,7 @@ using BoardUtilities;
 namespace BoardClientLibrary
 {
     /// <summary>A screen drawn: its background, the controls of its template, and its controls placed by Canvas.Left and Canvas.Top.</summary>
-    public class BoardPageDesigner : Canvas, IBoardPageDesigner, IBoardConfigurableControl, IDisposable
+    public partial class BoardPageDesigner : Canvas, IBoardPageDesigner, IBoardConfigurableControl, IDisposable
     {
         private readonly Screen _screen;
         private bool _loaded;

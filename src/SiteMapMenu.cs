@@ -12,10 +12,9 @@ using GalaSoft.MvvmLight.Messaging;
 
 namespace TelriVio
 {
-    /// <summary>An item of the menu tree, with the items under it.</summary>
+    /// <summary>An item of a sliding panel's tree (menu, cart), with the items under it as its own Children.</summary>
     public interface TreeAccordionItem<T>
     {
-        ObservableCollection<T> Children { get; }
     }
 
     /// <summary>Does something to each item of the menu tree (TreeAccordionMenuItemViewModel.Accept).</summary>

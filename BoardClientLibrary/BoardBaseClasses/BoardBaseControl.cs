@@ -54,7 +54,7 @@ namespace BoardBaseClasses
     }
 
     /// <summary>The settings of a control; those marked IsFormattingSetting are its format.</summary>
-    public class ControlConfigurationProperties : INotifyPropertyChanged
+    public partial class ControlConfigurationProperties : INotifyPropertyChanged
     {
         private Brush _background = Brushes.Transparent;
         private Brush _foreground = Brushes.Black;

@@ -7,7 +7,7 @@ using BoardUtilities;
 namespace LayoutAnalysis
 {
     /// <summary>What a layout can show, from the structure of its database.</summary>
-    public static class LayoutAnalysis
+    public static partial class LayoutAnalysis
     {
         /// <summary>
         /// The cubes a layout can show: those whose structure reaches each entity of the layout's axes,

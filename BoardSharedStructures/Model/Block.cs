@@ -11,7 +11,7 @@ namespace BoardSharedStructures
     /// Entities and cubes are kept by index and read from the database's data dictionary.
     /// </summary>
     [Serializable]
-    public abstract class Block : INotifyPropertyChanged
+    public abstract partial class Block : INotifyPropertyChanged
     {
         private string _heading;
         private int _position;
@@ -177,9 +177,9 @@ namespace BoardSharedStructures
             set { _referCIdx = value == null ? -1 : value.Idx; ReferElemCIdx = -1; NotifyPropertyChanged("ReferC"); }
         }
 
-        public int ReferAIdx { get { return _referAIdx; } }
-        public int ReferBIdx { get { return _referBIdx; } }
-        public int ReferCIdx { get { return _referCIdx; } }
+        public int ReferAIdx { get { return _referAIdx; } set { _referAIdx = value; } }
+        public int ReferBIdx { get { return _referBIdx; } set { _referBIdx = value; } }
+        public int ReferCIdx { get { return _referCIdx; } set { _referCIdx = value; } }
 
         public bool ReferAIsSet { get { return _referAIdx >= 0; } }
         public bool ReferBIsSet { get { return _referBIdx >= 0; } }
@@ -218,7 +218,7 @@ namespace BoardSharedStructures
 
     /// <summary>A block that shows a cube.</summary>
     [Serializable]
-    public class InfocubeBlock : Block
+    public partial class InfocubeBlock : Block
     {
         private int _cubeIdx = -1;
 
@@ -247,7 +247,7 @@ namespace BoardSharedStructures
 
     /// <summary>A block computed from the other blocks of its layout, e.g. "a/b".</summary>
     [Serializable]
-    public class AlgorithmBlock : Block
+    public partial class AlgorithmBlock : Block
     {
         public AlgorithmBlock(Block source) : base(source) { }
 
@@ -260,13 +260,13 @@ namespace BoardSharedStructures
     }
 
     [Serializable]
-    public class RankingBlock : Block
+    public partial class RankingBlock : Block
     {
         public RankingBlock(Block source) : base(source) { }
     }
 
     [Serializable]
-    public class EntityBlock : Block
+    public partial class EntityBlock : Block
     {
         public EntityBlock(Block source) : base(source) { }
     }

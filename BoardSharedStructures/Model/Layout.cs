@@ -9,7 +9,7 @@ namespace BoardSharedStructures
 {
     /// <summary>A layout as an object of a screen shows it: its core (axes and blocks) and its kind.</summary>
     [Serializable]
-    public abstract class Layout : INotifyPropertyChanged
+    public abstract partial class Layout : INotifyPropertyChanged
     {
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
@@ -111,7 +111,7 @@ namespace BoardSharedStructures
         }
     }
 
-    public static class LayoutUtilities
+    public static partial class LayoutUtilities
     {
         /// <summary>Puts the entity last on the row axis, taking it off the column axis.</summary>
         public static void AddEntityByRow(Entity entity, CoreLayout layout)

@@ -21,19 +21,29 @@ namespace BoardSharedStructures
         [NonSerialized]
         internal IActionExecuter Executer;
 
-        private FontWeight _fontWeight = FontWeights.Normal;
-        private FontStyle _fontStyle = FontStyles.Normal;
+        // Kept as plain values, so that the configurations are copied and stored where no window library is.
+        private int _fontWeight = 400;
+        private bool _italic;
+        [NonSerialized]
+        private object _imageVisibility;
 
         public FontWeight FontWeight
         {
-            get { return _fontWeight; }
-            set { _fontWeight = value; Changed("FontWeight"); }
+            get { return FontWeight.FromOpenTypeWeight(_fontWeight); }
+            set { _fontWeight = value.ToOpenTypeWeight(); Changed("FontWeight"); }
         }
 
         public FontStyle FontStyle
         {
-            get { return _fontStyle; }
-            set { _fontStyle = value; Changed("FontStyle"); }
+            get { return _italic ? FontStyles.Italic : FontStyles.Normal; }
+            set { _italic = value == FontStyles.Italic; Changed("FontStyle"); }
+        }
+
+        /// <summary>Whether the items of the level show their icons.</summary>
+        public Visibility ImageVisibility
+        {
+            get { return _imageVisibility == null ? Visibility.Visible : (Visibility)_imageVisibility; }
+            set { _imageVisibility = value; Changed("ImageVisibility"); }
         }
 
         private void Changed(string name)
@@ -47,12 +57,23 @@ namespace BoardSharedStructures
     [Serializable]
     public class MenuItemsConfigurations
     {
-        public List<MenuItemConfigurations> ContainerConfigurations { get; set; } = new List<MenuItemConfigurations>();
+        /// <summary>The configuration of the groups of each level, from the top.</summary>
+        public List<MenuItemConfigurations> Items { get; set; } = new List<MenuItemConfigurations>();
 
         public MenuItemConfigurations ChildConfiguration { get; set; } = new MenuItemConfigurations();
 
         [NonSerialized]
         private IActionExecuter _actionExecuter;
+
+        [NonSerialized]
+        private object _defaultBackground;
+
+        /// <summary>The background of the items that have none of their own.</summary>
+        public System.Windows.Media.Brush DefaultBackground
+        {
+            get { return (System.Windows.Media.Brush)_defaultBackground; }
+            set { _defaultBackground = value; }
+        }
 
         public IActionExecuter ActionExecuter
         {
@@ -61,15 +82,15 @@ namespace BoardSharedStructures
             {
                 _actionExecuter = value;
                 ChildConfiguration.Executer = value;
-                ContainerConfigurations.ForEach(c => c.Executer = value);
+                Items.ForEach(c => c.Executer = value);
             }
         }
 
         public MenuItemConfigurations getContainerConfiguration(int level)
         {
-            while (ContainerConfigurations.Count <= level)
-                ContainerConfigurations.Add(new MenuItemConfigurations { Executer = _actionExecuter });
-            return ContainerConfigurations[Math.Max(level, 0)];
+            while (Items.Count <= level)
+                Items.Add(new MenuItemConfigurations { Executer = _actionExecuter });
+            return Items[Math.Max(level, 0)];
         }
 
         public MenuItemConfigurations getChildConfiguration()

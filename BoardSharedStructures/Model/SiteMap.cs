@@ -120,6 +120,12 @@ namespace BoardSharedStructures
             get { return "pack://application:,,,/TelriVio;component/Images/WorkspaceIcons/16/OpenCapsule.png"; }
         }
 
+        /// <summary>The group's name, as a screen's RealName is its screen's.</summary>
+        public string RealName
+        {
+            get { return Name; }
+        }
+
         public void AddContainer(SiteMapContainer container)
         {
             container.Parent = this;

@@ -84,6 +84,17 @@ namespace BoardUtilities
         void ControlEventsInitialization();
 
         void ShowResult();
+
+        /// <summary>Gives the control a new layout of its kind, on the database of its screen.</summary>
+        void CreateLayout();
+
+        /// <summary>Whether the layout can be run (it has blocks to show).</summary>
+        bool CanExecute();
+
+        /// <summary>Readies the control to be copied into the cart, and after it was.</summary>
+        void PrepareForPinboard();
+
+        void AfterPinboard();
     }
 
     /// <summary>A container that repeats its content for each member (a trellis).</summary>

@@ -4,7 +4,7 @@ namespace BoardUtilities.Globalization
     /// Gives the client's texts in the user's language. The client ships its texts in English only,
     /// so a text is shown as written.
     /// </summary>
-    public static class Localize
+    public static partial class Localize
     {
         public static string Me(this string text)
         {

@@ -37,7 +37,7 @@ namespace TelriVio
             LockManager.Current.RemoveDbManager(CurrentDatabase, BoardCapsuleManager.DbManagerLockType.Whatever, 0);
         }
 
-        public void OpenCubeInDBManager(int CubeIdx, bool beamCalling, bool beamAutocomplete)
+        public void OpenCubeInDBManager(int CubeIdx, bool beamCalling = false, bool beamAutocomplete = false)
         {
             // Kept in fields rather than passed on, because SaveCube reads them later when the
             // configurator calls back.
@@ -51,7 +51,7 @@ namespace TelriVio
             });
         }
 
-        public void DBManagerClearCube(int CubeIdx, bool useFilters, ClientFilters filters, bool showMessage = true)
+        public void DBManagerClearCube(int CubeIdx, bool useFilters = false, ClientFilters filters = null, bool showMessage = true)
         {
             ExecuteDBManagerAction(() =>
             {

@@ -25,7 +25,7 @@ namespace TelriVio
 
             // Any SetFocusToSlidingPanelMenu message moves keyboard focus to the menu. Dispose
             // removes this registration.
-            Messenger.Default.Register<ViewModelUtils.SetFocusToSlidingPanelMenu>(this, m => this.menu.Focus());
+            Messenger.Default.Register<SetFocusToSlidingPanelMenu>(this, m => this.menu.Focus());
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace TelriVio
         {
             // Both subscriptions made in the constructor must be undone here. Otherwise the
             // messenger and the descriptor keep this view reachable.
-            Messenger.Default.Unregister<ViewModelUtils.SetFocusToSlidingPanelMenu>(this);
+            Messenger.Default.Unregister<SetFocusToSlidingPanelMenu>(this);
             TypeDescriptor.GetProperties(this.menu)["ItemsSource"].RemoveValueChanged(this.menu, this.RadOutlookBar_ItemsSourceChanged);
         }
     }

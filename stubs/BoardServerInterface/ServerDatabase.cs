@@ -163,7 +163,7 @@ namespace BoardServerInterface
         }
 
         /// <summary>The element of the target entity that an element aggregates into; null when the target is not above it.</summary>
-        private int? MapUp(int entity, int element, int target)
+        internal int? MapUp(int entity, int element, int target)
         {
             if (entity == target)
                 return element;

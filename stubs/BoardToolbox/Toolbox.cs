@@ -57,6 +57,8 @@ namespace BoardToolbox
             var group = new ToolGroup { Name = "Objects" };
             group.Tools.Add(NewTool("Label", "LabelControl"));
             group.Tools.Add(NewTool("Shape", "ShapeControl"));
+            group.Tools.Add(NewTool("Data View", "DataViewControl"));
+            group.Tools.Add(NewTool("Chart", "ChartControl"));
             return new ToolBox { Groups = { group } };
         }
 

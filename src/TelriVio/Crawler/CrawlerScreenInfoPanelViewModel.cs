@@ -6,6 +6,7 @@ using BoardCapsuleManager;
 using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using TelriVio.ViewModelUtils;
+using BoardUtilities;
 using BoardUtilities.Globalization;
 
 namespace TelriVio.Crawler

@@ -5,6 +5,7 @@ using BoardBaseClasses;
 using BoardSharedStructures;
 using BoardSharedStructures.Security;
 using BoardSilverlightSharedStructures;
+using BoardUtilities;
 using BoardUtilities.Globalization;
 using GalaSoft.MvvmLight.Command;
 

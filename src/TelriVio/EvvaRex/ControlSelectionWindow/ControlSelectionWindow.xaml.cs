@@ -205,9 +205,7 @@ namespace TelriVio.EvvaRex.ControlSelectionWindow
             if (control != null)
             {
                 control.BringToFront(new UIElement[] { m_SelectedControl });
-                // The name raised here differs in case from TreeViewControls, so the tree binding
-                // is not refreshed by this notification.
-                NotifyPropertyChange("TreeViewcontrols");
+                NotifyPropertyChange("TreeViewControls");
                 KeepTreeViewItemSelection();
             }
         }
@@ -218,7 +216,7 @@ namespace TelriVio.EvvaRex.ControlSelectionWindow
             if (control != null)
             {
                 control.SendToBack(new UIElement[] { m_SelectedControl });
-                NotifyPropertyChange("TreeViewcontrols");
+                NotifyPropertyChange("TreeViewControls");
                 KeepTreeViewItemSelection();
             }
         }
