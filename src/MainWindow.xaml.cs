@@ -25,6 +25,7 @@ namespace TelriVio
             Register(WorkspaceCommands.CloseCapsule, (w, e) => w.CloseCapsule());
             RegisterCapsules();
             RegisterValetCommands();
+            RegisterScreens();
         }
 
         /// <summary>Every window (the dialogs too) passes the command to the main window.</summary>
@@ -44,6 +45,7 @@ namespace TelriVio
         public MainWindow()
         {
             InitializeComponent();
+            InitializeScreens();
             foreach (var button in Ribbon.Children.OfType<ActiproSoftware.Windows.Controls.Ribbon.Controls.Button>())
                 AddQuickAccessMenu(button);
             UpdateConnectionState();
