@@ -69,3 +69,24 @@ namespace BoardClientLibrary
         }
     }
 }
+
+namespace BoardClientLibrary
+{
+    public partial class BoardServerService
+    {
+        public GenericSerializableHashtable<int, RowFormat> EntityRowsFormatLoad(string databaseName, int entityIdx, string name)
+        {
+            return BoardServerInterface.BoardServerInterface.EntityRowsFormatLoad(databaseName, entityIdx, name);
+        }
+
+        public void EntityRowsFormatSave(string databaseName, int entityIdx, string name, GenericSerializableHashtable<int, RowFormat> rowsFormat, bool isDefault)
+        {
+            BoardServerInterface.BoardServerInterface.EntityRowsFormatSave(databaseName, entityIdx, name, rowsFormat, isDefault);
+        }
+
+        public void EntityRowsFormatDelete(string databaseName, int entityIdx, string name)
+        {
+            BoardServerInterface.BoardServerInterface.EntityRowsFormatDelete(databaseName, entityIdx, name);
+        }
+    }
+}

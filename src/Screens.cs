@@ -60,6 +60,13 @@ namespace TelriVio
         IEnumerable GetChildren();
     }
 
+    /// <summary>The kinds of sparkline: bars, or a line along periods.</summary>
+    public enum SparklineType
+    {
+        Normal,
+        Temporal
+    }
+
     /// <summary>Where an item of a menu leads.</summary>
     public enum NavigationType
     {

@@ -351,3 +351,15 @@ namespace BoardUtilities
         }
     }
 }
+
+namespace BoardSharedStructures
+{
+    public static class DictionaryExtensions
+    {
+        /// <summary>Whether the dictionary has the key (the Hashtable form of ContainsKey).</summary>
+        public static bool Contains<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key)
+        {
+            return dictionary.ContainsKey(key);
+        }
+    }
+}

@@ -68,7 +68,7 @@ namespace TelriVio
                 selectedEnt = value;
                 // Each change of table replaces the configurator, dropping any unsaved edits made
                 // for the previous table.
-                ConfigurationPlaceHolder.Content = new EvvaRex.DB_Manager.RowFormatConfigurator(selectedEnt.CoreEntity.Idx, m_DbName, true);
+                ConfigurationPlaceHolder.Content = new global::EvvaRex.DB_Manager.RowFormatConfigurator(selectedEnt.CoreEntity.Idx, m_DbName, true);
                 NotifyPropertyChanged("SelectedEntity");
             }
         }
@@ -88,9 +88,9 @@ namespace TelriVio
         {
             // Captures the chosen style before the configurator is released, so SelectedStyleName
             // stays readable after disposal; it stays null if nothing was chosen.
-            if (((EvvaRex.DB_Manager.RowFormatConfigurator)ConfigurationPlaceHolder.Content).SelectedStyleName != null)
+            if (((global::EvvaRex.DB_Manager.RowFormatConfigurator)ConfigurationPlaceHolder.Content).SelectedStyleName != null)
             {
-                m_selectedStyle = ((EvvaRex.DB_Manager.RowFormatConfigurator)ConfigurationPlaceHolder.Content).SelectedStyleName.Description;
+                m_selectedStyle = ((global::EvvaRex.DB_Manager.RowFormatConfigurator)ConfigurationPlaceHolder.Content).SelectedStyleName.Description;
             }
             ConfigurationPlaceHolder.Content = null;
         }

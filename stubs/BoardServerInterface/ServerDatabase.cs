@@ -51,6 +51,7 @@ namespace BoardServerInterface
             foreach (var c in Cubes)
                 dd.Cubes.Add(new Cube { Idx = c.Idx, AssignedPosition = c.Idx, Name = c.Name, Description = c.Description, Structure = c.StructureList });
             AddLayoutStructures(dd);
+            AddRowFormats(dd);
             return dd;
         }
 
