@@ -32,6 +32,7 @@ namespace TelriVio
             ServiceLocator.DataDictionaryService = BoardContext.Current;
             ServiceLocator.BoardServerService = new BoardServerService();
             ServiceLocator.DialogService = new DialogService();
+            ServiceLocator.BackgroundWorkerService = new BackgroundWorkerService();
             LicenseUtils.CurrentLicense = () => BoardContext.Current.ClientLicense;
             BoardServerInterface.BoardServerInterface.DataDictionaryChanged += db => BoardContext.Current.SetDataDictionary(db, BoardServerInterface.BoardServerInterface.AskDataDictionary(db));
             ValetUI.ServerCallService.Service = new DefaultValetServerService();

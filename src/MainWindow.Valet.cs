@@ -16,7 +16,11 @@ namespace TelriVio
         {
             Register(WorkspaceCommands.DesignMode, (w, e) => BoardContext.Current.IsDesignMode = !BoardContext.Current.IsDesignMode);
             Register(WorkspaceCommands.NewScreenWithParameters, (w, e) => w.NewScreen((TemporaryScreen)e.Parameter));
-            Register(WorkspaceCommands.RefreshScreen, (w, e) => w.ShowScreen(BoardContext.Current.CurrentScreen));
+            Register(WorkspaceCommands.RefreshScreen, (w, e) =>
+            {
+                w.ShowScreen(BoardContext.Current.CurrentScreen);
+                w.RefreshScreenLayouts(BoardContext.Current.CurrentScreen);
+            });
         }
 
         private void Valet_Click(object sender, ExecuteRoutedEventArgs e)

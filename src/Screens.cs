@@ -128,23 +128,6 @@ namespace TelriVio
         public LayoutNeedsRefreshingMessage(Guid controlId) : base(controlId) { }
     }
 
-    /// <summary>The layout of the control of that Id (every one, for Guid.Empty) runs again.</summary>
-    public class LayoutRefreshingMessage : LayoutDropAreaMessage
-    {
-        public LayoutRefreshingMessage(Guid controlId) : base(controlId) { }
-    }
-
-    /// <summary>The layouts of the screen of that Guid run again.</summary>
-    public class ScreenRefreshingMessage : global::ViewModelUtils.Message
-    {
-        public ScreenRefreshingMessage(Guid screenId)
-        {
-            ScreenId = screenId;
-        }
-
-        public Guid ScreenId { get; private set; }
-    }
-
     /// <summary>The Edit command of the Layout panel: the layouts on the current screen show their drop areas.</summary>
     public class ShowLayoutDropTargetsMessage : global::ViewModelUtils.Message
     {

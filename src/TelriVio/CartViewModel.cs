@@ -140,8 +140,9 @@ namespace TelriVio
 
         private CartItem getItem(CartItemModel model, CartViewModel pFirsParent, CartContainerItem pParent)
         {
-            // Throws KeyNotFoundException when a saved layout item has no entry in the dictionary.
-            return new CartItem(model, pFirsParent, pParent) { LayoutModel = _layoutsDictionary[model.ID] };
+            // Rooms keep no layout; a saved layout item without an entry in the dictionary throws
+            // KeyNotFoundException.
+            return new CartItem(model, pFirsParent, pParent) { LayoutModel = model.IsRoom ? null : _layoutsDictionary[model.ID] };
         }
 
         public override void Cleanup()

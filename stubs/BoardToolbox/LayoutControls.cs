@@ -89,6 +89,7 @@ namespace BoardToolbox.Controls
         /// <summary>Runs the layout on its screen's selection (the workspace's when it is on none) and shows the result.</summary>
         public void ShowResult()
         {
+            GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(new TelriVio.LayoutRefreshingMessage(ID));
             if (!CanExecute() || !BoardContext.Current.IsConnected)
             {
                 Content = new TextBlock { Text = Layout == null ? "No layout" : "The layout has no block.", Foreground = Brushes.Gray, Margin = new Thickness(4) };

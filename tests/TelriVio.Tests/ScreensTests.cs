@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using BoardBaseClasses;
+using BoardCapsuleManager;
+using BoardClientLibrary;
+using BoardSharedStructures;
+using BoardSilverlightSharedStructures;
+using BoardUtilities;
+using GalaSoft.MvvmLight.Messaging;
+using TelriVio.Crawler;
+using Xunit;
+using Server = BoardServerInterface.BoardServerInterface;
+
+namespace TelriVio.Tests
+{
+    /// <summary>The screens and the sliding panel (jobs 17 and 23 to 30) through what lies beneath their windows.</summary>
+    [Collection("Server")]
+    public class ScreensTests : IDisposable
+    {
+        private const int Year = 1, Month = 2, City = 3, Region = 4, Product = 5, Revenue = 1, Units = 2;
+        private readonly DataDictionary _dd;
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public ScreensTests()
+        {
+            Server.Data = null;
+            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
+            host.SetPassword("admin123");
+            Server.Connect(false, host);
+            BoardContext.Current.ClearCache();
+            BoardContext.Current.AvailableDatabases = new ObservableCollection<string>(Server.Connection.AvailableDatabases);
+            ServiceLocator.DataDictionaryService = BoardContext.Current;
+            ServiceLocator.BoardServerService = new BoardServerService();
+            ServiceLocator.BackgroundWorkerService = new BackgroundWorkerService();
+            _dd = BoardContext.Current.GetDataDictionary("Sales");
+            Directory.CreateDirectory(_folder);
+        }
+
+        public void Dispose()
+        {
+            Server.Disconnect();
+            Directory.Delete(_folder, true);
+        }
+
+        private InfocubeBlock CubeBlock(int cube, int position)
+        {
+            return new InfocubeBlock { Cube = _dd.GetCube(cube), DatabaseName = "Sales", Position = position };
+        }
+
+        [Fact]
+        public void DescribedScreenIsKeptWithItsCapsuleAndTheCrawlerFindsItByItsDescription()
+        {
+            var capsule = new Capsule();
+            var screen = CapsuleManager.AddScreen(capsule, Guid.NewGuid(), "Overview", "Sales", Guid.Empty);
+            screen.Description = "Revenue by region";
+            Assert.True(CapsuleManager.SaveCapsuleAs(capsule, "Sales\\Board.cpsx", LocationEnum.Remote));
+
+            Assert.Equal("Revenue by region", CapsuleManager.OpenCapsule("Sales\\Board.cpsx", LocationEnum.Remote).Screens[screen.Guid].Description);
+            var found = Server.CrawlerFind("Sales", "region");
+            var byScreen = (CrawlerScreenResult)found[CrawlerSourceEnum.Screens].Single().Second;
+            Assert.Equal(new object[] { screen.Guid, "Board", "Sales\\Board.cpsx", ScreenInfoSourceEnum.Description, true },
+                new object[] { byScreen.ScreenID, byScreen.CpsxName, byScreen.CapsuleFullPath, byScreen.ScreenInfoSource, byScreen.ScreenHasAnnotation });
+            Assert.Equal(Region, ((CrawlerEntityResult)found[CrawlerSourceEnum.Entities].Single().Second).EntityIdx);
+            Assert.Empty(Server.CrawlerFind("Finance", "region")[CrawlerSourceEnum.Screens]);
+        }
+
+        [Fact]
+        public void CrawlerSearchOfTheDatabaseSendsWhatItFound()
+        {
+            var crawler = new CrawlerViewModel { ItemsFilter = "bo" };
+            var done = new ManualResetEvent(false);
+            List<ICrawlerResult> results = null;
+            Messenger.Default.Register<CrawlerResultsMessage>(this, m => { results = m.Results; done.Set(); });
+            try
+            {
+                crawler.Database = "Sales";
+                Assert.True(done.WaitOne(5000));
+            }
+            finally
+            {
+                Messenger.Default.Unregister<CrawlerResultsMessage>(this);
+                crawler.Cleanup();
+            }
+            var member = results.OfType<CrawlerMemberResult>().Single();
+            Assert.Equal(new object[] { "Sales", City, 4, "Boston" }, new object[] { member.DBName, member.EntityIdx, member.MemberIdx, member.Name });
+            Assert.NotEqual(Guid.Empty, member.ID);
+            var dragged = (EntityMemberReportConfiguratorItem)member.ToReportConfigurationItem();
+            Assert.Equal(new[] { City, 4 }, new[] { dragged.EntityIdx, dragged.MemberIdx });
+        }
+
+        [Fact]
+        public void MemberFoundIsPlacedInItsHierarchiesAndDrilledDownFromItsEntity()
+        {
+            var january = Server.RelationsMoreAggregateGetIdxs("Sales", Month, 3);
+            Assert.Equal(new[] { Year }, january.Keys);
+            Assert.Equal(2, january[Year]);
+            Assert.Equal(1, Server.RelationsMoreAggregateGetIdxs("Sales", City, 2)[Region]);
+
+            var drill = Server.CrawlerGetLayout("Sales", Region);
+            Assert.Equal(new[] { City }, drill.ByRowIdx);
+            Assert.Equal(new[] { Revenue }, drill.BlocksDisplayTable.OfType<InfocubeBlock>().Select(b => b.CubeIdx));
+            var select = Server.CrawlerGetSelect("Sales", Region, 1).Selections["Sales"].Single();
+            Assert.Equal(new[] { Region, 1 }, new[] { select.EntityIdx, select.ElementsList.Single().ElementIdx });
+        }
+
+        [Fact]
+        public void EntitiesAddedByRowAndByColumnMoveBetweenTheAxes()
+        {
+            var layout = new CoreLayout { DatabaseName = "Sales" };
+            LayoutUtilities.AddEntityByRow(City, layout, _dd);
+            LayoutUtilities.AddEntityByCol(Year, layout, _dd);
+            LayoutUtilities.AddEntityByCol(City, layout, _dd);
+            LayoutUtilities.AddEntityByRow(99, layout, _dd);
+
+            Assert.Empty(layout.ByRowIdx);
+            Assert.Equal(new[] { "Year", "City" }, LayoutUtilities.GetColEntities(layout).Select(e => e.Description));
+            Assert.Equal(new[] { Year, City }, layout.Entities);
+        }
+
+        [Fact]
+        public void LayoutCanHaveOnItsAxesOnlyWhatItsCubesReach()
+        {
+            var layout = new CoreLayout { DatabaseName = "Sales" };
+            Assert.Equal(new[] { Year, Month, City, Region, Product }, LayoutAnalysis.LayoutAnalysis.GetLayoutAxes(_dd, layout, false));
+            layout.AddBlockNoNotify(CubeBlock(Units, 0));
+            Assert.Equal(new[] { Year, Month, Product }, LayoutAnalysis.LayoutAnalysis.GetLayoutAxes(_dd, layout, false));
+            Assert.Equal(new[] { Month, Product }, LayoutAnalysis.LayoutAnalysis.GetLayoutAxes(_dd, layout, true));
+        }
+
+        [Fact]
+        public void LayoutPanelGroupsTheDatabaseAndSearchesItsItems()
+        {
+            var functions = new[] { Tuple.Create("Rank", 0) };
+            var tree = ReportConfiguratorViewModelUtils.GetReportConfigurationItems("Sales", _dd.GetCubes(), _dd.GetCubesGroups(), _dd.GetEntities(), _dd.GetEntitiesGroups(), functions, true, "re", s => s);
+            Assert.Equal(new[] { "Cubes", "Entities", "Functions" }, tree.Select(t => t.Name));
+            Assert.Equal(new[] { "Revenue", "Units", "Average price" }, tree[0].Children.Single().Children.Select(c => c.Name));
+            Assert.False(tree[1].Children.Single().IsDragDropEnabled);
+
+            var found = ReportConfiguratorViewModelUtils.GetReportConfigurationItemsWithoutGroups("Sales", _dd.GetCubes(), _dd.GetCubesGroups(), _dd.GetEntities(), _dd.GetEntitiesGroups(), functions, false, "re", s => s);
+            Assert.Equal(new[] { "Revenue", "Region" }, found.Select(f => f.Name));
+            Assert.Equal(Region, ((EntityReportConfiguratorItem)found.Last()).Idx);
+        }
+
+        [Fact]
+        public void LayoutExecutedOverTheStandInSumsTheCellsByItsAxesUnderTheSelection()
+        {
+            var layout = new CoreLayout { DatabaseName = "Sales", ByRowIdx = { Region } };
+            layout.AddBlockNoNotify(CubeBlock(Revenue, 0));
+            layout.AddBlockNoNotify(new AlgorithmBlock { Algorithm = "a/10", DatabaseName = "Sales", Position = 1 });
+            layout.AddBlockNoNotify(new RankingBlock { RankingFunction = RankingFunctionsEnum.PercentOfTotal, DatabaseName = "Sales", Position = 2 });
+
+            var values = Server.ExecuteLayout(layout, new ClientFilters()).Values;
+            Assert.Equal(new object[] { "Europe", 1650.0, 165.0, 1650 / 32.5 }, Enumerable.Range(1, 4).Select(c => values[2, c]));
+            Assert.Equal(new object[] { "North America", 1600.0, 160.0 }, Enumerable.Range(1, 3).Select(c => values[3, c]));
+            Assert.Equal(new object[] { 3250.0, 325.0, null }, Enumerable.Range(2, 3).Select(c => values[1, c]));
+
+            var filters = new ClientFilters();
+            filters.Selections["Sales"] = new List<UserSelection> { new UserSelection(Year, UserSelectionMode.Include) { ElementsList = { new UserSelectionElement(2) } } };
+            var selected = Server.ExecuteLayout(layout, filters).Values;
+            Assert.Equal(new object[] { "Europe", 150.0, "North America", 1600.0 }, new[] { selected[2, 1], selected[2, 2], selected[3, 1], selected[3, 2] });
+        }
+
+        [Fact]
+        public void TileShowsTheTotalOfItsValueBlock()
+        {
+            var label = new ValueControlLayout("Sales");
+            var block = CubeBlock(Units, 0);
+            label.CoreLayout.AddBlockNoNotify(block);
+
+            var response = ServiceLocator.BoardServerService.ExecuteLayout(label.CoreLayout, new ClientFilters(), null, Guid.Empty, "Tile");
+            Assert.Equal(block.ID, label.ValueCubeId);
+            Assert.Equal((21.0).ToString("#,##0.##"), LayoutUtilities.GetValueToDisplay(label, response, ValueToDisplayEnum.InitialValue));
+            Assert.Equal(string.Empty, LayoutUtilities.GetValueToDisplay(new ValueControlLayout("Sales"), response, ValueToDisplayEnum.InitialValue));
+        }
+
+        [Fact]
+        public void CartKeepsAMiniScreenSelectionWithItsPagesAsSelections()
+        {
+            var screenFilters = new ClientFilters();
+            screenFilters.Selections["Sales"] = new List<UserSelection> { new UserSelection(City, UserSelectionMode.Include) { ElementsList = { new UserSelectionElement(1) } } };
+            screenFilters.Pages["Sales"] = new List<UserSelection> { new UserSelection(Year, UserSelectionMode.Include) { ElementsList = { new UserSelectionElement(2) } } };
+
+            var kept = new ClientFilters { SelectionsData = screenFilters.SelectionsData };
+            kept.Pages.Clear();
+            kept = screenFilters.ConvertPagesIntoSelects(kept);
+            Assert.Equal(new[] { City, Year }, kept.Selections["Sales"].Select(s => s.EntityIdx));
+            Assert.Empty(kept.Pages);
+            Assert.Equal("My Desktop 3", NextCounterOfWords.GetNextCount(new List<string> { "My Desktops", "My Desktop 2", "Sales - 1", null }, "My Desktop "));
+        }
+
+        [Fact]
+        public void SelectionMergedReplacesTheOneOnItsEntityOrJoinsIt()
+        {
+            var filters = new ClientFilters();
+            ClientFilters.MergeFilters(filters, new UserSelection(City, UserSelectionMode.Include) { ElementsList = { new UserSelectionElement(1) } }, "Sales", false);
+            ClientFilters.MergeFilters(filters, new UserSelection(City, UserSelectionMode.Include) { ElementsList = { new UserSelectionElement(1), new UserSelectionElement(3) } }, "Sales", true);
+            Assert.Equal(new[] { 1, 3 }, filters.Selections["Sales"].Single().ElementsList.Select(e => e.ElementIdx));
+
+            ClientFilters.MergeFilters(filters, Server.CrawlerGetSelect("Sales", City, 4), "Sales", false);
+            Assert.Equal(new[] { 4 }, filters.Selections["Sales"].Single().ElementsList.Select(e => e.ElementIdx));
+        }
+
+        [Fact]
+        public void RoomDeletedLeavesTheBlackBoardAndItsSiteMap()
+        {
+            var blackBoard = new Capsule();
+            var room = CapsuleManager.AddScreen(blackBoard, Guid.NewGuid(), "My Desktop 1", "Sales", Guid.Empty);
+            var group = new SiteMapFolder("Rooms");
+            group.AddContainer(new SiteMapNode(room.Guid.ToString()));
+            blackBoard.SiteMapDefinition.Root.AddContainer(group);
+
+            CapsuleManager.DeleteScreen(blackBoard, room.Guid, ScreenType.MainBlackBoard);
+            Assert.Empty(blackBoard.Screens);
+            Assert.Empty(blackBoard.ScreenList);
+            Assert.Empty(group.Folders);
+        }
+    }
+}
