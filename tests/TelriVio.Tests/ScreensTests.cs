@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using BoardBaseClasses;
 using BoardCapsuleManager;
 using BoardClientLibrary;
@@ -35,7 +34,6 @@ namespace TelriVio.Tests
             BoardContext.Current.AvailableDatabases = new ObservableCollection<string>(Server.Connection.AvailableDatabases);
             ServiceLocator.DataDictionaryService = BoardContext.Current;
             ServiceLocator.BoardServerService = new BoardServerService();
-            ServiceLocator.BackgroundWorkerService = new BackgroundWorkerService();
             _dd = BoardContext.Current.GetDataDictionary("Sales");
             Directory.CreateDirectory(_folder);
         }
@@ -68,23 +66,26 @@ namespace TelriVio.Tests
             Assert.Empty(Server.CrawlerFind("Finance", "region")[CrawlerSourceEnum.Screens]);
         }
 
+        /// <summary>Runs the work at once, on the caller's thread.</summary>
+        private class InlineWorker : IBackgroundWorkerService
+        {
+            public void Execute<TInput, TOutput>(TInput argument, Func<TInput, TOutput> work, Action<TOutput> completed, Action<Exception> failed)
+            {
+                completed(work(argument));
+            }
+        }
+
         [Fact]
         public void CrawlerSearchOfTheDatabaseSendsWhatItFound()
         {
+            ServiceLocator.BackgroundWorkerService = new InlineWorker();
             var crawler = new CrawlerViewModel { ItemsFilter = "bo" };
-            var done = new ManualResetEvent(false);
             List<ICrawlerResult> results = null;
-            Messenger.Default.Register<CrawlerResultsMessage>(this, m => { results = m.Results; done.Set(); });
-            try
-            {
-                crawler.Database = "Sales";
-                Assert.True(done.WaitOne(5000));
-            }
-            finally
-            {
-                Messenger.Default.Unregister<CrawlerResultsMessage>(this);
-                crawler.Cleanup();
-            }
+            Messenger.Default.Register<CrawlerResultsMessage>(this, m => results = m.Results);
+            crawler.Database = "Sales";
+            Messenger.Default.Unregister<CrawlerResultsMessage>(this);
+            crawler.Cleanup();
+
             var member = results.OfType<CrawlerMemberResult>().Single();
             Assert.Equal(new object[] { "Sales", City, 4, "Boston" }, new object[] { member.DBName, member.EntityIdx, member.MemberIdx, member.Name });
             Assert.NotEqual(Guid.Empty, member.ID);
