@@ -1,17 +1,5 @@
 using System;
 
-namespace TelriVio
-{
-    public static class ReportConfiguratorViewModelUtils
-    {
-        /// <summary>Whether the text holds the value, compared as asked.</summary>
-        public static bool Contains(string text, string value, StringComparison comparison)
-        {
-            return text != null && text.IndexOf(value, comparison) >= 0;
-        }
-    }
-}
-
 namespace TelriVio.FastTrack
 {
     using ViewModel;

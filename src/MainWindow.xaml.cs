@@ -26,6 +26,7 @@ namespace TelriVio
             RegisterCapsules();
             RegisterValetCommands();
             RegisterPrint();
+            RegisterScreens();
         }
 
         /// <summary>Every window (the dialogs too) passes the command to the main window.</summary>
@@ -45,6 +46,7 @@ namespace TelriVio
         public MainWindow()
         {
             InitializeComponent();
+            InitializeScreens();
             foreach (var button in Ribbon.Children.OfType<ActiproSoftware.Windows.Controls.Ribbon.Controls.Button>())
                 AddQuickAccessMenu(button);
             UpdateConnectionState();

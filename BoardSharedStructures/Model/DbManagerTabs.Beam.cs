@@ -139,6 +139,11 @@ namespace BoardSharedStructures
         }
 
         public DataDictionary DataDictionary { get; private set; }
+
+        public string Database
+        {
+            get { return DataDictionary.DatabaseName; }
+        }
     }
 
     /// <summary>A procedure the view model with that id started has ended.</summary>
