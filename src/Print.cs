@@ -95,19 +95,3 @@ namespace EvvaRex
 
 // Imported by the print dialog, which uses none of its types.
 namespace Procedures.Action { }
-
-namespace BoardUtilities
-{
-    /// <summary>Which sides of a cell the border picker draws.</summary>
-    public enum CellBorderEum
-    {
-        NONE,
-        ALL,
-        TOP,
-        LEFT,
-        BOTTOM,
-        RIGHT,
-        TOPANDBOTTOM,
-        LEFTANDRIGHT
-    }
-}
