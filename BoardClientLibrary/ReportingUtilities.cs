@@ -4,7 +4,7 @@ using BoardSharedStructures;
 
 namespace BoardClientLibrary
 {
-    public static class ReportingUtilities
+    public static partial class ReportingUtilities
     {
         /// <summary>Asks the user for a printer and its page set-up; false when the user cancels.</summary>
         public static bool ConfigurePrinterSettings(out BoardPrintJobSettings settings)

@@ -4,7 +4,7 @@ namespace BoardSharedStructures
 {
     /// <summary>A task running on the server.</summary>
     [Serializable]
-    public class BoardTaskInfo
+    public partial class BoardTaskInfo
     {
         public Guid TaskGuid { get; set; }
 

@@ -35,6 +35,15 @@ namespace TelriVio
             Close();
         }
 
+        /// <summary>Closes the window as that closing button would; without validation the content cannot keep it open.</summary>
+        public void Close(Button closingButton, bool validate)
+        {
+            _skipClosingValidation = !validate;
+            Close(closingButton);
+        }
+
+        private bool _skipClosingValidation;
+
         private void ClosingButton_Click(object sender, RoutedEventArgs e)
         {
             var button = (Button)sender;
@@ -49,7 +58,7 @@ namespace TelriVio
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             var validated = Content as IDialogWithIsClosingValidation;
-            if (validated != null && !validated.IsClosingDialogValid(_clickedClosingButton, this))
+            if (validated != null && !_skipClosingValidation && !validated.IsClosingDialogValid(_clickedClosingButton, this))
             {
                 _clickedClosingButton = null;
                 e.Cancel = true;

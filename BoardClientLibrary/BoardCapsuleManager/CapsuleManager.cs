@@ -16,7 +16,7 @@ namespace BoardCapsuleManager
     /// Creates, reads and writes capsules, kept as files on disk or in the server's capsule tree, and
     /// opens, saves and closes their screens.
     /// </summary>
-    public static class CapsuleManager
+    public static partial class CapsuleManager
     {
         public const string Extension = ".cpsx";
 

@@ -128,6 +128,12 @@ namespace BoardSharedStructures.Grouping
 
         public AdvancedObservableDataModel<T> AdvancedObservableDataModel { get; } = new AdvancedObservableDataModel<T>();
 
+        /// <summary>The group's items.</summary>
+        public IList ObservableCollection
+        {
+            get { return AdvancedObservableDataModel.ObservableCollection; }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public override string ToString()

@@ -11,7 +11,7 @@ namespace BoardSharedStructures
     /// Entities and cubes are kept by index and read from the database's data dictionary.
     /// </summary>
     [Serializable]
-    public abstract class Block : INotifyPropertyChanged
+    public abstract partial class Block : INotifyPropertyChanged
     {
         private string _heading;
         private int _position;

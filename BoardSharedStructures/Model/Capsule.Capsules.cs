@@ -269,16 +269,3 @@ namespace BoardUtilities
         Guid OwnerScreen { get; set; }
     }
 }
-
-namespace Procedures
-{
-    /// <summary>The procedure a screen runs when it closes.</summary>
-    [Serializable]
-    public abstract class OnCloseCoreProcedure
-    {
-        /// <summary>Whether it runs only when the screen was changed.</summary>
-        public bool ExecuteOnlyOnChanged { get; set; }
-
-        public abstract void Run(BoardSharedStructures.ClientFilters filters);
-    }
-}

@@ -90,27 +90,27 @@ namespace BoardSharedStructures
     [System.Serializable]
     public partial class CubeVersion
     {
-        public short Version { get; set; }
-        public List<CubeVersionDimension> Dimensions { get; set; } = new List<CubeVersionDimension>();
+        public short VersionNumber { get; set; }
+        public List<Dimension> Dimensions { get; set; } = new List<Dimension>();
         /// <summary>The ROLAP protocol of a version kept in an SQL table; 0 for none.</summary>
         public int ProtocolIdx { get; set; }
     }
 
     [System.Serializable]
-    public partial class CubeVersionDimension
+    public partial class Dimension
     {
         public int EntityIdx { get; set; }
     }
 
     public partial class Cube
     {
-        public List<CubeVersion> Versions { get; set; } = new List<CubeVersion>();
+        public CubeVersionCollection Version { get; set; } = new CubeVersionCollection();
 
         /// <summary>A version of the cube; while none is defined, version 1 is the cube's structure.</summary>
         public CubeVersion ExtractVersion(short version)
         {
-            return Versions.FirstOrDefault(v => v.Version == version)
-                ?? new CubeVersion { Version = version, Dimensions = Structure.Select(e => new CubeVersionDimension { EntityIdx = e }).ToList() };
+            return Version.Contains(version) ? Version[version]
+                : new CubeVersion { VersionNumber = version, Dimensions = Structure.Select(e => new Dimension { EntityIdx = e }).ToList() };
         }
     }
 

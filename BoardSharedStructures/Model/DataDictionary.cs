@@ -73,7 +73,11 @@ namespace BoardSharedStructures
         OnlyCode,
         CODE_ONLY = OnlyCode,
         OnlyDescription,
-        DESC_ONLY = OnlyDescription
+        DESC_ONLY = OnlyDescription,
+        ByType = OnlyCode,
+        ByDesc = OnlyDescription,
+        /// <summary>The entity stands for the total of its members (the ALL entry of the lists).</summary>
+        Sum
     }
 
     /// <summary>A dimension of a database (Day, Month, City, Region, Product...), with its place in the hierarchies.</summary>

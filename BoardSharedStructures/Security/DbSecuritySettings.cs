@@ -6,6 +6,8 @@ namespace BoardSharedStructures.Security
     {
         ReadOnly,
         ReadAndWrite,
+        ReadWrite = ReadAndWrite,
+        Editable = ReadAndWrite,
         FullAccess,
         ProfileBased,
         Administration,

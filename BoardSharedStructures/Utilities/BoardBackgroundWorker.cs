@@ -4,7 +4,10 @@ using System.ComponentModel;
 namespace BoardUtilities
 {
     public delegate void SimpleEvent(object sender, EventArgs e);
+}
 
+namespace BoardSharedStructures
+{
     public delegate void OperationCallback();
 }
 
@@ -38,10 +41,6 @@ namespace BoardSilverlightSharedStructures
 
     public delegate void BoardDoWorkEventHandler<TInput, TOutput>(object sender, DoWorkEventArgs<TInput, TOutput> e);
 
-    public delegate void RunWorkerCompletedDelegate<TOutput>(TOutput result);
-
-    public delegate void RunWorkerFailedDelegate<TOutput>(TOutput result);
-
     /// <summary>
     /// Runs DoWork on a pool thread and raises the completion on the thread that started it (the
     /// window's, when one started it). A failed work raises RunWorkerFailed when someone listens to
@@ -56,6 +55,17 @@ namespace BoardSilverlightSharedStructures
         public event RunWorkerCompletedEventHandler RunWorkerCompleted;
 
         public event RunWorkerCompletedEventHandler RunWorkerFailed;
+
+        public bool WorkerSupportsCancellation { get; set; }
+
+        /// <summary>Set by AbortImmediately; a work that loops checks it between its steps.</summary>
+        public bool CancellationPending { get; private set; }
+
+        /// <summary>Asks the work to stop at its next check, without waiting for it.</summary>
+        public void AbortImmediately()
+        {
+            CancellationPending = WorkerSupportsCancellation;
+        }
 
         public void RunWorkerAsync()
         {

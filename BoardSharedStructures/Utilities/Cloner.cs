@@ -21,11 +21,13 @@ namespace BoardUtilities
             }
         }
 
-        /// <summary>Copies an object through its XAML form, so only its public properties are kept.</summary>
+        /// <summary>Copies an object through its XAML form, so only its public properties are kept; an object that copies itself (ICloneable) gives its own copy.</summary>
         public static T XamlClone<T>(this T source)
         {
             if (source == null)
                 return default(T);
+            if (source is System.ICloneable)
+                return (T)((System.ICloneable)source).Clone();
             return (T)XamlReader.Parse(XamlWriter.Save(source));
         }
     }

@@ -4,7 +4,7 @@ namespace BoardSharedStructures
 {
     /// <summary>An error the client reports to the user with its message.</summary>
     [Serializable]
-    public class BoardClientException : Exception
+    public partial class BoardClientException : Exception
     {
         public BoardClientException(string message) : base(message) { }
         public BoardClientException(string message, Exception inner) : base(message, inner) { }

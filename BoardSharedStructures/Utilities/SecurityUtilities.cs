@@ -66,6 +66,10 @@ namespace BoardSharedStructures
             _extendedDescription = extendedDescription;
         }
 
+        public BoardServerException(string message, BoardErrorCodes errorCode) : this(message, BoardExceptionDescription.GetErrorDescription(errorCode))
+        {
+        }
+
         public string GetExtendedDescription()
         {
             return _extendedDescription;

@@ -1404,7 +1404,7 @@ namespace EvvaRex.BoardProcedures
 
                     // Controls are matched by full type name, so both the classic and the
                     // DevExpress grid data views qualify without a reference to their types.
-                    m_dataviews = screen.PageDesigner.AllChildren.FindAll(x => x.GetType().ToString() == "BoardToolbox.Controls.DataViewControl"
+                    m_dataviews = screen.PageDesigner.AllChildren.OfType<UIElement>().ToList().FindAll(x => x.GetType().ToString() == "BoardToolbox.Controls.DataViewControl"
                                                                             || x.GetType().ToString() == "BoardToolbox.Controls.DXGrid.DXDataViewControl");
                 }
                 else
@@ -2565,11 +2565,9 @@ namespace EvvaRex.BoardProcedures
         /// </summary>
         private void OpenPrintDialog_Click(object sender, RoutedEventArgs e)
         {
-            // The dialog starts from the action's own printer settings, or from the client
-            // defaults when the action has none. The action keeps a copy only when the user
-            // confirms.
+            // The action keeps the chosen settings only when the user confirms.
             var settings = PrintJobSettings ?? ClientSettings.Default.PrintSettings;
-            if(ReportingUtilities.ConfigurePrinterSettings(ref settings))
+            if(ReportingUtilities.ConfigurePrinterSettings(out settings))
                 PrintJobSettings = settings;
 
         }

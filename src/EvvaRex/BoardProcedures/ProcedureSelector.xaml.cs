@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using BoardSharedStructures;
 using BoardUtilities.Globalization;
+using BoardException = BoardSharedStructures.BoardClientException;
 
 
 namespace EvvaRex.BoardProcedures

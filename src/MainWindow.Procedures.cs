@@ -1,0 +1,6 @@
+namespace TelriVio
+{
+    public partial class MainWindow
+    {
+    }
+}
