@@ -99,3 +99,22 @@ namespace BoardProcedures.DataFlow.Kino { }
 namespace Security { }
 namespace Utilities { }
 namespace Board { }
+
+namespace EvvaRex.BoardProcedures
+{
+    /// <summary>Whether two steps are the same step (the same ID): the step the debug window shows next is highlighted.</summary>
+    public class SameActionConverter : IMultiValueConverter
+    {
+        public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
+        {
+            var first = values[0] as Procedures.Action.IAction;
+            var second = values[1] as Procedures.Action.IAction;
+            return first != null && second != null && first.ID == second.ID;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

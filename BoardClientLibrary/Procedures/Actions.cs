@@ -112,7 +112,12 @@ namespace Procedures.Action
             context = new ProcedureContext(null, Cloner.Clone(BoardContext.Current.ClientFilters));
             Run(context);
             if (context.Log.Count > 0)
-                WorkspaceCommands.ShowNotification.Execute(new Notification(string.Join(Environment.NewLine, context.Log)), BoardContext.Current.MainWindow);
+                ShowLog(context);
+        }
+
+        private static void ShowLog(ProcedureContext context)
+        {
+            WorkspaceCommands.ShowNotification.Execute(new Notification(string.Join(Environment.NewLine, context.Log)), BoardContext.Current.MainWindow);
         }
 
         protected abstract void Run(ProcedureContext context);
@@ -706,17 +711,6 @@ namespace Procedures.Action
 
         /// <summary>The printer and page set-up; null for the client's default (ClientSettings.PrintSettings).</summary>
         public BoardPrintJobSettings PrintJobSettings { get; set; }
-
-        protected System.Windows.FrameworkElement CurrentScreen
-        {
-            get
-            {
-                var screen = BoardContext.Current.CurrentScreen;
-                if (screen == null || screen.PageDesigner == null)
-                    throw new BoardClientException(Localize.Me("There is no screen to print."));
-                return (System.Windows.FrameworkElement)screen.PageDesigner;
-            }
-        }
     }
 
     public class PrintScreenAction : AbstractPrintAction
@@ -732,7 +726,7 @@ namespace Procedures.Action
                 dialog.PrintTicket.PageOrientation = settings.Landscape ? System.Printing.PageOrientation.Landscape : System.Printing.PageOrientation.Portrait;
                 dialog.PrintTicket.CopyCount = settings.Copies;
             }
-            dialog.PrintVisual(CurrentScreen, BoardContext.Current.CurrentScreen.ScreenName);
+            dialog.PrintVisual(ProcedureSteps.CurrentScreen(), BoardContext.Current.CurrentScreen.ScreenName);
             context.Log.Add(string.Format(Localize.Me("Screen {0} printed."), BoardContext.Current.CurrentScreen.ScreenName));
         }
     }
@@ -747,7 +741,7 @@ namespace Procedures.Action
     {
         protected override void Run(ProcedureContext context)
         {
-            var screen = CurrentScreen;
+            var screen = ProcedureSteps.CurrentScreen();
             if (PrintType == PrintType.Excel)
             {
                 var lines = BoardContext.Current.CurrentScreen.PageDesigner.AllChildren.OfType<IBoardToolboxControlWithLayout>().Where(c => c.Layout != null)

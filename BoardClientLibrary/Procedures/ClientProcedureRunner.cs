@@ -103,35 +103,47 @@ namespace Procedures
         }
 
         /// <summary>
-        /// Runs the steps on this thread; the steps of the client go through onClient when it is given. A step with a
-        /// breakpoint, or any step while stepping, first opens the debug window (WorkspaceCommands.DebugProcedure).
+        /// Runs the steps on this thread, as a task of the server that tells which step runs; the steps of the client go
+        /// through onClient when it is given. A step with a breakpoint, or any step while stepping, first goes to onBreak
+        /// (by default the debug window, WorkspaceCommands.DebugProcedure), which says how to go on.
         /// </summary>
-        public static ProcedureContext RunSteps(Procedure procedure, ClientFilters filters, Action<System.Action> onClient = null)
+        public static ProcedureContext RunSteps(Procedure procedure, ClientFilters filters, Action<System.Action> onClient = null, Action<DebugProcedureCommandsArgs> onBreak = null)
         {
             var context = new ProcedureContext(procedure, Cloner.Clone(filters));
-            PushFirstFrom(context, 0);
-            while (!context.IsStopped && context.CallStack.Count > 0)
+            onBreak = onBreak ?? (a => WorkspaceCommands.DebugProcedure.Execute(a, BoardContext.Current.MainWindow));
+            int steps = Math.Max(1, procedure.ItemList.Count), done = 0;
+            var task = Server.BeginProcedureTask(procedure.Description ?? procedure.Name);
+            try
             {
-                var action = (ISimpleAction)context.CallStack.Peek();
-                if (!action.IsDisabled && (action.IsBreakpointEnabled || context.IsStepping))
+                PushFirstFrom(context, 0);
+                while (!context.IsStopped && context.CallStack.Count > 0)
                 {
-                    var args = new DebugProcedureCommandsArgs { Context = context, CurrentAction = action };
-                    Invoke(onClient, () => WorkspaceCommands.DebugProcedure.Execute(args, BoardContext.Current.MainWindow));
-                    context.IsStepping = args.ContinueDebugAction == ContinueDebugAction.Next;
-                    if (args.ContinueDebugAction == ContinueDebugAction.Stop || context.CallStack.Count == 0)
-                        break;
-                    // The debug window may have replaced the procedure and its call stack with the saved one.
-                    action = (ISimpleAction)context.CallStack.Peek();
+                    var action = (ISimpleAction)context.CallStack.Peek();
+                    if (!action.IsDisabled && (action.IsBreakpointEnabled || context.IsStepping))
+                    {
+                        var args = new DebugProcedureCommandsArgs { Context = context, CurrentAction = action };
+                        Invoke(onClient, () => onBreak(args));
+                        context.IsStepping = args.ContinueDebugAction == ContinueDebugAction.Next;
+                        if (args.ContinueDebugAction == ContinueDebugAction.Stop || context.CallStack.Count == 0)
+                            break;
+                        // The debug window may have replaced the procedure and its call stack with the saved one.
+                        action = (ISimpleAction)context.CallStack.Peek();
+                    }
+                    context.JumpTo = null;
+                    if (!action.IsDisabled)
+                    {
+                        Server.UpdateProcedureTask(task, (byte)Math.Min(99, 100 * done++ / steps), action.ToString());
+                        if (action.GetProcedureExecutionSide() == ProcedureExecutionSide.Client)
+                            Invoke(onClient, () => action.Execute(context));
+                        else
+                            action.Execute(context);
+                    }
+                    Advance(context);
                 }
-                context.JumpTo = null;
-                if (!action.IsDisabled)
-                {
-                    if (action.GetProcedureExecutionSide() == ProcedureExecutionSide.Client)
-                        Invoke(onClient, () => action.Execute(context));
-                    else
-                        action.Execute(context);
-                }
-                Advance(context);
+            }
+            finally
+            {
+                Server.EndProcedureTask(task);
             }
             return context;
         }
@@ -280,6 +292,15 @@ namespace Procedures.Action
             yield return string.Join(",", response.Headings.Select(cell));
             foreach (var row in response.Rows)
                 yield return string.Join(",", row.Headings.Select(cell).Concat(row.Values.Select(v => v.HasValue ? v.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : "")));
+        }
+
+        /// <summary>The drawn current screen, which print and export steps act on.</summary>
+        public static FrameworkElement CurrentScreen()
+        {
+            var screen = BoardContext.Current.CurrentScreen;
+            if (screen == null || screen.PageDesigner == null)
+                throw new BoardClientException(Localize.Me("There is no screen to print."));
+            return (FrameworkElement)screen.PageDesigner;
         }
 
         /// <summary>A PNG picture of the element as it is drawn.</summary>

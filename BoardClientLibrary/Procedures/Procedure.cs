@@ -150,10 +150,22 @@ namespace Procedures
     /// <summary>Writes procedures and their steps as XML (a DataContractSerializer document) and reads them back.</summary>
     public class ProcedureSerializer : IProcedureSerializer
     {
-        private static readonly Type[] KnownTypes = typeof(AbstractAction).Assembly.GetTypes()
-            .Where(t => typeof(ISimpleAction).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract)
-            .Concat(typeof(Block).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && (typeof(Block).IsAssignableFrom(t) || typeof(UserSelection).IsAssignableFrom(t) || typeof(CoreProcedure).IsAssignableFrom(t))))
-            .ToArray();
+        /// <summary>The kinds of steps, and the kinds of the blocks, selections and trigger procedures they hold.</summary>
+        private static readonly Type[] KnownTypes =
+        {
+            typeof(PlaceholderAction), typeof(SelectionAction), typeof(InteractiveSelectionAction), typeof(SelectEntityBasedOnCubeAction),
+            typeof(BlockSelectionAction), typeof(SaveCurrentSelectionAction), typeof(ASCIIDataReaderAction), typeof(SQLDataReaderAction),
+            typeof(SAPDataReaderAction), typeof(BoardConnectorDataReaderAction), typeof(ExecuteValetAction), typeof(DataFlowAction),
+            typeof(NexelWriteBackAction), typeof(ClearCubeAction), typeof(CubeAlignAction), typeof(ClearEntityAction),
+            typeof(NormalizeTreeAction), typeof(CreateDataMartAction), typeof(ServerCommandAction), typeof(ExtractCubeAction),
+            typeof(ExtractEntityAction), typeof(ExtractTreeAction), typeof(GoToGroupAction), typeof(IfThenElseAction),
+            typeof(ShowMessageAction), typeof(CallProcedureAction), typeof(WriteInLogAction), typeof(CompareFileAction),
+            typeof(GoToScreenAction), typeof(GoToCapsuleAction), typeof(PrintScreenAction), typeof(ExportScreenAction),
+            typeof(LayoutExportAction), typeof(RefreshOfficeFilesAction), typeof(BroadcastingAction), typeof(BroadcastingActionTXT),
+            typeof(InfocubeBlock), typeof(AlgorithmBlock), typeof(RankingBlock), typeof(EntityBlock),
+            typeof(RuleBlock), typeof(PlaceholderBlock), typeof(DynamicUserSelection), typeof(OnOpenCoreProcedure),
+            typeof(OnCloseCoreProcedure), typeof(PagerTriggerCoreProcedure)
+        };
 
         private static DataContractSerializer Serializer(Type type)
         {

@@ -129,6 +129,7 @@ namespace BoardSharedStructures.Grouping
         public AdvancedObservableDataModel<T> AdvancedObservableDataModel { get; } = new AdvancedObservableDataModel<T>();
 
         /// <summary>The group's items.</summary>
+        [System.Runtime.Serialization.IgnoreDataMember]
         public IList ObservableCollection
         {
             get { return AdvancedObservableDataModel.ObservableCollection; }
@@ -214,6 +215,7 @@ namespace BoardSharedStructures.Grouping
         }
 
         /// <summary>Every item, group by group.</summary>
+        [System.Runtime.Serialization.IgnoreDataMember]
         public List<T> ItemList
         {
             get { return AdvancedObservableDataModel.ObservableDataModel.SelectMany(g => g.AdvancedObservableDataModel.ObservableDataModel).ToList(); }

@@ -127,6 +127,12 @@ namespace Procedures
     {
         PagerTriggerCoreProcedure OnSelectCoreProcedure { get; set; }
     }
+
+    /// <summary>A data view of a screen that runs a procedure when it opens.</summary>
+    public interface IDataViewWithTrigger
+    {
+        OnOpenCoreProcedure OnOpenCoreProcedure { get; set; }
+    }
 }
 
 namespace BoardSharedStructures

@@ -239,8 +239,14 @@ namespace BoardUtilities
                 {
                     return deserializer(text);
                 }
-                catch (Exception ex) when (attempt < 100 && (ex is System.Runtime.Serialization.SerializationException || ex is System.Xml.XmlException || ex is InvalidCastException))
+                catch (Exception caught) when (attempt < 100)
                 {
+                    // A deserializer that reads through reflection wraps the reader's error.
+                    var ex = caught;
+                    while (ex is System.Reflection.TargetInvocationException)
+                        ex = ex.InnerException;
+                    if (!(ex is System.Runtime.Serialization.SerializationException || ex is System.Xml.XmlException || ex is InvalidCastException))
+                        throw;
                     var match = Regex.Match(ex.Message, @"line (\d+),? position (\d+)", RegexOptions.IgnoreCase);
                     if (!match.Success)
                         throw;

@@ -144,6 +144,33 @@ namespace BoardServerInterface
             return Data.NexelConfigurations.Where(c => c.CoreLayout.DatabaseName == databaseName).Select(Cloner.Clone).ToList();
         }
 
+        /// <summary>Makes a procedure the client runs a task of the current user ("FLW.Procedure"); gives the task's Guid.</summary>
+        public static Guid BeginProcedureTask(string description)
+        {
+            var user = CurrentUser;
+            var task = new BoardTaskInfo { TaskGuid = Guid.NewGuid(), FullMethodName = "FLW.Procedure", UserName = user.Name, Started = DateTime.Now, TaskDescription = description, CurrentOperationDescription = description };
+            lock (Data.Tasks)
+                Data.Tasks.Add(task);
+            return task.TaskGuid;
+        }
+
+        /// <summary>Tells how far the procedure is, and which step it runs.</summary>
+        public static void UpdateProcedureTask(Guid taskGuid, byte percentCompleted, string step)
+        {
+            lock (Data.Tasks)
+                foreach (var task in Data.Tasks.Where(t => t.TaskGuid == taskGuid))
+                {
+                    task.PercentCompleted = percentCompleted;
+                    task.CurrentOperationDescription = step;
+                }
+        }
+
+        public static void EndProcedureTask(Guid taskGuid)
+        {
+            lock (Data.Tasks)
+                Data.Tasks.RemoveAll(t => t.TaskGuid == taskGuid);
+        }
+
         /// <summary>Runs a step as a task of the current user, so that the progress window follows it.</summary>
         private static T RunStep<T>(string databaseName, string step, string description, Func<ServerDatabase, T> run)
         {

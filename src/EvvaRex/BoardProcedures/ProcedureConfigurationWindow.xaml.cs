@@ -1109,9 +1109,9 @@ namespace EvvaRex.BoardProcedures
 
         public void Close()
         {
-            // With no database selected, locks are released for the capsule's procedures.
-            // Otherwise they are released for the selected database's procedures.
-            var proceduresToClose = String.IsNullOrEmpty(ProcedureSelector.DatabaseName) 
+            // With no database selected, locks are released for the capsule's procedures (when a
+            // capsule is open). Otherwise they are released for the selected database's procedures.
+            var proceduresToClose = String.IsNullOrEmpty(ProcedureSelector.DatabaseName) && BoardContext.Current.CurrentCapsule != null
                 ? BoardContext.Current.CurrentCapsule.ProceduresList 
                 : ProcedureSelector.DatabaseProcedures;
 
