@@ -325,7 +325,19 @@ namespace Procedures.Action
     /// <summary>Computes the cells of the target cube block from the layout's expression, on the selection.</summary>
     public class DataFlowAction : ServerAction
     {
-        public DataFlowLayout DataFlowLayout { get; set; } = new DataFlowLayout();
+        private DataFlowLayout _dataFlowLayout = new DataFlowLayout();
+
+        /// <summary>The layout of the step; a new one is on the step's database.</summary>
+        public DataFlowLayout DataFlowLayout
+        {
+            get
+            {
+                if (_dataFlowLayout.CoreLayout.DatabaseName == null)
+                    _dataFlowLayout.CoreLayout.DatabaseName = DatabaseName;
+                return _dataFlowLayout;
+            }
+            set { _dataFlowLayout = value; }
+        }
 
         /// <summary>Whether the calculation runs the way older servers ran it (not in high performance mode).</summary>
         public bool BackCompatible { get; set; }

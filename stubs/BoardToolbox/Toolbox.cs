@@ -57,6 +57,7 @@ namespace BoardToolbox
             var group = new ToolGroup { Name = "Objects" };
             group.Tools.Add(NewTool("Label", "LabelControl"));
             group.Tools.Add(NewTool("Shape", "ShapeControl"));
+            group.Tools.Add(NewTool("Pager", "PagerControl"));
             return new ToolBox { Groups = { group } };
         }
 

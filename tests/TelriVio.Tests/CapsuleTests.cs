@@ -176,8 +176,8 @@ namespace TelriVio.Tests
             Server.SaveColorCustomization("<CorporateColorConfigurations />");
 
             var read = new BoardToolbox.ToolBoxUtils().LoadToolModels(Server.GetToolboxCustomization());
-            Assert.Equal(new[] { "Label", "Shape" }, read.Select(m => m.Tool.ToolName));
-            Assert.Equal(new[] { 1, 0 }, read.Select(m => m.Tool.AvailableInWinClient));
+            Assert.Equal(new[] { "Label", "Shape", "Pager" }, read.Select(m => m.Tool.ToolName));
+            Assert.Equal(new[] { 1, 0, 1 }, read.Select(m => m.Tool.AvailableInWinClient));
             Assert.Equal("<Layout />", read[0].Layout);
             Assert.Equal("<CorporateColorConfigurations />", Server.GetColorCustomization());
 
