@@ -21,11 +21,6 @@ namespace BoardClientLibrary
             return template ? "PowerPoint templates (*.potx;*.pptx)|*.potx;*.pptx" : "PowerPoint presentations (*.pptx)|*.pptx";
         }
 
-        public static string GetExcelDialogFilter(bool template)
-        {
-            return template ? "Excel templates (*.xltx;*.xlsx)|*.xltx;*.xlsx" : "Excel workbooks (*.xlsx)|*.xlsx";
-        }
-
         public static string GetRTFDialogFilter()
         {
             return "Rich Text Format (*.rtf)|*.rtf";

@@ -31,7 +31,6 @@ namespace BoardSharedStructures.Grouping
         int Count { get; }
     }
 
-    [Serializable]
     public class AdvancedObservableDataModel<T> : IObservableDataModel
     {
         private readonly ObservableCollection<T> _items = new ObservableCollection<T>();
@@ -106,7 +105,6 @@ namespace BoardSharedStructures.Grouping
         public event PropertyChangedEventHandler PropertyChanged;
     }
 
-    [Serializable]
     public class Group<T> : IGroup, INotifyPropertyChanged where T : class, IItem
     {
         private string _description;
@@ -130,7 +128,13 @@ namespace BoardSharedStructures.Grouping
 
         public AdvancedObservableDataModel<T> AdvancedObservableDataModel { get; } = new AdvancedObservableDataModel<T>();
 
-        [field: NonSerialized]
+        /// <summary>The group's items.</summary>
+        [System.Runtime.Serialization.IgnoreDataMember]
+        public IList ObservableCollection
+        {
+            get { return AdvancedObservableDataModel.ObservableCollection; }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public override string ToString()
@@ -211,6 +215,7 @@ namespace BoardSharedStructures.Grouping
         }
 
         /// <summary>Every item, group by group.</summary>
+        [System.Runtime.Serialization.IgnoreDataMember]
         public List<T> ItemList
         {
             get { return AdvancedObservableDataModel.ObservableDataModel.SelectMany(g => g.AdvancedObservableDataModel.ObservableDataModel).ToList(); }

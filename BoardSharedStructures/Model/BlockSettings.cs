@@ -133,6 +133,8 @@ namespace BoardUtilities
     [Serializable]
     public class StringWrapper
     {
+        public StringWrapper() { }
+
         public StringWrapper(string value)
         {
             String = value;

@@ -269,23 +269,16 @@ namespace BoardServerInterface
 {
     public static partial class BoardServerInterface
     {
-        /// <summary>
-        /// Computes a layout by the first entity of its rows: a row per member, a column per block showing a cube, the
-        /// cube's values added up at the member.
-        /// </summary>
-        public static LayoutResponse ExecuteLayoutToSpread(CoreLayout coreLayout, Guid screenGuid, string databaseName, ClientFilters filters, object context, string userName, string password, Guid sessionGuid)
+        /// <summary>The layout's values as a table (as the forecasting reads them): the row entities' members, then a column per block.</summary>
+        private static DataTable TableOf(LayoutResponse response)
         {
-            ExecuteLayoutToSpread(coreLayout, screenGuid, databaseName, filters);
-            var database = Database(databaseName);
             var table = new DataTable();
-            int rows = coreLayout.ByRowIdx.FirstOrDefault();
-            table.Columns.Add(rows == 0 ? "" : database.EntityOf(rows).Description);
-            var blocks = coreLayout.BlocksDisplayTable.OfType<InfocubeBlock>().Where(b => b.Cube != null).ToList();
-            foreach (var block in blocks)
-                table.Columns.Add(string.IsNullOrEmpty(block.Heading) ? block.Cube.Description : block.Heading, typeof(double));
-            foreach (var member in rows == 0 ? new List<Element>() : database.ElementsOf(rows))
-                table.Rows.Add(new object[] { member.Description }.Concat(blocks.Select(b => (object)database.ValueAt(database.Cubes.First(c => c.Idx == b.Cube.Idx), rows, member.Idx))).ToArray());
-            return new LayoutResponse { Table = table };
+            int headings = response.Headings.Count - (response.Rows.Count > 0 ? response.Rows[0].Values.Count : 0);
+            for (int i = 0; i < response.Headings.Count; i++)
+                table.Columns.Add(response.Headings[i], i < headings ? typeof(string) : typeof(double));
+            foreach (var row in response.Rows)
+                table.Rows.Add(row.Headings.Cast<object>().Concat(row.Values.Select(v => (object)v ?? DBNull.Value)).ToArray());
+            return table;
         }
     }
 }
