@@ -4,16 +4,22 @@ using System.Windows.Documents;
 
 namespace BoardClientLibrary
 {
-    /// <summary>A RichTextBox whose document can be set through a binding.</summary>
+    /// <summary>A rich text box whose document can be bound.</summary>
     public class BindableRichTextBox : RichTextBox
     {
-        public static readonly DependencyProperty BoundDocumentProperty = DependencyProperty.Register("BoundDocument", typeof(FlowDocument), typeof(BindableRichTextBox),
-            new FrameworkPropertyMetadata(null, (d, e) => ((BindableRichTextBox)d).Document = (FlowDocument)e.NewValue ?? new FlowDocument()));
+        public static readonly new DependencyProperty DocumentProperty = DependencyProperty.Register("Document", typeof(FlowDocument), typeof(BindableRichTextBox),
+            new FrameworkPropertyMetadata(null, (d, e) =>
+            {
+                var box = (BindableRichTextBox)d;
+                var document = e.NewValue as FlowDocument ?? new FlowDocument();
+                if (!ReferenceEquals(((RichTextBox)box).Document, document))
+                    ((RichTextBox)box).Document = document;
+            }));
 
-        public FlowDocument BoundDocument
+        public new FlowDocument Document
         {
-            get { return (FlowDocument)GetValue(BoundDocumentProperty); }
-            set { SetValue(BoundDocumentProperty, value); }
+            get { return (FlowDocument)GetValue(DocumentProperty); }
+            set { SetValue(DocumentProperty, value); }
         }
     }
 }

@@ -1,42 +1,36 @@
-using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
-using System.Windows;
 using BoardSharedStructures;
 using BoardUtilities;
+using BoardUtilities.Globalization;
 
-namespace Procedures
+namespace Procedures.Action
 {
-    public static partial class ClientProcedureRunner
+    /// <summary>
+    /// Reads an OLAP cube of a connection into the database: the dimensions included become entities (with the levels
+    /// chosen), its measures cubes; the forced base entities structure the cubes, the forced measures are read too.
+    /// </summary>
+    public class MdxAction : ServerAction
     {
-        /// <summary>Runs the actions of the procedure under the selection; shows what the server reports.</summary>
-        public static void RunProcedure(Procedure procedure, ClientFilters filters)
+        public string ConnectionName { get; set; }
+        public string CubeName { get; set; }
+        /// <summary>Whether the connection is to SAP Business Warehouse (else to MS Analysis Services).</summary>
+        public bool IsBW { get; set; }
+        /// <summary>The dimensions included, each with the hierarchies (levels) chosen.</summary>
+        public Dictionary<string, List<string>> IncludedEntities { get; set; } = new Dictionary<string, List<string>>();
+        public List<StringWrapper> ForcedBaseEntities { get; set; } = new List<StringWrapper>();
+        public List<StringWrapper> ForcedMeasures { get; set; } = new List<StringWrapper>();
+
+        public void NotifyForcedBaseEntities()
         {
-            MouseManager.SetWait();
-            try
-            {
-                var reports = new List<string>();
-                foreach (var group in procedure.AdvancedObservableDataModel.ObservableDataModel)
-                    foreach (var mdx in group.ObservableCollection.OfType<Action.MdxAction>())
-                        reports.Add(BoardServerInterface.BoardServerInterface.RunFederator(mdx.DatabaseName, mdx.ConnectionName, mdx.CubeName, mdx.IncludedEntities.Keys.ToList(),
-                            mdx.ForcedBaseEntities.Select(f => f.String).ToList(), mdx.ForcedMeasures.Select(f => f.String).ToList()));
-                BoardMessageBox.Show(string.Join(Environment.NewLine, reports), procedure.Description, MessageBoxButton.OK, MessageBoxImage.Information, false);
-            }
-            finally
-            {
-                MouseManager.SetToNull();
-            }
+            NotifyPropertyChanged("ForcedBaseEntities");
+        }
+
+        /// <summary>Runs the federator of the server on the step's cube; its report goes to the procedure's log.</summary>
+        protected override void Run(ProcedureContext context)
+        {
+            context.Log.Add(BoardServerInterface.BoardServerInterface.RunFederator(DatabaseName, ConnectionName, CubeName, IncludedEntities.Keys.ToList(),
+                ForcedBaseEntities.Select(f => f.String).ToList(), ForcedMeasures.Select(f => f.String).ToList()));
         }
     }
 }
-
-namespace BoardClientLibrary
-{
-    /// <summary>A screen that edits an action of a procedure (the one its parts show).</summary>
-    public interface IActionContainer : INotifyPropertyChanged
-    {
-        Procedures.Action.ISimpleAction TempAction { get; set; }
-    }
-}
-

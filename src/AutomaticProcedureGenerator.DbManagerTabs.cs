@@ -5,17 +5,6 @@ using BoardUtilities;
 using EvvaRex.BoardProcedures;
 using Server = BoardServerInterface.BoardServerInterface;
 
-namespace Procedures
-{
-    /// <summary>How the procedure progress window behaves.</summary>
-    public enum ProcedureWindowEnum
-    {
-        OpenWindow,
-        ItemsLoad,
-        EndProcedureMustNotClose
-    }
-}
-
 namespace Procedures.Action
 {
     /// <summary>Runs on the server the procedures the client makes for one action (verify a database, align a cube...).</summary>

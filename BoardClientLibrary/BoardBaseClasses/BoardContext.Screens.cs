@@ -7,9 +7,6 @@ namespace BoardBaseClasses
 {
     public partial class BoardContext
     {
-        /// <summary>Whether the user may not change layouts (drag onto them).</summary>
-        public bool DenyLayout { get; set; }
-
         /// <summary>Runs again the layouts of the screen's controls on the database; controlId, when not empty, only that control's.</summary>
         public void InvalidateLayouts(Screen screen, Guid controlId, string databaseName)
         {

@@ -59,6 +59,7 @@ namespace BoardToolbox
             group.Tools.Add(NewTool("Shape", "ShapeControl"));
             group.Tools.Add(NewTool("Data View", "DataViewControl"));
             group.Tools.Add(NewTool("Chart", "ChartControl"));
+            group.Tools.Add(NewTool("Pager", "PagerControl"));
             return new ToolBox { Groups = { group } };
         }
 

@@ -242,7 +242,12 @@ namespace TelriVio.Tests
         {
             var dimensions = Server.DataReader_GetMdxDimensions("Sales", "Sales warehouse", "public.sales");
             Assert.Equal(new[] { "month", "city", "product" }, dimensions.Keys);
-            var report = Server.RunFederator("Sales", "Sales warehouse", "public.sales", dimensions.Keys.ToList(), new List<string>(), new List<string>());
+            // The federator procedure as the tab keeps it (read back), run as a procedure: its MDX step runs the server's federator.
+            var action = new Procedures.Action.MdxAction { DatabaseName = "Sales", ConnectionName = "Sales warehouse", CubeName = "public.sales", IncludedEntities = dimensions.Keys.ToDictionary(k => k, k => new List<string>()) };
+            var group = new Procedures.Action.ActionsGroup("Federator") { Actions = new List<Procedures.Action.ISimpleAction> { action } };
+            BoardSharedStructures.ServiceLocator.ProcedureSerializer = new Procedures.ProcedureSerializer();
+            var procedure = new Procedures.Procedure { Description = "Federator", ProcedureType = Procedures.ProcedureType.Federator, Groups = new List<Procedures.Action.ActionsGroup> { group } };
+            var report = Procedures.ClientProcedureRunner.RunSteps(BoardUtilities.SerializationHelper.DeserializeProcedureFromString(BoardUtilities.SerializationHelper.SerializeProcedureToString(procedure)), new BoardSharedStructures.ClientFilters()).Log.Single();
             Assert.Contains("3 rows read, 3 cells loaded into amount", report);
             var amount = Db().Cubes.Single(c => c.Name == "amount");
             Assert.Equal("2 3 5", amount.Structure);
