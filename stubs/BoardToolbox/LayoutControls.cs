@@ -142,12 +142,45 @@ namespace BoardToolbox.Controls
     }
 
     /// <summary>A grid of the layout's blocks by the members of its axes.</summary>
-    public class DataViewControl : LayoutControl, IBoardDataViewControl
+    public class DataViewControl : LayoutControl, IBoardDataViewControl, Procedures.IDataViewWithTrigger
     {
+        private bool _opened;
+
         public DataViewControl()
         {
             Width = 420;
             Height = 220;
+            Loaded += (s, e) =>
+            {
+                if (_opened || OnOpenCoreProcedure == null || BoardContext.Current.IsDesignMode)
+                    return;
+                _opened = true;
+                Procedures.ClientProcedureRunner.RunProcedure(OnOpenCoreProcedure, BoardContext.Current.ClientFilters, null, false);
+            };
+        }
+
+        /// <summary>The procedure the data view runs when it first opens (not in design mode).</summary>
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public Procedures.OnOpenCoreProcedure OnOpenCoreProcedure { get; set; }
+
+        /// <summary>The open trigger as text, the form the screen's XAML keeps it in.</summary>
+        public string TriggerData
+        {
+            get
+            {
+                if (OnOpenCoreProcedure == null)
+                    return null;
+                using (var stream = new MemoryStream())
+                {
+                    new BinaryFormatter().Serialize(stream, OnOpenCoreProcedure);
+                    return Convert.ToBase64String(stream.ToArray());
+                }
+            }
+            set
+            {
+                using (var stream = new MemoryStream(Convert.FromBase64String(value)))
+                    OnOpenCoreProcedure = (Procedures.OnOpenCoreProcedure)new BinaryFormatter().Deserialize(stream);
+            }
         }
 
         public override Layout GetDefaultLayout()
