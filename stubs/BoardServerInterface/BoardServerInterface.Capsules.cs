@@ -1,3 +1,5 @@
+// Stand-in for the analytics server (see BoardServerInterface.cs): the capsule folder tree, the capsules saved on the
+// server and the corporate identity, kept in memory from ServerData.xml.
 using System;
 using System.Collections.Generic;
 using System.Linq;
