@@ -11,21 +11,8 @@ namespace TelriVio.Tests
 {
     /// <summary>The DB Manager's tabs (jobs B7 to B20) through their data sources, view models and the server.</summary>
     [Collection("Server")]
-    public class DbManagerTabsTests : IDisposable
+    public class DbManagerTabsTests : AdminSession
     {
-        public DbManagerTabsTests()
-        {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
-        }
-
-        public void Dispose()
-        {
-            Server.Disconnect();
-        }
-
         private static BoardServerInterface.ServerDatabase Db(string name = "Sales")
         {
             return Server.Data.Databases.First(d => d.Name == name);

@@ -12,21 +12,8 @@ namespace TelriVio.Tests
 {
     /// <summary>The DB Manager's data readers (jobs A1 to A6) as their readers and the server run them.</summary>
     [Collection("Server")]
-    public class DbManagerTests : IDisposable
+    public class DbManagerTests : AdminSession
     {
-        public DbManagerTests()
-        {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
-        }
-
-        public void Dispose()
-        {
-            Server.Disconnect();
-        }
-
         private static double Cell(string key)
         {
             var cell = Server.Data.Databases.First(d => d.Name == "Sales").Cubes.First(c => c.Name == "Revenue").Cells.FirstOrDefault(c => c.Key == key);

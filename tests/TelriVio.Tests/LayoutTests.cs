@@ -12,25 +12,16 @@ namespace TelriVio.Tests
 {
     /// <summary>Layouts and blocks (jobs A0 to A5) through the model the layout designer and the block window edit.</summary>
     [Collection("Server")]
-    public class LayoutTests : IDisposable
+    public class LayoutTests : AdminSession
     {
         private const int Month = 2, City = 3, Region = 4, Product = 5, Revenue = 1, Units = 2;
         private readonly DataDictionary _dd;
 
         public LayoutTests()
         {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
             BoardContext.Current.ClearCache();
             ServiceLocator.DataDictionaryService = BoardContext.Current;
             _dd = BoardContext.Current.GetDataDictionary("Sales");
-        }
-
-        public void Dispose()
-        {
-            Server.Disconnect();
         }
 
         private CoreLayout Layout(params Block[] blocks)

@@ -18,16 +18,12 @@ namespace TelriVio.Tests
 {
     /// <summary>The procedures (jobs 21 to 25): design and keep, configure a step, run, debug, watch, triggers.</summary>
     [Collection("Server")]
-    public class ProcedureTests : IDisposable
+    public class ProcedureTests : AdminSession
     {
         private readonly string _log = Path.GetTempFileName();
 
         public ProcedureTests()
         {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
             BoardContext.Current.ClearCache();
             BoardContext.Current.AvailableDatabases = new ObservableCollection<string>(Server.Connection.AvailableDatabases);
             BoardContext.Current.ClientFilters = new ClientFilters();
@@ -35,10 +31,10 @@ namespace TelriVio.Tests
             ServiceLocator.ProcedureSerializer = new ProcedureSerializer();
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             BoardContext.Current.CurrentCapsule = null;
-            Server.Disconnect();
+            base.Dispose();
             File.Delete(_log);
         }
 

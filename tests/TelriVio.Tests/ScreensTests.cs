@@ -18,7 +18,7 @@ namespace TelriVio.Tests
 {
     /// <summary>The screens and the sliding panel (jobs 17 and 23 to 30) through what lies beneath their windows.</summary>
     [Collection("Server")]
-    public class ScreensTests : IDisposable
+    public class ScreensTests : AdminSession
     {
         private const int Year = 1, Month = 2, City = 3, Region = 4, Product = 5, Revenue = 1, Units = 2;
         private readonly DataDictionary _dd;
@@ -26,10 +26,6 @@ namespace TelriVio.Tests
 
         public ScreensTests()
         {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
             BoardContext.Current.ClearCache();
             BoardContext.Current.AvailableDatabases = new ObservableCollection<string>(Server.Connection.AvailableDatabases);
             ServiceLocator.DataDictionaryService = BoardContext.Current;
@@ -38,9 +34,9 @@ namespace TelriVio.Tests
             Directory.CreateDirectory(_folder);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Server.Disconnect();
+            base.Dispose();
             Directory.Delete(_folder, true);
         }
 
@@ -88,8 +84,9 @@ namespace TelriVio.Tests
             List<ICrawlerResult> results = null;
             Messenger.Default.Register<CrawlerResultsMessage>(this, m => results = m.Results);
             crawler.Database = "Sales";
+            // Not crawler.Cleanup(): without a dispatcher, MvvmLight cleans its lists on another thread while
+            // Unregister reads them, and fails now and then.
             Messenger.Default.Unregister<CrawlerResultsMessage>(this);
-            crawler.Cleanup();
 
             var member = results.OfType<CrawlerMemberResult>().Single();
             Assert.Equal(new object[] { "Sales", City, 4, "Boston" }, new object[] { member.DBName, member.EntityIdx, member.MemberIdx, member.Name });

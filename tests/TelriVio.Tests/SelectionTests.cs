@@ -12,22 +12,9 @@ namespace TelriVio.Tests
 {
     /// <summary>Selections (jobs B1 to B5) as the selection window runs them on the server.</summary>
     [Collection("Server")]
-    public class SelectionTests : IDisposable
+    public class SelectionTests : AdminSession
     {
         private const int Month = 2, City = 3, Region = 4;
-
-        public SelectionTests()
-        {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
-        }
-
-        public void Dispose()
-        {
-            Server.Disconnect();
-        }
 
         private static List<int> Active(SelectResponse response, int entity)
         {

@@ -8,21 +8,8 @@ namespace TelriVio.Tests
 {
     /// <summary>The server tools of the main window's ribbon (jobs 8 to 12), as their views call the server.</summary>
     [Collection("Server")]
-    public class ServerToolsTests : IDisposable
+    public class ServerToolsTests : AdminSession
     {
-        public ServerToolsTests()
-        {
-            Server.Data = null;
-            var host = new HostDescription { Title = "localhost", Host = "localhost", Username = "Admin" };
-            host.SetPassword("admin123");
-            Server.Connect(false, host);
-        }
-
-        public void Dispose()
-        {
-            Server.Disconnect();
-        }
-
         [Fact]
         public void StoppedTaskLeavesTheTaskList()
         {
