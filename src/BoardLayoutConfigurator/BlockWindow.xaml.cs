@@ -201,7 +201,7 @@ namespace BoardLayoutConfigurator {
 
         #endregion
 
-        public GalaSoft.MvvmLight.Command.RelayCommand SaveExpressionCommand {
+        public GalaSoft.MvvmLight.CommandWpf.RelayCommand SaveExpressionCommand {
             get;
             private set;
         }
@@ -212,7 +212,7 @@ namespace BoardLayoutConfigurator {
         /// binds to it.
         /// </summary>
         public BlockWindow(Block block, bool canUseMultiValueAlert, Layout layout, bool isOfficeAddIn, IList<Block> allBlocks) {
-            SaveExpressionCommand = new GalaSoft.MvvmLight.Command.RelayCommand(
+            SaveExpressionCommand = new GalaSoft.MvvmLight.CommandWpf.RelayCommand(
                  () => {
                      if (string.IsNullOrEmpty(TempBlock.Heading)) {
                          ServiceLocator.MessageBoxService.Show("Please provide a block heading to save this expression.",string.Empty, MessageBoxButton.OK, MessageBoxImage.Exclamation);

@@ -7,7 +7,7 @@ using BoardBaseClasses;
 using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using BoardUtilities;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using LayoutAnalysis;
 using BoardServerInterface;
 

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using BoardServerInterface;
 using BoardSharedStructures;
 using EvvaRex.DB_Manager;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Messaging;
 using BoardClientLibrary.Valet;

@@ -7,7 +7,7 @@ using TelriVio.ViewModelUtils;
 using BoardUtilities;
 using BoardUtilities.Globalization;
 using BoardSharedStructures;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

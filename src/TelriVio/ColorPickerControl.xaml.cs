@@ -4,7 +4,7 @@ using BoardBaseClasses;
 using BoardSharedStructures;
 using BoardUtilities;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

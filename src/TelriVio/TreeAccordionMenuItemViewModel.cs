@@ -4,7 +4,7 @@ using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using TelriVio.EvvaRex.BoardSitemapCreatorViews;
 using TelriVio.ViewModelUtils;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using objectIDList;
 using System;

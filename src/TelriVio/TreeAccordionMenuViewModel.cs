@@ -4,7 +4,7 @@ namespace TelriVio
     using System;
     using System.Windows.Media;
     using GalaSoft.MvvmLight;
-    using GalaSoft.MvvmLight.Command;
+    using GalaSoft.MvvmLight.CommandWpf;
     using GalaSoft.MvvmLight.Messaging;
     using BoardUtilities;
     using BoardUtilities.Globalization;

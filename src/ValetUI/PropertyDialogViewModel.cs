@@ -5,7 +5,7 @@ using BoardUtilities.Forms;
 using BoardUtilities.Globalization;
 using BoardUtilities.Utilities;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;

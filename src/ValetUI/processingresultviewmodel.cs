@@ -10,7 +10,7 @@ using ValetSharedStructures.TYPES_VLT;
 using GalaSoft.MvvmLight.Messaging;
 using BoardUtilities.Globalization;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardSharedStructures;
 using BoardUtilities;
 

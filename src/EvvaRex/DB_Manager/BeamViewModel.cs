@@ -31,7 +31,7 @@ namespace EvvaRex.DB_Manager
     using BoardUtilities.Globalization;
 
     using GalaSoft.MvvmLight;
-    using GalaSoft.MvvmLight.Command;
+    using GalaSoft.MvvmLight.CommandWpf;
     using GalaSoft.MvvmLight.Messaging;
 
     using ViewModelUtils;

@@ -19,7 +19,7 @@ using BoardSilverlightSharedStructures;
 using TelriVio;
 using BoardUtilities;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardClientLibrary;
 using BoardServerInterface;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using BoardSilverlightSharedStructures;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace TelriVio.Crawler

@@ -9,7 +9,7 @@ using TelriVio.ViewModelUtils;
 using BoardUtilities;
 using BoardUtilities.Globalization;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using ViewModelUtils;
 

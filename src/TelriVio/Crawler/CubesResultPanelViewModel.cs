@@ -7,7 +7,7 @@ using BoardSharedStructures.Security;
 using BoardSilverlightSharedStructures;
 using BoardUtilities;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace TelriVio.Crawler
 {

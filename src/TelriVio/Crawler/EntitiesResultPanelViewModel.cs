@@ -6,7 +6,7 @@ using BoardSharedStructures;
 using BoardSharedStructures.Security;
 using BoardSilverlightSharedStructures;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace TelriVio.Crawler
 {

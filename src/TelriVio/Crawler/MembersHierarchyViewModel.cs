@@ -3,7 +3,7 @@ using System.Windows;
 using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using BoardUtilities;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardBaseClasses;
 
 namespace TelriVio.Crawler

@@ -7,7 +7,7 @@ using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using TelriVio.ViewModelUtils;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 namespace TelriVio.Crawler
 {

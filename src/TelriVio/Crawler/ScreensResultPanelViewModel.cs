@@ -6,7 +6,7 @@ using System.Windows.Data;
 using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Procedures.Action;
 
 namespace TelriVio.Crawler

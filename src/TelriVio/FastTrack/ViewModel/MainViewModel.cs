@@ -12,7 +12,7 @@ using BoardSharedStructures.TaskAndProceduresClasses;
 using TelriVio.FastTrack.ViewModelUtils;
 using BoardUtilities;
 using BoardUtilities.Globalization;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace TelriVio.FastTrack.ViewModel

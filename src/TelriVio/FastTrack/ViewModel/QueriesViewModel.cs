@@ -5,7 +5,7 @@ using BoardSharedStructures;
 using BoardSharedStructures.FastTrack;
 using TelriVio.FastTrack.ViewModelUtils;
 using BoardUtilities;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 
 namespace TelriVio.FastTrack.ViewModel

@@ -7,7 +7,7 @@ using System.Windows;
 using GalaSoft.MvvmLight;
 using TelriVio.FastTrack.ViewModelUtils;
 using BoardSharedStructures.FastTrack;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardBaseClasses;
 using GalaSoft.MvvmLight.Messaging;
 

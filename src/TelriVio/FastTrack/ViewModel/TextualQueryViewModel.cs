@@ -5,7 +5,7 @@ using System.Data;
 using TelriVio.FastTrack.Interface;
 using TelriVio.FastTrack.ViewModelUtils;
 using BoardSharedStructures.FastTrack;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using BoardSharedStructures;
 using Telerik.Windows.Controls;
 using System.Windows;
