@@ -53,7 +53,7 @@ namespace TelriVio{
             {
                 // Created lazily and shared by all instances, because XAML refers to it through
                 // x:Static.
-                if (applyDefaultBackground == null) applyDefaultBackground = new RibbonCommand("ApplyDefaultBackground", typeof(Ribbon), Localize.Me("Color"), "pack://application:,,,/BoardWorkspaceControl;component/Images/Ribb/Shading16.png", "pack://application:,,,/BoardWorkspaceControl;component/Images/Ribb/Shading16.png", Localize.Me("Apply the default background color."));
+                if (applyDefaultBackground == null) applyDefaultBackground = new RibbonCommand("ApplyDefaultBackground", typeof(Ribbon), Localize.Me("Color"), "pack://application:,,,/TelriVio;component/Images/Ribb/Shading16.png", "pack://application:,,,/TelriVio;component/Images/Ribb/Shading16.png", Localize.Me("Apply the default background color."));
                 return applyDefaultBackground;
             }
         }
@@ -64,7 +64,7 @@ namespace TelriVio{
             {
                 // Uses the same label, icons and tooltip text as ApplyDefaultBackground; only the
                 // command name differs.
-                if (selectedBackground == null) selectedBackground = new RibbonCommand("SelectedBackground", typeof(Ribbon), Localize.Me("Color"), "pack://application:,,,/BoardWorkspaceControl;component/Images/Ribb/Shading16.png", "pack://application:,,,/BoardWorkspaceControl;component/Images/Ribb/Shading16.png", Localize.Me("Apply the default background color."));
+                if (selectedBackground == null) selectedBackground = new RibbonCommand("SelectedBackground", typeof(Ribbon), Localize.Me("Color"), "pack://application:,,,/TelriVio;component/Images/Ribb/Shading16.png", "pack://application:,,,/TelriVio;component/Images/Ribb/Shading16.png", Localize.Me("Apply the default background color."));
                 return selectedBackground;
             }
         }
