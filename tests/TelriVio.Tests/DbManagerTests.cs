@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BoardSharedStructures;
 using BoardSharedStructures.DBManagement;
+using BoardSharedStructures.Grouping;
 using BoardUtilities;
 using EvvaRex.DB_Manager;
 using Xunit;
@@ -172,6 +173,53 @@ namespace TelriVio.Tests
             Assert.Equal(2, Server.DataReader_RunProtocol("Sales", idx).RowsRead);
             Assert.Equal(820, Cell("5 4 1"));
             Assert.Equal(64, Cell("4 2 2"));
+        }
+
+        [Fact]
+        public void DrillThroughReaderIsSavedReopenedAndBrowsed()
+        {
+            var dd = Server.AskDataDictionary("Sales");
+            var items = new List<MDBODBCAbstractItem>
+            {
+                Column(new MDBODBCEntity(dd.Entities[3], DBManagerDataReaderFieldTypeEnum.xDBItem), "sales", "city", DBManagerReadTypeEnum.None, dd),
+                Column(new MDBODBCMoreOpt(DBManagerRolapMoreOpt.DrillThrough), "sales", "amount", DBManagerReadTypeEnum.None, dd)
+            };
+            var protocol = new DrillThroughDataReadProtocol { Title = "Sales detail", ProtocolConnection = Server.DataReader_GetConnection("Sales", "Sales warehouse"),
+                SqlSelect = QueryBuilder.CreateSQLQuery(items, new List<SqlJoin>(), 0, string.Empty, false, RDBMSType.POSTGRESQL) };
+            protocol.Fields.AddRange(items.Select(i => new ROLAPDataReadField { Type = i.Type, MoreOpt = (byte)i.MoreOpt, EntityIdx = i.Idx, SqlexpB = i.SqlExpB }));
+            Server.DataReader_SetDTProtocol("Sales", protocol, null);
+
+            // Re-opened as the list's Edit does (EditDT), then browsed as the reader's Browse does.
+            var reopened = (DrillThroughDataReadProtocol)Server.DataReader_GetODBCProtocol("Sales", Server.DataReader_GetProtocols("Sales", false).DrillThroughProtocols.Single().Idx);
+            var rows = Server.DataReader_GetSqlDataTable("Sales", reopened).Rows.Cast<System.Data.DataRow>();
+
+            Assert.Equal(new[] { "BO 35.50", "MI 40.00", "NY 60.00" }, rows.Select(r => r[0] + " " + r[1]).OrderBy(r => r));
+        }
+
+        [Fact]
+        public void NewReaderOfAListIsShownAndSavedInItsGroup()
+        {
+            // The groups an SQL list is bound to (ParseIdxGroups and the list's commands are WPF types, so their steps are
+            // taken here): its one group, New Group, and New Protocol in the first group.
+            var list = new GroupContainer<ODBCDataReadProtocol, Group<ODBCDataReadProtocol>>();
+            list.AdvancedObservableDataModel.ObservableDataModel.Add(new Group<ODBCDataReadProtocol>("Main group"));
+            list.AdvancedObservableDataModel.ObservableDataModel.Add(new Group<ODBCDataReadProtocol>("New Group"));
+            var first = list.AdvancedObservableDataModel.ObservableDataModel[0];
+            var created = new ODBCDataReadProtocol { ProtocolConnection = new ProtocolConnection() };
+            first.AdvancedObservableDataModel.ObservableDataModel.Add(created);
+            Assert.Equal(new object[] { first, created, list.AdvancedObservableDataModel.ObservableDataModel[1] }, list.AdvancedObservableDataModel.ObservableFlatDataModel.Select(r => ((TreeListViewItemContainer)r).Data));
+            Assert.Same(first, list.GetGroup(created));
+
+            // The reader saves it with the groups (ToGroups: its index 0 where it stands) and puts its new index in place of the 0.
+            var groups = list.AdvancedObservableDataModel.ObservableDataModel.Select(g => new DB_Group(g.Description) { Items = g.AdvancedObservableDataModel.ObservableDataModel.Select(p => p.Idx).ToList() }).ToList();
+            created.Title = "Warehouse";
+            int idx = Server.DataReader_SetODBCProtocol("Sales", created, groups);
+            groups[0].Items[groups[0].Items.IndexOf(0)] = idx;
+            Server.DataReader_SetODBCGroups("Sales", groups);
+
+            var protocols = Server.DataReader_GetProtocols("Sales", false);
+            Assert.Equal(new[] { "Main group:" + idx, "New Group:" }, protocols.ODBCGroups.Select(g => g.Description + ":" + string.Join(",", g.Items)));
+            Assert.Equal("Warehouse", protocols.ODBCProtocols.Single(p => p.Idx == idx).Title);
         }
     }
 }

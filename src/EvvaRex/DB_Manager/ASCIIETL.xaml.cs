@@ -60,11 +60,15 @@ namespace EvvaRex.DB_Manager
         protected override void Save()
         {
             // The text protocol is sent before the null check, so Protocol is assumed non-null
-            // here. Groups then go to the SAP or ASCII store depending on the connector.
+            // here. Groups then go to the connector, SAP or ASCII store depending on the protocol.
             BoardServerInterface.BoardServerInterface.DataReader_SetTextProtocol(m_DBname, Protocol, m_Groups);
             if (Protocol != null)
             {
-                if (Protocol.TheobaldConnector)
+                if (Protocol.IsConnector)
+                {
+                    BoardServerInterface.BoardServerInterface.DataReader_SetBoardConnectorGroups(m_DBname, m_Groups);
+                }
+                else if (Protocol.TheobaldConnector)
                 {
                     BoardServerInterface.BoardServerInterface.DataReader_SetSAPGroups(m_DBname, m_Groups);
                 }
@@ -141,10 +145,11 @@ namespace EvvaRex.DB_Manager
 			if (FilesCombo.SelectedValue != null)
 			fileName = ((BoardFile)(DataReaderFile)FilesCombo.SelectedValue).FileName;
 
-            // Nothing is fetched without a source: a file in file mode, a URL in HTTP mode, and a
-            // delimiter in CSV mode. Only the first character of the delimiter is used.
+            // Nothing is fetched without a source: a file in file mode, a URL (or a connector's
+            // query) in HTTP mode, and a delimiter in CSV mode. Only the first character of the
+            // delimiter is used.
             if (!Protocol.HTTPMode && fileName == null) return;
-            if (Protocol.HTTPMode && string.IsNullOrEmpty(Protocol.URL)) return;
+            if (Protocol.HTTPMode && string.IsNullOrEmpty(Protocol.URL) && !Protocol.IsConnector) return;
             if (Protocol.CSVMode && Protocol.CSVDelimiter.Length == 0) return;
 
             string url = Protocol.URL;
@@ -160,7 +165,7 @@ namespace EvvaRex.DB_Manager
                                          // Exactly one row, newRow, is requested. In HTTP mode the
                                          // path is null and the URL takes the file argument's
                                          // place.
-                                         workEvents.Result = BoardServerInterface.BoardServerInterface.DataReader_ParseCSVFile(m_DBname, Protocol.HTTPMode ? null : Protocol.Path, Protocol.HTTPMode ? url : fileName, newRow, 1, Protocol.CSVDelimiter.ToCharArray().First(), Protocol.CSVFirstRowAsHeader);
+                                         workEvents.Result = Protocol.IsConnector ? ParseConnectorRow(newRow) : BoardServerInterface.BoardServerInterface.DataReader_ParseCSVFile(m_DBname, Protocol.HTTPMode ? null : Protocol.Path, Protocol.HTTPMode ? url : fileName, newRow, 1, Protocol.CSVDelimiter.ToCharArray().First(), Protocol.CSVFirstRowAsHeader);
                                      };
                 worker.RunWorkerCompleted += (o, workEvents) =>
                 {
@@ -293,6 +298,17 @@ namespace EvvaRex.DB_Manager
                     }
                 }
             }
+        }
+
+        /// <summary>Row newRow (from 1) of a connector protocol's query, as a one-row table; null past its end.</summary>
+        private CSVParseFileResponse ParseConnectorRow(int newRow)
+        {
+            var query = BoardServerInterface.BoardServerInterface.BoardConnector_GetQueries(m_DBname).Find(x => x.Name == Protocol.BoardConnectorQueryName);
+            var rows = BoardServerInterface.BoardServerInterface.ExecuteQuery(m_DBname, AdaptersFactoryForClient.GetAdapter(query), query, query.Connection);
+            if (newRow > rows.Rows.Count) return null;
+            var table = rows.Clone();
+            table.ImportRow(rows.Rows[newRow - 1]);
+            return new CSVParseFileResponse { DataTable = table };
         }
 
 		private void ConnectClick(object sender, RoutedEventArgs e)

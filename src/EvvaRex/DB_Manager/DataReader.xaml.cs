@@ -144,7 +144,7 @@ namespace EvvaRex.DB_Manager
         /// <summary>Edits an SQL protocol; index 0 is a new one.</summary>
         public void EditODBCProtocol(int idx)
         {
-            var protocol = idx == 0 ? new ODBCDataReadProtocol() : Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
+            var protocol = idx == 0 ? new ODBCDataReadProtocol { ProtocolConnection = new ProtocolConnection() } : Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
             var reader = new SQLReader(protocol, CurrentDatabase, GetODBCGroups(), ForbiddenNames(_protocols.ODBCProtocols, idx));
             ShowReader(reader, reader._cancelButton, "SQL Data Reader");
         }
@@ -152,7 +152,7 @@ namespace EvvaRex.DB_Manager
         /// <summary>Edits a drill-through protocol; index 0 is a new one.</summary>
         public void EditDT(int idx)
         {
-            var protocol = idx == 0 ? new DrillThroughDataReadProtocol() : (DrillThroughDataReadProtocol)Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
+            var protocol = idx == 0 ? new DrillThroughDataReadProtocol { ProtocolConnection = new ProtocolConnection() } : (DrillThroughDataReadProtocol)Server.DataReader_GetODBCProtocol(CurrentDatabase, idx);
             var reader = new SQLReader(protocol, CurrentDatabase, GetDTGroups(), ForbiddenNames(_protocols.DrillThroughProtocols, idx));
             ShowReader(reader, reader._cancelButton, "Drill-Through Reader");
         }

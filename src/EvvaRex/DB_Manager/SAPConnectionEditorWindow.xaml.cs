@@ -27,6 +27,14 @@ namespace EvvaRex.DB_Manager
         public bool IsNew { get; set; }
 
         /// <summary>
+        /// Only a connection that already exists can be deleted, so Delete shows for it alone.
+        /// </summary>
+        public bool IsExisting
+        {
+            get { return !this.IsNew; }
+        }
+
+        /// <summary>
         /// The connection that is used by this screen.
         /// </summary>
         public TheobaldConnection Connection 

@@ -1664,7 +1664,7 @@ namespace EvvaRex.DB_Manager
             var temp = new List<string>();
             foreach (var field in m_TmpFields)
             {
-                var sql = RDBMS.CreateStatement(field.SqlLib, field.SqlTable, m_Protocol.ProtocolConnection.ConRDBMSEnum);
+                var sql = new TableHeader(field.SqlLib, field.SqlTable).ToString();
 
                 // The tables of mapped fields and of both sides of every join are reloaded, each
                 // table once, if the server still lists it.
@@ -1674,12 +1674,12 @@ namespace EvvaRex.DB_Manager
 
             foreach (var join in m_Protocol.SqlJoin)
             {
-                var l = RDBMS.CreateStatement(join.LLib, join.LTable, m_Protocol.ProtocolConnection.ConRDBMSEnum);
+                var l = new TableHeader(join.LLib, join.LTable).ToString();
 
                 if (!temp.Contains(l) && resp.Tables.Contains(l))
                     temp.Add(l);
 
-                var r = RDBMS.CreateStatement(join.RLib, join.RTable, m_Protocol.ProtocolConnection.ConRDBMSEnum);
+                var r = new TableHeader(join.RLib, join.RTable).ToString();
 
                 if (!temp.Contains(r) && resp.Tables.Contains(r))
                     temp.Add(r);
