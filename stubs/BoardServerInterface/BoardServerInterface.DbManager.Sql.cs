@@ -144,14 +144,14 @@ namespace BoardServerInterface
         }
 
         /// <summary>
-        /// Creates the table of a cube version's data mart: a column per entity of the cube, the value, and the user
+        /// Creates the table of a cube version's data mart: a column per entity of the version (by index), the value, and the user
         /// and dates when asked; replaces an existing one when asked. Gives its fields as DataReader_GetSqlTablesFields does.
         /// </summary>
         public static string[] DataReader_CreateSqlTable(string databaseName, string connectionName, Cube cube, short version, bool userId, bool dateCreated, bool dateModified, bool replace, object context)
         {
             var database = Database(databaseName);
             string table = string.Format("{0}_v{1}", cube.Name, version);
-            var columns = cube.Structure.Select(e => RDBMS.Quote(database.Entities.First(x => x.Idx == e).Name, RDBMSType.POSTGRESQL) + " varchar(64)").ToList();
+            var columns = cube.ExtractVersion(version).Dimensions.Select(d => d.EntityIdx).OrderBy(e => e).Select(e => RDBMS.Quote(database.Entities.First(x => x.Idx == e).Name, RDBMSType.POSTGRESQL) + " varchar(64)").ToList();
             columns.Add(RDBMS.Quote(cube.Name, RDBMSType.POSTGRESQL) + " double precision");
             if (userId) columns.Add("user_id varchar(64)");
             if (dateCreated) columns.Add("date_created timestamp");

@@ -377,15 +377,15 @@ namespace BoardServerInterface
             });
         }
 
-        /// <summary>Writes the cells of the cube in the selection (version 1 is the cube's structure) as CSV: the members' codes, then the value.</summary>
+        /// <summary>Writes the cells of the cube's version in the selection (version 1 is the cube's structure) as CSV: the members' codes, then the value.</summary>
         public static int ExtractCube(string databaseName, int cubeIdx, short version, string outputFile, ClientFilters filters)
         {
             return RunStep(databaseName, "ExtractCube", "Extract cube " + cubeIdx, database =>
             {
-                var cube = database.Cube(cubeIdx);
+                var cube = database.Cube(cubeIdx).AllVersions.First(v => v.Number == version);
                 var active = database.ActiveOf(filters);
-                var structure = cube.StructureList;
-                var lines = cube.Cells.Where(c => database.InSelection(cube, c, active))
+                var structure = cube.EntityList;
+                var lines = cube.Cells.Where(c => ServerDatabase.IsActive(c, structure, active))
                     .Select(c => string.Join(",", c.KeyList.Select((k, i) => database.CodeOf(structure[i], k)).Concat(new[] { c.Value.ToString(CultureInfo.InvariantCulture) }))).ToList();
                 File.WriteAllLines(ServerPath(outputFile), lines);
                 return lines.Count;

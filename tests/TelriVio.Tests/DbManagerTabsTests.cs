@@ -241,5 +241,37 @@ namespace TelriVio.Tests
             Assert.Equal(40, amount.Cells.Single(c => c.Key == "5 1 3").Value);
             Assert.Contains(report, Server.GetLog("Sales", false)["Federator"]);
         }
+
+        /// <summary>Version 2 of Revenue by year and region, as the versions grid defines it.</summary>
+        private static Cube RevenueByYearAndRegion()
+        {
+            var cube = Server.AskDataDictionary("Sales").GetCube(1);
+            cube.Version.Add(new CubeVersion { VersionNumber = 2, Dimensions = { new Dimension { EntityIdx = 1 }, new Dimension { EntityIdx = 4 } } });
+            Server.CubeDefine("Sales", cube, CubeVersionsCreationMode.Default, null, false, false);
+            return cube;
+        }
+
+        [Fact]
+        public void DataMartTableOfAVersionHasTheColumnsOfItsEntities()
+        {
+            var cube = RevenueByYearAndRegion();
+            // The SQL reader of the version's data mart maps these fields by position onto the table's columns.
+            var fields = Server.DataReader_CreateSqlTable("Sales", "Sales warehouse", cube, 2, false, false, false, true, null);
+            Server.DataReader_RemoveSqlTable("Sales", "Sales warehouse", "public.Revenue_v2");
+            Assert.Equal(new[] { "||public.Revenue_v2", "Year", "Region", "Revenue" }, fields.Select(f => f.Split('|')[0].Length == 0 ? f : f.Split('|')[0]));
+        }
+
+        [Fact]
+        public void ExtractOfAVersionWritesTheVersionsCells()
+        {
+            var cube = RevenueByYearAndRegion();
+            var file = System.IO.Path.GetTempFileName();
+            var extract = new Procedures.Action.ExtractCubeAction { DatabaseName = "Sales", Cube = new Procedures.Interfaces.CubeParameter(cube), Version = 2, OutputFile = file };
+            var procedure = new Procedures.Procedure { Description = "Extract", ProcedureType = Procedures.ProcedureType.Database, Groups = new List<Procedures.Action.ActionsGroup> { new Procedures.Action.ActionsGroup("Extract") { Actions = new List<Procedures.Action.ISimpleAction> { extract } } } };
+            Procedures.ClientProcedureRunner.RunSteps(procedure, new BoardSharedStructures.ClientFilters());
+            var lines = System.IO.File.ReadAllLines(file);
+            System.IO.File.Delete(file);
+            Assert.Equal(new[] { "2025,EU,1500", "2026,EU,150", "2026,NA,1600" }, lines.OrderBy(l => l));
+        }
     }
 }
