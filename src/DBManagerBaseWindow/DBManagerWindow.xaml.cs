@@ -65,13 +65,16 @@ namespace TelriVio
             var database = DatabaseCombo.SelectedItem as string;
             if (database == null || database == _database)
                 return;
-            if (_database != null && !ManagerControls.All(c => c.PreviewDatabaseChanged(_database)))
+            var previewed = new List<AbstractDBManagerControlWithDBComboBox>();
+            if (_database != null && !ManagerControls.All(c => { previewed.Add(c); return c.PreviewDatabaseChanged(_database); }))
             {
+                previewed.ForEach(c => c.DatabaseChangeCancelled());
                 DatabaseCombo.SelectedItem = _database;
                 return;
             }
             if (!LockManager.Current.AddDbManager(database, BoardCapsuleManager.DbManagerLockType.Whatever, 0))
             {
+                previewed.ForEach(c => c.DatabaseChangeCancelled());
                 BoardMessageBox.Show(string.Format(Localize.Me("The database {0} is being managed by another user."), database), Localize.Me("DB Manager"), MessageBoxButton.OK, MessageBoxImage.Warning, false);
                 DatabaseCombo.SelectedItem = _database;
                 return;

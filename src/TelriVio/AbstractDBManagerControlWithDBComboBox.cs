@@ -176,6 +176,14 @@ namespace TelriVio
             return true;
         }
 
+        /// <summary>
+        /// Enables the screen again when the switch that PreviewDatabaseChanged allowed does not happen.
+        /// </summary>
+        public void DatabaseChangeCancelled()
+        {
+            EnableGUI();
+        }
+
         public virtual void DatabaseChanged()
         {
             UpdateDataDictionary(null);
