@@ -551,8 +551,8 @@ namespace EvvaRex.DB_Manager
     }
 
     /// <summary>
-    /// Reports ConstantChar, so SortFields places these items after all cubes. Idx is always 0, so
-    /// no description is ever placed after one by Idx.
+    /// Reports MoreOpt, so SortFields places these items after all cubes and a saved reader rebuilds
+    /// them when it is opened again. Idx is always 0, so no description is ever placed after one by Idx.
     /// </summary>
     public class MDBODBCMoreOpt : MDBODBCAbstractItem
     {
@@ -569,7 +569,7 @@ namespace EvvaRex.DB_Manager
 
         public override DBManagerDataReaderFieldTypeEnum Type
         {
-            get { return DBManagerDataReaderFieldTypeEnum.ConstantChar; }
+            get { return DBManagerDataReaderFieldTypeEnum.MoreOpt; }
         }
 
         public override String Name
