@@ -8,7 +8,7 @@ using BoardSharedStructures;
 namespace BoardClientLibrary
 {
     /// <summary>
-    /// Reads the connected user's mailbox from the server every PollingDelay seconds while the
+    /// Reads the connected user's mailbox from the server every PollingDelay minutes while the
     /// connection is open, into BoardContext.Current.AvailableUserMessagesToDisplay.
     /// </summary>
     public class BoardMailboxChecker
@@ -16,9 +16,9 @@ namespace BoardClientLibrary
         public static BoardMailboxChecker Current { get; } = new BoardMailboxChecker();
 
         private Timer _timer;
-        private int _pollingDelay = 60;
+        private int _pollingDelay = 1;
 
-        /// <summary>Seconds between two reads. Setting it (even to the same value) reads at once and restarts the count.</summary>
+        /// <summary>Minutes between two reads (the debug window restores 1). Setting it (even to the same value) reads at once and restarts the count.</summary>
         public int PollingDelay
         {
             get { return _pollingDelay; }
@@ -26,14 +26,14 @@ namespace BoardClientLibrary
             {
                 _pollingDelay = value;
                 if (_timer != null)
-                    _timer.Change(TimeSpan.Zero, TimeSpan.FromSeconds(_pollingDelay));
+                    _timer.Change(TimeSpan.Zero, TimeSpan.FromMinutes(_pollingDelay));
             }
         }
 
         public void Start()
         {
             Stop();
-            _timer = new Timer(state => CheckNow(), null, TimeSpan.Zero, TimeSpan.FromSeconds(_pollingDelay));
+            _timer = new Timer(state => CheckNow(), null, TimeSpan.Zero, TimeSpan.FromMinutes(_pollingDelay));
         }
 
         public void Stop()

@@ -21,11 +21,11 @@ namespace BoardClientLibrary
             return Write(folder, dd.DatabaseName, new XElement("Database", new XAttribute("Name", dd.DatabaseName), entities, cubes));
         }
 
-        /// <summary>Writes "&lt;name&gt; metadata.xml" with the capsule's screens and the layouts shown on them, and gives its path.</summary>
+        /// <summary>Writes "&lt;name&gt; metadata.xml" with the capsule's screens and their layouts (a screen not open is drawn from the controls it keeps), and gives its path.</summary>
         public static string WriteCapsule(string folder, string name, Capsule capsule)
         {
             var screens = capsule.Screens.Values.Select(s => new XElement("Screen", new XAttribute("Name", s.ScreenName ?? ""), new XAttribute("Database", s.DefaultDatabase ?? ""),
-                (s.PageDesigner == null ? Enumerable.Empty<IBoardToolboxControl>() : s.PageDesigner.AllChildren).OfType<IBoardToolboxControlWithLayout>().Where(c => c.Layout != null).Select(c => c.Layout.CoreLayout)
+                (s.PageDesigner == null && s.ControlsXaml.Count == 0 ? Enumerable.Empty<IBoardToolboxControl>() : BoardCapsuleManager.CapsuleManager.OpenScreen(capsule, s.Guid).PageDesigner.AllChildren).OfType<IBoardToolboxControlWithLayout>().Where(c => c.Layout != null).Select(c => c.Layout.CoreLayout)
                     .Select(l => new XElement("Layout", new XAttribute("Database", l.DatabaseName ?? ""), new XAttribute("Title", l.Title ?? ""),
                         new XAttribute("Rows", string.Join(",", l.ByRowIdx)), new XAttribute("Columns", string.Join(",", l.ByColIdx)),
                         new XAttribute("Cubes", string.Join(",", l.Blocks.Values.OfType<InfocubeBlock>().Where(b => b.Cube != null).Select(b => b.Cube.Name)))))));

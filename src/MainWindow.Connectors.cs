@@ -26,7 +26,7 @@ namespace TelriVio
                 if (dialog.GemerateDb)
                     written.Add(MetaDataExtractor.WriteDatabase(dialog.FilePath, BoardContext.Current.GetDataDictionary(dialog.DbName)));
                 if (dialog.GemerateCps && BoardContext.Current.CurrentCapsule != null)
-                    written.Add(MetaDataExtractor.WriteCapsule(dialog.FilePath, "Capsule", BoardContext.Current.CurrentCapsule));
+                    written.Add(MetaDataExtractor.WriteCapsule(dialog.FilePath, BoardContext.Current.CurrentCapsule.Name, BoardContext.Current.CurrentCapsule));
                 BoardMessageBox.Show(written.Any() ? string.Join("\n", written) : Localize.Me("Nothing to extract: no capsule is open."), Localize.Me("Metadata extraction"), MessageBoxButton.OK, MessageBoxImage.Information, false);
             };
             window.ShowDialog(450, 230, true);

@@ -23,10 +23,11 @@ namespace TelriVio
     /// <summary>The procedures: their workspace tab, the windows of running and paused procedures, and the screens' triggers.</summary>
     public partial class MainWindow
     {
-        private static readonly bool ProceduresRegistered = RegisterProcedures();
-
         /// <summary>The page designer each screen was last opened with: a screen opens when it shows with another one.</summary>
         private static readonly ConditionalWeakTable<Screen, object> OpenedScreens = new ConditionalWeakTable<Screen, object>();
+
+        /// <summary>After OpenedScreens, which receives the point and click windows' message.</summary>
+        private static readonly bool ProceduresRegistered = RegisterProcedures();
 
         private static bool RegisterProcedures()
         {

@@ -14,8 +14,9 @@ namespace BoardCapsuleManager
         public string NewDbName { get; set; }
 
         /// <summary>
-        /// Points the capsule at the new names: its screens' databases and, on the screens shown, the layouts' and
-        /// selectors' databases. Gives how many places changed.
+        /// Points the capsule at the new names: its screens' databases and the layouts' and selectors' databases (a screen
+        /// not open is drawn from the controls it keeps, which the save keeps again). Gives how many places changed; the
+        /// screens are then changed, so closing offers to save them.
         /// </summary>
         public static int Apply(Capsule capsule, IEnumerable<RenameDatabaseName> renames)
         {
@@ -32,9 +33,9 @@ namespace BoardCapsuleManager
             foreach (var screen in capsule.Screens.Values)
             {
                 screen.DefaultDatabase = rename(screen.DefaultDatabase);
-                if (screen.PageDesigner == null)
+                if (screen.PageDesigner == null && screen.ControlsXaml.Count == 0)
                     continue;
-                foreach (var control in screen.PageDesigner.AllChildren)
+                foreach (var control in CapsuleManager.OpenScreen(capsule, screen.Guid).PageDesigner.AllChildren)
                 {
                     var layout = control as IBoardToolboxControlWithLayout;
                     if (layout != null && layout.Layout != null)
@@ -44,6 +45,9 @@ namespace BoardCapsuleManager
                         selector.SelectedDatabase = rename(selector.SelectedDatabase);
                 }
             }
+            if (changed > 0)
+                foreach (var screen in capsule.Screens.Values)
+                    screen.IsChanged = true;
             return changed;
         }
     }

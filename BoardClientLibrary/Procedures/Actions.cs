@@ -421,8 +421,12 @@ namespace Procedures.Action
         protected override void Run(ProcedureContext context)
         {
             var names = Server.CreateDataMart(DatabaseName, Entity == null ? 0 : Entity.EntityIdx, Users, context.Filters);
-            foreach (var name in names.Where(n => !BoardContext.Current.AvailableDatabases.Contains(n)))
-                BoardContext.Current.AvailableDatabases.Add(name);
+            // AvailableDatabases is bound in the windows: added to on their thread (a server step runs off it).
+            BoardContext.Current.UIDispatcher.Invoke(new System.Action(() =>
+            {
+                foreach (var name in names.Where(n => !BoardContext.Current.AvailableDatabases.Contains(n)))
+                    BoardContext.Current.AvailableDatabases.Add(name);
+            }));
             context.Log.Add(string.Format(Localize.Me("Data marts created: {0}."), string.Join(", ", names)));
         }
     }

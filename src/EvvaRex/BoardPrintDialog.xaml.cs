@@ -159,6 +159,8 @@ namespace EvvaRex
 
             ScreenToPrint = screenToPrint;
             PrintTarget = printTarget;
+            // The print lists follow the screen's elements before the dialog and its configuration read them.
+            ScreenToPrint.UpdatePrintLists();
             
             // Choose the layout depending on the destination
             if (PrintTarget == PrintType.WPF || PrintTarget == PrintType.Infragistics)

@@ -93,6 +93,11 @@ namespace TelriVio
           BoardMessageBox.Show("Please select a database");
           return false;
         }
+        if (string.IsNullOrEmpty(FilePath))
+        {
+          BoardMessageBox.Show("Please select a folder");
+          return false;
+        }
       }
       return true;
     }

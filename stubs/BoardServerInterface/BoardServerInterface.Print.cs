@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using BoardSharedStructures;
+using BoardUtilities;
 
 namespace BoardServerInterface
 {
@@ -17,6 +18,7 @@ namespace BoardServerInterface
     public class ProcedureContext
     {
         [XmlAttribute] public Guid ContextID { get; set; }
+        [XmlAttribute] public string Database { get; set; }
         [XmlAttribute] public string Procedure { get; set; }
         [XmlAttribute] public bool Frozen { get; set; }
     }
@@ -42,7 +44,8 @@ namespace BoardServerInterface
         /// <summary>Hands the checkpointed procedure of the context to the caller, which the server then forgets; null when there is none.</summary>
         public static string GetCheckpointProcedure(Guid contextId)
         {
-            return TakeContext(contextId, false);
+            var context = TakeContext(contextId, false);
+            return context == null ? null : context.Procedure;
         }
 
         public static void DeleteFrozenProcedure(Guid contextId)
@@ -50,14 +53,14 @@ namespace BoardServerInterface
             TakeContext(contextId, true);
         }
 
-        internal static string TakeContext(Guid contextId, bool frozen)
+        internal static ProcedureContext TakeContext(Guid contextId, bool frozen)
         {
             var user = CurrentUser;
             lock (Data.ProcedureContexts)
             {
                 var context = Data.ProcedureContexts.FirstOrDefault(c => c.ContextID == contextId && c.Frozen == frozen);
                 Data.ProcedureContexts.Remove(context);
-                return context == null ? null : context.Procedure;
+                return context;
             }
         }
 
@@ -73,18 +76,31 @@ namespace BoardServerInterface
     /// <summary>Runs and deletes the connected user's mailbox messages.</summary>
     public static class MessaggeHelper
     {
-        /// <summary>Starts the procedure a procedure message waits with as a task of the user (a checkpointed one resumes), and deletes the message.</summary>
+        /// <summary>
+        /// Runs the database procedure a procedure message waits with (a checkpointed one resumes), its steps in order, as a
+        /// task of the user that ends with it, and deletes the message.
+        /// </summary>
         public static void ExecuteMessage(MailboxMessage message)
         {
             var procedureMessage = message as AbstractProcedureMessage;
             if (procedureMessage == null)
                 return;
-            string procedure = procedureMessage is FrozenProcedureMessage
-                ? BoardServerInterface.TakeContext(procedureMessage.ContextID, true)
-                : BoardServerInterface.GetCheckpointProcedure(procedureMessage.ContextID);
-            if (procedure != null)
-                lock (BoardServerInterface.Data.Tasks)
-                    BoardServerInterface.Data.Tasks.Add(new BoardTaskInfo { TaskGuid = Guid.NewGuid(), FullMethodName = "Procedure.Execute " + procedure, UserName = BoardServerInterface.Connection.UserName, Started = DateTime.Now });
+            var context = BoardServerInterface.TakeContext(procedureMessage.ContextID, procedureMessage is FrozenProcedureMessage);
+            if (context != null)
+            {
+                var procedure = SerializationHelper.DeserializeProcedureFromString(BoardServerInterface.GetDatabaseProcedure(context.Database, context.Procedure));
+                var task = BoardServerInterface.BeginProcedureTask(procedure.Description ?? procedure.Name);
+                try
+                {
+                    var run = new Procedures.ProcedureContext(procedure, null);
+                    foreach (var step in procedure.ItemList.Where(s => !s.IsDisabled))
+                        step.Execute(run);
+                }
+                finally
+                {
+                    BoardServerInterface.EndProcedureTask(task);
+                }
+            }
             DeleteMessage(message.Guid);
         }
 

@@ -24,7 +24,26 @@ namespace BoardServerInterface
         /// <summary>The folder the database backups go to; empty for the default one.</summary>
         [XmlAttribute] public string BackupDirectory { get; set; }
 
-        [XmlIgnore] public List<NexelConfiguration> NexelConfigurations { get; } = new List<NexelConfiguration>();
+        /// <summary>The Nexel configurations the write-back step writes, as the data file gives them.</summary>
+        [XmlElement("NexelConfiguration")] public List<ServerNexelConfiguration> NexelConfigurationList { get; set; } = new List<ServerNexelConfiguration>();
+
+        private List<NexelConfiguration> _nexelConfigurations;
+
+        /// <summary>The Nexel configurations, kept (with their pending values) from the data file's: a layout of the cube's block by its entities.</summary>
+        [XmlIgnore] public List<NexelConfiguration> NexelConfigurations
+        {
+            get
+            {
+                return _nexelConfigurations ?? (_nexelConfigurations = NexelConfigurationList.Select(c =>
+                {
+                    var layout = new CoreLayout { DatabaseName = c.Database };
+                    var cube = Databases.Single(d => d.Name == c.Database).BuildDataDictionary().GetCube(c.Cube);
+                    layout.ByRowIdx.AddRange(cube.Structure);
+                    layout.AddBlockNoNotify(new InfocubeBlock(c.Database, false) { Cube = cube });
+                    return new NexelConfiguration { Name = c.Name, CubeIdx = c.Cube, CoreLayout = layout, PendingValues = c.Values };
+                }).ToList());
+            }
+        }
 
         /// <summary>The database procedures being edited, by "database/name", with the user who edits each.</summary>
         [XmlIgnore] public Dictionary<string, string> ProcedureLocks { get; } = new Dictionary<string, string>();
@@ -37,6 +56,14 @@ namespace BoardServerInterface
         [XmlAttribute] public string Name { get; set; }
         [XmlAttribute] public string Description { get; set; }
         [XmlText] public string Text { get; set; }
+    }
+
+    public class ServerNexelConfiguration
+    {
+        [XmlAttribute] public string Database { get; set; }
+        [XmlAttribute] public string Name { get; set; }
+        [XmlAttribute] public int Cube { get; set; }
+        [XmlElement("Value")] public List<TypedPairValue> Values { get; set; } = new List<TypedPairValue>();
     }
 
     public class ServerBeam

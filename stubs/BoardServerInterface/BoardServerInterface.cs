@@ -247,15 +247,20 @@ namespace BoardServerInterface
             return profiles;
         }
 
-        /// <summary>What the connected user may do on a database.</summary>
+        /// <summary>What the connected user may do on a database: what the database profile of the user's security profile gives (read only with none).</summary>
         public static DbSecuritySettings GetDbSecuritySettings(string databaseName)
         {
             Database(databaseName);
             List<UserSelection> fixedSelection;
+            string name = null;
+            var securityProfile = Data.SecurityProfiles.FirstOrDefault(p => p.ProfileName == _user.Profile);
+            if (securityProfile != null)
+                securityProfile.DatabaseProfiles.TryGetValue(databaseName, out name);
+            var profile = Data.DbProfiles.FirstOrDefault(p => p.Database == databaseName && string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
             return new DbSecuritySettings
             {
-                DbAccessMode = _user.IsAdministrator ? DatabaseAccessMode.FullAccess : DatabaseAccessMode.ReadAndWrite,
-                IsProfileManager = _user.IsAdministrator,
+                DbAccessMode = profile == null ? DatabaseAccessMode.ReadOnly : profile.AccessMode,
+                IsProfileManager = profile != null && profile.IsProfileManager,
                 HasSelectOnProfile = _user.UserSelections.TryGetValue(databaseName, out fixedSelection) && fixedSelection.Count > 0
             };
         }

@@ -13,6 +13,15 @@ namespace BoardServerInterface
         [XmlElement("FolderProfile")] public List<FolderProfile> FolderProfiles { get; set; } = new List<FolderProfile>();
         /// <summary>Whether the folder profiles apply to the capsule folders.</summary>
         [XmlAttribute] public bool FolderProfileSecurity { get; set; }
+        /// <summary>The database profile of a security profile's users on a database (BoardSecurityProfile.DatabaseProfiles, which XML does not carry), given to the security profiles at start.</summary>
+        [XmlElement("ProfileDatabase")] public List<ServerProfileDatabase> ProfileDatabases { get; set; } = new List<ServerProfileDatabase>();
+    }
+
+    public class ServerProfileDatabase
+    {
+        [XmlAttribute] public string SecurityProfile { get; set; }
+        [XmlAttribute] public string Database { get; set; }
+        [XmlAttribute] public string DbProfile { get; set; }
     }
 
     public partial class ServerUser

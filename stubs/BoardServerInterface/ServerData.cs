@@ -24,8 +24,12 @@ namespace BoardServerInterface
 
         public static ServerData Load(string path)
         {
+            ServerData data;
             using (var stream = File.OpenRead(path))
-                return (ServerData)new XmlSerializer(typeof(ServerData)).Deserialize(stream);
+                data = (ServerData)new XmlSerializer(typeof(ServerData)).Deserialize(stream);
+            foreach (var p in data.ProfileDatabases)
+                data.SecurityProfiles.Find(s => s.ProfileName == p.SecurityProfile).DatabaseProfiles[p.Database] = p.DbProfile;
+            return data;
         }
     }
 

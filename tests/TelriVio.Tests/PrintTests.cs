@@ -144,9 +144,12 @@ namespace TelriVio.Tests
             Assert.DoesNotContain(Server.GetMailboxMessages(), m => m.Guid == checkpointed.Guid);
             Assert.Null(Server.GetCheckpointProcedure(checkpointed.ContextID));
 
+            // Executed, the frozen message runs its database procedure, Close month, which clears Balance, as a task that ends with it.
+            ServiceLocator.ProcedureSerializer = new Procedures.ProcedureSerializer();
             MessaggeHelper.ExecuteMessage(frozen);
             Assert.DoesNotContain(Server.GetMailboxMessages(), m => m.Guid == frozen.Guid);
-            Assert.Contains(Server.GetAllTasks(), t => t.FullMethodName == "Procedure.Execute Close month" && t.UserName == "Admin");
+            Assert.Empty(Server.Data.Databases.Single(d => d.Name == "Finance").Cubes.Single(c => c.Name == "Balance").Cells);
+            Assert.DoesNotContain(Server.GetAllTasks(), t => t.FullMethodName == "FLW.Procedure");
             Assert.IsType<MailboxMessage>(Server.GetMailboxMessages().Single());
         }
 

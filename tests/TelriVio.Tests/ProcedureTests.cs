@@ -226,5 +226,28 @@ namespace TelriVio.Tests
             Assert.Equal("b+a*c", LayoutUtils.ReplaceAlgorithmVariables("a", "b", "a+b*c", true));
             Assert.Equal("a+b", LayoutUtils.ReplaceAlgorithmVariables("b", null, "a+c", false));
         }
+
+        [Fact]
+        public void PagerTriggerRunsItsDatabaseProcedureOnTheScreensSelection()
+        {
+            var procedure = NewProcedure(ProcedureType.Database, Group("G", new ClearCubeAction { Cube = new CubeParameter { CubeName = "Units", CubeIdx = 2 } }));
+            var trigger = new PagerTriggerCoreProcedure(CapsuleManager.SaveProcedure(null, procedure, SerializationHelper.SerializeProcedureToString(procedure)));
+            Assert.True(trigger.DisableLayoutRefresh && trigger.RefreshAlsoOnReset);
+
+            ClientProcedureRunner.RunProcedure(Cloner.Clone(trigger), SelectMonths(1).Filters, null, false);
+            Assert.Equal(new[] { "3 1" }, Cube("Units").Cells.Select(c => c.Key));
+        }
+
+        [Fact]
+        public void DataViewTriggerRunsItsCapsuleProcedureWhenTheViewOpens()
+        {
+            var capsule = CapsuleManager.NewCapsule("Blank");
+            var procedure = NewProcedure(ProcedureType.Capsule, Group("G", Log("opened")));
+            var trigger = new OnOpenCoreProcedure(CapsuleManager.SaveProcedure(capsule, procedure, SerializationHelper.SerializeProcedureToString(procedure)));
+
+            BoardContext.Current.CurrentCapsule = Capsule.FromXml(capsule.ToXml());
+            ClientProcedureRunner.RunProcedure(Cloner.Clone(trigger), BoardContext.Current.ClientFilters, null, false);
+            Assert.Equal(new[] { "opened" }, Logged());
+        }
     }
 }

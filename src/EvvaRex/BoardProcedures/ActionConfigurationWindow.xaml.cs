@@ -2447,8 +2447,8 @@ namespace EvvaRex.BoardProcedures
         /// </summary>
         private void mWin_ScreenAnnotationClosed(object sender, DialogCloseEventArgs args)
         {
-            // Only a non-cancel button stores the edited message body.
-            if (args.DialogContent is AnnotationWindow && !(args.ClickedClosingButton.IsCancel))
+            // Only a non-cancel button stores the edited message body (Cancel and the title bar's X leave no button).
+            if (args.DialogContent is AnnotationWindow && args.ClickedClosingButton != null && !(args.ClickedClosingButton.IsCancel))
             {
                 ((BroadcastingAction)TempAction).MessageBody = ((AnnotationWindow)args.DialogContent).SerializedAnnotation;
             }

@@ -415,10 +415,12 @@ namespace EvvaRex.BoardProcedures
         {
             get
             {
-                return ProcedureAnalyzerResult.CantDoFastDisconnectWhenUnattendedReason != null
+                // The steps that cannot run as they are follow, one a line.
+                return (ProcedureAnalyzerResult.CantDoFastDisconnectWhenUnattendedReason != null
                     ? Localize.Me("If you run this procedure unattended the client will wait the end of the procedure to close.")
                         + "\r\n" + ProcedureAnalyzerResult.CantDoFastDisconnectWhenUnattendedReason
-                    : Localize.Me("If you run this procedure unattended the client will close as soon as the procedure is sent to the server");
+                    : Localize.Me("If you run this procedure unattended the client will close as soon as the procedure is sent to the server"))
+                    + string.Concat(ProcedureAnalyzerResult.Problems.Select(p => "\r\n" + p));
             }
         }
 

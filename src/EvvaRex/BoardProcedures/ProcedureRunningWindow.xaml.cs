@@ -263,6 +263,13 @@ namespace EvvaRex.BoardProcedures
 
             var tempModalWindow = new BoardModalWindow(this, new Button[] { this.Button_Close });
             tempModalWindow.HideApplicationName = true;
+            // Closed with its X too, the window's registration in the context is cleared.
+            tempModalWindow.WindowClosed += (s, a) =>
+            {
+                m_ModalWindow = null;
+                if (_setProcedureWindowInContext)
+                    BoardContext.Current.CloseProcedureRunningWindow();
+            };
             m_ModalWindow = tempModalWindow;
             // ShowDialog blocks here until the modal window closes.
             m_ModalWindow.ShowDialog(0, 0, 0, 0, false, true, false);
