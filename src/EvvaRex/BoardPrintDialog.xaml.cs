@@ -160,7 +160,8 @@ namespace EvvaRex
             ScreenToPrint = screenToPrint;
             PrintTarget = printTarget;
             // The print lists follow the screen's elements before the dialog and its configuration read them.
-            ScreenToPrint.UpdatePrintLists();
+            if (PrintTarget != PrintType.FrameworkElement)
+                ScreenToPrint.UpdatePrintLists();
             
             // Choose the layout depending on the destination
             if (PrintTarget == PrintType.WPF || PrintTarget == PrintType.Infragistics)
