@@ -59,7 +59,7 @@ namespace TelriVio
             add.Click += (s, e) =>
             {
                 var copy = new ActiproSoftware.Windows.Controls.Ribbon.Controls.Button { Label = button.Label };
-                copy.Click += (s2, e2) => button.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Primitives.ButtonBase.ClickEvent));
+                copy.Click += (s2, e2) => button.RaiseEvent(new ExecuteRoutedEventArgs(ActiproSoftware.Windows.Controls.Ribbon.Controls.Button.ClickEvent, button));
                 copy.SetBinding(IsEnabledProperty, new System.Windows.Data.Binding("IsEnabled") { Source = button });
                 QuickAccessToolBar.Items.Add(copy);
             };
@@ -80,7 +80,8 @@ namespace TelriVio
         /// <summary>Asks for a server to log in to; once connected the workspace opens.</summary>
         public void ShowLogin()
         {
-            var login = new BoardLogin(ClientSettings.Default.LastHost, true);
+            var host = ClientSettings.Default.Hosts.FirstOrDefault(h => h.Title == ClientSettings.Default.LastHost);
+            var login = new BoardLogin(ClientSettings.Default.LastHost, true, host != null && host.IsDefault);
             login.ConnectionCompleted += (s, e) =>
             {
                 if (login.ConnectionSucceeded)
@@ -253,6 +254,8 @@ namespace TelriVio
                 new BoardModalWindow(confirmation, confirmation.YesButton, confirmation.NoButton) { Title = "Exit" }.ShowDialog(360, 160, false);
                 e.Cancel = confirmation.Result != MessageBoxResult.Yes;
             }
+            if (!e.Cancel)
+                e.Cancel = !CloseCapsule();
             if (!e.Cancel)
                 Disconnect();
             base.OnClosing(e);

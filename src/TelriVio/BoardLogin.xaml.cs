@@ -353,6 +353,7 @@ namespace TelriVio
             }            
             
             ClientSettings.Default.LastHost = this.SelectedHost.Title;
+            ClientSettings.Default.Save(true);
             BoardContext.Current.UseLocalDll = !this.SelectedHost.IsRemoteHost;
 
             // SAML sign-in opens a modal browser dialog, so it always runs on the UI thread and
