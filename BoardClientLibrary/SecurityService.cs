@@ -23,7 +23,7 @@ namespace BoardClientLibrary
         {
             if (password.Length >= MinimumPasswordLength && password.Any(char.IsLetter) && password.Any(char.IsDigit))
                 return true;
-            ServiceLocator.MessageBoxService.Show(string.Format("The password must be at least {0} characters long and contain both letters and digits.", MinimumPasswordLength));
+            ShowError(string.Format("The password must be at least {0} characters long and contain both letters and digits.", MinimumPasswordLength));
             return false;
         }
 
@@ -38,8 +38,14 @@ namespace BoardClientLibrary
         {
             if (lastUsedPasswords == null || !lastUsedPasswords.Contains(passwordHash))
                 return false;
-            ServiceLocator.MessageBoxService.Show("This password has been used recently: please choose another one.");
+            ShowError("This password has been used recently: please choose another one.");
             return true;
+        }
+
+        /// <summary>Tells the user why the password is refused.</summary>
+        protected virtual void ShowError(string text)
+        {
+            ServiceLocator.MessageBoxService.Show(text);
         }
     }
 }

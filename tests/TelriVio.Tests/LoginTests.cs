@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using BoardClientLibrary;
 using BoardSAMLUtils;
 using BoardSharedStructures;
 using BoardSharedStructures.Security;
@@ -9,7 +11,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>Log-in (job 1) and change of password (job 2), as BoardLogin and ChangePasswordDialog call the server.</summary>
+    /// <summary>Log-in (job 1), change of password (job 2) and the exit confirmation (job 3), as BoardLogin, ChangePasswordDialog and ExitConfirmationDialog call the server and the settings.</summary>
     [Collection("Server")]
     public class LoginTests : IDisposable
     {
@@ -51,10 +53,9 @@ namespace TelriVio.Tests
             BoardSettings.BasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             try
             {
-                var settings = new ClientSettings { Hosts = new[] { Host("Analyst", "analyst123") }, AskExitConfirmation = false };
+                var settings = new ClientSettings { Hosts = new[] { Host("Analyst", "analyst123") } };
                 settings.Save(false);
                 var loaded = ClientSettings.Load();
-                Assert.False(loaded.AskExitConfirmation);
                 var host = Cloner.Clone(loaded.Hosts)[0];
                 Assert.Equal("analyst123", host.GetPassword());
                 Assert.True(Server.Connect(false, host).UserName == "Analyst");
@@ -93,6 +94,48 @@ namespace TelriVio.Tests
             Assert.Throws<BoardClientException>(() => Server.Connect(false, host));
             Server.Claim = new SAMLEncryptedUserNameClaim { Token = Server.ValidateSAMLResponse(Response("Analyst")) };
             Assert.Equal("Analyst", Server.Connect(false, host).UserName);
+        }
+
+        private class RecordingSecurityService : SecurityService
+        {
+            public readonly List<string> Shown = new List<string>();
+
+            protected override void ShowError(string text)
+            {
+                Shown.Add(text);
+            }
+        }
+
+        [Fact]
+        public void NewPasswordNeedsLettersDigitsEightCharactersAndNoRecentUse()
+        {
+            Server.Connect(false, Host("Analyst", "analyst123"));
+            var security = new RecordingSecurityService();
+            Assert.False(security.CheckPasswordComplexityAndShowErrorMessage("abc12"));
+            Assert.False(security.CheckPasswordComplexityAndShowErrorMessage("abcdefgh"));
+            Assert.True(security.CheckPasswordComplexityAndShowErrorMessage("abcdefg1"));
+            Assert.True(security.IsPasswordInsideLastUsedAndShowErrorMessage(BoardAuthenticationObject.ComputePasswordHash("analyst123")));
+            Assert.False(security.IsPasswordInsideLastUsedAndShowErrorMessage(BoardAuthenticationObject.ComputePasswordHash("analyst789")));
+            Assert.Equal(3, security.Shown.Count);
+        }
+
+        [Fact]
+        public void DontAskAgainOnExitHoldsAtTheNextStart()
+        {
+            var folder = BoardSettings.BasePath;
+            BoardSettings.BasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            try
+            {
+                // What ExitConfirmationDialog's "don't show this message again" does, and what MainWindow.OnClosing reads.
+                ClientSettings.Default.AskExitConfirmation = false;
+                ClientSettings.Default.Save(true);
+                Assert.False(ClientSettings.Load().AskExitConfirmation);
+            }
+            finally
+            {
+                ClientSettings.Default.AskExitConfirmation = true;
+                BoardSettings.BasePath = folder;
+            }
         }
     }
 }
