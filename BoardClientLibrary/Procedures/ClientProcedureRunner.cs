@@ -132,7 +132,9 @@ namespace Procedures
                     context.JumpTo = null;
                     if (!action.IsDisabled)
                     {
-                        Server.UpdateProcedureTask(task, (byte)Math.Min(99, 100 * done++ / steps), action.ToString());
+                        context.IsStopped = !Server.UpdateProcedureTask(task, (byte)Math.Min(99, 100 * done++ / steps), action.ToString());
+                        if (context.IsStopped)
+                            break;
                         if (action.GetProcedureExecutionSide() == ProcedureExecutionSide.Client)
                             Invoke(onClient, () => action.Execute(context));
                         else

@@ -44,6 +44,13 @@ namespace BoardServerInterface
             return DataReader_GetConnectionsList(databaseName);
         }
 
+        /// <summary>Adds a statement the server runs, with its time, to the SQL log (GetROLAPMessages).</summary>
+        private static void LogSql(string statement)
+        {
+            lock (Data.RolapMessages)
+                Data.RolapMessages.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + statement);
+        }
+
         private static DbConnection Open(string databaseName, string connectionName)
         {
             var connection = Readers(databaseName).Connections.FirstOrDefault(c => c.ConName == connectionName);
@@ -75,6 +82,7 @@ namespace BoardServerInterface
                 parameter.ParameterName = "filter";
                 parameter.Value = "%" + (filter ?? string.Empty) + "%";
                 command.Parameters.Add(parameter);
+                LogSql(command.CommandText);
                 using (var reader = command.ExecuteReader())
                     while (reader.Read())
                         response.Tables.Add(reader.GetString(0) + "." + reader.GetString(1));
@@ -98,6 +106,7 @@ namespace BoardServerInterface
                     using (var command = db.CreateCommand())
                     {
                         command.CommandText = "SELECT * FROM " + (name.Length == 2 ? RDBMS.CreateStatement(name[0], name[1], RDBMSType.POSTGRESQL) : RDBMS.Quote(table, RDBMSType.POSTGRESQL)) + " LIMIT 1";
+                        LogSql(command.CommandText);
                         using (var reader = command.ExecuteReader())
                         {
                             bool hasRow = reader.Read();
@@ -124,6 +133,7 @@ namespace BoardServerInterface
             using (var command = db.CreateCommand())
             {
                 command.CommandText = protocol.SqlSelect;
+                LogSql(command.CommandText);
                 using (var reader = command.ExecuteReader())
                     table.Load(reader);
             }
@@ -138,6 +148,7 @@ namespace BoardServerInterface
             using (var command = db.CreateCommand())
             {
                 command.CommandText = "DROP TABLE " + (name.Length == 2 ? RDBMS.CreateStatement(name[0], name[1], RDBMSType.POSTGRESQL) : RDBMS.Quote(table, RDBMSType.POSTGRESQL));
+                LogSql(command.CommandText);
                 command.ExecuteNonQuery();
             }
             return true;
@@ -161,6 +172,7 @@ namespace BoardServerInterface
             {
                 command.CommandText = (replace ? "DROP TABLE IF EXISTS " + RDBMS.CreateStatement("public", table, RDBMSType.POSTGRESQL) + "; " : string.Empty)
                     + "CREATE TABLE " + RDBMS.CreateStatement("public", table, RDBMSType.POSTGRESQL) + " (" + string.Join(", ", columns) + ")";
+                LogSql(command.CommandText);
                 command.ExecuteNonQuery();
             }
             return DataReader_GetSqlTablesFields(databaseName, connectionName, new[] { "public." + table });

@@ -154,15 +154,17 @@ namespace BoardServerInterface
             return task.TaskGuid;
         }
 
-        /// <summary>Tells how far the procedure is, and which step it runs.</summary>
-        public static void UpdateProcedureTask(Guid taskGuid, byte percentCompleted, string step)
+        /// <summary>Tells how far the procedure is, and which step it runs; false when the task was stopped (StopTask), so the procedure stops.</summary>
+        public static bool UpdateProcedureTask(Guid taskGuid, byte percentCompleted, string step)
         {
             lock (Data.Tasks)
                 foreach (var task in Data.Tasks.Where(t => t.TaskGuid == taskGuid))
                 {
                     task.PercentCompleted = percentCompleted;
                     task.CurrentOperationDescription = step;
+                    return true;
                 }
+            return false;
         }
 
         public static void EndProcedureTask(Guid taskGuid)

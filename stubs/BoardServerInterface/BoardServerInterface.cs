@@ -159,7 +159,8 @@ namespace BoardServerInterface
         public static List<string> GetROLAPMessages()
         {
             var user = CurrentUser;
-            return Data.RolapMessages.ToList();
+            lock (Data.RolapMessages)
+                return Data.RolapMessages.ToList();
         }
 
         public static List<BoardTaskInfo> GetAllTasks()
@@ -169,7 +170,7 @@ namespace BoardServerInterface
                 return Data.Tasks.ToList();
         }
 
-        /// <summary>Stops a running task; an unknown task is ignored, as one that has just ended.</summary>
+        /// <summary>Stops a running task: it leaves the list, and a procedure running as that task stops before its next step (UpdateProcedureTask); an unknown task is ignored, as one that has just ended.</summary>
         public static void StopTask(Guid taskGuid)
         {
             var user = CurrentUser;

@@ -19,7 +19,8 @@ namespace BoardServerInterface
         [XmlElement("Message")] public List<ServerMessage> Messages { get; set; } = new List<ServerMessage>();
         [XmlElement("DbProfile")] public List<ServerDbProfile> DbProfiles { get; set; } = new List<ServerDbProfile>();
         [XmlElement("Task")] public List<BoardTaskInfo> Tasks { get; set; } = new List<BoardTaskInfo>();
-        [XmlElement("RolapMessage")] public List<string> RolapMessages { get; set; } = new List<string>();
+        /// <summary>The SQL log: each statement the server ran on a connection, with its time.</summary>
+        [XmlIgnore] public List<string> RolapMessages { get; set; } = new List<string>();
         [XmlElement("LogCategory")] public List<LogCategory> LogCategories { get; set; } = new List<LogCategory>();
 
         public static ServerData Load(string path)

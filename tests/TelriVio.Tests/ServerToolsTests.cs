@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using BoardSharedStructures;
 using BoardUtilities;
+using Procedures;
+using Procedures.Action;
 using Xunit;
 using Server = BoardServerInterface.BoardServerInterface;
 
@@ -50,6 +54,30 @@ namespace TelriVio.Tests
             categories.Single(c => c.First == "Procedures").Second = true;
             Server.SetLogCategories(categories);
             Assert.True(Server.GetLogCategories().Single(c => c.First == "Procedures").Second);
+        }
+
+        [Fact]
+        public void StopEndsTheRunningProcedureBeforeItsNextStep()
+        {
+            var group = new ActionsGroup("G") { Actions = new List<ISimpleAction> { new PlaceholderAction { DatabaseName = "Sales" }, new PlaceholderAction { DatabaseName = "Sales" } } };
+            int ran = 0;
+            var context = ClientProcedureRunner.RunSteps(new Procedure { Name = "Stopped", DefaultDatabase = "Sales", Groups = new List<ActionsGroup> { group } }, new ClientFilters(), step =>
+            {
+                ran++;
+                Server.StopTask(Server.GetAllTasks().Single(t => t.FullMethodName == "FLW.Procedure").TaskGuid);
+                step();
+            });
+            Assert.True(context.IsStopped);
+            Assert.Equal(1, ran);
+        }
+
+        [Fact]
+        public void SqlLogShowsTheStatementsTheServerRan()
+        {
+            Assert.Empty(Server.GetROLAPMessages());
+            var sql = "SELECT city, amount FROM public.sales";
+            Server.DataReader_GetSqlDataTable("Sales", new ODBCDataReadProtocol { ProtocolConnection = Server.DataReader_GetConnection("Sales", "Sales warehouse"), SqlSelect = sql });
+            Assert.EndsWith(" " + sql, Server.GetROLAPMessages().Single());
         }
     }
 }
