@@ -26,6 +26,9 @@ namespace BoardSharedStructures
 
         public bool AskExitConfirmation { get; set; } = true;
 
+        /// <summary>The address the crash report dialog posts its reports to.</summary>
+        public string CrashReportUri { get; set; } = "http://crashreports.example/reportTest.php";
+
         /// <summary>Set from the server's answer at each connection, so it is not kept.</summary>
         [XmlIgnore]
         public TimeSpan OperationTimeout { get; set; }

@@ -21,11 +21,6 @@ namespace TelriVio
     public partial class CrashReportDialog : UserControl
     {
         /// <summary>
-        /// The recipient of the report.
-        /// </summary>
-        private Uri REPORTING_SERVER_URI = new Uri("http://crashreports.example/reportTest.php");
-
-        /// <summary>
         /// Complete report body. This string is cached once generated.
         /// </summary>
         private string reportBody = null;
@@ -111,7 +106,7 @@ namespace TelriVio
             client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(client_UploadValuesCompleted);
             // Starts the upload without blocking the UI; client_UploadValuesCompleted runs when it
             // finishes, either successfully or with an error.
-            client.UploadValuesAsync(REPORTING_SERVER_URI, "POST", data);
+            client.UploadValuesAsync(new Uri(ClientSettings.Default.CrashReportUri), "POST", data);
         }
 
         /// <summary>
