@@ -1,6 +1,7 @@
 // Stand-in for the mshtml document interop types: the real ones are COM interop types implemented by the browser's document; these declare only the members the SAML log-in reads, as the COM dispatch interfaces they stand for.
 using System.Collections;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.CustomMarshalers;
 
 namespace mshtml
 {
@@ -18,6 +19,7 @@ namespace mshtml
     public interface IHTMLElementCollection : IEnumerable
     {
         [DispId(-4)]
+        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(EnumeratorToEnumVariantMarshaler))]
         new IEnumerator GetEnumerator();
     }
 
