@@ -35,5 +35,8 @@ namespace BoardSharedStructures
 
         /// <summary>Lets the user pick screens of the current capsule; answers with a message to the sender.</summary>
         void ShowOpenScreensDialog(Guid senderId, ScreenType screenType);
+
+        /// <summary>Whether the capsule may be opened or edited: its password, asked unless it is remembered.</summary>
+        bool CheckCapsulePassword(Capsule capsule, string title, SECURITYTOKENACTION action);
     }
 }

@@ -18,12 +18,16 @@ namespace TelriVio
             BoardLayoutConfigurator.LayoutWindow.EditBlock(block, layout, canUseMultiValueAlert, isOfficeAddIn, onOk);
         }
 
-        /// <summary>Picks an image as icon; answers with a BoardIconMessage to the sender.</summary>
+        /// <summary>Picks an image as icon; on OK answers with a BoardIconMessage to the sender.</summary>
         public void ShowSelectBoardIconDialog(Guid senderId, ImageBrush icon)
         {
             var picker = new CustomBackgroundConfigurationWindow(icon, BackgroundTabs.Images, true);
             var window = new BoardModalWindow(picker, picker.OkButton, picker.CancelButton) { Title = Localize.Me("Icon") };
-            window.WindowClosed += (s, args) => Messenger.Default.Send(new BoardIconMessage(senderId, args.ClickedClosingButton == picker.OkButton ? picker.TempProperties as ImageBrush : null));
+            window.WindowClosed += (s, args) =>
+            {
+                if (args.ClickedClosingButton == picker.OkButton)
+                    Messenger.Default.Send(new BoardIconMessage(senderId, picker.TempProperties as ImageBrush));
+            };
             window.ShowDialog();
         }
 
@@ -32,6 +36,11 @@ namespace TelriVio
         {
             var dialog = new OpenScreensDialog(screenType == ScreenType.Masks ? ScreenType.Masks : ScreenType.Screen, senderId);
             new BoardModalWindow(dialog, dialog.OkButton, dialog.CancelButton) { Title = Localize.Me("Screens") }.ShowDialog(360, 420, true);
+        }
+
+        public bool CheckCapsulePassword(Capsule capsule, string title, SECURITYTOKENACTION action)
+        {
+            return CapsulePasswordManager.CheckPassword(capsule, title, action);
         }
     }
 }

@@ -1,27 +1,37 @@
+using System.Linq;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using BoardBaseClasses;
+using BoardClientLibrary;
 using BoardLayoutConfigurator;
 using BoardSharedStructures;
+using BoardUtilities;
 
 namespace TelriVio
 {
     public partial class MainWindow
     {
-        /// <summary>The layout designed last, opened again while its database stays the current one.</summary>
-        private DataViewLayout _designedLayout;
-
-        /// <summary>Designs a layout of the current database, as a data view's layout command does; OK keeps it.</summary>
+        /// <summary>Designs the layout of the data view selected on the current screen, as a data view's layout command does; OK gives it back to the data view and shows its result.</summary>
         private void Layout_Click(object sender, ExecuteRoutedEventArgs e)
         {
-            if (CurrentDatabase == null) return;
-            if (_designedLayout == null || _designedLayout.CoreLayout.DatabaseName != CurrentDatabase)
-                _designedLayout = new DataViewLayout(CurrentDatabase);
-            var layoutWindow = new LayoutWindow(_designedLayout, BoardContext.Current.ClientFilters, null, null, false);
+            var screen = CurrentScreenOrSay();
+            if (screen == null)
+                return;
+            var control = screen.PageDesigner.GetSelectedElements().OfType<IBoardToolboxControlWithLayout>().FirstOrDefault();
+            if (control == null || control.Layout == null)
+            {
+                BoardMessageBox.Show("Please choose a data view or chart in the Selection Pane first.");
+                return;
+            }
+            var layoutWindow = new LayoutWindow(control.Layout, screen.Filters, null, null, false);
             var window = new BoardModalWindow(layoutWindow, layoutWindow.OkButton, layoutWindow.CancelButton, layoutWindow.ApplyButton) { Title = "Layout" };
             window.WindowClosed += (s, args) =>
             {
                 if (args.ClickedClosingButton == layoutWindow.OkButton || args.ClickedClosingButton == layoutWindow.ApplyButton)
-                    _designedLayout = (DataViewLayout)layoutWindow.PersistentUserLayout;
+                {
+                    control.Layout = layoutWindow.PersistentUserLayout;
+                    control.ShowResult();
+                    screen.IsChanged = true;
+                }
                 layoutWindow.Dispose();
             };
             window.ShowDialog(850, 700, true);

@@ -10,14 +10,16 @@ namespace TelriVio
 {
     public partial class MainWindow
     {
-        /// <summary>The settings of the current screen's controls (the screen stand-in has no selection of its own: all its controls are taken).</summary>
+        /// <summary>The settings of the controls selected on the current screen (all its controls when none is selected).</summary>
         private void ControlSettings_Click(object sender, ExecuteRoutedEventArgs e)
         {
             var screen = BoardContext.Current.CurrentScreen;
             var designer = screen == null ? null : screen.PageDesigner as BoardPageDesigner;
             if (CurrentCapsule() == null || designer == null)
                 return;
-            var controls = designer.Children.OfType<BoardBaseControl>().ToList();
+            var controls = designer.GetSelectedElements().OfType<BoardBaseControl>().ToList();
+            if (controls.Count == 0)
+                controls = designer.Children.OfType<BoardBaseControl>().ToList();
             if (controls.Count == 0)
             {
                 BoardMessageBox.Show(Localize.Me("The screen has no controls to configure."));

@@ -14,7 +14,13 @@ namespace TelriVio
         /// <summary>The workspace commands the Valet wizard's Discover runs to make screens.</summary>
         private static void RegisterValetCommands()
         {
-            Register(WorkspaceCommands.DesignMode, (w, e) => BoardContext.Current.IsDesignMode = !BoardContext.Current.IsDesignMode);
+            Register(WorkspaceCommands.DesignMode, (w, e) =>
+            {
+                // Design mode is editing: a capsule with an edit password asks for it, as Save Capsule does.
+                var capsule = BoardContext.Current.CurrentCapsule;
+                if (BoardContext.Current.IsDesignMode || capsule == null || CanEdit(capsule))
+                    BoardContext.Current.IsDesignMode = !BoardContext.Current.IsDesignMode;
+            });
             Register(WorkspaceCommands.NewScreenWithParameters, (w, e) => w.NewScreen((TemporaryScreen)e.Parameter));
             Register(WorkspaceCommands.RefreshScreen, (w, e) =>
             {

@@ -209,27 +209,36 @@ namespace TelriVio
             EntityCombo.SelectedIndex = 0;
         }
 
-        /// <summary>Builds the selection on the current database; OK makes it the workspace's selection.</summary>
+        /// <summary>Builds the selection on the current database; OK makes it the current screen's selection (the workspace's with no screen open).</summary>
         private void Selection_Click(object sender, ExecuteRoutedEventArgs e)
         {
             if (CurrentDatabase == null) return;
-            var selection = new BoardSelectionConfigurator.SelectionConfigurationWindow(false, BoardContext.Current.ClientFilters, CurrentDatabase);
+            var screen = BoardContext.Current.CurrentScreen;
+            var selection = new BoardSelectionConfigurator.SelectionConfigurationWindow(false, screen != null ? screen.Filters : BoardContext.Current.ClientFilters, CurrentDatabase);
             var window = new BoardModalWindow(selection, selection.OkButton, selection.CancelButton) { Title = "Selection" };
             window.WindowClosed += (s, args) =>
             {
-                if (args.ClickedClosingButton == selection.OkButton)
+                if (args.ClickedClosingButton != selection.OkButton)
+                    return;
+                if (screen == null)
                     BoardContext.Current.ClientFilters = selection.ClientFilters;
+                else
+                {
+                    screen.Filters = selection.ClientFilters;
+                    RefreshScreenLayouts(screen);
+                }
             };
             window.ShowDialog(668, 700, true);
         }
 
-        /// <summary>Selects or excludes elements of the chosen entity, replacing the workspace's selection on it.</summary>
+        /// <summary>Selects or excludes elements of the chosen entity, replacing the current screen's selection on it (the workspace's with no screen open).</summary>
         private void SelectElements_Click(object sender, ExecuteRoutedEventArgs e)
         {
             var entity = EntityCombo.SelectedItem as Entity;
             string database = CurrentDatabase;
             if (entity == null || database == null) return;
-            var filters = BoardContext.Current.ClientFilters;
+            var screen = BoardContext.Current.CurrentScreen;
+            var filters = screen != null ? screen.Filters : BoardContext.Current.ClientFilters;
             List<UserSelection> current;
             filters.Selections.TryGetValue(database, out current);
             var response = BoardServerInterface.BoardServerInterface.ExecuteSelection(filters, database);
@@ -241,6 +250,7 @@ namespace TelriVio
                 var selections = (current ?? new List<UserSelection>()).Where(us => us.EntityIdx != entity.Idx).ToList();
                 selections.Add(occurrences.NewUserSelection);
                 filters.Selections[database] = selections;
+                RefreshScreenLayouts(screen);
             };
             window.ShowDialog(700, 500, true);
         }

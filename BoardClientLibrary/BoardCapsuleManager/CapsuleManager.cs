@@ -145,7 +145,7 @@ namespace BoardCapsuleManager
             switch (BoardMessageBox.Show(string.Format(Localize.Me("Do you want to save the changes to '{0}'?"), screen.ScreenName), Localize.Me("Close"), MessageBoxButton.YesNoCancel, MessageBoxImage.Question, false))
             {
                 case MessageBoxResult.Yes:
-                    return SaveScreen(capsule, screen, null);
+                    return (string.IsNullOrEmpty(capsule.EditingSecurityToken) || ServiceLocator.DialogService.CheckCapsulePassword(capsule, capsule.Name, SECURITYTOKENACTION.EDIT)) && SaveScreen(capsule, screen, null);
                 case MessageBoxResult.No:
                     return true;
                 default:

@@ -346,18 +346,6 @@ namespace BoardUtilities
         public static Thickness DefaultPrintMarginsPortrait { get { return new Thickness(48); } }
         public static Thickness DefaultPrintMarginsLandscape { get { return new Thickness(40); } }
 
-        /// <summary>The element drawn on a white ground at the resolution given (width and height in device-independent pixels).</summary>
-        public static System.Windows.Media.Imaging.BitmapSource GetBitmapImageSnapshot(FrameworkElement element, int width, int height, double dpiX, double dpiY)
-        {
-            var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap((int)Math.Max(width * dpiX / 96, 1), (int)Math.Max(height * dpiY / 96, 1), dpiX, dpiY, PixelFormats.Pbgra32);
-            var background = new DrawingVisual();
-            using (var dc = background.RenderOpen())
-                dc.DrawRectangle(Brushes.White, null, new Rect(0, 0, width, height));
-            bitmap.Render(background);
-            bitmap.Render(element);
-            return bitmap;
-        }
-
         /// <summary>A solid brush as its colour (#AARRGGBB), any other as its XAML.</summary>
         public static string ConvertBrushToString(Brush brush)
         {

@@ -6,10 +6,10 @@ namespace BoardUtilities
 {
     public static partial class Utils
     {
-        /// <summary>A picture of the element as it is drawn now, at the given size; with useAlpha false the transparent parts are white.</summary>
-        public static BitmapSource GetBitmapImageSnapshot(FrameworkElement element, int width, int height, bool useAlpha)
+        /// <summary>A picture of the element as it is drawn now, at the given size (device-independent pixels) and resolution; with useAlpha false the transparent parts are white.</summary>
+        public static BitmapSource GetBitmapImageSnapshot(FrameworkElement element, int width, int height, bool useAlpha = false, double dpiX = 96, double dpiY = 96)
         {
-            var bitmap = new RenderTargetBitmap(System.Math.Max(width, 1), System.Math.Max(height, 1), 96, 96, PixelFormats.Pbgra32);
+            var bitmap = new RenderTargetBitmap((int)System.Math.Max(width * dpiX / 96, 1), (int)System.Math.Max(height * dpiY / 96, 1), dpiX, dpiY, PixelFormats.Pbgra32);
             if (!useAlpha)
             {
                 var background = new DrawingVisual();

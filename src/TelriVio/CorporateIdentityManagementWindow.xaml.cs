@@ -48,6 +48,7 @@ namespace TelriVio
         private Capsule m_originalCapsule;
         private Screen m_originalScreen;
         private string m_originalCorporateColors;
+        private bool m_originalDesignMode;
 
         public Button SaveAndCloseButton { get { return btnSaveAndClose; } }
         public Button CancelButton { get { return btnCancel; } }
@@ -106,7 +107,7 @@ namespace TelriVio
         /// The current capsule, screen and corporate colours are saved first, then replaced with a
         /// throwaway design-mode capsule. The capsule has a root folder with one subfolder and a
         /// new screen, so previews are built without touching the user's open capsule.
-        /// ResetBoardContext puts the capsule and screen back.
+        /// ResetBoardContext puts the capsule, screen and design mode back.
         /// </summary>
         protected override void OnInitialized(EventArgs e)
         {
@@ -115,6 +116,7 @@ namespace TelriVio
             m_originalCapsule = BoardContext.Current.CurrentCapsule;
             m_originalScreen = BoardContext.Current.CurrentScreen;
             m_originalCorporateColors = BoardContext.Current.CorporateColors;
+            m_originalDesignMode = BoardContext.Current.IsDesignMode;
 
             BoardContext.Current.IsDesignMode = true;
             BoardContext.Current.CurrentCapsule = new Capsule
@@ -372,6 +374,7 @@ namespace TelriVio
         {
             BoardContext.Current.CurrentScreen = m_originalScreen;
             BoardContext.Current.CurrentCapsule = m_originalCapsule;
+            BoardContext.Current.IsDesignMode = m_originalDesignMode;
         }
 
         /// <summary>

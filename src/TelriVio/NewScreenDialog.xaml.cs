@@ -118,7 +118,7 @@ namespace TelriVio
 			{
 				// The proposed name is built from the names already in the capsule; without a
 				// capsule a fixed localized "Screen 1" is used.
-				ScreenName = BoardContext.Current.CurrentCapsule.GetFreshScreenName(BoardContext.Current.CurrentCapsule.ScreenList.Values.Cast<string>().ToList(), ScreenType.Proactive.ToString());
+				ScreenName = BoardContext.Current.CurrentCapsule.GetFreshScreenName(BoardContext.Current.CurrentCapsule.ScreenList.Values.Cast<string>().ToList(), Localize.Me("Screen"));
 			}
 			else
 			{

@@ -153,8 +153,11 @@ namespace TelriVio
 		private void FPicker_Loaded(object sender, RoutedEventArgs e)
 		{
 			// The picker's initial mode comes from here, because the Location default (Remote)
-			// raises no change callback.
-			SetRemoteMode();
+			// raises no change callback. Not connected, it starts local: there is no server tree.
+			if(!BoardContext.Current.IsConnected)
+				Location = LocationEnum.Local;
+			else
+				SetRemoteMode();
 		}
 
 		/// <summary>

@@ -33,9 +33,9 @@ namespace TelriVio
             menu.DataContext = viemodel;
         }
 
-        void SendButton_Click(object sender, RoutedEventArgs e)
+        void Tree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            viemodel.Save();
+            viemodel.SelectedTreeItem = e.NewValue as TreeAccordionMenuItemViewModel;
         }
 
         void BtnCancel_Click(object sender, RoutedEventArgs e)
@@ -69,13 +69,15 @@ namespace TelriVio
         }
 
         /// <summary>
-        /// Only OK is validated; Cancel or any other button always closes the dialog.
+        /// Only OK is validated, and saves the map when it is valid; Cancel or any other button always closes the dialog.
         /// </summary>
         public bool IsDialogValid(Button sender, BoardModalWindow win)
         {
             if (sender == BtnOk)
             {
-                return CheckMenuStructure(viemodel.Children);
+                if (!CheckMenuStructure(viemodel.Children))
+                    return false;
+                viemodel.Save();
             }
             return true;
         }

@@ -83,9 +83,10 @@ namespace BoardServerInterface
         }
 
         /// <summary>
-        /// Runs a layout: the cube cells the selection leaves (the layout's own selection, else the filters'),
-        /// summed by the members of its axes; rows and columns are the members the cells reach (every active
-        /// member when the layout shows no cube). Algorithm blocks compute over the blocks' letters, ranking
+        /// Runs a layout: the cube cells the selection leaves (the layout's own selection, else the filters', with
+        /// the filters' pages replacing the selection on their entities), summed by the members of its axes; rows and
+        /// columns are the members the cells reach (every active member when the layout shows no cube; one column
+        /// for each block when the layout has no column entity). Algorithm blocks compute over the blocks' letters, ranking
         /// blocks over the first cube block, entity blocks show the member each row belongs to.
         /// </summary>
         public static LayoutResponse ExecuteLayout(CoreLayout layout, ClientFilters filters)
@@ -94,14 +95,18 @@ namespace BoardServerInterface
             List<UserSelection> selections = layout.Selections;
             if (selections == null && filters != null)
                 filters.Selections.TryGetValue(layout.DatabaseName, out selections);
-            var all = (selections ?? new List<UserSelection>()).ToList();
+            List<UserSelection> pages = null;
+            if (filters != null)
+                filters.Pages.TryGetValue(layout.DatabaseName, out pages);
+            pages = pages ?? new List<UserSelection>();
+            var all = (selections ?? new List<UserSelection>()).Where(s => pages.All(p => p.EntityIdx != s.EntityIdx)).Concat(pages).ToList();
             if (_user.UserSelections.ContainsKey(layout.DatabaseName))
                 all.AddRange(_user.UserSelections[layout.DatabaseName]);
             var active = database.ComputeActive(all);
             var blocks = layout.BlocksDisplayTable;
             var cubeSums = blocks.OfType<InfocubeBlock>().ToDictionary(b => b.ID, b => database.Sum(database.Cubes.FirstOrDefault(c => c.Idx == b.CubeIdx), layout.ByRowIdx, layout.ByColIdx, active));
             var rows = Keys(database, layout.ByRowIdx, cubeSums.Values.SelectMany(s => s.Keys.Select(k => k.Item1)), cubeSums.Count > 0, active);
-            var cols = Keys(database, layout.ByColIdx, cubeSums.Values.SelectMany(s => s.Keys.Select(k => k.Item2)), cubeSums.Count > 0, active);
+            var cols = Keys(database, layout.ByColIdx, cubeSums.Values.SelectMany(s => s.Keys.Select(k => k.Item2)), cubeSums.Count > 0 && layout.ByColIdx.Count > 0, active);
 
             var response = new LayoutResponse();
             var values = new object[rows.Count + 2, cols.Count * blocks.Count + 2];
