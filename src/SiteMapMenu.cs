@@ -23,7 +23,7 @@ namespace TelriVio
         void Visit(TreeAccordionMenuItemViewModel menuItem);
     }
 
-    /// <summary>The icon chosen for the view model that asked for it (null when the choice was cancelled).</summary>
+    /// <summary>The icon chosen for the view model that asked for it (none is sent when the choice is cancelled).</summary>
     public class BoardIconMessage : global::ViewModelUtils.Message
     {
         public BoardIconMessage(Guid senderId, ImageBrush icon)

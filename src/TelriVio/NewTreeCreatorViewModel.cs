@@ -196,6 +196,8 @@ namespace TelriVio
                                                  // to every folder as well.
                                                  _setRootIcon = true;
                                                  SetContainersIcon.Execute( null );                       
+                                                 // The dialog is modal: a cancelled one sent nothing and leaves the flag set.
+                                                 _setRootIcon = false;
                                                } );
 
       // A second registration on the same message and recipient. It runs alongside the base

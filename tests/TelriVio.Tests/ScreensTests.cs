@@ -221,5 +221,68 @@ namespace TelriVio.Tests
             Assert.Empty(blackBoard.ScreenList);
             Assert.Empty(group.Folders);
         }
+
+        private static List<UserSelection> Include(int entity, int member)
+        {
+            return new List<UserSelection> { new UserSelection(entity, UserSelectionMode.Include) { ElementsList = { new UserSelectionElement(member) } } };
+        }
+
+        [Fact]
+        public void SelectionMadeOnAScreenRestrictsTheLayoutsRunOnIt()
+        {
+            var screen = CapsuleManager.AddScreen(new Capsule(), Guid.NewGuid(), "Overview", "Sales", Guid.Empty);
+            var layout = new CoreLayout { DatabaseName = "Sales", ByRowIdx = { Region } };
+            layout.AddBlockNoNotify(CubeBlock(Revenue, 0));
+
+            // Select Elements on the screen: the elements offered are those the screen's selection leaves.
+            screen.Filters.Selections["Sales"] = Include(Region, 1);
+            var offered = Server.ExecuteSelection(screen.Filters, "Sales").ServerFilters.Selections["Sales"].Single(f => f.EntityIdx == City);
+            Assert.Equal(new[] { 1, 2 }, offered.ElementIdxList);
+            screen.Filters.Selections["Sales"] = Include(City, 2);
+            var values = ServiceLocator.BoardServerService.ExecuteLayout(layout, screen.Filters, null, screen.Guid, "DataViewControl").Values;
+            Assert.Equal(new object[] { "Europe", 150.0 }, new[] { values[2, 1], values[2, 2] });
+            Assert.Equal(3, values.GetLength(0));
+        }
+
+        [Fact]
+        public void PageOfTheScreenRestrictsItsLayoutsAndAnEmptyResultKeepsItsColumns()
+        {
+            var screen = CapsuleManager.AddScreen(new Capsule(), Guid.NewGuid(), "Overview", "Sales", Guid.Empty);
+            var layout = new CoreLayout { DatabaseName = "Sales", ByRowIdx = { Region } };
+            var block = CubeBlock(Revenue, 0);
+            layout.AddBlockNoNotify(block);
+            screen.Filters.Selections["Sales"] = Include(Year, 1);
+
+            // The pager's page replaces the selection on its entity.
+            screen.Filters.Pages["Sales"] = Include(Year, 2);
+            var paged = ServiceLocator.BoardServerService.ExecuteLayout(layout, screen.Filters, null, screen.Guid, "DataViewControl").Values;
+            Assert.Equal(new object[] { 1750.0, "Europe", 150.0 }, new[] { paged[1, 2], paged[2, 1], paged[2, 2] });
+
+            screen.Filters.Selections["Sales"] = Include(Year, 2);
+            screen.Filters.Pages["Sales"] = Include(City, 1);
+            var response = ServiceLocator.BoardServerService.ExecuteLayout(layout, screen.Filters, null, screen.Guid, "DataViewControl");
+            Assert.Equal(new[] { block.ID }, response.Columns);
+            Assert.Equal(new[] { 2, 3 }, new[] { response.Values.GetLength(0), response.Values.GetLength(1) });
+            Assert.Equal(0.0, response.Values[1, 2]);
+        }
+
+        [Fact]
+        public void RowFormatsOfAnEntityAreKeptByTheServerWithTheirDefault()
+        {
+            // Empty templates: a RowFormat itself (its brushes) cannot be serialized where no window library is.
+            ServiceLocator.BoardServerService.EntityRowsFormatSave("Sales", City, "Totals", new GenericSerializableHashtable<int, RowFormat>(), true);
+            ServiceLocator.BoardServerService.EntityRowsFormatSave("Sales", City, "Plain", new GenericSerializableHashtable<int, RowFormat>(), false);
+
+            BoardContext.Current.ClearCache();
+            var dd = BoardContext.Current.GetDataDictionary("Sales");
+            Assert.Equal(new[] { "Totals", "Plain" }, dd.EntityRowFormats[City]);
+            Assert.Equal("Totals", dd.GetEntity(City).DefaultRowFormatter);
+            Assert.Empty(ServiceLocator.BoardServerService.EntityRowsFormatLoad("Sales", City, "Plain"));
+
+            ServiceLocator.BoardServerService.EntityRowsFormatDelete("Sales", City, "Totals");
+            BoardContext.Current.ClearCache();
+            Assert.Null(BoardContext.Current.GetDataDictionary("Sales").GetEntity(City).DefaultRowFormatter);
+            Assert.Throws<BoardClientException>(() => ServiceLocator.BoardServerService.EntityRowsFormatLoad("Sales", City, "Totals"));
+        }
     }
 }
