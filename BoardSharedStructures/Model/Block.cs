@@ -162,19 +162,19 @@ namespace BoardSharedStructures
         public Entity ReferA
         {
             get { return EntityOf(_referAIdx); }
-            set { _referAIdx = value == null ? -1 : value.Idx; ReferElemAIdx = -1; NotifyPropertyChanged("ReferA"); }
+            set { _referAIdx = value == null ? -1 : value.Idx; ReferElemAIdx = -1; NotifyPropertyChanged("ReferA"); NotifyPropertyChanged("ReferAIsSet"); }
         }
 
         public Entity ReferB
         {
             get { return EntityOf(_referBIdx); }
-            set { _referBIdx = value == null ? -1 : value.Idx; ReferElemBIdx = -1; NotifyPropertyChanged("ReferB"); }
+            set { _referBIdx = value == null ? -1 : value.Idx; ReferElemBIdx = -1; NotifyPropertyChanged("ReferB"); NotifyPropertyChanged("ReferBIsSet"); }
         }
 
         public Entity ReferC
         {
             get { return EntityOf(_referCIdx); }
-            set { _referCIdx = value == null ? -1 : value.Idx; ReferElemCIdx = -1; NotifyPropertyChanged("ReferC"); }
+            set { _referCIdx = value == null ? -1 : value.Idx; ReferElemCIdx = -1; NotifyPropertyChanged("ReferC"); NotifyPropertyChanged("ReferCIsSet"); }
         }
 
         public int ReferAIdx { get { return _referAIdx; } set { _referAIdx = value; } }

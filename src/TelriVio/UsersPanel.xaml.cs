@@ -765,8 +765,6 @@ namespace TelriVio
                 if (args2.ClickedClosingButton == selConf.OkButton)
                 {
                     selectionList = selConf.DBsSelections;
-                    // An empty selection set is stored as null, not as an empty table.
-                    if (selectionList == null || selectionList.Count == 0) selectionList = null;
                     user.UserSelections = selectionList;
                 }
                 else
@@ -802,7 +800,6 @@ namespace TelriVio
                     if (args2.ClickedClosingButton == selConf.OkButton)
                     {
                         selectionList = selConf.DBsSelections;
-                        if (selectionList == null || selectionList.Count == 0) selectionList = null;
                         user.UserSelections = selectionList;
                     }
                 };

@@ -159,7 +159,7 @@ namespace ValetUI
                 // once the field is reassigned.
                 bool refreshStatement =
                     String.IsNullOrEmpty(this.Statement)
-                    || this.Statement != "Select * from "+m_SelectedTable;
+                    || this.Statement == "Select * from "+m_SelectedTable;
 
                 m_SelectedTable = value;
                 this.NotifyPropertyChanged("SelectedTable");
