@@ -49,6 +49,8 @@ namespace BoardClientLibrary.Valet
         /// <summary>The relationships as trees: each parent column with the columns below it.</summary>
         public List<EntityTreeItem> RelationshipsHierarchy { get; private set; } = new List<EntityTreeItem>();
         public List<string> Alerts { get; private set; } = new List<string>();
+        /// <summary>The entities the discovery report puts on Discover's screens, by name, as the user ticks them there.</summary>
+        public Dictionary<string, bool> ReportEntities { get; } = new Dictionary<string, bool>(StringComparer.OrdinalIgnoreCase);
 
         public List<ValetColumn> Cubes
         {
@@ -310,6 +312,13 @@ namespace BoardClientLibrary.Valet
         public List<CubeClass> GetNewAndMergedCubes(DataDictionary dataDictionary)
         {
             return GetCubeList(dataDictionary).Where(c => c.Column != null && c.Include).ToList();
+        }
+
+        /// <summary>The entities of the cube that Discover puts on its screen: all but those the user took out of the discovery report.</summary>
+        public List<int> GetReportEntities(Cube cube, DataDictionary dataDictionary)
+        {
+            bool include;
+            return cube.GetCubeEntityIdxs().Where(e => !ReportEntities.TryGetValue(dataDictionary.GetEntity(e).CoreEntity.Name, out include) || include).ToList();
         }
 
         public List<EntityTreeItem> GetNewAndMergedEntities(DataDictionary dataDictionary)

@@ -31,8 +31,8 @@ namespace BoardClientLibrary.Valet
     {
         /// <summary>
         /// The screens Discover copies for a cube with and without time, resources of the application. Its
-        /// screen page holds no toolbox controls to set up (the screen renderer is not in this client), so
-        /// both are the one blank screen.
+        /// screen page holds the data view (of the toolbox stand-in) whose layout Discover points at the cube,
+        /// the same for both.
         /// </summary>
         protected const string ScreenTemplate = "TelriVio.ValetUI.Templates.Screen.xaml";
         protected const string ScreenTemporalTemplate = ScreenTemplate;

@@ -19,10 +19,12 @@ namespace BoardSharedStructures
 
     public partial class CoreLayout
     {
-        /// <summary>Moves the layout to another database, keeping its axes and blocks.</summary>
+        /// <summary>Moves the layout to another database, keeping its axes and blocks (which move with it).</summary>
         public void SetNewDatabaseWithoutResetting(string databaseName)
         {
             DatabaseName = databaseName;
+            foreach (var block in Blocks.Values)
+                block.DatabaseName = databaseName;
         }
     }
 }

@@ -108,7 +108,7 @@ namespace TelriVio
 				if (cube != null)
 				{
 					string screenName = GetScreenName(valetCol, currentCapsule);
-					List<int> dimensions = cube.GetCubeEntityIdxs();
+					List<int> dimensions = model.GetReportEntities(cube, dd);
 
 					int temporalEntity = dimensions.FirstOrDefault(e => dd.GetEntity(e).IsTemporal);
 					// The second pick excludes the first so the two slots get different entities

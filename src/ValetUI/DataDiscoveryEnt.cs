@@ -15,10 +15,23 @@ namespace ValetUI
     /// </summary>
     public class DataDiscoveryEnt
     {
+        private readonly ValetModel model;
+        private bool includeInReport;
+
+        public DataDiscoveryEnt(ValetModel model)
+        {
+            this.model = model;
+        }
+
+        /// <summary>The choice is kept in the model too, where Discover reads it.</summary>
         public bool IncludeInReport
         {
-            get;
-            set;
+            get { return includeInReport; }
+            set
+            {
+                includeInReport = value;
+                model.ReportEntities[EntityName] = value;
+            }
         }
         /// <summary>
         /// The setter is public and the getter private, so bindings see the entity only through the
@@ -48,7 +61,7 @@ namespace ValetUI
                 {
                 // Children get their include flag from the same rule as the root nodes; each item
                 // must be an EntityTreeItem.
-                return EntityClass.Children.Select(entcl => new DataDiscoveryEnt() 
+                return EntityClass.Children.Select(entcl => new DataDiscoveryEnt(model) 
                 { EntityClass = entcl, IncludeInReport = DataDiscoveryViewModel.DetermineInclude((BoardClientLibrary.Valet.EntityTreeItem)entcl)}).ToList();
                 }
 

@@ -76,7 +76,7 @@ namespace ValetUI
                 BoardUtilities.MouseManager.SetWait();
                 // Skips the cached dictionary, so every refresh of Entities calls the server.
                 List<DataDiscoveryEnt> entcol = Model.GetEntitiesTree(ServerCallService.Service.GetDataDictionary(Model.SelectedDatabase)).Select(
-                    entcl => new DataDiscoveryEnt() { EntityClass = entcl, IncludeInReport = DetermineInclude((BoardClientLibrary.Valet.EntityTreeItem)entcl) }).ToList();
+                    entcl => new DataDiscoveryEnt(Model) { EntityClass = entcl, IncludeInReport = DetermineInclude((BoardClientLibrary.Valet.EntityTreeItem)entcl) }).ToList();
                 BoardUtilities.MouseManager.SetToNull();
 
                 return entcol;

@@ -148,7 +148,7 @@ namespace TelriVio.Tests
         public void DiscoveryReportTakesTheEntitiesTheLoadMakesOrMerges()
         {
             var model = Analysed(Revenue.Replace("Product", "Channel"));
-            var entities = model.GetEntitiesTree(service.GetDataDictionary("Sales")).Select(e => new DataDiscoveryEnt { EntityClass = e, IncludeInReport = DataDiscoveryViewModel.DetermineInclude((EntityTreeItem)e) });
+            var entities = model.GetEntitiesTree(service.GetDataDictionary("Sales")).Select(e => new DataDiscoveryEnt(model) { EntityClass = e, IncludeInReport = DataDiscoveryViewModel.DetermineInclude((EntityTreeItem)e) });
             Func<IEnumerable<DataDiscoveryEnt>, IEnumerable<DataDiscoveryEnt>> all = null;
             all = list => list.SelectMany(e => new[] { e }.Concat(all(e.Children ?? new List<DataDiscoveryEnt>())));
             var included = all(entities).Where(e => e.IncludeInReport).Select(e => e.EntityName).OrderBy(n => n);
@@ -199,6 +199,18 @@ namespace TelriVio.Tests
             Assert.Equal(14, Cube("Finance", "Balance").Cells.Single().Value);
             data.Cubes[0].Structure.RemoveAt(1);
             Assert.Throws<BoardClientException>(() => Server.ValetBlend("Finance", data));
+        }
+
+        [Fact]
+        public void DiscoverPutsOnlyTheEntitiesLeftInTheReport()
+        {
+            var model = Analysed(Revenue);
+            service.Blend(model, false);
+            var dd = service.GetDataDictionary("Sales");
+            var roots = model.GetEntitiesTree(dd).Select(e => new DataDiscoveryEnt(model) { EntityClass = e, IncludeInReport = DataDiscoveryViewModel.DetermineInclude((EntityTreeItem)e) }).ToList();
+            roots.SelectMany(e => e.Children ?? new List<DataDiscoveryEnt>()).Single(e => e.EntityName == "City").IncludeInReport = false;
+            var entities = model.GetReportEntities(dd.Cubes.Single(c => c.Name == "Revenue"), dd).Select(e => dd.GetEntity(e).CoreEntity.Name);
+            Assert.Equal(new[] { "Product" }, entities);
         }
     }
 }
