@@ -130,6 +130,12 @@ namespace BoardSharedStructures.BoardBaseClasses
         string GroupName { get; set; }
 
         ReadOnlyCollection<global::BoardBaseClasses.BoardBaseControl> ReferenceObjs { get; set; }
+
+        /// <summary>Whether the edited value waits for Apply (a dialog's OK) instead of going into the controls as soon as the field is left.</summary>
+        bool ApplyOnOk { get; set; }
+
+        /// <summary>Writes the edited value into the controls.</summary>
+        void Apply();
     }
 
     /// <summary>An editor that edits a setting of a screen's controls, shown in a column.</summary>
@@ -158,6 +164,7 @@ namespace BoardSharedStructures.BoardBaseClasses
         private readonly string _setting;
         private readonly TextBox _value = new TextBox { MinWidth = 120 };
         private ReadOnlyCollection<global::BoardBaseClasses.BoardBaseControl> _referenceObjs;
+        private string _text;
 
         public SettingConfigurationControl(string setting)
         {
@@ -166,10 +173,13 @@ namespace BoardSharedStructures.BoardBaseClasses
             panel.Children.Add(new TextBlock { Text = setting, Width = 120, VerticalAlignment = VerticalAlignment.Center });
             panel.Children.Add(_value);
             Content = panel;
-            _value.LostFocus += (s, e) => Apply();
+            // The field edits Text: a text that Text refuses shows the field as invalid, which CheckSettings reports.
+            _value.SetBinding(TextBox.TextProperty, new Binding("Text") { Source = this, ValidatesOnExceptions = true });
         }
 
         public string GroupName { get; set; }
+
+        public bool ApplyOnOk { get; set; }
 
         public ReadOnlyCollection<global::BoardBaseClasses.BoardBaseControl> ReferenceObjs
         {
@@ -177,8 +187,26 @@ namespace BoardSharedStructures.BoardBaseClasses
             set
             {
                 _referenceObjs = value;
-                var first = value == null ? null : value.FirstOrDefault();
-                _value.Text = first == null ? null : Convert.ToString(Property(first).GetValue(first.ConfigurationProperties, null));
+                _text = null;
+                _value.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
+            }
+        }
+
+        /// <summary>The field's text: the first control's value until the user edits it. A text that is not a value of the setting (for every control) is refused.</summary>
+        public string Text
+        {
+            get
+            {
+                var first = _referenceObjs == null ? null : _referenceObjs.FirstOrDefault();
+                return _text ?? (first == null ? null : Convert.ToString(Property(first).GetValue(first.ConfigurationProperties, null)));
+            }
+            set
+            {
+                if (_referenceObjs != null && _referenceObjs.Any(c => !TypeDescriptor.GetConverter(Property(c).PropertyType).IsValid(value)))
+                    throw new FormatException(string.Format(BoardUtilities.Globalization.Localize.Me("'{0}' is not a value of {1}."), value, _setting));
+                _text = value;
+                if (!ApplyOnOk)
+                    Apply();
             }
         }
 
@@ -187,17 +215,15 @@ namespace BoardSharedStructures.BoardBaseClasses
             return control.ConfigurationProperties.GetType().GetProperty(_setting);
         }
 
-        /// <summary>Sets the typed value on every control; a value that is not valid for the setting is left out.</summary>
-        private void Apply()
+        /// <summary>Sets the typed value the user entered on every control; without an edit nothing changes.</summary>
+        public void Apply()
         {
-            if (_referenceObjs == null)
+            if (_referenceObjs == null || _text == null)
                 return;
             foreach (var control in _referenceObjs)
             {
                 var property = Property(control);
-                var converter = TypeDescriptor.GetConverter(property.PropertyType);
-                if (converter.IsValid(_value.Text))
-                    property.SetValue(control.ConfigurationProperties, converter.ConvertFromInvariantString(_value.Text), null);
+                property.SetValue(control.ConfigurationProperties, TypeDescriptor.GetConverter(property.PropertyType).ConvertFromInvariantString(_text), null);
             }
         }
     }

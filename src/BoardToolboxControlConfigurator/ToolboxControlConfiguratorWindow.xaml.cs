@@ -61,15 +61,20 @@ namespace BoardToolboxControlConfigurator
             InitializeComponent();
             Title = String.IsNullOrEmpty(selectedObjectName) ? BoardUtilities.Globalization.Localize.Me("Configure the Settings") : String.Format(BoardUtilities.Globalization.Localize.Me("Configure the {0} Settings"), selectedObjectName);
             TabControlUtilities.CreateSettingWindow(_tabControl, toolboxControls, ref m_allTheControls, TabControlUtilities.SpecifictTabToShow.AllTabs);
+            // The settings go into the controls on OK only, so Cancel leaves them as they were.
+            m_allTheControls.ForEach(c => c.ApplyOnOk = true);
         }
 
         /// <summary>
         /// Validation is delegated with the event args passed by ref, so the checker can mark the
-        /// click handled and keep the dialog open when a setting is invalid.
+        /// click handled and keep the dialog open when a setting is invalid; once it accepted them,
+        /// the settings are written into the controls.
         /// </summary>
         private void ButtonOk_Click(object sender, RoutedEventArgs e)
         {
             BoardClientUtils.CheckSettings(ref e, m_allTheControls);
+            if (!e.Handled)
+                m_allTheControls.ForEach(c => c.Apply());
         }
 
         private void ButtonCancel_Click(object sender, RoutedEventArgs e)
