@@ -136,8 +136,9 @@ namespace TelriVio.Tests
         }
 
         [Fact]
-        public void AlgorithmBlockIsSavedAsAnExpressionOnlyUnderALicence()
+        public void AlgorithmBlockIsSavedAsOneExpressionAndTheEnterpriseCheckFailsWithoutALicence()
         {
+            // The block window's Save Expression command (WPF, not run here) is enabled only while this check passes.
             BoardContext.Current.ClientLicense = null;
             LicenseUtils.CurrentLicense = () => BoardContext.Current.ClientLicense;
             Assert.False(LicenseUtils.IsAtLeast(LicenseType.Enterprise));

@@ -226,5 +226,14 @@ namespace TelriVio.Tests
             Assert.Equal("b+a*c", LayoutUtils.ReplaceAlgorithmVariables("a", "b", "a+b*c", true));
             Assert.Equal("a+b", LayoutUtils.ReplaceAlgorithmVariables("b", null, "a+c", false));
         }
+
+        [Fact]
+        public void MessageStepSendsTheTextOfItsAnnotation()
+        {
+            // The message body as the annotation window keeps it: the XAML of its FlowDocument.
+            var body = "<FlowDocument PagePadding=\"5,0,5,0\" AllowDrop=\"True\" xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\"><Paragraph><Run>Revenue &amp; units</Run><LineBreak /><Run>are loaded.</Run></Paragraph></FlowDocument>";
+            ClientProcedureRunner.RunSteps(NewProcedure(ProcedureType.Capsule, Group("Tell", new BroadcastingAction { MessageBody = body })), new ClientFilters());
+            Assert.Contains(Server.GetMailboxMessages(), m => m.Message == "Revenue & units" + Environment.NewLine + "are loaded.");
+        }
     }
 }
