@@ -13,15 +13,10 @@ namespace TelriVio
         /// <summary>Designs the layout of the data view selected on the current screen, as a data view's layout command does; OK gives it back to the data view and shows its result.</summary>
         private void Layout_Click(object sender, ExecuteRoutedEventArgs e)
         {
-            var screen = CurrentScreenOrSay();
-            if (screen == null)
+            Screen screen;
+            var control = SelectedLayoutControlOrSay(out screen);
+            if (control == null)
                 return;
-            var control = screen.PageDesigner.GetSelectedElements().OfType<IBoardToolboxControlWithLayout>().FirstOrDefault();
-            if (control == null || control.Layout == null)
-            {
-                BoardMessageBox.Show("Please choose a data view or chart in the Selection Pane first.");
-                return;
-            }
             var layoutWindow = new LayoutWindow(control.Layout, screen.Filters, null, null, false);
             var window = new BoardModalWindow(layoutWindow, layoutWindow.OkButton, layoutWindow.CancelButton, layoutWindow.ApplyButton) { Title = "Layout" };
             window.WindowClosed += (s, args) =>
