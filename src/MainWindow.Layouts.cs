@@ -1,10 +1,7 @@
-using System.Linq;
 using ActiproSoftware.Windows.Controls.Ribbon.Controls;
 using BoardBaseClasses;
-using BoardClientLibrary;
 using BoardLayoutConfigurator;
 using BoardSharedStructures;
-using BoardUtilities;
 
 namespace TelriVio
 {

@@ -178,8 +178,8 @@ namespace TelriVio
       mFirsParent = this;
       CurrentCapsule = capsule;
 
-      // Applies the chosen icon only for a dialog opened by this root, and ignores a cancelled
-      // dialog (null icon).
+      // Applies the chosen icon only for a dialog opened by this root, and ignores a message
+      // without an icon (a cancelled dialog sends none).
       Messenger.Default.Register<BoardIconMessage>( this, p =>
       {
         if ( p.SenderId != MyId || p.Icon == null ) return;
