@@ -47,7 +47,7 @@ namespace TelriVio
             MainWindow = mainWindow;
             BoardContext.Current.MainWindow = mainWindow;
             mainWindow.Show();
-            mainWindow.ShowLogin();
+            mainWindow.ShowLogin(true);
         }
 
         /// <summary>An error nothing else handled: the user may send a report, and the client goes on.</summary>

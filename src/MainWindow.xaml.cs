@@ -77,16 +77,23 @@ namespace TelriVio
             ClientSettings.Default.Save(true);
         }
 
-        /// <summary>Asks for a server to log in to; once connected the workspace opens.</summary>
-        public void ShowLogin()
+        /// <summary>Asks for a server to log in to (at start, the last host connects by itself when its Auto login is set); once connected the workspace opens.</summary>
+        public void ShowLogin(bool autoConnect)
         {
             var host = ClientSettings.Default.Hosts.FirstOrDefault(h => h.Title == ClientSettings.Default.LastHost);
-            var login = new BoardLogin(ClientSettings.Default.LastHost, true, host != null && host.IsDefault);
+            var login = new BoardLogin(ClientSettings.Default.LastHost, true, autoConnect && host != null && host.IsDefault);
             login.ConnectionCompleted += (s, e) =>
             {
                 if (login.ConnectionSucceeded)
                     OpenWorkspace();
             };
+            // An auto login on the windows' thread (SAML) has connected already, before the handler above was there.
+            if (login.ConnectionSucceeded)
+            {
+                OpenWorkspace();
+                login.Dispose();
+                return;
+            }
             new BoardModalWindow(login, login.GetClosingButtons()) { Title = "Connect" }.ShowDialog(420, 380, false);
             login.Dispose();
         }
@@ -124,7 +131,7 @@ namespace TelriVio
 
         private void Connect_Click(object sender, ExecuteRoutedEventArgs e)
         {
-            ShowLogin();
+            ShowLogin(false);
         }
 
         private void Disconnect_Click(object sender, ExecuteRoutedEventArgs e)

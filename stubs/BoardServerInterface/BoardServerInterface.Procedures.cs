@@ -512,11 +512,11 @@ namespace BoardServerInterface
             return found == null ? element.ToString() : found.Code;
         }
 
-        /// <summary>The active members of each entity under the selection of this database (null: all).</summary>
+        /// <summary>The active members of each entity under the selection of this database, a page replacing the selection on its entity (null: all).</summary>
         public Dictionary<int, HashSet<int>> ActiveOf(ClientFilters filters)
         {
             List<UserSelection> selections;
-            filters.Selections.TryGetValue(Name, out selections);
+            filters.ConvertPagesIntoSelects(Cloner.Clone(filters)).Selections.TryGetValue(Name, out selections);
             return ComputeActive(selections);
         }
 

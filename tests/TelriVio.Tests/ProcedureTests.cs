@@ -228,13 +228,16 @@ namespace TelriVio.Tests
         }
 
         [Fact]
-        public void PagerTriggerRunsItsDatabaseProcedureOnTheScreensSelection()
+        public void PagerTriggerRunsItsDatabaseProcedureOnThePagersMember()
         {
             var procedure = NewProcedure(ProcedureType.Database, Group("G", new ClearCubeAction { Cube = new CubeParameter { CubeName = "Units", CubeIdx = 2 } }));
             var trigger = new PagerTriggerCoreProcedure(CapsuleManager.SaveProcedure(null, procedure, SerializationHelper.SerializeProcedureToString(procedure)));
             Assert.True(trigger.DisableLayoutRefresh && trigger.RefreshAlsoOnReset);
 
-            ClientProcedureRunner.RunProcedure(Cloner.Clone(trigger), SelectMonths(1).Filters, null, false);
+            // The pager puts its member in the screen's pages.
+            var filters = new ClientFilters();
+            filters.Pages["Sales"] = SelectMonths(1).Filters.Selections["Sales"];
+            ClientProcedureRunner.RunProcedure(Cloner.Clone(trigger), filters, null, false);
             Assert.Equal(new[] { "3 1" }, Cube("Units").Cells.Select(c => c.Key));
         }
 
