@@ -177,7 +177,7 @@ namespace TelriVio
             window.ShowDialog(668, 700, true);
         }
 
-        /// <summary>Shows the debug window of the paused procedure until the user continues, steps or stops.</summary>
+        /// <summary>Shows the debug window of the paused procedure until the user continues, steps or stops; the mailbox waits meanwhile.</summary>
         private static void DebugProcedure(DebugProcedureCommandsArgs args)
         {
             BoardMailboxChecker.Current.PollingDelay = 60;
@@ -187,6 +187,7 @@ namespace TelriVio
                 Title = string.Format(Localize.Me("Debug: {0}"), args.Context.Procedure.Description)
             };
             window.ShowDialog(1024, 760, true);
+            BoardMailboxChecker.Current.PollingDelay = 1;
         }
 
         /// <summary>Shows what a layout computed, a row per line.</summary>

@@ -115,7 +115,7 @@ namespace Procedures
             var task = Server.BeginProcedureTask(procedure.Description ?? procedure.Name);
             try
             {
-                PushFirstFrom(context, 0);
+                context.PushFirstFrom(0);
                 while (!context.IsStopped && context.CallStack.Count > 0)
                 {
                     var action = (ISimpleAction)context.CallStack.Peek();
@@ -140,7 +140,7 @@ namespace Procedures
                         else
                             action.Execute(context);
                     }
-                    Advance(context);
+                    context.Advance();
                 }
             }
             finally
@@ -156,42 +156,6 @@ namespace Procedures
                 action();
             else
                 onClient(action);
-        }
-
-        /// <summary>Moves the call stack to the step after the one on top, or to the first step of the group a step went to.</summary>
-        private static void Advance(ProcedureContext context)
-        {
-            var action = (ISimpleAction)context.CallStack.Pop();
-            var group = (ActionsGroup)context.CallStack.Pop();
-            var groups = context.Procedure.AdvancedObservableDataModel.ObservableDataModel;
-            if (context.JumpTo.HasValue)
-            {
-                var target = context.Procedure.GetGroup(context.JumpTo.Value);
-                if (target == null)
-                    throw new BoardClientException(Localize.Me("A step goes to a group the procedure does not have."));
-                PushFirstFrom(context, groups.IndexOf(target));
-                return;
-            }
-            var steps = group.AdvancedObservableDataModel.ObservableDataModel;
-            int next = steps.IndexOf(action) + 1;
-            if (next > 0 && next < steps.Count)
-            {
-                context.CallStack.Push(group);
-                context.CallStack.Push(steps[next]);
-            }
-            else
-                PushFirstFrom(context, groups.IndexOf(group) + 1);
-        }
-
-        /// <summary>Puts the first step of the first group from that place on that has steps on the call stack (none: the procedure ends).</summary>
-        private static void PushFirstFrom(ProcedureContext context, int groupIndex)
-        {
-            var groups = context.Procedure.AdvancedObservableDataModel.ObservableDataModel;
-            var group = groups.Skip(Math.Max(0, groupIndex)).FirstOrDefault(g => g.AdvancedObservableDataModel.Count > 0);
-            if (group == null)
-                return;
-            context.CallStack.Push(group);
-            context.CallStack.Push(group.AdvancedObservableDataModel.ObservableDataModel[0]);
         }
     }
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using BoardSharedStructures;
 using BoardUtilities;
+using BoardUtilities.Globalization;
 using BoardSharedStructures.Grouping;
 using Procedures.Action;
 
@@ -169,6 +170,42 @@ namespace Procedures
 
         /// <summary>What the steps did, one line each.</summary>
         public List<string> Log { get; } = new List<string>();
+
+        /// <summary>Moves the call stack to the step after the one on top, or to the first step of the group a step went to.</summary>
+        public void Advance()
+        {
+            var action = (ISimpleAction)CallStack.Pop();
+            var group = (ActionsGroup)CallStack.Pop();
+            var groups = Procedure.AdvancedObservableDataModel.ObservableDataModel;
+            if (JumpTo.HasValue)
+            {
+                var target = Procedure.GetGroup(JumpTo.Value);
+                if (target == null)
+                    throw new BoardClientException(Localize.Me("A step goes to a group the procedure does not have."));
+                PushFirstFrom(groups.IndexOf(target));
+                return;
+            }
+            var steps = group.AdvancedObservableDataModel.ObservableDataModel;
+            int next = steps.IndexOf(action) + 1;
+            if (next > 0 && next < steps.Count)
+            {
+                CallStack.Push(group);
+                CallStack.Push(steps[next]);
+            }
+            else
+                PushFirstFrom(groups.IndexOf(group) + 1);
+        }
+
+        /// <summary>Puts the first step of the first group from that place on that has steps on the call stack (none: the procedure ends).</summary>
+        public void PushFirstFrom(int groupIndex)
+        {
+            var groups = Procedure.AdvancedObservableDataModel.ObservableDataModel;
+            var group = groups.Skip(Math.Max(0, groupIndex)).FirstOrDefault(g => g.AdvancedObservableDataModel.Count > 0);
+            if (group == null)
+                return;
+            CallStack.Push(group);
+            CallStack.Push(group.AdvancedObservableDataModel.ObservableDataModel[0]);
+        }
 
         /// <summary>The selection of the database: the procedure's one when it has it, else the context's.</summary>
         public List<UserSelection> SelectionsOf(string databaseName)

@@ -94,7 +94,11 @@ namespace TelriVio
 
         public bool CanClose()
         {
-            return ManagerControls.All(c => c.CanClose());
+            var asked = new List<AbstractDBManagerControlWithDBComboBox>();
+            if (ManagerControls.All(c => { asked.Add(c); return c.CanClose(); }))
+                return true;
+            asked.ForEach(c => c.DatabaseChangeCancelled());
+            return false;
         }
 
         public void Close()

@@ -8,6 +8,8 @@ using BoardClientLibrary;
 using BoardServerInterface;
 using BoardSharedStructures;
 using BoardSilverlightSharedStructures;
+using BoardUtilities;
+using BoardUtilities.Globalization;
 
 namespace EvvaRex
 {
@@ -112,7 +114,14 @@ namespace EvvaRex
                 var item = (ActiproSoftware.Windows.Controls.Ribbon.Controls.Primitives.ButtonBase)sender;
                 if (item.Tag is MailboxMessage)
                 {
-                    MessaggeHelper.ExecuteMessage((MailboxMessage)item.Tag);
+                    try
+                    {
+                        MessaggeHelper.ExecuteMessage((MailboxMessage)item.Tag);
+                    }
+                    catch (BoardClientException ex)
+                    {
+                        BoardMessageBox.Show(ex.Message, Localize.Me("Procedure Error"), System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Exclamation, false);
+                    }
                     args.Handled = true;
                 }
             }

@@ -77,8 +77,9 @@ namespace BoardServerInterface
     public static class MessaggeHelper
     {
         /// <summary>
-        /// Runs the database procedure a procedure message waits with (a checkpointed one resumes), its steps in order, as a
-        /// task of the user that ends with it, and deletes the message.
+        /// Runs the database procedure a procedure message waits with from its first step, going to the groups its steps
+        /// go to, as a task of the user that ends with it, and deletes the message. A procedure that is gone or a step that
+        /// fails ends it with a BoardClientException that says the procedure stopped.
         /// </summary>
         public static void ExecuteMessage(MailboxMessage message)
         {
@@ -86,22 +87,33 @@ namespace BoardServerInterface
             if (procedureMessage == null)
                 return;
             var context = BoardServerInterface.TakeContext(procedureMessage.ContextID, procedureMessage is FrozenProcedureMessage);
-            if (context != null)
+            DeleteMessage(message.Guid);
+            if (context == null)
+                return;
+            var text = BoardServerInterface.GetDatabaseProcedure(context.Database, context.Procedure);
+            if (text == null)
+                throw new BoardClientException(string.Format("The procedure '{0}' stopped: the database no longer has it.", context.Procedure));
+            var procedure = SerializationHelper.DeserializeProcedureFromString(text);
+            var task = BoardServerInterface.BeginProcedureTask(procedure.Description ?? procedure.Name);
+            try
             {
-                var procedure = SerializationHelper.DeserializeProcedureFromString(BoardServerInterface.GetDatabaseProcedure(context.Database, context.Procedure));
-                var task = BoardServerInterface.BeginProcedureTask(procedure.Description ?? procedure.Name);
-                try
+                var run = new Procedures.ProcedureContext(procedure, null);
+                for (run.PushFirstFrom(0); !run.IsStopped && run.CallStack.Count > 0; run.Advance())
                 {
-                    var run = new Procedures.ProcedureContext(procedure, null);
-                    foreach (var step in procedure.ItemList.Where(s => !s.IsDisabled))
+                    var step = (Procedures.Action.ISimpleAction)run.CallStack.Peek();
+                    run.JumpTo = null;
+                    if (!step.IsDisabled)
                         step.Execute(run);
                 }
-                finally
-                {
-                    BoardServerInterface.EndProcedureTask(task);
-                }
             }
-            DeleteMessage(message.Guid);
+            catch (Exception ex)
+            {
+                throw new BoardClientException(string.Format("The procedure '{0}' stopped: {1}", procedure.Description, ex.Message));
+            }
+            finally
+            {
+                BoardServerInterface.EndProcedureTask(task);
+            }
         }
 
         /// <summary>Removes the message from the connected user's mailbox.</summary>

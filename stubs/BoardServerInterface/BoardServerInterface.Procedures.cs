@@ -406,12 +406,12 @@ namespace BoardServerInterface
             });
         }
 
-        /// <summary>Writes the cells of the cube's version in the selection (version 1 is the cube's structure) as CSV: the members' codes, then the value.</summary>
+        /// <summary>Writes the cells of the cube's version in the selection (version 1, or none chosen, is the cube's structure) as CSV: the members' codes, then the value.</summary>
         public static int ExtractCube(string databaseName, int cubeIdx, short version, string outputFile, ClientFilters filters)
         {
             return RunStep(databaseName, "ExtractCube", "Extract cube " + cubeIdx, database =>
             {
-                var cube = database.Cube(cubeIdx).AllVersions.First(v => v.Number == version);
+                var cube = database.Cube(cubeIdx).AllVersions.First(v => v.Number == Math.Max(version, (short)1));
                 var active = database.ActiveOf(filters);
                 var structure = cube.EntityList;
                 var lines = cube.Cells.Where(c => ServerDatabase.IsActive(c, structure, active))

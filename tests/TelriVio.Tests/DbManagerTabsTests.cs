@@ -261,17 +261,19 @@ namespace TelriVio.Tests
             Assert.Equal(new[] { "||public.Revenue_v2", "Year", "Region", "Revenue" }, fields.Select(f => f.Split('|')[0].Length == 0 ? f : f.Split('|')[0]));
         }
 
-        [Fact]
-        public void ExtractOfAVersionWritesTheVersionsCells()
+        [Theory]
+        [InlineData(2, "2025,EU,1500|2026,EU,150|2026,NA,1600")]
+        [InlineData(0, "2025-11,MI,P1,1200|2025-12,MI,P2,300|2026-01,NY,P1,900|2026-11,BO,P1,700|2026-11,RM,P3,150")]
+        public void ExtractOfAVersionWritesTheVersionsCellsAndNoVersionTheCubes(short version, string expected)
         {
             var cube = RevenueByYearAndRegion();
             var file = System.IO.Path.GetTempFileName();
-            var extract = new Procedures.Action.ExtractCubeAction { DatabaseName = "Sales", Cube = new Procedures.Interfaces.CubeParameter(cube), Version = 2, OutputFile = file };
+            var extract = new Procedures.Action.ExtractCubeAction { DatabaseName = "Sales", Cube = new Procedures.Interfaces.CubeParameter(cube), Version = version, OutputFile = file };
             var procedure = new Procedures.Procedure { Description = "Extract", ProcedureType = Procedures.ProcedureType.Database, Groups = new List<Procedures.Action.ActionsGroup> { new Procedures.Action.ActionsGroup("Extract") { Actions = new List<Procedures.Action.ISimpleAction> { extract } } } };
             Procedures.ClientProcedureRunner.RunSteps(procedure, new BoardSharedStructures.ClientFilters());
             var lines = System.IO.File.ReadAllLines(file);
             System.IO.File.Delete(file);
-            Assert.Equal(new[] { "2025,EU,1500", "2026,EU,150", "2026,NA,1600" }, lines.OrderBy(l => l));
+            Assert.Equal(expected, string.Join("|", lines.OrderBy(l => l)));
         }
     }
 }

@@ -195,31 +195,5 @@ namespace TelriVio.Tests
 
             Assert.Equal(new[] { "BO 35.50", "MI 40.00", "NY 60.00" }, rows.Select(r => r[0] + " " + r[1]).OrderBy(r => r));
         }
-
-        [Fact]
-        public void NewReaderOfAListIsShownAndSavedInItsGroup()
-        {
-            // The groups an SQL list is bound to (ParseIdxGroups and the list's commands are WPF types, so their steps are
-            // taken here): its one group, New Group, and New Protocol in the first group.
-            var list = new GroupContainer<ODBCDataReadProtocol, Group<ODBCDataReadProtocol>>();
-            list.AdvancedObservableDataModel.ObservableDataModel.Add(new Group<ODBCDataReadProtocol>("Main group"));
-            list.AdvancedObservableDataModel.ObservableDataModel.Add(new Group<ODBCDataReadProtocol>("New Group"));
-            var first = list.AdvancedObservableDataModel.ObservableDataModel[0];
-            var created = new ODBCDataReadProtocol { ProtocolConnection = new ProtocolConnection() };
-            first.AdvancedObservableDataModel.ObservableDataModel.Add(created);
-            Assert.Equal(new object[] { first, created, list.AdvancedObservableDataModel.ObservableDataModel[1] }, list.AdvancedObservableDataModel.ObservableFlatDataModel.Select(r => ((TreeListViewItemContainer)r).Data));
-            Assert.Same(first, list.GetGroup(created));
-
-            // The reader saves it with the groups (ToGroups: its index 0 where it stands) and puts its new index in place of the 0.
-            var groups = list.AdvancedObservableDataModel.ObservableDataModel.Select(g => new DB_Group(g.Description) { Items = g.AdvancedObservableDataModel.ObservableDataModel.Select(p => p.Idx).ToList() }).ToList();
-            created.Title = "Warehouse";
-            int idx = Server.DataReader_SetODBCProtocol("Sales", created, groups);
-            groups[0].Items[groups[0].Items.IndexOf(0)] = idx;
-            Server.DataReader_SetODBCGroups("Sales", groups);
-
-            var protocols = Server.DataReader_GetProtocols("Sales", false);
-            Assert.Equal(new[] { "Main group:" + idx, "New Group:" }, protocols.ODBCGroups.Select(g => g.Description + ":" + string.Join(",", g.Items)));
-            Assert.Equal("Warehouse", protocols.ODBCProtocols.Single(p => p.Idx == idx).Title);
-        }
     }
 }

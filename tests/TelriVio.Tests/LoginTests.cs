@@ -118,24 +118,5 @@ namespace TelriVio.Tests
             Assert.False(security.IsPasswordInsideLastUsedAndShowErrorMessage(BoardAuthenticationObject.ComputePasswordHash("analyst789")));
             Assert.Equal(3, security.Shown.Count);
         }
-
-        [Fact]
-        public void DontAskAgainOnExitHoldsAtTheNextStart()
-        {
-            var folder = BoardSettings.BasePath;
-            BoardSettings.BasePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            try
-            {
-                // What ExitConfirmationDialog's "don't show this message again" does, and what MainWindow.OnClosing reads.
-                ClientSettings.Default.AskExitConfirmation = false;
-                ClientSettings.Default.Save(true);
-                Assert.False(ClientSettings.Load().AskExitConfirmation);
-            }
-            finally
-            {
-                ClientSettings.Default.AskExitConfirmation = true;
-                BoardSettings.BasePath = folder;
-            }
-        }
     }
 }

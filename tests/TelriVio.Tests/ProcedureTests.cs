@@ -242,15 +242,31 @@ namespace TelriVio.Tests
         }
 
         [Fact]
-        public void DataViewTriggerRunsItsCapsuleProcedureWhenTheViewOpens()
+        public void MailboxMessageRunsItsProcedureWithTheJumpsOfTheClientRunner()
         {
-            var capsule = CapsuleManager.NewCapsule("Blank");
-            var procedure = NewProcedure(ProcedureType.Capsule, Group("G", Log("opened")));
-            var trigger = new OnOpenCoreProcedure(CapsuleManager.SaveProcedure(capsule, procedure, SerializationHelper.SerializeProcedureToString(procedure)));
+            var g1 = Group("G1", Log("A"));
+            var procedure = NewProcedure(ProcedureType.Database, g1, Group("G2", Log("B"), new GoToGroupAction { GoToID = g1.ID, Iterations = 2 }), Group("G3", Log("C")));
+            ClientProcedureRunner.RunSteps(procedure, new ClientFilters());
+            var clientOrder = Logged();
+            File.WriteAllText(_log, string.Empty);
 
-            BoardContext.Current.CurrentCapsule = Capsule.FromXml(capsule.ToXml());
-            ClientProcedureRunner.RunProcedure(Cloner.Clone(trigger), BoardContext.Current.ClientFilters, null, false);
-            Assert.Equal(new[] { "opened" }, Logged());
+            // The procedure waits frozen in the user's mailbox; the message viewer's Execute runs it, then the same once it is deleted.
+            CapsuleManager.SaveProcedure(null, procedure, SerializationHelper.SerializeProcedureToString(procedure));
+            Func<FrozenProcedureMessage> message = () =>
+            {
+                var context = new BoardServerInterface.ProcedureContext { ContextID = Guid.NewGuid(), Database = "Sales", Procedure = procedure.Name, Frozen = true };
+                Server.Data.ProcedureContexts.Add(context);
+                Server.Data.Messages.Add(new BoardServerInterface.ServerMessage { Guid = Guid.NewGuid(), To = Server.Connection.UserName, ContextID = context.ContextID });
+                return Server.GetMailboxMessages().OfType<FrozenProcedureMessage>().Single(m => m.ContextID == context.ContextID);
+            };
+            BoardServerInterface.MessaggeHelper.ExecuteMessage(message());
+            Assert.Equal(new[] { "A", "B", "A", "B", "A", "B", "C" }, clientOrder);
+            Assert.Equal(clientOrder, Logged());
+
+            var orphan = message();
+            Server.DeleteDatabaseProcedure("Sales", procedure.Name);
+            Assert.StartsWith("The procedure '" + procedure.Name + "' stopped: ", Assert.Throws<BoardClientException>(() => BoardServerInterface.MessaggeHelper.ExecuteMessage(orphan)).Message);
+            Assert.DoesNotContain(Server.GetMailboxMessages(), m => m.Guid == orphan.Guid);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace TelriVio.Crawler
                        {
                            // Only entities present in the map are selectable, because the member
                            // index is looked up from it.
-                           return !BoardContext.Current.CurrentScreen.DenySelectOnScreen && entity != null && MoreAggregateGetIdxs != null && MoreAggregateGetIdxs.ContainsKey(entity.Idx);
+                           return BoardContext.Current.CurrentScreen != null && !BoardContext.Current.CurrentScreen.DenySelectOnScreen && entity != null && MoreAggregateGetIdxs != null && MoreAggregateGetIdxs.ContainsKey(entity.Idx);
                        });
         }
 
