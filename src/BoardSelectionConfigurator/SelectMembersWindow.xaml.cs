@@ -507,7 +507,7 @@ namespace BoardSelectionConfigurator
         #region ShowOnlyActiveElements
 
         /// <summary>
-        /// When true, ShowOnlyActiveElements returns ShowInactiveElements directly and skips the
+        /// When true, ShowOnlyActiveElements returns the inverse of ShowInactiveElements and skips the
         /// caching, always-show and saved-setting rules.
         /// </summary>
         private bool showInactiveElementsValueForced = false;
@@ -516,7 +516,7 @@ namespace BoardSelectionConfigurator
         {
             get
             {
-                if (showInactiveElementsValueForced) return ShowInactiveElements;
+                if (showInactiveElementsValueForced) return !ShowInactiveElements;
 
                 // Non-cached entities always show only active members unless the value is forced;
                 // their inactive state is not known locally.
@@ -538,6 +538,7 @@ namespace BoardSelectionConfigurator
                             item.IsSelected = false;
                         }
                         SelectedElements.Clear();
+                        SelectedIdxs.Clear();
                     }
 
                     NotifyPropertyChanged("CanSelect");
@@ -1700,6 +1701,7 @@ namespace BoardSelectionConfigurator
                     item.IsSelected = false;
                 }
                 SelectedElements.Clear();
+                SelectedIdxs.Clear();
             }
 
             NotifyPropertyChanged("CanSelect");
