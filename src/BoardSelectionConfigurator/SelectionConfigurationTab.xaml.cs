@@ -639,9 +639,8 @@ namespace BoardSelectionConfigurator
                 int currentTree = CurrentDataDictionary.GetEntity(entityIdx).Tree;
 
                 // Drops all selections on the focused entity's tree, including the entity itself.
-                // Note that entities with Tree 0 all share that value, so every other Tree 0
-                // selection is dropped too.
-                List<UserSelection> newUserSelection = userSelection.FindAll(target => CurrentDataDictionary.GetEntity(target.EntityIdx).Tree != currentTree);
+                // An entity with Tree 0 belongs to no tree, so only its own selection is dropped.
+                List<UserSelection> newUserSelection = userSelection.FindAll(target => target.EntityIdx != entityIdx && (currentTree == 0 || CurrentDataDictionary.GetEntity(target.EntityIdx).Tree != currentTree));
 
                 UserSelection us = new UserSelection(entityIdx, UserSelectionMode.StaticSelection);
                 foreach (Element elem in activeElements)
