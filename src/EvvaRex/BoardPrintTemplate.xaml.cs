@@ -334,7 +334,8 @@ namespace EvvaRex
         private void SaveTemplate()
         {
             // Save the print template in memory
-            if (BoardContext.Current.CurrentCapsule.SelectedPrintTemplate == Guid.Empty)
+            var isNewTemplate = BoardContext.Current.CurrentCapsule.SelectedPrintTemplate == Guid.Empty;
+            if (isNewTemplate)
             {
                 // A new Guid is assigned before AddPrintTemplate so the same value is stored on
                 // the capsule and used as the template key; the rollback after a failed save
@@ -348,11 +349,14 @@ namespace EvvaRex
             if (!BoardCapsuleManager.CapsuleManager.SaveCapsule(BoardContext.Current.CurrentCapsule))
             {
                 // The template was already added or updated in memory before the save was
-                // attempted, so a failed save removes it again and resets the selection to
-                // Guid.Empty; the next OK click then goes through the add branch with a fresh
-                // Guid.
-                BoardCapsuleManager.PrintTemplateManager.DeletePrintTemplate(BoardContext.Current.CurrentCapsule, BoardContext.Current.CurrentCapsule.SelectedPrintTemplate);
-                BoardContext.Current.CurrentCapsule.SelectedPrintTemplate = Guid.Empty;
+                // attempted, so a failed save removes a newly added template again and resets the
+                // selection to Guid.Empty; the next OK click then goes through the add branch with
+                // a fresh Guid. A template that was already stored is kept.
+                if (isNewTemplate)
+                {
+                    BoardCapsuleManager.PrintTemplateManager.DeletePrintTemplate(BoardContext.Current.CurrentCapsule, BoardContext.Current.CurrentCapsule.SelectedPrintTemplate);
+                    BoardContext.Current.CurrentCapsule.SelectedPrintTemplate = Guid.Empty;
+                }
             }
         }
 
