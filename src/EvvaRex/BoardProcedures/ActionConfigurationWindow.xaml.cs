@@ -105,7 +105,7 @@ namespace EvvaRex.BoardProcedures
 
                 // Turning high performance mode off also clears the try-force option, since
                 // forcing it makes no sense once the mode is off.
-                if (!value)
+                if (!value && TempAction is DataFlowAction)
                     ((DataFlowAction)TempAction).TryForceHBMPMode = value;
 
                 NotifyPropertyChanged("HighPerformanceModeChecked");
@@ -310,8 +310,8 @@ namespace EvvaRex.BoardProcedures
             // don't alter the unique identifier.
             var temp = TempAction.ID;
 
-            // The shared copied action is assigned directly below, not cloned. Pasting the same
-            // copy twice yields two windows editing one object.
+            // The shared copied action is cloned below, so each paste yields an object of its
+            // own.
             var action = BoardContext.Current.CopiedProcedureAction;
             if (action == null)
                 return;
@@ -336,7 +336,7 @@ namespace EvvaRex.BoardProcedures
             // Setting TempAction raises the full notification list and re-syncs the database from
             // the combo box. The combo box selection was just moved by the DatabaseName change
             // through its binding.
-            TempAction = action;
+            TempAction = BoardUtilities.Cloner.XamlClone(action);
             TempAction.ID = temp;
             // The tab shown is chosen from the radio buttons of the new action type, so the user
             // sees the pasted action's settings.
@@ -578,8 +578,8 @@ namespace EvvaRex.BoardProcedures
                     // Once the edited clone has been replaced, a database switch discards the
                     // current settings in favour of an empty PlaceholderAction. Settings tied to
                     // cubes, entities and readers of the old database would not resolve against
-                    // the new data dictionary. Only the constructor, where TempAction is still the
-                    // persistent action instance, keeps the action.
+                    // the new data dictionary. The constructor sets the database on the clone
+                    // directly, so the action is kept.
                     if (TempAction != _persistentAction)
                     {
                         TempAction = new PlaceholderAction();
@@ -996,7 +996,7 @@ namespace EvvaRex.BoardProcedures
             // change therefore replaces the clone with a new PlaceholderAction.
             _persistentAction = action;
             //Then only can the database name be changed.
-            DatabaseName = String.IsNullOrEmpty(action.DatabaseName) ? procedure.DefaultDatabase : action.DatabaseName;
+            TempAction.DatabaseName = String.IsNullOrEmpty(action.DatabaseName) ? procedure.DefaultDatabase : action.DatabaseName;
             //Displays the initial content
             InitializeComponent();
 
@@ -2556,7 +2556,7 @@ namespace EvvaRex.BoardProcedures
         {
             if (TempAction is CompareFileAction)
             {
-                FilePath2 = ShowOpenFileDialog(".*", "All Files (*.*) | *.txt", FilePath2);
+                FilePath2 = ShowOpenFileDialog(".*", "All Files (*.*) | *.*", FilePath2);
             }
         }
 
