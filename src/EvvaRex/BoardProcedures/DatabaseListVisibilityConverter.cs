@@ -6,16 +6,16 @@ namespace EvvaRex.BoardProcedures
     using System.Windows.Data;
 
     /// <summary>
-    /// Visible only when every bound value is Visible; an empty array also gives Visible. Every
-    /// value has to be a Visibility, or the cast in the loop throws.
+    /// Visible only when every bound value is Visible; an empty array also gives Visible. A
+    /// value that is not a Visibility counts as not Visible.
     /// </summary>
     public class DatabaseListVisibilityConverter: IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            foreach (Visibility a in values)
+            foreach (object a in values)
             {
-                if (a != Visibility.Visible)
+                if (!(a is Visibility) || (Visibility)a != Visibility.Visible)
                 {
                     return Visibility.Collapsed;
                 }
