@@ -13,7 +13,7 @@ namespace EvvaRex.BoardProcedures {
             if (innerDisplayWidth < 1024)
                 return innerDisplayWidth;
             else
-                return 1024;
+                return 1024.0;
         }
 
         public Object ConvertBack(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture) {
