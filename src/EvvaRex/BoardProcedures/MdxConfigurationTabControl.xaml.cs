@@ -371,6 +371,7 @@ namespace EvvaRex.BoardProcedures
                                 SqlConnections.Sort();
                                 SqlConnectionsComboBox.SelectedIndex = -1;
                                 NotifyPropertyChanged("SqlConnections");
+                                SqlConnectionsComboBox.Items.Refresh();
                             };
                         back.RunWorkerFailed += (param0, param1) =>
                             {
