@@ -800,8 +800,8 @@ namespace EvvaRex.BoardProcedures
         {
             if (TempProcedure != null)
             {
-                Save();
-                WorkspaceCommands.ShowNotification.Execute(new Notification(String.Format(Localize.Me("The procedure '{0}' has been successfully saved."), TempProcedure.Description), false), this);
+                if (Save())
+                    WorkspaceCommands.ShowNotification.Execute(new Notification(String.Format(Localize.Me("The procedure '{0}' has been successfully saved."), TempProcedure.Description), false), this);
             }
         }
 
@@ -1012,7 +1012,7 @@ namespace EvvaRex.BoardProcedures
 
         private void Paste_Button_Click(Object sender, RoutedEventArgs e)
         {
-            Procedure proc = BoardContext.Current.CopiedProcedure;
+            Procedure proc = BoardContext.Current.CopiedProcedure.XamlClone();
             
             if (proc != null && TempProcedure != null)
             {
@@ -1144,8 +1144,8 @@ namespace EvvaRex.BoardProcedures
         }
 
         /// <summary>
-        /// Always returns true. A failed write only shows a notification and keeps the old
-        /// baseline, so the procedure still reads as unsaved.
+        /// Returns false when the write fails. A failed write shows a notification and keeps the
+        /// old baseline, so the procedure still reads as unsaved.
         /// </summary>
         public bool Save(string curProcedureString)
         {
@@ -1167,6 +1167,7 @@ namespace EvvaRex.BoardProcedures
                 {
                     WorkspaceCommands.ShowNotification.Execute(
                         new Notification("Cannot save procedure.", BoardClientLibrary.BoardMessageBoxImageEnum.Error), this);
+                    return false;
                 }
             }
 
@@ -1229,8 +1230,8 @@ namespace EvvaRex.BoardProcedures
                     BoardCapsuleManager.CapsuleManager.DeleteProcedure(m_CurrentCapsule, ProcedureSelector.SelectedProcedure);
                     TempProcedure.Description = spnw.Text;
                     ProcedureSelector.SelectedProcedure.Description = spnw.Text;
-                    Save();
-                    ProcedureSelector.RefreshProcedures();
+                    if (Save())
+                        ProcedureSelector.RefreshProcedures();
                 }
             };
 
