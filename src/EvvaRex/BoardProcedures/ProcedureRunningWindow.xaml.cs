@@ -212,7 +212,16 @@ namespace EvvaRex.BoardProcedures
             // Polls the full server task list about every 1.5 s until cancelled.
             while (!pollingThread.CancellationPending)
             {
-                Tasks = BoardServerInterface.BoardServerInterface.GetAllTasks();
+                try
+                {
+                    Tasks = BoardServerInterface.BoardServerInterface.GetAllTasks();
+                }
+                catch (Exception)
+                {
+                    // A failed call is retried on the next poll instead of ending the loop.
+                    Thread.Sleep(1500);
+                    continue;
+                }
 
                 BoardTaskInfo t = GetTheRightTask();
                 // No matching task means nothing is running for this user, so the mailbox is
