@@ -329,10 +329,10 @@ namespace EvvaRex.DB_Manager
 
             #endregion
 
-            // With no mapped fields the protocol keeps its existing field list unchanged.
+            // With no mapped fields the protocol's field list is left empty.
+            m_Protocol.Fields.Clear();
             if (this.m_TmpFields.Count > 0)
             {
-                m_Protocol.Fields.Clear();
 
                 if (ASCIISAPUtils.CanSortFields(m_Protocol))
                 {
@@ -1028,6 +1028,10 @@ namespace EvvaRex.DB_Manager
             bgw.RunWorkerCompleted += (o, workEvents) =>
             {
                 AvailableFiles = workEvents.Result;
+                EnableGUI();
+            };
+            bgw.RunWorkerFailed += (param0, param1) =>
+            {
                 EnableGUI();
             };
 
