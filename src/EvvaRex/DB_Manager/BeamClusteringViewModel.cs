@@ -270,7 +270,7 @@ namespace EvvaRex.DB_Manager
             Model.Blocks = this.GetBlocks().ToArray();
             var modelFilters = Filters;
             modelFilters.Pages.Clear();
-            if (PagingEntity != null)
+            if (IsPagindEntitySelected)
             {
                 // The paging entity is stored as the only selected page under the current database
                 // name.
