@@ -142,6 +142,8 @@ namespace EvvaRex.DB_Manager
             {
                 _currentDatabase = value;
                 CoreLayout.DatabaseName = value;
+                m_dd = null;
+                _cubes = null;
                 // The cube list depends on the database, so bindings are told to re-read it.
                 RaisePropertyChanged( () => Cubes );
             }
