@@ -145,13 +145,14 @@ namespace EvvaRex.DB_Manager
                     var block = BlocksDisplayTable[i];
                     // Matching is by block ID, and any placeholder matches any other placeholder,
                     // so there is at most one placeholder entry. Existing entries are updated in
-                    // place; new ones are inserted at the table position. Entries missing from the
+                    // place; new ones are inserted at the table position, or appended when the list
+                    // is shorter. Entries missing from the
                     // table are never removed.
                     var current = BeamBlocks.FirstOrDefault(bl => bl.Block.ID == block.ID || (bl.Block is PlaceholderBlock && block is PlaceholderBlock));
                     if (current != null)
                         current.Block = block;
                     else
-                        BeamBlocks.Insert(i, itemFactory(block, i));
+                        BeamBlocks.Insert(Math.Min(i, BeamBlocks.Count), itemFactory(block, i));
                 }
             }
         }
