@@ -72,7 +72,8 @@ namespace EvvaRex.DB_Manager
             // Only a name in the server's list is accepted, so a null or typed-in name fails.
             // Marking the click handled stops handlers further along its route that skip handled
             // events.
-            if (!AvailableDatabasesToRestore.Contains(Database))
+            List<string> availableDatabases = AvailableDatabasesToRestore;
+            if (availableDatabases == null || !availableDatabases.Contains(Database))
             {
                 BoardMessageBox.Show("Please select a database.");
                 e.Handled = true;
