@@ -757,7 +757,7 @@ namespace EvvaRex.DB_Manager
                 }
             }
 
-            foreach (CubeVersion v in TempCube.Version)
+            foreach (CubeVersion v in TempCube.Version.ToList())
             {
                 // Looks up the header by VersionNumber - 1, following the column mapping in
                 // CreateHeaders.
@@ -808,14 +808,14 @@ namespace EvvaRex.DB_Manager
                 if (TempCube.Idx > 0)
                 {
                     if (!Utils.CompareObjects(PersistentCube, TempCube))
-                        _control.SaveCube(TempCube,CubeVersionsCreationMode.Default,  onAfterUpdate);
+                        _control.SaveCube(TempCube, _cubeVersionsCreationMode,  onAfterUpdate);
                     else
                         if (onAfterUpdate != null)
                             onAfterUpdate();
                 }
                 else
                 {
-                    _control.AddCube(TempCube, CubeVersionsCreationMode.Default,  onAfterUpdate);
+                    _control.AddCube(TempCube, _cubeVersionsCreationMode,  onAfterUpdate);
                 }
             }
             EnableGUI();
