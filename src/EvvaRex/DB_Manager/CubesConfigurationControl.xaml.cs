@@ -178,11 +178,13 @@ namespace EvvaRex.DB_Manager
 
         public override bool SaveIsNeeded()
         {
-            // Nothing is saved when the dictionary has no groups or the control is faulted, even
-            // if the tree has changed.
-            if (DataDictionary.CubeGroups.Count == 0 || m_FaultedState) return false;
+            // Nothing is saved when the control is faulted, or when the dictionary has no groups
+            // and the tree holds only the group UpdateWindow builds by itself.
+            if (m_FaultedState) return false;
+            var groups = GroupList;
+            if (DataDictionary.CubeGroups.Count == 0 && groups.Count == 1 && (groups[0].Description == "Unassigned cubes" || groups[0].Description == "Main group")) return false;
 
-            return !BoardUtilities.Utils.CompareObjects(GroupList, DataDictionary.CubeGroups);
+            return !BoardUtilities.Utils.CompareObjects(groups, DataDictionary.CubeGroups);
         }
 
         protected override void CleanUpOnError()
@@ -538,11 +540,12 @@ namespace EvvaRex.DB_Manager
         public void AddCube(Cube newCube, CubeVersionsCreationMode versionsCreationMode, OperationCallback onAfterUpdate)
         {
             m_DoNotScrollTo0 = true;
+            var groups = GroupList;
             BoardDoWorkEventHandler<object, object> BGWork =
                 (sender, args) =>
                     {
                         // define cube
-                        ServiceLocator.BoardServerService.CubeDefine(CurrentDatabase, newCube, versionsCreationMode, GroupList, false, false);
+                        ServiceLocator.BoardServerService.CubeDefine(CurrentDatabase, newCube, versionsCreationMode, groups, false, false);
                     };
             RunWorkerCompletedDelegate<object> BGDone = (result) =>
                 {
@@ -561,12 +564,12 @@ namespace EvvaRex.DB_Manager
 
             m_DoNotScrollTo0 = true;
 
+            SaveGroupsSync();
             BoardDoWorkEventHandler<object, GenericSerializableHashtable<int, TypedPair<CubeSize, CubesLoadedPeriodsType>>> BGWork =
                     (object o, DoWorkEventArgs<object, GenericSerializableHashtable<int, TypedPair<CubeSize, CubesLoadedPeriodsType>>> workEvents) =>
                     {
                         // Groups are saved first so the clear and the size request see the current
                         // grouping. Sizes are fetched again because clearing changes them.
-                        SaveGroupsSync();
                         ServiceLocator.BoardServerService.ClearCube(CurrentDatabase, cube.Name, false, (ClientFilters)null);
                         workEvents.Result = BoardServerInterface.BoardServerInterface.CubeSizesAndPeriodsRequest(CurrentDatabase);
                     };
@@ -600,10 +603,10 @@ namespace EvvaRex.DB_Manager
             {
                 if (args.ClickedClosingButton == cc.OkButton)
                 {
+                    SaveGroupsSync();
                     BoardDoWorkEventHandler<object, ServerResponse> BGWork =
                         (object o, DoWorkEventArgs<object, ServerResponse> workEvents) =>
                             {
-                                SaveGroupsSync();
                                 workEvents.Result = BoardServerInterface.BoardServerInterface.CubesClearAllAction(CurrentDatabase, cc.SelectedPageSizeEnum);
                             };
                     RunWorkerCompletedDelegate<ServerResponse> BGDone =
@@ -619,13 +622,14 @@ namespace EvvaRex.DB_Manager
         public void SaveCube(Cube cube, CubeVersionsCreationMode versionsCreationMode, OperationCallback onAfterUpdate)
         {
             m_DoNotScrollTo0 = true;
+            SaveGroupsSync();
+            var groups = GroupList;
             BoardDoWorkEventHandler<object, object> BGWork =
                 (param0, param1) =>
                 {
                     // Groups are saved before CubeDefine so the group list passed with the cube
                     // matches what the server already holds.
-                    SaveGroupsSync();
-                    ServiceLocator.BoardServerService.CubeDefine(CurrentDatabase, cube, versionsCreationMode, GroupList, false, false);
+                    ServiceLocator.BoardServerService.CubeDefine(CurrentDatabase, cube, versionsCreationMode, groups, false, false);
                 };
             RunWorkerCompletedDelegate<object> BGDone = (result) =>
                 {
