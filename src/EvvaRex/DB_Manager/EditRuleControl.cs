@@ -80,10 +80,9 @@ namespace EvvaRex.DB_Manager
 
 					if (!toReturn.ContainsKey(item.ElementIdx) && !item.Formula.Equals(string.Empty)) { toReturn.Add(item.ElementIdx, item); }
 
-					// Removes the edited instance from the originals so it is not considered
-					// twice; a different instance for the same element is still skipped by the key
-					// check below.
-					if (allRules.Contains(item)) { allRules.Remove(item); }
+					// Removes the original entries for the edited element, so that element is
+					// never taken from the originals below.
+					allRules.RemoveAll(r => r.ElementIdx == item.ElementIdx);
 				}
 
 				foreach (var rightControlRulese in allRules)
