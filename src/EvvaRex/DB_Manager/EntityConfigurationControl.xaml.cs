@@ -831,6 +831,7 @@ namespace EvvaRex.DB_Manager
             if (parameters.EntitiesChanged.Count > 0 || SaveGroupsIsNeeded(parameters.GroupList) || DataDictionary.EntitiesCutOff != EntitiesCutOff || DataDictionary.EntitiesBooster != EntitiesBooster)
                 saveEntities = true;
 
+            List<SparsityOperation> sparsityOperations = m_sparsityOperations;
             if (saveEntities || saveSparsity)
             {
                 BoardSilverlightSharedStructures.BoardDoWorkEventHandler<object, ServerResponse> doWorkEvent = (o, workEvents) =>
@@ -839,8 +840,8 @@ namespace EvvaRex.DB_Manager
                     // cleared there so a later SaveIsNeeded no longer sees it.
                     if (saveSparsity)
                     {
-                        BoardServerInterface.BoardServerInterface.SaveSparsities(CurrentDatabase, m_sparsityOperations);
-                        m_sparsityOperations.Clear();
+                        BoardServerInterface.BoardServerInterface.SaveSparsities(CurrentDatabase, sparsityOperations);
+                        sparsityOperations.Clear();
                     }
                     if (saveEntities)
                     {
