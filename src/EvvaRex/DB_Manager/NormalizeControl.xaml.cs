@@ -176,8 +176,8 @@ namespace EvvaRex.DB_Manager
                 throw new BoardClientException(Localize.Me("DB name can't ne null."));
             }
             Checkers.CheckNotNull("DataDictionary can't be null.");
-            // Init starts background work before InitializeComponent; Paths is built inside that
-            // work and is announced to bindings only when it completes.
+            // Init starts background work before InitializeComponent; Paths is built on the UI
+            // thread when that work completes and is announced to bindings then.
             Init();
 
             // Command bindings are added before InitializeComponent so that the GoCommand
@@ -197,6 +197,12 @@ namespace EvvaRex.DB_Manager
             //
             BoardSilverlightSharedStructures.BoardDoWorkEventHandler<object, List<NormalizationPath>> dowork = (o, workEvents) =>
             {
+                workEvents.Result = BoardServerInterface.BoardServerInterface.NormalizeLoad(_dbName);
+            };
+            TelriVio.RunWorkerCompletedDelegate<List<NormalizationPath>> workCompleted = new RunWorkerCompletedDelegate<List<NormalizationPath>>(
+            (result) =>
+            {
+                _paths = null;
                 // Temporal entities are skipped, so they never appear as rows.
                 foreach (Entity entity in DataDictionary.Entities_NormalAll)
                 {
@@ -206,13 +212,8 @@ namespace EvvaRex.DB_Manager
                     }
                     FindDirectRelations(entity);
                 }
-                // The rows are built before the saved configuration is loaded, so the completion
-                // step can match saved paths against them.
-                workEvents.Result = BoardServerInterface.BoardServerInterface.NormalizeLoad(_dbName);
-            };
-            TelriVio.RunWorkerCompletedDelegate<List<NormalizationPath>> workCompleted = new RunWorkerCompletedDelegate<List<NormalizationPath>>(
-            (result) =>
-            {
+                // The rows are built before the saved configuration is applied, so saved paths
+                // can be matched against them.
                 foreach (NormalizationPath np in result)
                 {
                     KeyValuePair<int, int> key = new KeyValuePair<int, int>(np.LessEntityIdx, np.MoreEntityIdx);
