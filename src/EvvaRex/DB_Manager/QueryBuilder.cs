@@ -284,8 +284,8 @@ namespace EvvaRex.DB_Manager
                         sb2.Append("Non Empty " + field.SqlExpB.Trim() + ".Members On " +  (count++) +  ", \r\n");                        
                     }
                 }
-                // Drops the comma of the last ", " (or ", \r\n" when no cube was listed).
-                sb2.Remove(sb2.Length - 3, 1);
+                // Drops the comma of the last ", ".
+                sb2.Remove(sb2.Length - 2, 1);
                 sb2.Append("} On " +  count +  " FROM ");
                 sb2.Append(cube);
                 return sb2.ToString();
@@ -533,10 +533,10 @@ namespace EvvaRex.DB_Manager
                         fieldRef = "Char(" + fieldRef + ", iso)";
                         break;
                     case 334:
-                        fieldRef = "Char(" + fieldRef + ", iso)";
+                        fieldRef = "Left(Replace(Char(" + fieldRef + ", iso), '-', ''), 6)";
                         break;
                     case 335:
-                        fieldRef = "Char(" + fieldRef + ", iso)";
+                        fieldRef = "Left(Char(" + fieldRef + ", iso), 4)";
                         break;
                     case 313:
                         fieldRef = "Left(Char(" + fieldRef + "), 8)";
