@@ -74,7 +74,7 @@ namespace EvvaRex.DB_Manager
 
         public void AddItem(RDBWrapper item) {
             ((List<RDBWrapper>)Data_ListViewRDB.ItemsSource).Add(item);
-            ((List<RDBWrapper>)Data_ListViewRDB.ItemsSource).Sort();
+            ((List<RDBWrapper>)Data_ListViewRDB.ItemsSource).Sort((a, b) => string.Compare(a.FieldName, b.FieldName));
             Data_ListViewRDB.Items.Refresh();
         }
         #endregion
