@@ -127,7 +127,7 @@ namespace EvvaRex.DB_Manager
                                 cell.Tag = true;
 
                                 // Do the current grid calculation to select all cells between the two
-                                short minRow = 100, maxRow = 0, minCol = 100, maxCol = 0;
+                                short minRow = short.MaxValue, maxRow = 0, minCol = 100, maxCol = 0;
                                 CalculateMinMax(ref minRow, ref maxRow, ref minCol, ref maxCol);
 
                                 foreach (UIElement el in MainGrid.Children)
@@ -287,7 +287,7 @@ namespace EvvaRex.DB_Manager
         {
             // Sentinels above and below any real row or column (rows stay under 500 and columns at
             // 50 or less), so the first tagged cell always replaces the minimum.
-            short minRow = 100, maxRow = 0, minCol = 100, maxCol = 0;
+            short minRow = short.MaxValue, maxRow = 0, minCol = 100, maxCol = 0;
             CalculateMinMax(ref minRow, ref maxRow, ref minCol, ref maxCol);
 
             // calculate the endings of these cells on a one continuous row
