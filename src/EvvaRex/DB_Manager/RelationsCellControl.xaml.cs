@@ -122,8 +122,12 @@ namespace EvvaRex.DB_Manager
             }
             // Background checks run in a fixed order and the first match wins: default-temporal
             // pair, then an entity with ItemNumber 0, then a pair where both entities cache, then
-            // the access mode. A null first value passes the type check, so the casts from here on
-            // assume both entities are present.
+            // the access mode. A null first value passes the type check and leaves the cell
+            // transparent here, so the casts from here on have both entities present.
+            if (values[0] == null)
+            {
+                return Brushes.Transparent;
+            }
             if (((Entity)values[0]).IsDefaultTemporal && ((Entity)values[1]).IsDefaultTemporal)
             {
                 return Brushes.LightGray;
