@@ -413,6 +413,8 @@ namespace EvvaRex.DB_Manager {
             // The whole grid is disabled while the modal editors run and is re-enabled at the end,
             // on every path that gets past the type check.
             RelationsGrid.IsEnabled = false;
+            try
+            {
             RelationsCellControl temp = (RelationsCellControl)sender;
 
             Entity lessEntity = temp.VirtualizedCell.ItemsSource.GetRowHeader(temp.VirtualizedCell.Row);
@@ -517,7 +519,11 @@ namespace EvvaRex.DB_Manager {
                     }
                 }
             }
-            RelationsGrid.IsEnabled = true;
+            }
+            finally
+            {
+                RelationsGrid.IsEnabled = true;
+            }
         }
 
         #region Relações
