@@ -473,8 +473,8 @@ namespace EvvaRex.DB_Manager
                 return false;
             }
 
-            // The list is built before the worker starts, so the instance sent to the server is
-            // the same one that becomes the new snapshot when the save completes.
+            // The list is built before the worker starts, so the new snapshot taken when the save
+            // completes is copied from the same instance sent to the server.
             RulesXmlList rulesList = CreateNewRulesList();
 
             DisableGUI();
@@ -490,8 +490,9 @@ namespace EvvaRex.DB_Manager
             {
                 // The snapshot is replaced only after the server call succeeds, so a failed save
                 // still shows the changes as unsaved.
-                m_OldRulesGroups = rulesList.Groups;
-                m_OldRules = rulesList.Records; 
+                RulesXmlList savedCopy = BoardUtilities.Cloner.Clone(rulesList);
+                m_OldRulesGroups = savedCopy.Groups;
+                m_OldRules = savedCopy.Records; 
                 EnableGUI();
             };
 
@@ -628,8 +629,9 @@ namespace EvvaRex.DB_Manager
                 ddGetter.RunWorkerAsync(DBName);
 
                 // save the rules
-                this.m_OldRulesGroups = workEvents.Result != null ? workEvents.Result.Groups : new List<DB_Group>();
-                this.m_OldRules = workEvents.Result != null ? workEvents.Result.Records: new List<RecordRule>();
+                RulesXmlList loadedCopy = BoardUtilities.Cloner.Clone(workEvents.Result);
+                this.m_OldRulesGroups = loadedCopy != null ? loadedCopy.Groups : new List<DB_Group>();
+                this.m_OldRules = loadedCopy != null ? loadedCopy.Records : new List<RecordRule>();
             };
 
             worker.RunWorkerFailed += (o, workEvents) =>
