@@ -84,7 +84,7 @@ namespace EvvaRex
     // Any click on OK is overriden to feed the object with the clone
     void ButtonOk_Click(object sender, RoutedEventArgs e)
     {
-      // After OK or Apply, PersistentObject and TempObject are the same instance until Undo clones
+      // After OK, PersistentObject and TempObject are the same instance until Undo clones
       // again.
       this.PersistentObject = TempObject;
     }
@@ -92,7 +92,7 @@ namespace EvvaRex
     // Any click on APPLY is overriden to feed the object with the clone
     void ButtonApply_Click(object sender, RoutedEventArgs e)
     {
-      this.PersistentObject = TempObject;
+      this.PersistentObject = TempObject.Clone() as MyClass;
     }
 
     // Any click on CANCEL is overriden to do nothing
