@@ -413,8 +413,8 @@ namespace HierarchicalGraph
                 maxWidthAux = Math.Max(maxWidthAux, currentWidth * 2);
             }
 
-            // This is the count of distinct levels, not the highest Level value.
-            int maxLevel = lvlComponentsCounter.Count;
+            // This is the highest Level value among the drawn nodes.
+            int maxLevel = lvlComponentsCounter.Keys.Max();
             Dictionary<IEntity, BoardGraphNode> multiChecker = new Dictionary<IEntity, BoardGraphNode>();
 
             foreach (BoardGraphNode node in Children.OfType<BoardGraphNode>())
