@@ -41,12 +41,13 @@ namespace TelriVio.Adapters
         }
 
         /// <summary>
-        /// Cleans up the view model and drops the DataContext when the view leaves the tree. This
-        /// needs Init to have run, or the cast gives null and throws.
+        /// Cleans up the view model and drops the DataContext when the view leaves the tree. If
+        /// there is no view model (Init not run, or already unloaded), only the DataContext is cleared.
         /// </summary>
         private void BoardConnectorView_Unloaded(object sender, RoutedEventArgs e)
         {
-            (this.DataContext as ConnectorMainViewModel).Cleanup();
+            ConnectorMainViewModel viewModel = this.DataContext as ConnectorMainViewModel;
+            if (viewModel != null) viewModel.Cleanup();
             this.DataContext = null;
             
             System.GC.Collect();
