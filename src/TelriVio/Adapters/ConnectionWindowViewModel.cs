@@ -119,6 +119,10 @@ namespace TelriVio.Adapters
 		}
 		private void EditConnection()
 		{
+			if (this.CurrentConnection == null)
+			{
+				return;
+			}
 			this.SendCommandEditConnection(this.CurrentConnection);
 		}
 		private void NewConnection()
