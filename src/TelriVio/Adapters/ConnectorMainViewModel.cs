@@ -1414,7 +1414,7 @@ namespace TelriVio.Adapters
         /// Flattens the whole tree into two flat lists and writes both to the server for _dbname.
         /// Every connection and query held in AdaptersList is sent, not only the edited ones, so
         /// whatever is missing from the tree is missing from what is written. Queries are written
-        /// before connections. If either call throws, the exception is swallowed, and neither the
+        /// before connections. If either call throws, the user is shown the error, and neither the
         /// refresh message nor OnRefreshAction runs.
         /// </summary>
         private void DoSaveOnServer()
@@ -1444,8 +1444,9 @@ namespace TelriVio.Adapters
                 if (OnRefreshAction != null)
                     OnRefreshAction();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                BoardMessageBox.Show("Unable to save connections and queries on server.\n\n" + ex.Message, ConnectorMainViewModel.REFERENCE, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
         #endregion
