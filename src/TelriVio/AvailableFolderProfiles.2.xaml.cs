@@ -142,9 +142,12 @@ namespace TelriVio
                     fp.Name = newFolderProfileName;
                     fp.Id = afp.Id;
                     fp.Rules = afp.Rules;
-                    // The old instance is renamed too, so code that still holds it, such as
-                    // Model.SelectedFolderProfile, sees the new name.
+                    // The old instance is renamed too, so code that still holds it sees the new name.
                     afp.Name = newFolderProfileName;
+                    if (Model.SelectedFolderProfile != null && Model.SelectedFolderProfile.Id == afp.Id)
+                    {
+                        Model.SelectedFolderProfile = fp;
+                    }
                     selectedRules.Add(fp);
                 }
                 if (fp == null)
