@@ -297,6 +297,8 @@ namespace TelriVio
             var layout = GetLayout();
             if (droppedItem is CubeReportConfiguratorItem)
             {
+                if (layout == null)
+                    return;
                 var cubeIdx = ((CubeReportConfiguratorItem)droppedItem).Idx;
                 var cube = GetDataDictionary().GetCube(cubeIdx);
                 // Cube blocks aggregate all totals and show a row total; dimension and ranking
