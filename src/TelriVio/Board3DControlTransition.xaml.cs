@@ -93,6 +93,7 @@ namespace TelriVio
 				// The diffuse material is added first so that it sits at Children[0], where
 				// SetFaceVisual and story_Completed look for it.
 				MaterialGroup mG = (MaterialGroup)faces[i].Material;
+				mG.Children.Clear();
 
 				DiffuseMaterial coverDiffuse = new DiffuseMaterial();
 
@@ -107,6 +108,7 @@ namespace TelriVio
 			PrepareItemBrush(m_To);
 
 			// Attach story event...
+			((Storyboard)panel.FindResource("RotationEffectNext")).Completed -= new EventHandler(story_Completed);
 			((Storyboard)panel.FindResource("RotationEffectNext")).Completed += new EventHandler(story_Completed);
 
 			RotateCube(panel, ((Storyboard)panel.FindResource("RotationEffectNext")));
