@@ -43,7 +43,7 @@ namespace TelriVio
 			if (Screen.Guid == ScreenConstants.DEFAULT_BLACKBOARD_SCREEN_ID)
 			{
 				// Save As is expected to give the screen a real Guid; if it still has the default
-				// Guid afterwards, the save counts as cancelled, but true is still returned.
+				// Guid afterwards, the save counts as cancelled and false is returned.
 				ApplicationCommands.SaveAs.Execute(this, null);
 				//if the guid changed then it was successfully saved! move the screen into the right capsule!
 				if (Screen.Guid != ScreenConstants.DEFAULT_BLACKBOARD_SCREEN_ID)
@@ -54,7 +54,7 @@ namespace TelriVio
 					// Announces the newly saved screen by its name and new Guid.
 					Messenger.Default.Send<AddNewRoomMessage>(new AddNewRoomMessage(Screen.ScreenName, Screen.Guid));
 				}
-				return true;
+				return Screen.Guid != ScreenConstants.DEFAULT_BLACKBOARD_SCREEN_ID;
 			}
 			return BoardCapsuleManager.CapsuleManager.SaveScreen(Capsule, Screen, null);
 		}
