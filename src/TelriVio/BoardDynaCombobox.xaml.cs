@@ -12,6 +12,7 @@ namespace TelriVio
         /// </summary>
         public BoardDynaCombobox()
         {
+            this.InitializeComponent();
         }
     }
 }
