@@ -234,8 +234,8 @@ public class CapsuleTilePropertiesViewModel : BoardViewModelBase
 
    public ClientFilters CurrentFilters
       {
-      // Created on first read so callers never see null. Because of this, the CurrentFilters !=
-      // null test in OkCanExecute is true whenever there are no stored properties.
+      // Created on first read so callers never see null. Because of this, OkCanExecute tests the
+      // stored field when there are no stored properties.
       get => _currentFilters ?? (_currentFilters = new ClientFilters());
       set => _currentFilters = value;
       }
@@ -284,7 +284,7 @@ public class CapsuleTilePropertiesViewModel : BoardViewModelBase
          {
          // With no stored properties, anything set counts as a change. The default icon and
          // background do not count, since OkExecute would save them as null.
-         if ((Icon != null && !IconIsDefault()) || (TileBackground != null && !BackgroundIsDefault()) || LabelLayout != null || CurrentFilters != null || SparklineLayout != null)
+         if ((Icon != null && !IconIsDefault()) || (TileBackground != null && !BackgroundIsDefault()) || LabelLayout != null || _currentFilters != null || SparklineLayout != null)
             {
             return true;
             }
@@ -293,12 +293,12 @@ public class CapsuleTilePropertiesViewModel : BoardViewModelBase
          {
          // Equals compares the current objects with those in _originalProperties, so any replaced
          // layout or brush enables OK.
-         if (!Equals(_originalProperties.Icon, Icon))
+         if (!Equals(_originalProperties.Icon, Icon != null && !IconIsDefault() ? Icon : null))
             {
             return true;
             }
 
-         if (!Equals(_originalProperties.Background, TileBackground))
+         if (!Equals(_originalProperties.Background, TileBackground != null && !BackgroundIsDefault() ? TileBackground : null))
             {
             return true;
             }
