@@ -252,6 +252,7 @@ namespace TelriVio
             }
 
             SearchCommand = new RelayCommand(() => {
+                FilderedCollection.Clear();
                 if(!string.IsNullOrEmpty(ItemsFilter))
                     UpdateSearch(ItemsFilterBase, Children);
             });
