@@ -48,6 +48,7 @@ namespace TelriVio
         private Capsule m_originalCapsule;
         private Screen m_originalScreen;
         private string m_originalCorporateColors;
+        private bool m_saveFailed;
         private bool m_originalDesignMode;
 
         public Button SaveAndCloseButton { get { return btnSaveAndClose; } }
@@ -180,6 +181,7 @@ namespace TelriVio
         /// </summary>
         private void Save()
         {
+            m_saveFailed = false;
             try
             {
                 ToolboxConfigurationViewModel.Save();
@@ -187,6 +189,7 @@ namespace TelriVio
             }
             catch (BoardClientException bce)
             {
+                m_saveFailed = true;
                 MouseManager.SetToNull();
                 BoardMessageBox.Show(Localize.Me("An error occurred during save operation."));
             }
@@ -360,6 +363,10 @@ namespace TelriVio
             {                
                 MouseManager.SetWait();
                 Save();
+                if (m_saveFailed)
+                {
+                    return false;
+                }
                 // Restored before the message is sent, because MVVM Light's Send runs receivers
                 // synchronously and they should see the user's context.
                 ResetBoardContext();
@@ -378,7 +385,7 @@ namespace TelriVio
         }
 
         /// <summary>
-        /// Cancel in the prompt keeps the dialog open. No restores the original colours. After any
+        /// Cancel in the prompt, or a failed save, keeps the dialog open. No restores the original colours. After any
         /// other answer, or when nothing changed, the original context is restored and the change
         /// message is still sent.
         /// </summary>
@@ -399,6 +406,10 @@ namespace TelriVio
                     case MessageBoxResult.Yes:
                         MouseManager.SetWait();
                         Save();
+                        if (m_saveFailed)
+                        {
+                            return false;
+                        }
                         break;
 
                 }
