@@ -34,11 +34,21 @@ namespace TelriVio.Crawler
         }
 
         private DBManagerHelper _dbManagerHelper;
+        private object _dbManagerHelperDatabase;
         private DBManagerHelper dbManagerHelper
         {
-            // The helper is created on first use and bound to the CurrentDatabase value at that
-            // moment, and it is then reused afterwards.
-            get { return _dbManagerHelper ?? (_dbManagerHelper = new DBManagerHelper(CurrentDatabase)); }
+            // The helper is bound to the CurrentDatabase value when it is created, and it is reused
+            // until CurrentDatabase changes.
+            get
+            {
+                var database = CurrentDatabase;
+                if (_dbManagerHelper == null || !Equals(_dbManagerHelperDatabase, database))
+                {
+                    _dbManagerHelper = new DBManagerHelper(database);
+                    _dbManagerHelperDatabase = database;
+                }
+                return _dbManagerHelper;
+            }
         }
 
         public CubesResultPanelViewModel()
