@@ -56,14 +56,14 @@ namespace TelriVio
         /// <param name="e">The property changed event arguments.</param>
         private static void DatabaseChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            (d as CubeSelectionComboBox).m_dd = null;
             (d as CubeSelectionComboBox).NotifyPropertyChanged("CubesList");
         }
 
         #endregion
 
         /// <summary>
-        /// Changing the database only re-raises CubesList; the cached data dictionary is kept until
-        /// DataDictionaryInvalidated changes.
+        /// Changing the database drops the cached data dictionary and re-raises CubesList.
         /// </summary>
         public static readonly DependencyProperty DatabaseProperty =
             DependencyProperty.Register("Database", typeof(string),
@@ -174,8 +174,8 @@ namespace TelriVio
         {
             get
             {
-                // Loaded once and cached; it is refreshed only by a change to
-                // DataDictionaryInvalidated, not by a new Database value.
+                // Loaded once and cached; it is refreshed by a change to
+                // DataDictionaryInvalidated or by a new Database value.
                 return m_dd ?? (m_dd = BoardContext.Current.GetDataDictionary(this.Database));
             }
         }
