@@ -32,9 +32,15 @@ namespace TelriVio
                 return;
             // Checks for a newer data dictionary before the task, so the task looks up cubes and
             // entities in the current one.
-            ServiceLocator.BoardServerService.CheckIfThereIsANewDataDictionary(CurrentDatabase);
-            task();
-            LockManager.Current.RemoveDbManager(CurrentDatabase, BoardCapsuleManager.DbManagerLockType.Whatever, 0);
+            try
+            {
+                ServiceLocator.BoardServerService.CheckIfThereIsANewDataDictionary(CurrentDatabase);
+                task();
+            }
+            finally
+            {
+                LockManager.Current.RemoveDbManager(CurrentDatabase, BoardCapsuleManager.DbManagerLockType.Whatever, 0);
+            }
         }
 
         public void OpenCubeInDBManager(int CubeIdx, bool beamCalling = false, bool beamAutocomplete = false)
@@ -43,6 +49,7 @@ namespace TelriVio
             // configurator calls back.
             _beamCalling = beamCalling;
             _beamAutocomplete = beamAutocomplete;
+            _group = null;
 
             ExecuteDBManagerAction(() => {
                 Cube cube = BoardContext.Current.GetDataDictionary(CurrentDatabase).GetCube(CubeIdx);
@@ -159,6 +166,8 @@ namespace TelriVio
             }, ex =>
             {
                 MouseManager.SetToNull();
+                ServiceLocator.MessageBoxService.Show("The cube could not be saved.", "Save Cube",
+                             MessageBoxButton.OK, MessageBoxImage.Error);
             });
         }
 
