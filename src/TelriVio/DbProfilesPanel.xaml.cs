@@ -616,7 +616,7 @@ namespace TelriVio
 
 		private void SetGlobalApplyAccessMode_Click(object sender, RoutedEventArgs e)
 		{
-			if (ComboApplyToAll.SelectedItem == null)
+			if (ComboApplyToAll.SelectedItem == null || CurrentDbProfileCubes == null)
 				return;
 
 			if (BoardMessageBox.Show("You are applying the same access type to all cubes.\r\nDo you want to continue?",
