@@ -38,17 +38,27 @@ namespace TelriVio.FastTrack.View
             {
                 var tableName = GetTableName(sender);
                 var lbi = (ListBoxItem)(sender);
-                DragDrop.DoDragDrop(lbi, tableName, DragDropEffects.Copy);
+                _draggedTableName = tableName;
+                try
+                {
+                    DragDrop.DoDragDrop(lbi, tableName, DragDropEffects.Copy);
+                }
+                finally
+                {
+                    _draggedTableName = null;
+                }
             }
         }
 
+        private string _draggedTableName;
+
         /// <summary>
-        /// Only string data is taken; a dropped table replaces the whole query rather than being
+        /// Only a table dragged from the list is taken; a dropped table replaces the whole query rather than being
         /// inserted at the caret.
         /// </summary>
         private void TextBox_PreviewDrop(object sender, DragEventArgs e)
         {
-            if (e.Data.GetDataPresent(typeof(string)))
+            if (_draggedTableName != null && e.Data.GetDataPresent(typeof(string)))
             {
                 var tableName = (e.Data.GetData(typeof(string))) as string;
                 ReplaceQuery(tableName);
