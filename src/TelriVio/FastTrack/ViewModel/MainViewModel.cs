@@ -226,6 +226,11 @@ namespace TelriVio.FastTrack.ViewModel
 
 		private void PleaseCreateNewConfiguration()
 		{
+			if (Configurations == null)
+			{
+				return;
+			}
+
 			string sel = SelectedConfiguration;
 			// With nothing selected or nothing changed, a new setup starts without asking about
 			// saving.
@@ -364,7 +369,11 @@ namespace TelriVio.FastTrack.ViewModel
 				{
 					// A failed or cancelled save stops the switch and keeps the current setup
 					// selected.
-					if (!SaveCurrentConfiguration(false))
+					if (oldConfigName != chosenConfigName)
+					{
+						AssignNameAndUploadConfiguration(chosenConfigName);
+					}
+					else if (!SaveCurrentConfiguration(false))
 					{
 						return false;
 					}
@@ -738,7 +747,7 @@ namespace TelriVio.FastTrack.ViewModel
 		private void OnDatabaseChanged(string newDatabase)
 		{
 			// reset connections
-			if (AvailableConnections == null && !String.IsNullOrWhiteSpace(CurrentDatabase))
+			if (!String.IsNullOrWhiteSpace(CurrentDatabase))
 			{
 				SqlManager.InitializeConnections(CurrentDatabase);
 			}
