@@ -109,6 +109,7 @@ namespace TelriVio.FastTrack.ViewModelUtils
                 },
                 delegate(Exception ex)
                 {
+                    Messenger.Default.Send(new ChangeUIStatusMessage(true));
                     // The error path sends the same empty-table and status messages, so receivers
                     // leave their waiting state.
                     Messenger.Default.Send(new AvailableSqlTablesMessage(new List<string>(), senderId));
