@@ -245,9 +245,9 @@ namespace TelriVio
       }
       else
       {
-        // SelectedValue is null when the selection is cleared, so ToString throws here if nothing
+        // SelectedValue is null when the selection is cleared, so Path is cleared as well if nothing
         // is selected.
-        Path = this.Tv.SelectedValue.ToString();
+        Path = this.Tv.SelectedValue == null ? null : this.Tv.SelectedValue.ToString();
       }
 
       if (this.SelectedItemChanged != null)
