@@ -28,7 +28,7 @@ namespace TelriVio
             else
             {
                 var attrib = attribArray[0] as System.ComponentModel.DescriptionAttribute;
-                return attrib.Description;
+                return attrib != null ? attrib.Description : enumObj.ToString();
             }
         }
 
