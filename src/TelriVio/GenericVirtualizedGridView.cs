@@ -96,11 +96,16 @@ namespace TelriVio
     }
 
     /// <summary>
-    /// Unhooks before rebuilding, but by then ItemsSource already holds the new value, so the old
-    /// source stays subscribed.
+    /// Unhooks before rebuilding; by then ItemsSource already holds the new value, so the old
+    /// source is unhooked through e.OldValue.
     /// </summary>
     public static void ItemsSourceChanged(DependencyObject currentInstance, DependencyPropertyChangedEventArgs e)
     {
+      IDataSource<RowHeaderContentType, CellContentType> oldSource = e.OldValue as IDataSource<RowHeaderContentType, CellContentType>;
+      if (oldSource != null)
+      {
+        oldSource.DataSourceRowChanged -= new DataSourceRowChangeEventHandler(((GenericVirtualizedGridView<RowHeaderContentType, CellContentType>)currentInstance).ItemsSource_DataSourceRowChanged);
+      }
       ((GenericVirtualizedGridView<RowHeaderContentType, CellContentType>)currentInstance).UnHook();
       ((GenericVirtualizedGridView<RowHeaderContentType, CellContentType>)currentInstance).GenerateInternalRows();
       ((GenericVirtualizedGridView<RowHeaderContentType, CellContentType>)currentInstance).Hook();
