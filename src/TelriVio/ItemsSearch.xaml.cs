@@ -26,17 +26,16 @@ namespace TelriVio
             }
         }
         /// <summary>
-        /// Owner type is ColorPickerWithoutCommands, not ItemsSearch.
+        /// Owner type is ItemsSearch.
         /// </summary>
         public static readonly DependencyProperty OriginalListVisibilityProperty = DependencyProperty.Register(
           "OriginalListVisibility",
           typeof(Visibility),
-          typeof(ColorPickerWithoutCommands),
+          typeof(ItemsSearch),
           new FrameworkPropertyMetadata(Visibility.Visible));
 
         /// <summary>
-        /// The CLR name MoreOptionsButtonVisibility stores into FilteredListVisibilityProperty;
-        /// bindings by that CLR name reach the filtered-list value.
+        /// The CLR name MoreOptionsButtonVisibility stores into MoreOptionsButtonVisibilityProperty.
         /// </summary>
         [Bindable(true)]
         [Category("Action")]
@@ -44,11 +43,11 @@ namespace TelriVio
         {
             get
             {
-                return (Visibility)GetValue(FilteredListVisibilityProperty);
+                return (Visibility)GetValue(MoreOptionsButtonVisibilityProperty);
             }
             set
             {
-                SetValue(FilteredListVisibilityProperty, value);
+                SetValue(MoreOptionsButtonVisibilityProperty, value);
             }
         }
         /// <summary>
@@ -57,7 +56,13 @@ namespace TelriVio
         public static readonly DependencyProperty FilteredListVisibilityProperty = DependencyProperty.Register(
           "FilteredListVisibility",
           typeof(Visibility),
-          typeof(ColorPickerWithoutCommands),
+          typeof(ItemsSearch),
+          new FrameworkPropertyMetadata(Visibility.Collapsed));
+
+        public static readonly DependencyProperty MoreOptionsButtonVisibilityProperty = DependencyProperty.Register(
+          "MoreOptionsButtonVisibility",
+          typeof(Visibility),
+          typeof(ItemsSearch),
           new FrameworkPropertyMetadata(Visibility.Collapsed));
 
 
