@@ -287,6 +287,7 @@ namespace TelriVio
                         // size is NaN. For example, an area 200 wide and 40 high uses (100, 20) in
                         // local coordinates.
                         Point pointOnScreen = this.PointToScreen(new Point(double.IsNaN(this.ActualWidth) ? 0 : this.ActualWidth / 2.0, double.IsNaN(this.ActualHeight) ? 0 : this.ActualHeight / 2.0));
+                        pointOnScreen = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice.Transform(pointOnScreen);
                         // The centre is made relative to the main window's top-left corner, so the
                         // checks below compare it with the window's actual width and height.
                         Point offset = new Point(pointOnScreen.X - Application.Current.MainWindow.Left, pointOnScreen.Y - Application.Current.MainWindow.Top);
