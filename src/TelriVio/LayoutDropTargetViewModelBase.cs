@@ -155,14 +155,15 @@ namespace TelriVio
             };
 
             AddQueryContinueHandler(sourceControl, handler);
-            // Without Ctrl the effect is Move and IsDragMove keeps its current value. Either Ctrl
-            // key gives Copy and sets IsDragMove to true.
+            // Without Ctrl the effect is Move and IsDragMove is set to true. Either Ctrl
+            // key gives Copy and sets IsDragMove to false.
             var effect = DragDropEffects.Move;
+            draggedItem.IsDragMove = true;
             if ((Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down) ||
                 (Keyboard.GetKeyStates(Key.RightCtrl) == KeyStates.Down))
             {
                 effect = DragDropEffects.Copy;
-                draggedItem.IsDragMove = true;
+                draggedItem.IsDragMove = false;
             }
             draggedItem.DragSource = MyId;
             // WPF DoDragDrop blocks until the drag ends.
