@@ -84,10 +84,8 @@ namespace TelriVio.Odata.ViewModel
                 {
                     return;
                 }
-                // Logs in whenever a different connection is chosen. The login runs before the
-                // null check below, so assigning null while another connection is selected passes
-                // null to Login.
-                if (SelectedCurrentConnection != value)
+                // Logs in whenever a different, non-null connection is chosen.
+                if (value != null && SelectedCurrentConnection != value)
                 {
                     ODataService.Login(value.Connection as ODataConnection, BoardServerInterface.BoardServerInterface.Login);
                 }
@@ -344,7 +342,7 @@ namespace TelriVio.Odata.ViewModel
 			IsLoading = true;
 
 			var th = new Thread(() => {
-                ODataService.ExecuteCount(SelectedCurrentConnection.Connection, SelectedQuery.Query, waitH, BoardServerInterface.BoardServerInterface.ExecuteCount, System.Windows.Threading.Dispatcher.CurrentDispatcher);
+                ODataService.ExecuteCount(SelectedCurrentConnection.Connection, new ODataQuery(SelectedCurrentConnection.Connection, QueryName, tableName), waitH, BoardServerInterface.BoardServerInterface.ExecuteCount, System.Windows.Threading.Dispatcher.CurrentDispatcher);
 				// Dispatcher.Run keeps the worker alive and pumping until its dispatcher is shut
 				// down; being a background thread, it does not keep the process alive.
 				System.Windows.Threading.Dispatcher.Run();
@@ -496,7 +494,9 @@ namespace TelriVio.Odata.ViewModel
 		{
 			if (message.Adapter is ODataAdapter)
 			{
-				if (!string.IsNullOrEmpty(QueryName))
+				if (SelectedCurrentConnection == null)
+					BoardMessageBox.Show("Connection is mandatory.\n\nPlease select a connection.", "OData Extract Query");
+				else if (!string.IsNullOrEmpty(QueryName))
 				{
 					var originalConnectionWrapper = SelectedConnection;
 
