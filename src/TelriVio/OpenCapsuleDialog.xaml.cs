@@ -52,7 +52,10 @@ namespace TelriVio
 
         private void FPicker_Loaded(object sender, RoutedEventArgs e)
         {
-            SetRemoteMode();
+            if (Location == LocationEnum.Local)
+                FPicker.SetLocalMode();
+            else
+                SetRemoteMode();
         }
         private void ButtonOk_Click(object sender, RoutedEventArgs e)
         {
