@@ -43,9 +43,8 @@ namespace TelriVio
                 if (BoardContext.Current.CurrentCapsule == null)
                     return null;
 
-                // Names are sorted and then mapped back to their IDs with GetKey. ToDictionary
-                // throws if two names yield the same key. Values are localized for display; keys
-                // are not.
+                // Names are sorted together with their IDs, so two screens with the same name keep
+                // their own IDs. Values are localized for display; keys are not.
                 string[] values = null;
                 GenericSerializableHashtable<Guid, string> tempDict = null;
 
@@ -61,11 +60,14 @@ namespace TelriVio
                     BoardContext.Current.CurrentCapsule.ScreenTemplateList.Values.CopyTo(values, 0);
                     tempDict = BoardContext.Current.CurrentCapsule.ScreenTemplateList;
                 }
+                Guid[] keys = new Guid[values.Length];
+                tempDict.Keys.CopyTo(keys, 0);
+
                 // order values:
-                Array.Sort(values);
+                Array.Sort(values, keys);
 
                 // Create dictionary of sorted names and ID's from the original dictionary.
-                Dictionary<Guid, string> retval = values.ToDictionary(s => tempDict.GetKey(s), s => Localize.CapsuleWithCheckDesignMode(s));
+                Dictionary<Guid, string> retval = Enumerable.Range(0, values.Length).ToDictionary(i => keys[i], i => Localize.CapsuleWithCheckDesignMode(values[i]));
                 return retval;
             }
         }
