@@ -260,6 +260,9 @@ namespace TelriVio
                 }
             }
 
+            // Silences the rebuild that the combo change below may trigger.
+            m_mustApplySelectedMargin = false;
+
             // Only exact 1, 2 or 5 match a combo entry; any other width clears the selection and
             // leaves SelectedStroke at its previous value.
             if (maxDimension == 1.0)
@@ -284,9 +287,9 @@ namespace TelriVio
                     }
                 }
             }
-            // Set last so the rebuild triggered by the combo change above stays silent; if the
-            // selected index did not change, the flag waits for the next rebuild instead.
-            m_mustApplySelectedMargin = false;
+            // Re-armed here so a later user pick is reported even if the selected index did not
+            // change above.
+            m_mustApplySelectedMargin = true;
         }
 
     
