@@ -398,13 +398,18 @@ namespace TelriVio
                                                      BoardMessageBox.Show("Please enter a profile.");
                                                      return;
                                                  }
-                                                 // When editing, an existing mapping for the chosen
-                                                 // database is dropped and re-added with the new
-                                                 // profile. If the dialog changed the database, the
-                                                 // mapping for the old database is left in place.
-                                                 if (Profile.DatabaseProfiles != null && Profile.DatabaseProfiles.ContainsKey(dlg.Db.Trim()))
+                                                 // When editing, the mapping being edited is dropped
+                                                 // and re-added with the new profile. Choosing a
+                                                 // database that already has another mapping is
+                                                 // refused.
+                                                 if (Profile.DatabaseProfiles != null && dlg.Db.Trim() != data.First && Profile.DatabaseProfiles.ContainsKey(dlg.Db.Trim()))
                                                  {
-                                                     Profile.DatabaseProfiles.Remove(dlg.Db.Trim());
+                                                     BoardMessageBox.Show("There is already a profile defined for this database.");
+                                                     return;
+                                                 }
+                                                 if (Profile.DatabaseProfiles != null && Profile.DatabaseProfiles.ContainsKey(data.First))
+                                                 {
+                                                     Profile.DatabaseProfiles.Remove(data.First);
                                                  }
                                                  Profile.DatabaseProfiles.Add(dlg.Db.Trim(), dlg.DbProfile.ToUpper().Trim());
 
