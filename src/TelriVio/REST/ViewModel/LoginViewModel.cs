@@ -267,8 +267,8 @@ namespace TelriVio.REST.ViewModel
           isNewConnection = true;
         }
         
-        // The auth type and both parameter pairs are saved, but ManageConnection does not load
-        // them back.
+        // The auth type and both parameter pairs are saved, and ManageConnection loads them
+        // back.
         var c = new RESTConnection(ConnectionName)
         {
           Description = Description,
@@ -329,6 +329,11 @@ namespace TelriVio.REST.ViewModel
       ConnectionTimeout = ok.ConnectionTimeout;
       Url = ok.Url;
       Description = ok.Description;
+      Param1 = ok.Param1;
+      Value1 = ok.Value1;
+      Param2 = ok.Param2;
+      Value2 = ok.Value2;
+      SelectedAuthType = ok.AuthType;
     }
 
     #endregion
