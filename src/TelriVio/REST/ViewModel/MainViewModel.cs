@@ -230,7 +230,9 @@ namespace TelriVio.REST.ViewModel
     {
       if (message.Adapter is RESTAdapter)
       {
-        if (!String.IsNullOrEmpty(QueryName))
+        if (SelectedCurrentConnection == null)
+          BoardMessageBox.Show("Connection is mandatory.\n\nPlease select a connection.", "REST Extract Query");
+        else if (!String.IsNullOrEmpty(QueryName))
         {
           BoardConnectorConnectionWrapper oldsc = SelectedConnection;
           BoardConnectorConnectionWrapper sc = SelectedCurrentConnection;
@@ -306,6 +308,7 @@ namespace TelriVio.REST.ViewModel
         StatusMessage = "Tables informations retrieved";
         IsLoading = false;
       };
+      worker.RunWorkerAsync();
     }
 
 
