@@ -128,7 +128,7 @@ namespace TelriVio
 			ItemMouseDownCommand = new RelayCommand<FrameworkElement>(DragStarted);
 			EditCommand = new RelayCommand(() =>
 			    {
-			        if (BoardContext.Current.CurrentScreen.DenyLayoutConfigurationOnScreen) return;
+			        if (BoardContext.Current.CurrentScreen == null || BoardContext.Current.CurrentScreen.DenyLayoutConfigurationOnScreen) return;
 			        Messenger.Default.Send(new ShowLayoutDropTargetsMessage());
 			    });
             RefreshCommand = new RelayCommand(() => WorkspaceCommands.RefreshScreen.Execute(null, BoardContext.Current.MainWindow));
@@ -140,9 +140,9 @@ namespace TelriVio
 		{
             if (sourceControl == null || sourceControl.DataContext == null) 
                 return;
-		    // When the screen denies layout configuration, no drag starts and no drag message is
-		    // sent.
-		    if (BoardContext.Current.CurrentScreen.DenyLayoutConfigurationOnScreen) return;
+		    // When no screen is open or the screen denies layout configuration, no drag starts and
+		    // no drag message is sent.
+		    if (BoardContext.Current.CurrentScreen == null || BoardContext.Current.CurrentScreen.DenyLayoutConfigurationOnScreen) return;
 
 		    var itemToMove = sourceControl.DataContext as ReportConfiguratorItem;
 			if (itemToMove == null || !itemToMove.IsDragDropEnabled)
