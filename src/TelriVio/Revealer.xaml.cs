@@ -407,6 +407,7 @@ namespace TelriVio
             // Clearing SelectedObject first keeps ShowScreenObject's same-index check from
             // returning early.
             if (MainAreaGrid.Children.Contains(_screenObjects[SelectedObject])) return;
+            RestoreObjectIfAny();
             var index = SelectedObject;
             SelectedObject = -1;
             ShowScreenObject(index);
