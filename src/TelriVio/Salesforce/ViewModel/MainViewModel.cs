@@ -319,14 +319,16 @@ namespace TelriVio.Salesforce.ViewModel
         }
 
         /// <summary>
-        /// Only handles save requests for the Salesforce adapter, and only when a name is entered.
+        /// Only handles save requests for the Salesforce adapter, and only when a connection is chosen and a name is entered.
         /// It sends both the original and new connection and query to the receiver, then makes the
         /// current connection the saved one.
         /// </summary>
         protected override void SaveQuery(SaveQueryRequestedMessage message)
         {
             if (!(message.Adapter is SalesforceAdapter)) return;
-            if (!string.IsNullOrEmpty(QueryName))
+            if (SelectedCurrentConnection == null)
+                BoardMessageBox.Show("Connection is mandatory.\n\nPlease select a connection.", "Salesforce Extract Query");
+            else if (!string.IsNullOrEmpty(QueryName))
             {
                 var orignalConnection = SelectedConnection;
                 var newConnection = SelectedCurrentConnection ?? null;
@@ -452,12 +454,13 @@ namespace TelriVio.Salesforce.ViewModel
                 Statement = _salesforceService.ExplodeQuery(Statement, AllTableFieldsDetails);
 
                 // adjust number of returned rows
+                var browseStatement = Statement;
                 if (message.MaxItemNumber != 0 && Statement.IndexOf("LIMIT") < 0)
                 {
-                    Statement = Statement + " LIMIT " + message.MaxItemNumber;
+                    browseStatement = Statement + " LIMIT " + message.MaxItemNumber;
                 }
                 // Execute query
-                var selectedQuery = new SalesforceQuery(_currentQuery.Connection, SelectedQuery.Query.Name, Statement);
+                var selectedQuery = new SalesforceQuery(_currentQuery.Connection, SelectedQuery.Query.Name, browseStatement);
                 var resultData = _salesforceService.ExecuteQueryToSalesforce(selectedQuery, SelectedCurrentConnection.Connection, BoardServerInterface.BoardServerInterface.ExecuteQuery);
 
                 if (resultData != null)
