@@ -404,9 +404,10 @@ namespace TelriVio
             }
             else if (item is ItemsControl)
             {
-                // CurrentItem follows the collection view's current position, which is not
-                // necessarily the item under the mouse.
-                DragDropData = (item as ItemsControl).Items.CurrentItem;
+                // For headered containers such as tree nodes the header is dragged; otherwise the
+                // pressed container itself is used.
+                HeaderedItemsControl headered = item as HeaderedItemsControl;
+                DragDropData = (headered != null && headered.Header != null) ? headered.Header : (object)item;
             }
             else
             {
