@@ -255,14 +255,15 @@ namespace TelriVio
 
             // Mobile-only tools are hidden from the list but must be saved with the rest,
             // otherwise the saved toolbox would lose them.
+            var allTools = new List<ToolModelWrapper>(_tools);
             foreach (var tool in _toolExistingOnlyInMobile)
             {
-                _tools.Add(tool);
+                allTools.Add(tool);
             }
 
             // Every tool is rebuilt with only its formatting settings before saving, so other
             // configuration on the edited instance is not persisted.
-            var toolboxToSave = _tools.Select(GetSanitizedToolboxModel).ToList();
+            var toolboxToSave = allTools.Select(GetSanitizedToolboxModel).ToList();
             string toolbox = SerializationHelper.SerializeToXmlString(toolboxToSave);
 
             BoardServerInterface.BoardServerInterface.SaveToolboxCustomization(toolbox);
@@ -468,6 +469,7 @@ namespace TelriVio
         {
             if (!_elementSkipped)
                 base.WriteEndAttribute();
+            _elementSkipped = false;
         }
 
         public override void WriteString(string text)
