@@ -117,6 +117,8 @@ namespace TelriVio
             // The clone is added before the source is removed; the source must still have its
             // parent for the Remove call.
             var clone = BoardUtilities.Cloner.XamlClone(srcsc);
+            if (clone is SiteMapFolder)
+                SiteMapDefinition.SetParent((SiteMapFolder)clone);
             smf.AddContainer(clone);
             srcsc.Parent.Folders.Remove(srcsc);
         }
@@ -146,9 +148,9 @@ namespace TelriVio
            if (smnold != null && destsc != null)
            {
                 if (destsc is SiteMapFolder)
-                    ((SiteMapFolder) destsc).AddContainer(smnold);
+                    ((SiteMapFolder) destsc).AddContainer(BoardUtilities.Cloner.XamlClone(smnold));
                 else if (destsc is SiteMapNode)
-                    destsc.Parent.AddContainer((smnold));
+                    destsc.Parent.AddContainer((BoardUtilities.Cloner.XamlClone(smnold)));
             }
         }
 
@@ -346,9 +348,8 @@ namespace TelriVio
         /// </summary>
         private void Button_AddScreenClick(object sender, RoutedEventArgs e)
         {
-            // Only numbers 0 to 999 can be tracked. A larger number indexes past the array and
-            // throws.
-            var taken = new Boolean[1000];
+            // Numbers already used by names created in this session.
+            var taken = new HashSet<int>();
             var num = 1;
             var tocheck = false;
             string prefix="";
@@ -376,14 +377,14 @@ namespace TelriVio
                     prefix = System.Text.RegularExpressions.Regex.Replace(scrDlg.ScreenName, @"\d", "");
                 }
 
-                taken[num] = true;
+                taken.Add(num);
             }
 
             if (tocheck)
             {
                 // Starts from the last parsed number, not from 1, so lower free numbers are not
                 // reused.
-                for (; taken[num]==true; num++); 
+                for (; taken.Contains(num); num++); 
                 scrDlg.ScreenName = prefix + num;
             }
 
