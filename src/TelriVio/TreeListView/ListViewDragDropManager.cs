@@ -286,6 +286,8 @@ namespace TelriVio.TreeListView
         {
             _enableMouseMove = false;
             ListView.PreviewMouseUp -= ListView_MouseLeftButtonUp;
+            if (ListView.IsMouseCaptured)
+                ListView.ReleaseMouseCapture();
             // Drop only if the threshold was crossed. The cleanup below runs on every release.
             if (IsDragInProgress)
             {
@@ -473,7 +475,7 @@ namespace TelriVio.TreeListView
                 {
                     ListViewItem item = this.GetListViewItem(i);
                     VisualHitTest hitObj = new VisualHitTest();
-                    if (hitObj.FindHitTestControl<ListBox, ListViewItem>(ListView) == item)
+                    if (item != null && hitObj.FindHitTestControl<ListBox, ListViewItem>(ListView) == item)
                     {
                         index = i;
                         break;
@@ -523,6 +525,7 @@ namespace TelriVio.TreeListView
         {
             this.IsDragInProgress = true;
             ListView.IsDragging = true;
+            ListView.CaptureMouse();
             this.canInitiateDrag = false;
             ListViewItemDragState.SetIsBeingDragged(itemToDrag, true);
         }
