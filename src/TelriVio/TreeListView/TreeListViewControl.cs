@@ -427,10 +427,14 @@ namespace TelriVio.TreeListView {
         #region Command Bindings
 
         /// <summary>
-        /// Called from every constructor, so the class bindings are registered again for each new
-        /// instance.
+        /// Called from every constructor; the class bindings are registered only on the first call
+        /// for each closed type.
         /// </summary>
         protected static void InitializeCommands() {
+            if (s_commandsInitialized) {
+                return;
+            }
+            s_commandsInitialized = true;
             var insertItemCommandBinding = new CommandBinding(
                 TreeListViewCommands.InsertItemCommand,
                 OnInsertItemExecute);
@@ -655,5 +659,7 @@ namespace TelriVio.TreeListView {
         #endregion
 
         private ListViewDragDropManager<ItemGroup, Item, ItemPlaceHolder, TreeListViewItemContainer> m_DragMgr;
+
+        private static bool s_commandsInitialized;
     }
 }
