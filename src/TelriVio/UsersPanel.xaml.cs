@@ -584,7 +584,7 @@ namespace TelriVio
                 MessageBoxResult inResult = ConfirmationCloudUser();
                 // On cancel the combo goes back to the previously selected profile, and the user
                 // keeps it.
-                if (inResult == MessageBoxResult.Cancel) { cancelCheck = true; combo.SelectedItem = e.RemovedItems[0]; cancelCheck = false; return; }
+                if (inResult == MessageBoxResult.Cancel) { cancelCheck = true; combo.SelectedItem = e.RemovedItems.Count > 0 ? e.RemovedItems[0] : null; cancelCheck = false; return; }
             }
 
             user.CommonProfile = (string)combo.SelectedItem;
