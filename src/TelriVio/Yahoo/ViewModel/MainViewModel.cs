@@ -65,9 +65,9 @@ namespace TelriVio.Yahoo.ViewModel
             get { return _commandQuery; }
             set 
             {  
-                // The connection URL is prepended to whatever is assigned, so this setter throws
-                // while no connection is selected.
-                _commandQuery = ((YahooConnection)this.SelectedCurrentConnection.Connection).Url + value;
+                // The connection URL is prepended to whatever is assigned; while no connection is
+                // selected the value is kept without a URL.
+                _commandQuery = (this.SelectedCurrentConnection != null ? ((YahooConnection)this.SelectedCurrentConnection.Connection).Url : "") + value;
                 RaisePropertyChanged(() => CommandQuery); }
         }
 
@@ -271,7 +271,9 @@ namespace TelriVio.Yahoo.ViewModel
         {
             if (message.Adapter is YahooAdapter)
             {
-                if (!String.IsNullOrEmpty(QueryName))
+                if (this.SelectedCurrentConnection == null)
+                    BoardMessageBox.Show("Connection is mandatory.\n\nPlease select a connection.", "Yahoo Extract Query");
+                else if (!String.IsNullOrEmpty(QueryName))
                 {
                     var currentConnection = SelectedConnection;
                     var newConnection      = SelectedCurrentConnection;
@@ -362,12 +364,12 @@ namespace TelriVio.Yahoo.ViewModel
                 }
             });
 
-            // The worker is never started, so neither handler runs as written.
             wrk.RunWorkerCompleted += ((s, e) =>
             {
                 this.StatusMessage = "Tables informations retrieved";
                 this.IsLoading = false;
             });
+            wrk.RunWorkerAsync();
             
         }
 
@@ -379,14 +381,14 @@ namespace TelriVio.Yahoo.ViewModel
                 return;
             }
             this.SelectedQuery = message.CurrentQuery;
+            // Set before type and statement, so the rebuilt command uses the loaded connection's
+            // URL.
+            this.SelectedCurrentConnection = message.CurrentConnection;
             // The type is set before the statement, so the rebuilt command already uses the loaded
             // type.
             this.CurrentQueryType = (message.CurrentQuery.Query as YahooQuery).QueryType;
             this.Statement = _currentQuery.Statement;
             this.QueryName = _currentQuery.Name;
-            // Set last, after type and statement, so the connection index is updated once the
-            // query fields are in place.
-            this.SelectedCurrentConnection = message.CurrentConnection;
 
             this.StatusMessage = "Query loaded";
         }
