@@ -217,7 +217,7 @@ namespace TelriVio
                 {
                     if (configStr.EntityIdx == elemCombo.CurrentEntity.Idx && configStr.DefaultElementIdx > 0)
                     {
-                        Element elem = ServiceLocator.BoardServerService.GetElementByIdx(this.CurrentDatabase, elemCombo.CurrentEntity.Idx, configStr.DefaultElementIdx);
+                        Element elem = ServiceLocator.BoardServerService.GetElementByIdx(configStr.Database, elemCombo.CurrentEntity.Idx, configStr.DefaultElementIdx);
                         bool found = false;
 
                         // The saved default may not be among the items the combo currently offers;
