@@ -164,6 +164,9 @@ namespace TelriVio
             set 
             {
                 m_userSelection = value;
+                m_serverFilters = null;
+                localActiveElements = null;
+                remoteActiveElements = null;
                 NotifyPropertyChanged("UserSelection");
                 NotifyPropertyChanged("AllElements");
                 NotifyPropertyChanged("ElementsToDisplay");
@@ -189,7 +192,7 @@ namespace TelriVio
             get
             {
                 // The server filters are fetched once and then reused; a changed UserSelection
-                // does not clear them, and a failed response leaves them null so the next read
+                // clears them, and a failed response leaves them null so the next read
                 // asks again.
                 if (m_serverFilters == null && UserSelection != null)
                 {
@@ -263,7 +266,7 @@ namespace TelriVio
                 if (ShowAll)
                     return new BoardClientLibrary.DataStructures.EntityElementsList(CurrentEntity, DatabaseName, "", BoardUtilities.SearchOption.Code).Elements;
 
-                // The active list is built once and cached until EntityIdx changes; the ShowAll
+                // The active list is built once and cached until EntityIdx or UserSelection changes; the ShowAll
                 // list is rebuilt on every read.
                 if (localActiveElements == null)
                     localActiveElements = GetLocalActiveElements();
@@ -396,6 +399,8 @@ namespace TelriVio
         {
             // Cached dimensions are filtered in memory at once; non-cached ones query the server,
             // so their refresh is delayed until typing stops.
+            if (CurrentEntity == null)
+                return;
             if (CurrentEntity.Caching)
             {
                 NotifyPropertyChanged("ElementsToDisplay");
@@ -495,7 +500,7 @@ namespace TelriVio
             if (ListOccurrences == null)
                 return;
 
-            if (!CurrentEntity.Caching)
+            if (CurrentEntity == null || !CurrentEntity.Caching)
                 return;
 
             if (ListOccurrences.SelectionMode == System.Windows.Controls.SelectionMode.Single)
