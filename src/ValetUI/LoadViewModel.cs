@@ -150,6 +150,11 @@ namespace ValetUI
                 {
                     ServerCallService.Service.Blend(this.Model, this.IsReplaceChecked);
                 }
+                catch
+                {
+                    ProcessingVisibility = Visibility.Collapsed;
+                    throw;
+                }
                 finally
                 {
                     BoardUtilities.MouseManager.SetToNull();
