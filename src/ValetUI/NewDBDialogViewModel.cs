@@ -171,7 +171,7 @@ namespace ValetUI
         /// </summary>
         private void OkClicked()
         {
-            ServerCallService.Service.CreateNewDb(this.DatabaseName, 0, 0);
+            ServerCallService.Service.CreateNewDb(this.DatabaseName, this.FromYear, this.ToYear);
 
             Messenger.Default.Send<RefreshValetModelMessage>(new RefreshValetModelMessage());
             this.Model.SelectedDatabase = this.DatabaseName;
