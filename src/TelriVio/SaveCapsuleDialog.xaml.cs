@@ -156,6 +156,8 @@ namespace TelriVio
 			// raises no change callback. Not connected, it starts local: there is no server tree.
 			if(!BoardContext.Current.IsConnected)
 				Location = LocationEnum.Local;
+			else if(Location == LocationEnum.Local)
+				FPicker.SetLocalMode();
 			else
 				SetRemoteMode();
 		}
