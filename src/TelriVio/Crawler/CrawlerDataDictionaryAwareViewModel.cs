@@ -22,8 +22,9 @@ namespace TelriVio.Crawler
         /// </summary>
         protected static void DoDragAndDrop(FrameworkElement sourceControl, ReportConfiguratorItem sourceItem)
         {
-            // No drag is started when layout editing is denied globally or on the current screen.
-            if (BoardContext.Current.DenyLayout || BoardContext.Current.CurrentScreen.DenyLayoutConfigurationOnScreen)
+            // No drag is started when no screen is open or layout editing is denied globally or on
+            // the current screen.
+            if (BoardContext.Current.DenyLayout || BoardContext.Current.CurrentScreen == null || BoardContext.Current.CurrentScreen.DenyLayoutConfigurationOnScreen)
             {
                 return;
             }
