@@ -280,21 +280,23 @@ namespace TelriVio
     }
 
     /// <summary>
-    /// Screens are listed sorted by name. The ID is found again by looking up the name with GetKey,
-    /// so with duplicate names the lookup decides which ID each entry gets.
+    /// Screens are listed sorted by name, each with its own ID, also when two share a name.
     /// </summary>
     protected void CreateScreensList( GenericSerializableHashtable<Guid, string> screens )
     {
       var screensString = new string[screens.Count];
       screens.Values.CopyTo(screensString, 0);
-      Array.Sort(screensString);
+      var screenIds = new Guid[screens.Count];
+      screens.Keys.CopyTo(screenIds, 0);
+      Array.Sort(screensString, screenIds);
       ScreensCollection.Clear();
 
-      foreach (var screen in screensString)
+      for (int i = 0; i < screensString.Length; i++)
       {
+        var screen = screensString[i];
         var itemVm = new TreeAccordionMenuItemViewModel(null, this)
         {
-          ID = screens.GetKey(screen),
+          ID = screenIds[i],
           Name = screen,
           ImagePath = "pack://application:,,,/TelriVio;component/Images/WorkspaceIcons/16/screen_16.png",
         };
