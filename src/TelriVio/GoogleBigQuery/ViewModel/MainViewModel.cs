@@ -394,6 +394,11 @@ namespace TelriVio.GoogleBigQuery.ViewModel
                 BoardMessageBox.Show("Extract Query Name is mandatory.\n\nPlease insert an Extract Query Name.", "Google BigQuery Extract Query");
                 return;
             }
+            if (SelectedCurrentConnection == null)
+            {
+                BoardMessageBox.Show("Connection is mandatory.\n\nPlease select a connection.", "Google BigQuery Extract Query");
+                return;
+            }
             var originalConnection = SelectedConnection;
             var newConnection = SelectedCurrentConnection;
             var originalQueryWrapper = SelectedQuery;
