@@ -88,7 +88,12 @@ namespace TelriVio {
 
         void pollingThread_DoWork(object sender, DoWorkEventArgs e) {
             while (!pollingThread.CancellationPending) {
-                this.Tasks = BoardServerInterface.BoardServerInterface.GetAllTasks();
+                try {
+                    this.Tasks = BoardServerInterface.BoardServerInterface.GetAllTasks();
+                }
+                catch {
+                    // A failed call is retried on the next poll instead of ending the loop.
+                }
                 // The interval is reread each cycle, so a changed setting applies after the
                 // current sleep.
                 Thread.Sleep(UpdateInterval * 1000);
