@@ -108,7 +108,7 @@ namespace BoardLayoutConfigurator
             if(copiedRowFormat != null)
             {
                 // apply settings to row and UI
-                m_BlockWindow.TempBlock.BlockFormat = copiedRowFormat;
+                m_BlockWindow.TempBlock.BlockFormat = copiedRowFormat.Clone();
                 // Key 0 must always be the block's current format. Removing it first means Add
                 // never meets an existing key.
                 if(RowsFormat.ContainsKey(0))
