@@ -574,11 +574,10 @@ namespace EvvaRex.DB_Manager
             // Clean values for cross boards before we start
             _protocol.AcrossEntityIdx = 0;
             _protocol.AcrossElementIdx = new[] { 0 };
-            // With no fields selected, the protocol keeps its previous Fields list instead of
-            // being emptied.
+            // With no fields selected, the protocol's Fields list is left empty.
+            _protocol.Fields.Clear();
             if (_tmpFields.Count > 0)
             {
-                _protocol.Fields.Clear();
                 if (ASCIISAPUtils.CanSortFields(_protocol))
                 {
                     ASCIISAPUtils.SortFields(_tmpFields);
