@@ -241,11 +241,10 @@ namespace EvvaRex.DB_Manager
             m_Protocol.AcrossEntityIdx = 0;
             m_Protocol.AcrossElementIdx = new int[] {0};
 
-            // The stored field list is rebuilt only when fields were chosen. With no fields, the
-            // existing protocol fields are left unchanged.
+            // The stored field list is rebuilt from the chosen fields; with none, it is left empty.
+            m_Protocol.Fields.Clear();
             if (m_TmpFields.Count > 0)
             {
-                m_Protocol.Fields.Clear();
                 // Sorting m_TmpFields in place also reorders the list shown in the main view. This
                 // has to happen before the loop, because the description rule below depends on the
                 // final order.
