@@ -190,6 +190,20 @@ namespace TelriVio.Tests
         }
 
         [Fact]
+        public void ToolXamlKeepsTheTextAfterADroppedId()
+        {
+            var text = new StringWriter();
+            using (var writer = new TelriVio.CustomTextWriter(text, new System.Collections.Generic.HashSet<string> { "Label" }))
+            {
+                writer.WriteStartElement("Label");
+                writer.WriteAttributeString("ID", "1");
+                writer.WriteString("Sales");
+                writer.WriteEndElement();
+            }
+            Assert.Equal("<Label>Sales</Label>", text.ToString());
+        }
+
+        [Fact]
         public void FavouriteFoldersAndLastDatabasesAreKeptBetweenRuns()
         {
             string basePath = BoardSettings.BasePath;
