@@ -153,6 +153,18 @@ namespace TelriVio.Tests
         }
     
         [Fact]
+        public void MdxReaderQueryListsEveryCubeMeasureWhole()
+        {
+            var dd = Server.AskDataDictionary("Sales");
+            var key = new MDBODBCEntity(dd.Entities[3], DBManagerDataReaderFieldTypeEnum.Key) { SqlTable = "Sales", SqlExpB = "[City]" };
+            var cube = new MDBODBCCube(dd.GetCube(1)) { SqlTable = "Sales", SqlExpB = "[Measures].[Amount]" };
+
+            var mdx = QueryBuilder.CreateSQLQuery(new List<MDBODBCAbstractItem> { key, cube }, new List<SqlJoin>(), 0, string.Empty, true, RDBMSType.APIConnection_MDX);
+
+            Assert.Equal("SELECT Non Empty [City].Members On 0, \r\n{[Measures].[Amount] } On 1 FROM [Sales]", mdx);
+        }
+
+        [Fact]
         public void SapReaderLoadsAnExtractionOfTheConnectorService()
         {
             var connection = Server.DataReader_TheobaldGetConnections("Sales").Single();
