@@ -461,8 +461,8 @@ namespace EvvaRex.DB_Manager
                 return false;
             }
 
-            // For an existing database the span can only grow: a start year of 2000 may move to
-            // 1995 but not to 2005, and the end year may only stay or move later.
+            // For an existing database the start year and the end year may each only stay or move
+            // later: a start year of 2000 may move to 2005 but not to 1995.
             if (!this.IsNewDb)
             {
                 if (this.Properties.YearFrom < this.OriginalProperties.YearFrom)
