@@ -22,11 +22,11 @@ namespace TelriVio
             InitializeComponent();
             // Right-click runs RightClickCommand with the same CommandParameter and CommandTarget
             // as the left-click command.
-            MouseRightButtonUp += TransparentImageButton_MouseRightButtonUp;
+            MouseRightButtonUp += PlayButton_MouseRightButtonUp;
 
         }
 
-        private void TransparentImageButton_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        private void PlayButton_MouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
             if (RightClickCommand != null)
             {
