@@ -497,7 +497,7 @@ namespace TelriVio
             // share it.
             if (ClosingTimer == null)
             {
-                ClosingTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(50) };
+                ClosingTimer = new DispatcherTimer() { Interval = TimeSpan.FromMilliseconds(CLOSE_DELAY) };
                 ClosingTimer.Tick += (s, e) =>
                 {
                     ClosingTimer.Stop();

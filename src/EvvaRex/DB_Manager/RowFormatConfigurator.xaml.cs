@@ -377,7 +377,7 @@ namespace EvvaRex.DB_Manager
                 {
                     // This length condition is always true, so a remote search runs on every
                     // refresh, even when the search text is empty.
-                    if ((this.SearchBoxPanel.SearchText.Length == 0) || (this.SearchBoxPanel.SearchText.Length >= 1))
+                    if ((this.SearchBoxPanel.SearchText.Length == 0) || (this.SearchBoxPanel.SearchText.Length >= MIN_SEARCH_CHARACTERS))
                     {
                         EntityElementsList list = new EntityElementsList(CurrentEntity, DatabaseName, this.SearchBoxPanel.SearchText.ToLower(), this.SearchBoxPanel.SelectedSearchOption);
                         list.LoadElements();
