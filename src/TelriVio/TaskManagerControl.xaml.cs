@@ -14,10 +14,7 @@ namespace TelriVio {
         /// </summary>
         public int[] UpdateIntervals {
             get {
-                const int First = 1;
-                int Second = 2;
-                int Third = 5;
-                return new int[] { First, Second, Third, 60 };
+                return new int[] { 1, 2, 5, 60 };
             }
         }
 
