@@ -9,7 +9,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The capsules (jobs 13 to 22): new, open, save, the server's capsule tree, passwords and the capsule's parts.</summary>
+    /// <summary>The capsules: new, open, save, the server's capsule tree, passwords and the capsule's parts.</summary>
     [Collection("Server")]
     public class CapsuleTests : IDisposable
     {

@@ -31,7 +31,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The SQL federator, the Extract Manager's connectors, new members on the fly, metadata extraction and database renaming (jobs 31 to 37).</summary>
+    /// <summary>The SQL federator, the Extract Manager's connectors, new members on the fly, metadata extraction and database renaming.</summary>
     [Collection("Server")]
     public class ConnectorTests : IDisposable
     {
@@ -202,7 +202,7 @@ namespace TelriVio.Tests
             }
         }
 
-        /// <summary>A member made on the fly under a parent made with it, the codes checked as the element builder checks them (job 34).</summary>
+        /// <summary>A member made on the fly under a parent made with it, the codes checked as the element builder checks them.</summary>
         [Fact]
         public void NewMemberIsCheckedAndGoesUnderItsNewParent()
         {
@@ -228,7 +228,7 @@ namespace TelriVio.Tests
             Assert.Throws<BoardClientException>(() => Server.InsertNewElement("Sales", new ATONewElement { DbName = "Sales", EntityIdx = 3, ThisElement = new Element(0, "TO", "Torino") }));
         }
 
-        /// <summary>A database's metadata written to a folder (job 36) and a capsule's screens moved to a renamed database (job 37).</summary>
+        /// <summary>A database's metadata written to a folder and a capsule's screens moved to a renamed database.</summary>
         [Fact]
         public void MetadataIsWrittenAndDatabaseNamesAreMapped()
         {

@@ -9,7 +9,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The DB Manager's tabs (jobs B7 to B20) through their data sources, view models and the server.</summary>
+    /// <summary>The DB Manager's tabs through their data sources, view models and the server.</summary>
     [Collection("Server")]
     public class DbManagerTabsTests : AdminSession
     {

@@ -11,7 +11,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The DB Manager's data readers (jobs A1 to A6) as their readers and the server run them.</summary>
+    /// <summary>The DB Manager's data readers as their readers and the server run them.</summary>
     [Collection("Server")]
     public class DbManagerTests : AdminSession
     {

@@ -10,7 +10,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>Layouts and blocks (jobs A0 to A5) through the model the layout designer and the block window edit.</summary>
+    /// <summary>Layouts and blocks through the model the layout designer and the block window edit.</summary>
     [Collection("Server")]
     public class LayoutTests : AdminSession
     {

@@ -11,7 +11,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>Log-in (job 1), change of password (job 2) and the exit confirmation (job 3), as BoardLogin, ChangePasswordDialog and ExitConfirmationDialog call the server and the settings.</summary>
+    /// <summary>Log-in, change of password and the exit confirmation, as BoardLogin, ChangePasswordDialog and ExitConfirmationDialog call the server and the settings.</summary>
     [Collection("Server")]
     public class LoginTests : IDisposable
     {

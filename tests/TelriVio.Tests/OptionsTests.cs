@@ -6,7 +6,7 @@ using Xunit;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The client options (job 4) and add-in settings (job 5): saving, discarding, clearing the image cache.</summary>
+    /// <summary>The client options and add-in settings: saving, discarding, clearing the image cache.</summary>
     [Collection("Server")]
     public class OptionsTests : IDisposable
     {

@@ -16,7 +16,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>Print and export (jobs 26 to 30): the documents, templates, links and mailbox messages.</summary>
+    /// <summary>Print and export: the documents, templates, links and mailbox messages.</summary>
     [Collection("Server")]
     public class PrintTests : IDisposable
     {

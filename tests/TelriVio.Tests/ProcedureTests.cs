@@ -16,7 +16,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The procedures (jobs 21 to 25): design and keep, configure a step, run, debug, watch, triggers.</summary>
+    /// <summary>The procedures: design and keep, configure a step, run, debug, watch, triggers.</summary>
     [Collection("Server")]
     public class ProcedureTests : AdminSession
     {

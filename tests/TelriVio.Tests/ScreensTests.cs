@@ -16,7 +16,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The screens and the sliding panel (jobs 17 and 23 to 30) through what lies beneath their windows.</summary>
+    /// <summary>The screens and the sliding panel through what lies beneath their windows.</summary>
     [Collection("Server")]
     public class ScreensTests : AdminSession
     {

@@ -12,7 +12,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>Security administration (job 6) and folder profiles (job 7): their view models and the server calls the panels make.</summary>
+    /// <summary>Security administration and folder profiles: their view models and the server calls the panels make.</summary>
     [Collection("Server")]
     public class SecurityTests : IDisposable
     {
@@ -80,7 +80,7 @@ namespace TelriVio.Tests
         }
 
         // The folder-profile view models can't load under Mono (their model holds the panel's two views), so
-        // job 7 is followed through the calls the panel makes: the profiles, the folder tree its rule picker shows, the switch.
+        // folder profiles are followed through the calls the panel makes: the profiles, the folder tree its rule picker shows, the switch.
         [Fact]
         public void FolderProfileWithARuleOnAPickedFolderIsSavedAndSwitchedOn()
         {

@@ -10,7 +10,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>Selections (jobs B1 to B5) as the selection window runs them on the server.</summary>
+    /// <summary>Selections as the selection window runs them on the server.</summary>
     [Collection("Server")]
     public class SelectionTests : AdminSession
     {

@@ -10,7 +10,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The server tools of the main window's ribbon (jobs 8 to 12), as their views call the server.</summary>
+    /// <summary>The server tools of the main window's ribbon, as their views call the server.</summary>
     [Collection("Server")]
     public class ServerToolsTests : AdminSession
     {

@@ -14,7 +14,7 @@ using Server = BoardServerInterface.BoardServerInterface;
 
 namespace TelriVio.Tests
 {
-    /// <summary>The Valet wizard (jobs C1, C2 and 33) through its steps' view models, over sources made here.</summary>
+    /// <summary>The Valet wizard through its steps' view models, over sources made here.</summary>
     [Collection("Server")]
     public class ValetTests : IDisposable
     {
