@@ -70,7 +70,7 @@ namespace TelriVio
         }
         #endregion
 
-        #region ociotr
+        #region ctor
         /// <summary>
         /// Both layers start collapsed; the registrations below keep this instance reachable from
         /// the default messenger until Dispose unregisters them.
