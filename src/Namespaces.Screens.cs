@@ -26,9 +26,3 @@ namespace ViewModelUtils
     {
     }
 }
-
-// Namespaces the row format editor imports that hold none of the types it uses.
-namespace TelriVio.DataBinding { }
-namespace BoardUISharedServices.ContextForwarders { }
-namespace Jallelin.Shared.Expressions { }
-namespace Jallelin.Win32 { }
