@@ -42,14 +42,14 @@ namespace EvvaRex.DB_Manager
                     valColorB.G = (byte)(5.1 * (porc));
                     valColorB.R = 255;
                     valColorH.G = (byte)(4 * porc);
-                    valColorH.R = (byte)200;
+                    valColorH.R = 200;
                 }
                 else
                 {
                     valColorB.G = 255;
-                    valColorB.R = (byte)(-5.1 * porc + (double)510);
-                    valColorH.G = (byte)200;
-                    valColorH.R = (byte)(-4 * porc + (double)400);
+                    valColorB.R = (byte)(-5.1 * porc + 510);
+                    valColorH.G = 200;
+                    valColorH.R = (byte)(-4 * porc + 400);
 
                 }
 

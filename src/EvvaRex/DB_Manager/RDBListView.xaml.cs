@@ -48,7 +48,7 @@ namespace EvvaRex.DB_Manager
                     {
                         // The message box result is compared as an object, so only an exact Yes
                         // raises RemoveTable. Any other result does nothing.
-                        if (((object)MessageBoxResult.Yes).Equals(BoardUtilities.BoardMessageBox.Show(
+                        if (MessageBoxResult.Yes.Equals(BoardUtilities.BoardMessageBox.Show(
                                     String.Format(BoardUtilities.Globalization.Localize.Me("Are you sure you want to remove table '{0}'?"), item.FieldName),
                                     BoardUtilities.Globalization.Localize.Me("Remove Table"),
                                     MessageBoxButton.YesNo, MessageBoxImage.Warning, false)))
