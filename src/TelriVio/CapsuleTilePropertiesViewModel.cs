@@ -705,7 +705,7 @@ public class CapsuleTilePropertiesViewModel : BoardViewModelBase
             // An empty cell is plotted as 0 but does not change the min or max.
             if (value == null || string.IsNullOrEmpty(value.ToString()))
                {
-               values.Add(new KeyValuePair<string, double>(head, (double) 0));
+               values.Add(new KeyValuePair<string, double>(head, 0));
                }
             else
                {

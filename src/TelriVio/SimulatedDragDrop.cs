@@ -357,7 +357,7 @@ namespace TelriVio
              
                 // DragDropSource may still hold an earlier source if the press missed a draggable
                 // item; the uiElement check above returns early only when nothing was hit.
-                adorner = new DragAdorner((UIElement)DragDropSource, (UIElement)uiElement);
+                adorner = new DragAdorner(DragDropSource, uiElement);
 
                 adorner.Opacity = 0.6;
 
@@ -365,7 +365,7 @@ namespace TelriVio
 
                 // GetAdornerLayer returns null when no adorner decorator exists above the source;
                 // Add would then throw.
-                AdornerLayer layer = AdornerLayer.GetAdornerLayer((Visual)DragDropSource);
+                AdornerLayer layer = AdornerLayer.GetAdornerLayer(DragDropSource);
                 layer.Add(adorner);
             }
         }
@@ -657,7 +657,7 @@ namespace TelriVio
             {
                 // The layer is looked up from the current source, which must be the same element
                 // the adorner was added to.
-                AdornerLayer layer = AdornerLayer.GetAdornerLayer((Visual)DragDropSource);
+                AdornerLayer layer = AdornerLayer.GetAdornerLayer(DragDropSource);
                 layer.Remove(adorner);
             }
         }

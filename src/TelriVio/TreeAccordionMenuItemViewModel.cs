@@ -216,7 +216,7 @@ namespace TelriVio
             }
             set
             {
-                mChildren = (ObservableCollection<TreeAccordionMenuItemViewModel>)value;
+                mChildren = value;
             }
         }
 
@@ -373,7 +373,7 @@ namespace TelriVio
             {
                 // Move assumes Children is an ObservableCollection; the can-execute checks keep
                 // the target index in range.
-                var collection = (ObservableCollection<TreeAccordionMenuItemViewModel>)Parent.Children;
+                var collection = Parent.Children;
                 int ind = Parent.Children.IndexOf(this);
                 collection.Move(ind, ind - 1);
                
@@ -385,7 +385,7 @@ namespace TelriVio
         {
             if (Parent != null)
             {
-                var collection = (ObservableCollection<TreeAccordionMenuItemViewModel>)Parent.Children;
+                var collection = Parent.Children;
                 int ind = Parent.Children.IndexOf(this);
                 collection.Move(ind, ind + 1);
                 setFocusToMenu();                
