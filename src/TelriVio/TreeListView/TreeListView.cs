@@ -165,7 +165,7 @@ namespace TelriVio.TreeListView
 
         public static void FrozenColumnChanged(DependencyObject currentInstance, DependencyPropertyChangedEventArgs e)
         {
-            TreeListView TLV = (TreeListView)(currentInstance as TreeListView);
+            TreeListView TLV = currentInstance as TreeListView;
             // ScrollableColumnNumber is computed from FrozenColumnNumber, so bindings to it are
             // refreshed whenever the frozen count changes.
             TLV.NotifyPropertyChanged("ScrollableColumnNumber");

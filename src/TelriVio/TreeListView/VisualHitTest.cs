@@ -24,7 +24,7 @@ namespace TelriVio.TreeListView
         {
             // Hit-tests at the mouse position relative to source. Returns the first visited
             // element of type ItemType, or null if none is met before the walk stops.
-            VisualTreeHelper.HitTest(source as System.Windows.Media.Visual, new HitTestFilterCallback(FilterHitTestResultsCallback<ItemType>), new HitTestResultCallback(HitTestResultCallback), new PointHitTestParameters(Mouse.PrimaryDevice.GetPosition(source as IInputElement)));                                                                   
+            VisualTreeHelper.HitTest(source, new HitTestFilterCallback(FilterHitTestResultsCallback<ItemType>), new HitTestResultCallback(HitTestResultCallback), new PointHitTestParameters(Mouse.PrimaryDevice.GetPosition(source as IInputElement)));                                                                   
             return m_TempControl;
         }
 
