@@ -264,7 +264,7 @@ namespace TelriVio.EvvaRex.ControlSelectionWindow
             var selectedItems = m_Screen.PageDesigner.GetSelectedElements();
             if (selectedItems != null && selectedItems.Count > 0)
             {
-                var tvitem = ElementTreeView.ItemContainerGenerator.ContainerFromItem((object)selectedItems[0]) as TreeViewItem;
+                var tvitem = ElementTreeView.ItemContainerGenerator.ContainerFromItem(selectedItems[0]) as TreeViewItem;
                 if (tvitem != null)
                 {
                     tvitem.IsSelected = true;
