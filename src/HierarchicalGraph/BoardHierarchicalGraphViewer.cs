@@ -113,7 +113,7 @@ namespace HierarchicalGraph
 
         public object Owner
         {
-            get { return (object)GetValue(OwnerProperty); }
+            get { return GetValue(OwnerProperty); }
             set { SetValue(OwnerProperty, value); }
         }
 
