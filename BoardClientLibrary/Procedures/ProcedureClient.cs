@@ -39,7 +39,7 @@ namespace BoardCapsuleManager
                 return null;
             try
             {
-                var loaded = (Procedure)SerializationHelper.DeserializeProcedureFromString(text);
+                var loaded = SerializationHelper.DeserializeProcedureFromString(text);
                 loaded.Name = procedure.Name;
                 loaded.Description = procedure.Description ?? loaded.Description;
                 loaded.ProcedureType = procedure.ProcedureType;
