@@ -20,7 +20,7 @@ namespace BoardUtilities
             var app = Application.Current;
             if (app == null)
                 return MessageBox.Show(text, caption ?? string.Empty, button, image);
-            return (MessageBoxResult)app.Dispatcher.Invoke(new Func<MessageBoxResult>(() =>
+            return app.Dispatcher.Invoke(new Func<MessageBoxResult>(() =>
                 app.MainWindow != null && app.MainWindow.IsVisible
                     ? MessageBox.Show(app.MainWindow, text, caption ?? string.Empty, button, image)
                     : MessageBox.Show(text, caption ?? string.Empty, button, image)));
