@@ -210,8 +210,7 @@ namespace TelriVio
         {
             get
             {
-                // Created lazily so Children is never null; the setter requires an
-                // ObservableCollection or the cast throws.
+                // Created lazily so Children is never null.
                 return mChildren ?? (mChildren = new ObservableCollection<TreeAccordionMenuItemViewModel>());
             }
             set
