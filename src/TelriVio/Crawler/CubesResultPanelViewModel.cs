@@ -34,19 +34,14 @@ namespace TelriVio.Crawler
         }
 
         private DBManagerHelper _dbManagerHelper;
-        private object _dbManagerHelperDatabase;
         private DBManagerHelper dbManagerHelper
         {
             // The helper is bound to the CurrentDatabase value when it is created, and it is reused
             // until CurrentDatabase changes.
             get
             {
-                var database = CurrentDatabase;
-                if (_dbManagerHelper == null || !Equals(_dbManagerHelperDatabase, database))
-                {
-                    _dbManagerHelper = new DBManagerHelper(database);
-                    _dbManagerHelperDatabase = database;
-                }
+                if (_dbManagerHelper == null || _dbManagerHelper.CurrentDatabase != CurrentDatabase)
+                    _dbManagerHelper = new DBManagerHelper(CurrentDatabase);
                 return _dbManagerHelper;
             }
         }
