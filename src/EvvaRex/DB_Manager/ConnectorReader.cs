@@ -233,11 +233,10 @@ namespace EvvaRex.DB_Manager
 
                         // Counts the rows before the first whose name equals the dropped string,
                         // so a match at row 0 gives 0 and Start becomes 1. When nothing matches,
-                        // the count equals the row count, never -1, so the guard below always
-                        // passes and Start points one past the last row.
+                        // the count equals the row count, and the field is left as it was.
                         var parsedIdx = ParsedCSVTable.Rows.Cast<DataRow>().TakeWhile(row => row[0].ToString() != fieldName).Count();
 
-                        if (parsedIdx > -1)
+                        if (parsedIdx < ParsedCSVTable.Rows.Count)
                         {
                             // Start is 1-based: 0 means "not mapped", which MapFieldsToProtocol
                             // rejects on save.
