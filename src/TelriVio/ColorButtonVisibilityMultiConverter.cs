@@ -7,14 +7,13 @@ namespace TelriVio
     public class ColorButtonVisibilityMultiConverter : IMultiValueConverter
     {
         /// <summary>
-        /// Without a corporate configuration the incoming values array is returned unchanged rather
-        /// than a Visibility.
+        /// Without a corporate configuration the control's own visibility setting is returned.
         /// </summary>
         public object Convert(object[] value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             if (string.IsNullOrEmpty(BoardBaseClasses.BoardContext.Current.CorporateColors))
             {
-                return value;
+                return value[0];
             }
             var ccConfig = ColorPickerControl.GetCorporateColorConfigurations(BoardBaseClasses.BoardContext.Current.CorporateColors);
             // The first bound value is the control's own visibility setting; a button shows only
