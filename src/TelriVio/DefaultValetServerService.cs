@@ -315,8 +315,7 @@ namespace TelriVio
 		private static Screen CreateScreen(int temporalEntity, string templatePath, string temporalTemplatePath)
 		{
 			System.Reflection.Assembly assem = System.Reflection.Assembly.GetExecutingAssembly();
-			// Entities 4, 5 and 9 do not count as temporal here. Note that templatePath is loaded
-			// for the temporal case.
+			// Entities 4, 5 and 9 do not count as temporal here.
 			bool temporalScreen = temporalEntity != 0;
 			if (temporalScreen)
 				if (temporalEntity == 4 || temporalEntity == 5 || temporalEntity == 9)
@@ -326,11 +325,11 @@ namespace TelriVio
 				
 			if (temporalScreen)
 			{
-				scr = (Screen)System.Windows.Markup.XamlReader.Load(assem.GetManifestResourceStream(templatePath));
+				scr = (Screen)System.Windows.Markup.XamlReader.Load(assem.GetManifestResourceStream(temporalTemplatePath));
 			}
 			else
 			{
-				scr = (Screen)System.Windows.Markup.XamlReader.Load(assem.GetManifestResourceStream(temporalTemplatePath));
+				scr = (Screen)System.Windows.Markup.XamlReader.Load(assem.GetManifestResourceStream(templatePath));
 			}
 			return scr;
 		}
