@@ -320,11 +320,12 @@ namespace TelriVio.FastTrack.ViewModel
             Configuration.Queries.Remove(query.Query);
 
             // Removal shifted every later item down by one, so when moving forward the destination
-            // index is bumped to land after the target. Example: four queries, moving index 1 onto
-            // index 3; after removal the target sits at 2, and inserting at 4 appends after it.
+            // index is taken again, one past the target, to land after it. Example: four queries,
+            // moving index 0 onto index 1; after removal the target sits at 0, and inserting at 1
+            // puts the query right after it.
             if (source < destination)
             {
-                destination++;
+                destination = Queries.IndexOf(destinationQuery) + 1;
             }
 
             // An index equal to the count cannot be passed to Insert, so that case appends to both
