@@ -195,10 +195,11 @@ namespace TelriVio
         public override void ResizeLeftSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
         {
             // Width never shrinks below the thumb's size. The left edge moves by the drag amount
-            // but no further than the point that keeps that minimum width. Example: Left 100, new
-            // width 10, thumb 10, delta 30 gives min(100, 130) = 100.
-            adornedElement.Width = System.Math.Max(hitThumb.DesiredSize.Width, adornedElement.Width + delta * (-1));
+            // but no further than the point that keeps that minimum width, measured on the width
+            // before the drag. Example: Left 100, width 40, thumb 10, delta 50 gives
+            // min(130, 150) = 130 and width 10.
             Canvas.SetLeft(adornedElement, System.Math.Min(Canvas.GetLeft(adornedElement) + adornedElement.Width - hitThumb.DesiredSize.Width, Canvas.GetLeft(adornedElement) + delta));
+            adornedElement.Width = System.Math.Max(hitThumb.DesiredSize.Width, adornedElement.Width + delta * (-1));
         }
 
         public override void ResizeRightSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
@@ -208,8 +209,8 @@ namespace TelriVio
 
         public override void ResizeTopSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
         {
-            adornedElement.Height = System.Math.Max(hitThumb.DesiredSize.Height, adornedElement.Height + delta * (-1));
             Canvas.SetTop(adornedElement, System.Math.Min(Canvas.GetTop(adornedElement) + adornedElement.Height - hitThumb.DesiredSize.Height, Canvas.GetTop(adornedElement) + delta));
+            adornedElement.Height = System.Math.Max(hitThumb.DesiredSize.Height, adornedElement.Height + delta * (-1));
         }
 
         public override void ResizeBottomSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
@@ -235,18 +236,18 @@ namespace TelriVio
 
         public override void ResizeTopSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
         {
-            adornedElement.Height = System.Math.Max(adornedElement.Height - delta, hitThumb.DesiredSize.Height);
-            // Uses the height already updated in the line above, so the top edge stops where the
-            // minimum height is reached, as on the Canvas version.
+            // Uses the height before the drag, so the top edge stops where the minimum height is
+            // reached, as on the Canvas version.
             adornedElement.Margin = new Thickness(adornedElement.Margin.Left, System.Math.Min(adornedElement.Margin.Top + adornedElement.Height - hitThumb.DesiredSize.Height, adornedElement.Margin.Top + delta), 0, 0);
+            adornedElement.Height = System.Math.Max(adornedElement.Height - delta, hitThumb.DesiredSize.Height);
         }      
 
         public override void ResizeLeftSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
         {
-            adornedElement.Width = System.Math.Max(adornedElement.Width - delta, hitThumb.DesiredSize.Width);
             // Same clamp as the top side: Margin.Left advances by the delta, capped where the
             // width has reached the thumb width.
             adornedElement.Margin = new Thickness(System.Math.Min(adornedElement.Margin.Left + adornedElement.Width - hitThumb.DesiredSize.Width, adornedElement.Margin.Left + delta), adornedElement.Margin.Top, 0, 0);
+            adornedElement.Width = System.Math.Max(adornedElement.Width - delta, hitThumb.DesiredSize.Width);
         }    
 
         public override void ResizeRightSide(FrameworkElement adornedElement, double delta, Thumb hitThumb)
