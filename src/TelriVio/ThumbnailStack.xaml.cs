@@ -72,8 +72,8 @@ namespace TelriVio
 
         public void AddFile(string Path)
         {
-            OnPropertyChanged("FileList");
             m_files.Add(Path);
+            OnPropertyChanged("FileList");
         }
 
         private void OnClick(object sender, MouseButtonEventArgs e)
