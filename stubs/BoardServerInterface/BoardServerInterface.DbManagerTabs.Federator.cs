@@ -16,13 +16,10 @@ namespace BoardServerInterface
 {
     public static partial class BoardServerInterface
     {
-        /// <summary>The database's federator (a procedure as the client stores it).</summary>
+        /// <summary>The database's federator (a procedure as the client stores it); empty when it has none.</summary>
         public static string LoadDatabaseFederator(string databaseName)
         {
-            var federator = Database(databaseName).Federator;
-            if (string.IsNullOrEmpty(federator))
-                throw new BoardClientException(string.Format("The database '{0}' has no federator.", databaseName));
-            return federator;
+            return Database(databaseName).Federator ?? string.Empty;
         }
 
         public static void SaveDatabaseFederator(string databaseName, string federator)

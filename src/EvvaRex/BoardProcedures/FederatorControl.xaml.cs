@@ -51,11 +51,12 @@ namespace EvvaRex.BoardProcedures
         {
             EnableGUI();
 
-            // Any load or parse failure yields a fresh Federator procedure with one actions group
-            // holding one MDX action for this database.
+            // A server failure goes on to the caller; a missing or unreadable federator yields a
+            // fresh Federator procedure with one actions group holding one MDX action for this
+            // database.
+            string data = BoardServerInterface.BoardServerInterface.LoadDatabaseFederator(CurrentDatabase);
             try
             {
-                string data = BoardServerInterface.BoardServerInterface.LoadDatabaseFederator(CurrentDatabase);
                 m_Procedure = SerializationHelper.DeserializeProcedureFromString(data);
                 // Round-tripped through the serializer so later comparisons use the same format as
                 // SaveIsNeeded.
