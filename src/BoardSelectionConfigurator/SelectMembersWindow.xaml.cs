@@ -2168,8 +2168,8 @@ namespace BoardSelectionConfigurator
 
         /// <summary>
         /// Resolves the server filter and client selection for one entity through a fresh selection
-        /// round trip, opens the modal single-element picker, and calls onCloseDelegate after the
-        /// dialog closes.
+        /// round trip, opens the modal picker (single-element unless multiElement is set), and calls
+        /// onCloseDelegate after the dialog closes.
         /// </summary>
         public static void OpenElementsWindowForPager(string dbName, BoardSharedStructures.Screen ownerScreen, int selectedEntityIdx, bool noAll, bool multiElement, BoardSharedStructures.Element selectedElement, OpenElementsWindowDelegate onCloseDelegate)
         {
@@ -2217,7 +2217,7 @@ namespace BoardSelectionConfigurator
                 serverFilter, 
                 dbName, 
                 false, 
-                true, 
+                !multiElement, 
                 true, 
                 null, 
                 false,
