@@ -97,6 +97,12 @@ namespace TelriVio.Tests
             var sales = Server.Data.Databases.Single(d => d.Name == "Sales");
             Assert.Equal(60, sales.Cubes.Single(c => c.Name == "City amount").Cells.Single(c => c.Key == "3").Value);
             Assert.Equal("Milano", sales.ElementsOf(3).Single(e => e.Code == "MI").Description);
+
+            // Dropped forward onto a query that is not the last, a query lands right after it in both lists.
+            query.DuplicateQueryCommand.Execute(null);
+            main.Queries.MoveQuery(query, (TextualQueryViewModel)main.Queries.Queries[1]);
+            Assert.Equal(new[] { "Track 11", "Track 1", "Track 12" }, main.Queries.Queries.Select(q => q.Name));
+            Assert.Equal(new[] { "Track 11", "Track 1", "Track 12" }, main.Configuration.Queries.Select(q => q.QueryTitle));
         }
 
         /// <summary>A small web service on this machine: each path answers its text (JSON unless it starts with "&lt;").</summary>
@@ -171,7 +177,8 @@ namespace TelriVio.Tests
         {
             string url;
             using (Serve(out url, "/$metadata", ShopMetadata, "/Orders/$count", "2",
-                "/Orders?$select=Month,City,Product,Amount", "{\"value\":[{\"Month\":\"2026-12\",\"City\":\"MI\",\"Product\":\"P3\",\"Amount\":5},{\"Month\":\"2026-11\",\"City\":\"BO\",\"Product\":\"P2\",\"Amount\":7.5}]}"))
+                "/Orders?$select=Month,City,Product,Amount", "{\"value\":[{\"Month\":\"2026-12\",\"City\":\"MI\",\"Product\":\"P3\",\"Amount\":5},{\"Month\":\"2026-11\",\"City\":\"BO\",\"Product\":\"P2\",\"Amount\":7.5}]}",
+                "/Orders?$select=Month&$top=50", "{\"value\":[{\"Month\":\"2026-12\"}]}"))
             {
                 AdaptersFactoryForClient.DatabaseName = "Sales";
                 var adapter = AdaptersFactoryForClient.GetAdapter(BoardConnectorExtractionType.ODATA);
@@ -199,6 +206,16 @@ namespace TelriVio.Tests
                 Assert.Equal(2, Server.DataReader_RunProtocol("Sales", idx).RowsRead);
                 var revenue = Server.Data.Databases.Single(d => d.Name == "Sales").Cubes.Single(c => c.Name == "Revenue");
                 Assert.Equal(7.5, revenue.Cells.Single(c => c.Key == "4 4 2").Value);
+
+                // The panel's preview asks the service for at most 50 rows.
+                var wrapper = new BoardConnectorConnectionWrapper { AdapterName = adapter.FriendlyName, Connection = connection };
+                var panel = new TelriVio.Odata.ViewModel.MainViewModel(service, new ObservableCollection<BoardConnectorConnectionWrapper> { wrapper }, adapter, "Sales", null, null);
+                panel.SelectedCurrentConnection = wrapper;
+                panel.Statement = "Orders?$select=Month";
+                DataTable shown = null;
+                Messenger.Default.Register<ShowDataRequestedMessage>(this, m => shown = m.Data);
+                panel.BrowseDataCommandClick.Execute(null);
+                Assert.Equal("2026-12", Convert.ToString(shown.Rows.Cast<DataRow>().Single()["Month"]));
             }
         }
 

@@ -453,9 +453,13 @@ namespace TelriVio.Odata.ViewModel
 				IsLoading = true;
 				StatusMessage = "Browsing data started...";
 
+				// A statement without its own $top reads at most the message's number of rows.
+				var query = message.SelectedQuery.Query as ODataQuery;
+				if (query != null && message.MaxItemNumber != 0 && !string.IsNullOrEmpty(query.Statement) && query.Statement.IndexOf("$top") < 0)
+					query = new ODataQuery(query.Connection, query.Name, query.Statement + (query.Statement.Contains("?") ? "&" : "?") + "$top=" + message.MaxItemNumber);
 				var th = new Thread(() =>
 				{
-					ODataService.ExecuteQuery(conn, message.SelectedQuery.Query as ODataQuery, initialWaitH, BoardServerInterface.BoardServerInterface.ExecuteQuery, System.Windows.Threading.Dispatcher.CurrentDispatcher);
+					ODataService.ExecuteQuery(conn, query, initialWaitH, BoardServerInterface.BoardServerInterface.ExecuteQuery, System.Windows.Threading.Dispatcher.CurrentDispatcher);
 					System.Windows.Threading.Dispatcher.Run();
 				}) { IsBackground = true, Priority = ThreadPriority.AboveNormal };
 				th.Start();
