@@ -245,6 +245,13 @@ namespace EvvaRex.DB_Manager
                 ParseProtocolAndGetFields(mdbItems);
                 EnableGUI();
             };
+            reader.RunWorkerFailed += (o, workEvents) =>
+            {
+                // Only Cancel comes back: without the dictionary no other handler can run.
+                MouseManager.SetToNull();
+                _cancelButton.IsEnabled = true;
+                BoardMessageBox.Show(workEvents.Error.Message, "Server error", MessageBoxButton.OK, MessageBoxImage.Warning);
+            };
             reader.RunWorkerAsync(m_DBName);
         }
 
