@@ -320,13 +320,9 @@ namespace TelriVio.FastTrack.ViewModel
             Configuration.Queries.Remove(query.Query);
 
             // Removal shifted every later item down by one, so when moving forward the destination
-            // index is taken again, one past the target, to land after it. Example: four queries,
-            // moving index 0 onto index 1; after removal the target sits at 0, and inserting at 1
-            // puts the query right after it.
-            if (source < destination)
-            {
-                destination = Queries.IndexOf(destinationQuery) + 1;
-            }
+            // index now stands one past the target and the query lands after it. Example: four
+            // queries, moving index 0 onto index 1; after removal the target sits at 0, and
+            // inserting at 1 puts the query right after it.
 
             // An index equal to the count cannot be passed to Insert, so that case appends to both
             // lists instead.
